@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using UnityEngine;
+
+namespace SolriBex.DataManagement.Data
+{
+    [Serializable]
+    public class CharacterPresetData
+    {
+        /// <summary>
+        /// Has no JsonProperty, so Newtonsoft uses the member name "Name" as the key.
+        /// </summary>
+        public string Name;
+
+        [JsonProperty("collection")]
+        public string Collection;
+        [JsonProperty("character_idx")]
+        public int CharacterIdx;
+
+        [JsonProperty("overrides")]
+        public List<CharacterPresetDataItem> Overrides = new List<CharacterPresetDataItem>();
+
+        [System.Runtime.Serialization.OnDeserialized]
+        private void OnDeserializedMethod(System.Runtime.Serialization.StreamingContext context)
+        {
+        }
+        [System.Runtime.Serialization.OnSerializing]
+        private void OnSerializingMethod(System.Runtime.Serialization.StreamingContext context)
+        {
+        }
+
+
+        /// <summary>
+        /// Returns a new default instance. No fields or overrides are copied from this one.
+        /// </summary>
+        public CharacterPresetData Copy()
+        {
+            var copy = new CharacterPresetData();
+            return copy;
+        }
+
+
+        /// <summary>
+        /// Returns null on malformed JSON and logs the whole input, so callers must check for null.
+        /// </summary>
+        public static CharacterPresetData Deserialize(string json)
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<CharacterPresetData>(json);
+            }
+            catch
+            {
+                Debug.LogError("CharacterPresetData.Deserialize(): cannot Deserialize Object. See Json below:\n====== START ======\n\n" + json + "\n====== END ======");
+                return null;
+            }
+        }
+
+
+        public string Serialize(Formatting format)
+        {
+            return JsonConvert.SerializeObject(this, format);
+        }
+    }
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using Debug = UnityEngine.Debug;
+
+namespace VelreLin.Tool.UI
+{
+	/// <summary>
+	/// Swatch picker. Swatches are found among child objects and keyed by their object name.
+	/// </summary>
+	public class UISettingItemColor : UISettingItem
+	{
+		public Action<Color> OnEdit;
+		public Action OnColorPicker;
+		[Header("=== UI ===")]
+		[SerializeField]
+		private Image imgColorPreview;
+
+		private Dictionary<string, UISettingItemColorItem> itemsDico;
+		private List<UISettingItemColorItem> items;
+
+		private UISettingItemColorItem selectedItem;
+
+		private void Start()
+		{
+			if(itemsDico == null)
+			{
+				Init();
+			}
+		}
+
+		public void Init()
+		{
+			// Includes inactive children. The dictionary add throws if two swatches share a key.
+			UISettingItemColorItem[] colorItems = this.gameObject.GetComponentsInChildren<UISettingItemColorItem>(true);
+			items = new List<UISettingItemColorItem>();
+			itemsDico = new Dictionary<string, UISettingItemColorItem>();
+
+			foreach (UISettingItemColorItem colorItem in colorItems)
+			{
+				items.Add(colorItem);
+				itemsDico.Add(colorItem.GetKey(), colorItem);
+				colorItem.OnPressed = InternalOnItemSelected;
+			}
+		}
+
+		public Color GetValue()
+		{
+			return imgColorPreview.color;
+		}
+
+		/// <summary>
+		/// Does not update the preview image; it only selects the swatch and raises `OnEdit`.
+		/// </summary>
+		public Color SelectItem(int idx)
+		{
+			SetValue(items[idx].GetKey());
+			return items[idx].GetColor();
+		}
+
+		public void SetValue(Color value)
+		{
+			imgColorPreview.color = value;
+		}
+
+		public void SetValueAndCallback(Color value)
+		{
+			imgColorPreview.color = value;
+			OnEdit?.Invoke(GetValue());
+		}
+
+		public void SetValue(string key)
+		{
+			if (itemsDico == null)
+			{
+				Init();
+			}
+
+			if (!itemsDico.ContainsKey(key))
+			{
+				Debug.Log("<color=red>" + this.gameObject.name + ".</color>SetValue(" + key + ") : Item no found.");
+				return;
+			}
+
+			SetSelectedItem(itemsDico[key]);
+		}
+
+		private void InternalOnItemSelected(UISettingItemColorItem item)
+		{
+			SetSelectedItem(item);
+		}
+
+		private void SetSelectedItem(UISettingItemColorItem selectedItem)
+		{
+			this.selectedItem = selectedItem;
+
+			foreach (UISettingItemColorItem item in itemsDico.Values)
+			{
+				item.SelectedState(selectedItem == item);
+			}
+
+			// Fires on both programmatic and user selection.
+			OnEdit?.Invoke(selectedItem.GetColor());
+		}
+
+		public void BtnColorPicker()
+		{
+			OnColorPicker?.Invoke();
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace VelreLin.Tool.UI
+{
+    /// <summary>
+    /// Holds no behaviour; it marks a colour setting row.
+    /// </summary>
+    public class UISettingItemColor : UISettingItem
+    {
+        
+    }
+}

@@ -1,0 +1,15 @@
+using TMPro;
+
+namespace VelreLin.Tool.UI
+{
+    public class UISettingItemLabelSub : UISettingItem
+    {
+        /// <summary>
+        /// Sets the first TextMeshProUGUI found under this object.
+        /// </summary>
+        public void SetText(string text)
+        {
+            gameObject.GetComponentInChildren<TextMeshProUGUI>().text = text;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using TMPro;
+
+namespace VelreLin.Tool.UI
+{
+    /// <summary>
+    /// Holds no behaviour; it marks a value input row.
+    /// </summary>
+    public class UISettingItemValueInput : UISettingItem
+    {
+        
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace VelreLin.Tool.UI
+{
+    /// <summary>
+    /// Holds no behaviour; it marks a string value row.
+    /// </summary>
+    public class UISettingItemValueString : UISettingItem
+    {
+        
+    }
+}

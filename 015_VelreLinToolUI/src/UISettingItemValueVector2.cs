@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace VelreLin.Tool.UI
+{
+    /// <summary>
+    /// Holds no behaviour; it marks a Vector2 value row.
+    /// </summary>
+    public class UISettingItemValueVector2 : UISettingItem
+    {
+        
+    }
+}

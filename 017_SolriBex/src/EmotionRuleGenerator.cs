@@ -1,0 +1,10 @@
+using UnityEngine;
+using Newtonsoft.Json;
+using static UnityEngine.ParticleSystem;
+
+public class EmotionRuleGenerator : MonoBehaviour
+{
+
+
+
+}

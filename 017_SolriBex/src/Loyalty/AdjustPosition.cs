@@ -1,0 +1,56 @@
+using UnityEngine;
+using Cinemachine;
+using UnityEngine.Serialization;
+
+namespace Loyalty
+{
+    /// <summary>
+    /// Sets the object's world x each frame from the camera's view width; y and z are left as they
+    /// are.
+    /// </summary>
+    public class AdjustPosition : MonoBehaviour
+    {
+        public Transform objectToMove; // The object to move
+        public float screenPercentage = 0.05f; // The distance to which the target should move
+
+        void Start()
+        {
+            SetTransformOffset();
+        }
+
+        void Update()
+        {
+            SetTransformOffset();
+        }
+
+        private void SetTransformOffset()
+        {
+            float offsetX = CalculateScreenOffset(screenPercentage);
+
+            // Set the offset for the X axis
+            if (objectToMove != null)
+            {
+                objectToMove.position = new Vector3(offsetX, objectToMove.position.y, objectToMove.position.z);
+            }
+        }
+
+        private float CalculateScreenOffset(float percentage)
+        {
+            float screenWidthInWorld;
+            if (UnityEngine.Camera.main.orthographic)
+            {
+                // The factor of 2 and the divide by 2 cancel, so this equals size * aspect *
+                // percentage. With size 5, aspect 16/9 and 0.05 it gives about 0.44.
+                screenWidthInWorld = 2f * UnityEngine.Camera.main.orthographicSize * UnityEngine.Camera.main.aspect * percentage / 2f;
+            }
+            else
+            {
+                // Measured at the near clip plane, so the result is tiny; for example near 0.3,
+                // fov 60, aspect 16/9 and 0.05 give about 0.015.
+                screenWidthInWorld = 2f * UnityEngine.Camera.main.nearClipPlane * Mathf.Tan(UnityEngine.Camera.main.fieldOfView * 0.5f * Mathf.Deg2Rad) * UnityEngine.Camera.main.aspect * percentage / 2f;
+            }
+
+            return screenWidthInWorld;
+        }
+    }
+}

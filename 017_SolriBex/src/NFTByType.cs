@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+[System.Serializable]
+public class NFTByType
+{
+    public string type;
+    public List<string> traits;
+}

@@ -1,0 +1,10 @@
+using System.Diagnostics;
+using Unity.Collections.LowLevel.Unsafe;
+using UnityEngine;
+using Debug = UnityEngine.Debug;
+
+
+/// <summary>
+/// Empty component; it has no behaviour.
+/// </summary>
+public class OBSPluginChecker : MonoBehaviour { }

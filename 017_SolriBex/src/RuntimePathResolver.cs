@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public static class RuntimePathResolver
+{
+    public static string GetPlatformFolderForRuntime()
+    {
+        return "StandaloneOSX";
+    }
+}

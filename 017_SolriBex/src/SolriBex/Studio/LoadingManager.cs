@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace SolriBex.Studio
+{
+    public class LoadingManager : MonoBehaviour
+    {
+    }
+}

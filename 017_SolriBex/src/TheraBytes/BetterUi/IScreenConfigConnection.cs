@@ -1,0 +1,7 @@
+namespace TheraBytes.BetterUi
+{
+    public interface IScreenConfigConnection
+    {
+        string ScreenConfigName { get; set; }
+    }
+}
