@@ -10,6 +10,7 @@ namespace SolriBex.DataManagement.Enum
         Tordelio_Release,
         OpenSea,
         Local_Json_Blockchain,
-        Local_Json_Tordelio
+        Local_Json_Tordelio,
+        CLOUD
     }
 }

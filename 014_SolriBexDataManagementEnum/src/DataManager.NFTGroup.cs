@@ -18,6 +18,7 @@ namespace SolriBex.DataManagement.Enum
         BN,
         PS,
         KP,
-        RY
+        RY,
+        MUSEUM
     }
 }

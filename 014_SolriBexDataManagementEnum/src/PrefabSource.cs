@@ -9,6 +9,7 @@ namespace SolriBex.DataManagement.Enum
         /// </summary>
         Local,
         Tordelio_Stagging,
-        Tordelio_Release
+        Tordelio_Release,
+        CLOUD
     }
 }

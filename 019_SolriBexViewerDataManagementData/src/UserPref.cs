@@ -27,7 +27,7 @@ namespace SolriBex.Viewer.DataManagement.Data
         public string AssetListing;
 
         [JsonProperty("user_access")]
-        public UserAccess UserAccess = UserAccess.GUEST;
+        public UserAccess UserAccess = UserAccess.Guest;
 
         [JsonProperty("collection")]
         public NFTGroup Collection = NFTGroup.MUSEUM;

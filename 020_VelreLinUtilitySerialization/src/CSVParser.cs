@@ -73,7 +73,7 @@ namespace VelreLin.Utility.Serialization
                 if (chr == quote)
                 {
                     //ダブルクォートでエスケープされているかを判定する
-                    if(i + 1 < line.Length && line[i+1] == quote)
+                    if(isQuoting && i + 1 < line.Length && line[i+1] == quote)
                     {
                         // Stores the position relative to the current field start, so Unescape can
                         // remove one quote of each doubled pair after Substring. For example, in a

@@ -70,9 +70,9 @@ namespace VelreLin.Utility.GoogleSheet {
                     case quote:
                         {
                             var nextIndex = i + 1;
-                            // A doubled quote is an escaped quote: the toggle is skipped and the
-                            // pair's offset is recorded.
-                            var isNextQuote = (nextIndex < line.Length) && line[nextIndex] == quote;
+                            // Inside a quoted cell a doubled quote is an escaped quote: the toggle
+                            // is skipped and the pair's offset is recorded.
+                            var isNextQuote = isInsideQuote && (nextIndex < line.Length) && line[nextIndex] == quote;
                             if (!isNextQuote) {
                                 isInsideQuote = !isInsideQuote;
                                 quoted |= isInsideQuote;

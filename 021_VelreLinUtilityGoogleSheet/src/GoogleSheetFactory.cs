@@ -274,9 +274,7 @@ namespace VelreLin.Utility.GoogleSheet {
 
             yield return www.SendWebRequest ();
 
-            // A protocol error with an empty body is not treated as failure and falls through to
-            // parsing.
-            if (www.result == UnityWebRequest.Result.ConnectionError || (www.result == UnityWebRequest.Result.ProtocolError && (www.downloadHandler.text != null && www.downloadHandler.text != ""))) {
+            if (www.result == UnityWebRequest.Result.ConnectionError || www.result == UnityWebRequest.Result.ProtocolError) {
                 var error = "GoogleSheetFactory.LoadDataOnlineAsync() : " + www.error + " >  www.text = " + www.downloadHandler.text +
                 ";\n- url = " + url + ";";
                 LogError (error);
@@ -292,7 +290,7 @@ namespace VelreLin.Utility.GoogleSheet {
                 string json = CsvTextToJson (lines.Skip (readFromLine));
                 onReceived.Invoke (json, directory, path);
                 if (onSuccess != null)
-                    onSuccess (directory + "/" + path, json);
+                    onSuccess (dataPath + directory + path, json);
             }
         }
 

@@ -29,6 +29,9 @@ namespace UnityEngine
 
         public static bool QuitRequested { get; internal set; }
 
+        /// <summary>Outside work in flight (web requests): while there is some, RunUntil gives it time between frames.</summary>
+        internal static int PendingIo;
+
         /// <summary>A fixed frame step, in seconds.</summary>
         public static float FrameStep { get; set; } = 0.02f;
 
@@ -85,7 +88,7 @@ namespace UnityEngine
                 if (condition()) return true;
                 if (QuitRequested) return condition();
                 Frame();
-                if (!(roots.Count > 0 || coroutines.Count > 0)) System.Threading.Thread.Sleep(1);
+                if (PendingIo > 0 || roots.Count == 0 && coroutines.Count == 0) System.Threading.Thread.Sleep(1);
             }
             return condition();
         }

@@ -170,6 +170,7 @@ namespace UnityEngine.Networking
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            System.Threading.Interlocked.Increment(ref EngineHost.PendingIo);
             task = Task.Run(Send);
             return op;
         }
@@ -221,6 +222,7 @@ namespace UnityEngine.Networking
             finally
             {
                 isDone = true;
+                System.Threading.Interlocked.Decrement(ref EngineHost.PendingIo);
             }
         }
 
