@@ -341,8 +341,8 @@ namespace SolriBex.DataManagement.Data
         public void SetMayaSceneName(NFTGroup nft)
         {
             OriginalFileName = (nft.ToString() + "_" + TraitType.ToString() + "_" + TraitValue).ToLower();
-            // AssetGender._ means no gender, and then no suffix is added.
-            if (Gender != AssetGender._) OriginalFileName += "_" + Gender.ToString();
+            // AssetGender.none means no gender, and then no suffix is added.
+            if (Gender != AssetGender.none) OriginalFileName += "_" + Gender.ToString();
         }
 
 

@@ -32,11 +32,11 @@ namespace SolriBex.DataManagement.Data
 
 
         /// <summary>
-        /// Returns a new default instance. No fields or overrides are copied from this one.
+        /// Copies the fields and each override, so editing the copy's overrides leaves this one untouched.
         /// </summary>
         public CharacterPresetData Copy()
         {
-            var copy = new CharacterPresetData();
+            var copy = new CharacterPresetData() { Name = Name, Collection = Collection, CharacterIdx = CharacterIdx, Overrides = Overrides.ConvertAll(o => o.Copy()) };
             return copy;
         }
 

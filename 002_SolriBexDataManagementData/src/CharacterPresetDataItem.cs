@@ -57,12 +57,9 @@ namespace SolriBex.DataManagement.Data
         }
 
 
-        /// <summary>
-        /// Returns a new default AmbienceData and copies nothing from this item.
-        /// </summary>
-        public AmbienceData Copy()
+        public CharacterPresetDataItem Copy()
         {
-            var copy = new AmbienceData();
+            var copy = new CharacterPresetDataItem() { dataType = dataType, AssetName = AssetName, SettingName = SettingName, SettingType = SettingType, Value = Value };
             return copy;
         }
 

@@ -140,13 +140,13 @@ namespace SolriBex.DataManagement.Data
 
         /// <summary>
         /// Camera and shader settings are copied separately. DojoCameraData is assigned by
-        /// reference, so the copy and the source share that object. ShaderOutlineWidth is not
-        /// carried over.
+        /// reference, so the copy and the source share that object.
         /// </summary>
         public CollectionData Copy()
         {
             return new CollectionData {
                 Collection = Collection,
+                ShaderOutlineWidth = ShaderOutlineWidth,
                 CameraFOV = CameraFOV,
                 CameraBody = CameraBody.Copy(),
                 CameraHead = CameraHead.Copy(),

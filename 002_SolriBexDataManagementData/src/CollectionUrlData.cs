@@ -696,7 +696,7 @@ $@"OpenSeaData.Deserialize(): cannot Deserialize Object. See Json below:
                 dico.Add(TraitType.FaceAccessories, faceAccessories);
 
             if(!string.IsNullOrEmpty(faceExpression))
-                dico.Add(TraitType.FaceExpression, faceExpression);
+                dico.Add(TraitType.Face_Expression, faceExpression);
             
             if(!string.IsNullOrEmpty(hair))
                 dico.Add(TraitType.Hair, hair);
@@ -840,27 +840,27 @@ $@"OpenSeaData.Deserialize(): cannot Deserialize Object. See Json below:
         }
 
         /// <summary>
-        /// Returns a new, empty RecordStudioData. Nothing from this batch is copied.
+        /// Copies the batch; the indices and the render preset get objects of their own.
         /// </summary>
-        public RecordStudioData Copy()
+        public RecordStudioBatchData Copy()
         {
-            return new RecordStudioData {
+            return new RecordStudioBatchData {
+                CharactersIdx = (int[])CharactersIdx?.Clone(), ClipName = ClipName, RenderPresetName = RenderPresetName, RenderPreset = RenderPreset?.Copy(), Clip = Clip,
             };
         }
 
         /// <summary>
-        /// Parses a RecordStudioData, not a batch. On error it logs the message with the JSON and
-        /// returns null.
+        /// On error it logs the message with the JSON and returns null.
         /// </summary>
-        public static RecordStudioData Deserialize(string json)
+        public static RecordStudioBatchData Deserialize(string json)
         {
             try
             {
-                return JsonConvert.DeserializeObject<RecordStudioData>(json);
+                return JsonConvert.DeserializeObject<RecordStudioBatchData>(json);
             }catch(Exception e)
             {
                 Debug.LogError(
-$@"RecordStudioData.Deserialize(): cannot Deserialize Object. {e.Message}.See Json below:
+$@"RecordStudioBatchData.Deserialize(): cannot Deserialize Object. {e.Message}.See Json below:
 ====== START ======
 
 {json}

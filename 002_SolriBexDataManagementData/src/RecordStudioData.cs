@@ -114,16 +114,12 @@ namespace SolriBex.DataManagement.Data
 		#region --- METHODS ---
 
 		/// <summary>
-		/// Copies only the video size and frame rate; every other setting takes its declared
-		/// default.
+		/// Copies every setting; the background colour gets an array of its own.
 		/// </summary>
 		public RecordStudioData Copy()
 		{
-			RecordStudioData copy = new RecordStudioData()
-			{
-				VideoDimension = this.VideoDimension,
-				FrameRate = this.FrameRate
-			};
+			RecordStudioData copy = (RecordStudioData)this.MemberwiseClone();
+			copy.BackgroundColor = this.BackgroundColor;
 
 			return copy;
 		}

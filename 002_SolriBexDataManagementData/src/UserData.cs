@@ -66,7 +66,7 @@ namespace SolriBex.DataManagement.Data
 					Debug.LogError(userAccess + " is not recognized from the UserAccess enum.");
 
 					// Any unknown or missing access string falls back to the basic level.
-					return UserAccess.BasicUser;
+					return UserAccess.Guest;
 				}
 			}
 		}

@@ -56,7 +56,7 @@ namespace SolriBex.Viewer
                 InternalOnAnimationEnabled;
 
             uiViewerPreviewState.OnEdit = OnViewerPreviewState;
-            uiViewerPreviewState.Enabled();
+            uiViewerPreviewState.Enabled(true);
 
             uiAutoMap.OnPressed = OnAutoMapToEmotion;
         
@@ -98,7 +98,7 @@ namespace SolriBex.Viewer
             // order.
             blendShapes.Sort();
             uiClipList.SetValues(blendShapes);
-            uiClipList.Enabled();
+            uiClipList.Enabled(true);
         }
         #endregion
         #region event handler

@@ -58,10 +58,10 @@ namespace SolriBex.Viewer
             itemTemplate = gameObject.GetComponentInChildren<UIAssetBlendShapeOverrideItem>(true);
             itemTemplate.gameObject.SetActive(false);
 
-            uiEnable.Enabled();
+            uiEnable.Enabled(true);
 
             uiBlendShapeSelect.Init();
-            uiBlendShapeSelect.Enabled();
+            uiBlendShapeSelect.Enabled(true);
 
             BlendShapeEnabled(false);
         }

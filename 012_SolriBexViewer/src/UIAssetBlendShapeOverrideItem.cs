@@ -28,7 +28,7 @@ namespace SolriBex.Viewer
         #region interface
         public void Init()
         {
-            uiWeight.Enabled();
+            uiWeight.Enabled(true);
             // Arguments are the initial value, the minimum and the maximum, followed by the edit
             // callback.
             uiWeight.Init(100f, 0f, 100f, InternalOnEditWeight);

@@ -82,7 +82,7 @@ namespace SolriBex.Viewer
 
             assetServerVersion.Init();
             assetServerVersion.OnDropdownSelected = OnAssetServerVersionEdited;
-            assetServerVersion.Enabled();
+            assetServerVersion.Enabled(true);
 
             dropdownPrefabSource.Init();
             // The server version dropdown stays usable only while the prefab source is not
@@ -94,12 +94,12 @@ namespace SolriBex.Viewer
 
                 OnPrefabSourceEdited(value);
             };
-            dropdownPrefabSource.Enabled();
+            dropdownPrefabSource.Enabled(true);
 
             dropdownJsonSource.Init();
             dropdownJsonSource.OnDropdownSelected =
                 DropdownJsonSourceEdited;
-            dropdownJsonSource.Enabled();
+            dropdownJsonSource.Enabled(true);
 
             // NFTFieldState(true) hides goNftFieldState; the flag is inverted.
             NFTFieldState(true);

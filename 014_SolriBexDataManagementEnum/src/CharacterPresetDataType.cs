@@ -8,6 +8,7 @@ namespace SolriBex.DataManagement.Enum
         /// Undefined is 0; MaterialSetting is the only concrete preset kind.
         /// </summary>
         Undefined,
-        MaterialSetting
+        MaterialSetting,
+        Override
     }
 }

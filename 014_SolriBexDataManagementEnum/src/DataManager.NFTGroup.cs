@@ -19,6 +19,7 @@ namespace SolriBex.DataManagement.Enum
         PS,
         KP,
         RY,
-        MUSEUM
+        MUSEUM,
+        SolriBexWomen
     }
 }

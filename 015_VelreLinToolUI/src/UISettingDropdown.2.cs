@@ -273,6 +273,12 @@ namespace VelreLin.Tool.UI
 				if (lastSelectedItem != null)
 				{
 					item.CheckmarkState(item.Key == lastSelectedItem.Key);
+
+					// The old row is destroyed, so the selection moves to its new row.
+					if (item.Key == lastSelectedItem.Key)
+					{
+						lastSelectedItem = item;
+					}
 				}
 			}
 		}

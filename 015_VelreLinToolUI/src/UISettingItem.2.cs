@@ -1,13 +1,14 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using VelreLin.Extension;
 
 namespace VelreLin.Tool.UI
 {
 	/// <summary>
 	/// Base for setting rows. The override toggle can drive the enabled and disabled visuals.
 	/// </summary>
-	public class UISettingItem : MonoBehaviour
+	public partial class UISettingItem : MonoBehaviour
 	{
 		public Action<bool> OnOverrideEdit;
 

@@ -5,7 +5,7 @@ namespace VelreLin.Tool.UI
     /// <summary>
     /// Common base type for every setting control in a tab section.
     /// </summary>
-    public class UISettingItem : MonoBehaviour
+    public partial class UISettingItem : MonoBehaviour
     {
         
     }

@@ -9,7 +9,7 @@ namespace VelreLin.Tool.UI
 	/// <summary>
 	/// Swatch picker. Swatches are found among child objects and keyed by their object name.
 	/// </summary>
-	public class UISettingItemColor : UISettingItem
+	public partial class UISettingItemColor : UISettingItem
 	{
 		public Action<Color> OnEdit;
 		public Action OnColorPicker;
@@ -51,7 +51,7 @@ namespace VelreLin.Tool.UI
 		}
 
 		/// <summary>
-		/// Does not update the preview image; it only selects the swatch and raises `OnEdit`.
+		/// Selects the swatch, shows its colour in the preview and raises `OnEdit`.
 		/// </summary>
 		public Color SelectItem(int idx)
 		{
@@ -99,6 +99,8 @@ namespace VelreLin.Tool.UI
 			{
 				item.SelectedState(selectedItem == item);
 			}
+
+			imgColorPreview.color = selectedItem.GetColor();
 
 			// Fires on both programmatic and user selection.
 			OnEdit?.Invoke(selectedItem.GetColor());

@@ -5,7 +5,7 @@ namespace VelreLin.Tool.UI
     /// <summary>
     /// Holds no behaviour; it marks a colour setting row.
     /// </summary>
-    public class UISettingItemColor : UISettingItem
+    public partial class UISettingItemColor : UISettingItem
     {
         
     }

@@ -7,7 +7,7 @@ namespace VelreLin.Tool.UI
 	/// <summary>
 	/// One swatch in a colour picker.
 	/// </summary>
-	public class UISettingItemColorItem : UISettingItem
+	public partial class UISettingItemColorItem : UISettingItem
 	{
 		[SerializeField]
 		private Image imgColor;

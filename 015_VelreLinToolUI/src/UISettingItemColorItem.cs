@@ -4,7 +4,7 @@ using TMPro;
 
 namespace VelreLin.Tool.UI
 {
-    public class UISettingItemColorItem : UISettingItem
+    public partial class UISettingItemColorItem : UISettingItem
     {
         /// <summary>
         /// Must be assigned in the inspector, or SetColor throws.

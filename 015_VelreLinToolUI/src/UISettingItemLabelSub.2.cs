@@ -6,7 +6,7 @@ namespace VelreLin.Tool.UI
 	/// <summary>
 	/// Read-only text row.
 	/// </summary>
-	public class UISettingItemLabelSub : UISettingItem
+	public partial class UISettingItemLabelSub : UISettingItem
 	{
 		[SerializeField]
 		private TMP_Text text;

@@ -2,7 +2,7 @@ using TMPro;
 
 namespace VelreLin.Tool.UI
 {
-    public class UISettingItemLabelSub : UISettingItem
+    public partial class UISettingItemLabelSub : UISettingItem
     {
         /// <summary>
         /// Sets the first TextMeshProUGUI found under this object.

@@ -7,7 +7,7 @@ namespace VelreLin.Tool.UI
 	/// <summary>
 	/// Shows a texture through the image's material.
 	/// </summary>
-	public class UISettingItemTextureFile : UISettingItem
+	public partial class UISettingItemTextureFile : UISettingItem
 	{
 		public Action<Color> OnEdit;
 		public Action<Texture> OnPressed;

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 namespace VelreLin.Tool.UI
 {
-    public class UISettingItemTextureFile : UISettingItem
+    public partial class UISettingItemTextureFile : UISettingItem
     {
         [SerializeField] Image imgIcon;
         [SerializeField] Texture2D textureFile;

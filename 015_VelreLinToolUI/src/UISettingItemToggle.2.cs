@@ -1,13 +1,14 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using VelreLin.Extension;
 
 namespace VelreLin.Tool.UI
 {
 	/// <summary>
 	/// On/off row.
 	/// </summary>
-	public class UISettingItemToggle : UISettingItem
+	public partial class UISettingItemToggle : UISettingItem
 	{
 		public Action<bool> OnEdit;
 		[SerializeField]

@@ -2,6 +2,7 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using VelreLin.Extension;
 using Debug = UnityEngine.Debug;
 
 namespace VelreLin.Tool.UI
@@ -9,7 +10,7 @@ namespace VelreLin.Tool.UI
 	/// <summary>
 	/// Number field paired with a slider. The slider's range bounds typed input.
 	/// </summary>
-	public class UISettingItemValueInput : UISettingItem
+	public partial class UISettingItemValueInput : UISettingItem
 	{
 		public Action<float> OnEdit;
 		public Action<float> OnEditEnd;
@@ -85,7 +86,7 @@ namespace VelreLin.Tool.UI
 
 		/// <summary>
 		/// Rounded, then clamped, for example 150 in a 0–100 range becomes 100. Non-numeric text
-		/// throws. This reports through `OnEdit`; `OnEditEnd` is never raised here.
+		/// throws. This reports through `OnEdit`, then `OnEditEnd`.
 		/// </summary>
 		public void OnInputOnEditEnd(string value)
 		{
@@ -94,6 +95,7 @@ namespace VelreLin.Tool.UI
 			inputValue.Set(val.ToString());
 			slider.Set(val);
 			OnEdit?.Invoke(val);
+			OnEditEnd?.Invoke(val);
 		}
 
 		/// <summary>

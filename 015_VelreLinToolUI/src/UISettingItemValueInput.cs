@@ -6,7 +6,7 @@ namespace VelreLin.Tool.UI
     /// <summary>
     /// Holds no behaviour; it marks a value input row.
     /// </summary>
-    public class UISettingItemValueInput : UISettingItem
+    public partial class UISettingItemValueInput : UISettingItem
     {
         
     }

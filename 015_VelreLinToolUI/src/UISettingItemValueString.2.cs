@@ -2,6 +2,7 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using VelreLin.Extension;
 using Debug = UnityEngine.Debug;
 
 namespace VelreLin.Tool.UI
@@ -9,7 +10,7 @@ namespace VelreLin.Tool.UI
 	/// <summary>
 	/// Free-text row.
 	/// </summary>
-	public class UISettingItemValueString : UISettingItem
+	public partial class UISettingItemValueString : UISettingItem
 	{
 		private Action<string> onEdit;
 		[SerializeField]

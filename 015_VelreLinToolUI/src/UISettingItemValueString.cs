@@ -5,7 +5,7 @@ namespace VelreLin.Tool.UI
     /// <summary>
     /// Holds no behaviour; it marks a string value row.
     /// </summary>
-    public class UISettingItemValueString : UISettingItem
+    public partial class UISettingItemValueString : UISettingItem
     {
         
     }

@@ -2,6 +2,7 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using VelreLin.Extension;
 using Debug = UnityEngine.Debug;
 using Vector2 = UnityEngine.Vector2;
 
@@ -10,7 +11,7 @@ namespace VelreLin.Tool.UI
 	/// <summary>
 	/// Two-number row. Any edit to either field reports both values.
 	/// </summary>
-	public class UISettingItemValueVector2 : UISettingItem
+	public partial class UISettingItemValueVector2 : UISettingItem
 	{
 		public Action<Vector2> OnEdit;
 		[SerializeField]

@@ -5,7 +5,7 @@ namespace VelreLin.Tool.UI
     /// <summary>
     /// Holds no behaviour; it marks a Vector2 value row.
     /// </summary>
-    public class UISettingItemValueVector2 : UISettingItem
+    public partial class UISettingItemValueVector2 : UISettingItem
     {
         
     }

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using SolriBex.DataManagement.Enum;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using Loyalty;
 
 public class AddressableAutomator : MonoBehaviour
 {

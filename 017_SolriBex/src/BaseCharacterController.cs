@@ -11,6 +11,7 @@ public interface ICharacterInternalTool
     void SetSkippedAnimations(List<AnimationClip> clips);
     void UpdateTemporaryActs(List<NewEmotionRuleSO> rules);
     void ResetActsToDefault();
+    void HandleEmotion(NewEmotion emotion, NewAct act, bool deleteStateOnDone = false, bool controlFacial = true, Action OnDone = null);
 }
 /// <summary>
 /// Drives the Live2D avatar's expression, lip pose and background-matched colour from the body
@@ -114,6 +115,30 @@ public class TwoDimensionalCharacterController : MonoBehaviour, ICharacterIntern
                     }
                 }
             }
+        }
+    }
+
+    public void SetSkippedAnimations(List<AnimationClip> clips)
+    {
+        if (_bodyControl)
+        {
+            _bodyControl.SetSkippedAnimations(clips);
+        }
+    }
+
+    public void UpdateTemporaryActs(List<NewEmotionRuleSO> rules)
+    {
+        if (_bodyControl)
+        {
+            _bodyControl.UpdateTemporaryActs(rules);
+        }
+    }
+
+    public void ResetActsToDefault()
+    {
+        if (_bodyControl)
+        {
+            _bodyControl.ResetActsToDefault();
         }
     }
 

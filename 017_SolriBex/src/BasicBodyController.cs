@@ -27,7 +27,7 @@ public class BasicBodyController : MonoBehaviour
     /// </summary>
     private HashSet<int>  played; //Set used to ensure randomized action but not repeated until list is empty
     
-    private ChatBotEmotion currentEmotion;
+    private NewEmotion currentEmotion;
     
     private void Awake()
     {
@@ -62,7 +62,7 @@ public class BasicBodyController : MonoBehaviour
         played = new HashSet<int>();
     }
 
-    public void HandleTalking(ChatBotEmotion emotion)
+    public void HandleTalking(NewEmotion emotion)
     {
         TryDeleteEntrance();
         currentEmotion = emotion;
@@ -187,7 +187,7 @@ public class BasicBodyController : MonoBehaviour
     {
         HandleIdle(currentEmotion);
     }
-    public void HandleIdle(ChatBotEmotion emotion)
+    public void HandleIdle(NewEmotion emotion)
     {
         // Prefers idle clips keyed to the emotion, falling back to the first entry when none
         // match.

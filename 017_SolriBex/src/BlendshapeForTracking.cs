@@ -17,6 +17,7 @@ public struct BlendshapeForTrackingData
     public int blendshapeIndex;
     public bool isValueReverse;
     public float maxWeight;
+    public Loyalty.BlendshapeAnimator.BlendShapeARKit template;
 }
 /// <summary>
 /// The landmarker callback stores scores in currentWeight, and LateUpdate applies them to the mesh

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Live2D.Cubism.Core;
 using UnityEngine;
+using Loyalty;
 
 [Serializable]
 public class BlendshapeTrackingData

@@ -6,6 +6,6 @@ public class BodyClip
     /// <summary>
     /// A clip set is chosen when this list contains the requested emotion.
     /// </summary>
-    public List<ChatBotEmotion> key;
+    public List<NewEmotion> key;
     public List<WeightedClipTransition> weightedClips;
 }

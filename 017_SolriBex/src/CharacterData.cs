@@ -22,7 +22,7 @@ public class CharacterData : ScriptableObject
 
     public int assistantID;
 
-    public CharacterCollection collection;
+    public Loyalty.CollectionConfiguration collection;
     public AssetReferenceGameObject spawnedPrefab;
     public GameObject prefabLocal;
 

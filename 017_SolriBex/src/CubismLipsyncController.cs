@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using CubismExtraLipsync;
 using Live2D.Cubism.Core;
+using CubismParameter = Live2D.Cubism.Core.CubismParameter;
 using uLipSync;
 using UnityEngine;
 using UnityEngine.Events;

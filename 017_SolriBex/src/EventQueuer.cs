@@ -9,6 +9,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Utilities.WebRequestRest;
+using Loyalty;
 
 /// <summary>
 /// Test panel that turns buttons and Inspector fields into websocket events. Every handler

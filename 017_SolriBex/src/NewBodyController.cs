@@ -198,7 +198,7 @@ public class NewBodyController : MonoBehaviour , ICharacterInternalTool
         {
             if (selectedAct.AnyUnmixable())
             {
-                if (Utilities.TryGetRandomFromList(selectedAct.unmixable, played, out WeightedClipTransition anyUnmixable, out int unmixableIndex))
+                if (ZalroVia.Utilities.TryGetRandomFromList(selectedAct.unmixable, played, out WeightedClipTransition anyUnmixable, out int unmixableIndex))
                 {
                     selectedClip = anyUnmixable.clip;
                     played.Add(unmixableIndex);
@@ -226,7 +226,7 @@ public class NewBodyController : MonoBehaviour , ICharacterInternalTool
                     }
                 }
 
-                if (Utilities.TryGetRandomFromList(selectedAct.mixable, played, out WeightedClipTransition anyMixable, out int mixableIndex))
+                if (ZalroVia.Utilities.TryGetRandomFromList(selectedAct.mixable, played, out WeightedClipTransition anyMixable, out int mixableIndex))
                 {
                     selectedClip = anyMixable.clip;
                     played.Add(mixableIndex);
@@ -238,7 +238,7 @@ public class NewBodyController : MonoBehaviour , ICharacterInternalTool
         // if there is none.
         if (selectedClip == null)
         {
-            if(Utilities.TryGetRandomFromList(EmotionLogicHandler.GetLowerEmotion(selectedAct.emotion), out WeightedEmotion lowerEmotion))
+            if(ZalroVia.Utilities.TryGetRandomFromList(EmotionLogicHandler.GetLowerEmotion(selectedAct.emotion), out WeightedEmotion lowerEmotion))
             {
                 currentLowCount += 1;
                 played = new HashSet<int>();
@@ -285,7 +285,7 @@ public class NewBodyController : MonoBehaviour , ICharacterInternalTool
             {
                 currentPlayCount = 0;
 
-                if (Utilities.TryGetRandomFromList(EmotionLogicHandler.GetLowerEmotion(selectedAct.emotion), out WeightedEmotion lowerEmotion))
+                if (ZalroVia.Utilities.TryGetRandomFromList(EmotionLogicHandler.GetLowerEmotion(selectedAct.emotion), out WeightedEmotion lowerEmotion))
                 {
                     currentLowCount += 1;
                     played = new HashSet<int>();

@@ -1,5 +1,6 @@
 using System.Collections;
 using SolriBex.Studio.Domain;
+using SolriBex.Studio;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,5 +1,6 @@
 using SolriBex.Dojo;
 using SolriBex.Studio.Domain;
+using SolriBex.Studio;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
 using Tracking4All;

@@ -195,7 +195,7 @@ public class TraitBlendShapeData : SerializedScriptableObject
     public BlendshapeType GetBlendshapeType(string blendshape)
     {
         if(blendshape.Contains("eye", StringComparison.OrdinalIgnoreCase))
-            return BlendshapeType.BlinkBased;
+            return BlendshapeType.Eyelid;
         else
             return BlendshapeType.Locked;
     }

@@ -24,6 +24,9 @@ namespace UnityEngine
         /// <summary>Called once per frame after Update: stand-ins that run work over time (tweens, delays) hook here.</summary>
         public static event Action OnFrame;
 
+        /// <summary>Raised at the start of Reset (it survives Reset): stand-ins that keep work over time drop it here.</summary>
+        public static event Action OnReset;
+
         /// <summary>When set, an exception thrown by a component's message is rethrown to the host, not only logged.</summary>
         public static bool ThrowExceptions { get; set; }
 
@@ -46,6 +49,7 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears the loop, so that the next run starts from an empty scene.</summary>
         public static void Reset()
         {
+            OnReset?.Invoke();
             foreach (var r in roots.ToArray()) Object.DestroyImmediate(r);
             roots.Clear();
             tracked.Clear();
@@ -58,6 +62,7 @@ namespace UnityEngine
             QuitRequested = false;
             Lifecycle.Reset();
             Time.Reset();
+            Input.ResetInputAxes();
         }
 
         /// <summary>Runs an action on the loop's thread at the start of the next frame.</summary>

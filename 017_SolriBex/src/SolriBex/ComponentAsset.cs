@@ -140,7 +140,7 @@ namespace SolriBex
             return anchorType switch
             {
                 AnchorType.None => null,
-                AnchorType.Self => gameObject.name,
+                AnchorType.OriginalName => gameObject.name,
                 _ => $"Loc_{anchorType}"
             };
         }

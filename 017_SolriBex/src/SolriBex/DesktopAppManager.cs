@@ -10,6 +10,7 @@ using MEC;
 using ZalroVia;
 using Newtonsoft.Json;
 using UnityEngine;
+using Loyalty;
 
 namespace SolriBex
 {

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using Tracking4All;
 using UnityEngine;
 using uLipSync;
+using Loyalty;
 using Avatar = Tracking4All.Avatar;
 using Logger = SolriBex.Utilities.Logging.Logger;
 
@@ -364,8 +365,9 @@ namespace SolriBex.Dojo
 
             foreach(var blendshapeTrackingData in _blendshapeForFaceTrackings)
             {
-                foreach(var blendshapeForTracking in blendshapeTrackingData.blendshapeForTracking)
+                for (int k = 0; k < blendshapeTrackingData.blendshapeForTracking.Length; k++)
                 {
+                    ref BlendshapeForTrackingData blendshapeForTracking = ref blendshapeTrackingData.blendshapeForTracking[k];
                     if (blendshapeForTracking.template == BlendshapeAnimator.BlendShapeARKit.EyeBlinkRight || blendshapeForTracking.template == BlendshapeAnimator.BlendShapeARKit.EyeBlinkLeft)
                     {
                         // With useBlinker off, blink multipliers become -1.

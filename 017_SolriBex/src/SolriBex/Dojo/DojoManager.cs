@@ -23,6 +23,7 @@ using TMPro;
 using System.Runtime.InteropServices;
 using SolriBex.Dojo.UI;
 using SolriBex.Websocket.Core;
+using Loyalty;
 using Logger = SolriBex.Utilities.Logging.Logger;
 
 namespace SolriBex.Dojo
@@ -1076,7 +1077,7 @@ namespace SolriBex.Dojo
                 yield return float.NegativeInfinity;
             }
 
-            currentCharacter.ResetBlendshape(endDuration: 0.4f, startDelay: 0.4f, resetMouth: true);
+            currentCharacter.ResetBlendshape(lip: 0.4f);
         }
 
         private void OnStartProcessing()

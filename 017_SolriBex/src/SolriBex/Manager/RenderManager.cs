@@ -1,5 +1,6 @@
 using SolriBex.DataManagement;
 using SolriBex.DataManagement.Enum;
+using SolriBex.DataManagement.Data;
 using SolriBex.Dojo.Domain;
 using SolriBex.Dojo.Factory;
 using SolriBex.Manager;
@@ -24,6 +25,7 @@ using EntryType = SolriBex.Dojo.Factory.CollectionFactory.EntryType;
 using Logger = SolriBex.Utilities.Logging.Logger;
 using SolriBex.Dojo.Factory;
 using SolriBex.Viewer.UI;
+using Loyalty;
  
  
 namespace SolriBex.Manager

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Loyalty;
 
 namespace SolriBex.Manager
 {

@@ -3,6 +3,7 @@ namespace SolriBex.Studio
     using Newtonsoft.Json;
     using System;
     using System.Collections.Generic;
+    using Loyalty;
 
     // Main response structure
     [System.Serializable]

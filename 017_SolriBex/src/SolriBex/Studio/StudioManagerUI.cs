@@ -432,12 +432,12 @@ namespace SolriBex.Studio
 
         public void ShowSignMenu()
         {
-            uiBoardingMenu?.ShowSignWidget(show: true);
+            uiBoardingMenu?.ShowSignWidget(isEnabled: true);
         }
 
         public void HideSignMenu()
         {
-            uiBoardingMenu?.ShowSignWidget(show: false);
+            uiBoardingMenu?.ShowSignWidget(isEnabled: false);
         }
 
         public void ShowOTPMenu(bool isResent)

@@ -22,6 +22,7 @@ using SolriBex.UnitTest.UI;
 using SolriBex.Utilities;
 using SolriBex.Utils;
 using SolriBex.Utilities.Logging;
+using Loyalty;
 using Logger = SolriBex.Utilities.Logging.Logger;
 
 namespace SolriBex.Tester

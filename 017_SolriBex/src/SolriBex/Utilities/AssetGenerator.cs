@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Cysharp.Threading.Tasks;
 using SolriBex.Utilities.Logging;
+using Loyalty;
 using Logger = SolriBex.Utilities.Logging.Logger;
 
 namespace SolriBex.Utilities

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.ResourceLocations;
 using SolriBex.Utilities.Logging;
+using Loyalty;
 using Logger = SolriBex.Utilities.Logging.Logger;
 
 namespace SolriBex.Utilities

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine.AddressableAssets;
+using Loyalty;
 
 namespace SolriBex.Utilities
 {

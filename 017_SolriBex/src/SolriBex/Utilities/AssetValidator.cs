@@ -4,6 +4,7 @@ using Cysharp.Threading.Tasks;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.ResourceLocations;
 using SolriBex.Utilities.Logging;
+using Loyalty;
 
 namespace SolriBex.Utilities
 {

@@ -18,6 +18,7 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.ResourceManagement.ResourceLocations;
 using UnityEngine.ResourceManagement.ResourceProviders;
 using UnityEngine.UI;
+using Loyalty;
 using Debug = UnityEngine.Debug;
 
 namespace SolriBex.Viewer.Manager

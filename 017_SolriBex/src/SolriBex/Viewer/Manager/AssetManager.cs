@@ -12,6 +12,7 @@ using Viewer.Utility.Runtime; // MagicaDresser
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using Viewer.Utility.Runtime.RecorderStudio;
+using Loyalty;
 using Debug = UnityEngine.Debug;
 
 #region Assets Manager

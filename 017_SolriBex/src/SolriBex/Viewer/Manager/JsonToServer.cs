@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Networking;
+using Loyalty;
 
 namespace SolriBex.Viewer.Manager
 {

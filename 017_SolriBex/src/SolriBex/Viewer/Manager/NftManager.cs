@@ -7,6 +7,7 @@ using SolriBex.DataManagement.Enum;
 using Newtonsoft.Json;
 using VelreLin.Factory;
 using UnityEngine;
+using Loyalty;
 
 namespace SolriBex.Viewer.Manager
 {

@@ -200,7 +200,7 @@ namespace SolriBex.Viewer.Manager
             lastRenderBatchFolder = BatchRenderVideoOutputDirectory(collection, batchData.RenderPresetName);
             batchRenderRecorder.Process(
                 batchData,
-                onCancelled: (log) =>
+                onUserStop: (log) =>
                 {
                     WriteBatchRenderLogToLocal(collection, batchData.RenderPresetName, log);
                     onError("User Cancelled the Batch render. \n\nProcess aborted.");
@@ -227,7 +227,7 @@ namespace SolriBex.Viewer.Manager
         {
             OnForceUIForRendering();
             singleRenderRecorder.SetOutputFolder(lastRenderBatchFolder + nftIdx.ToString() + "/");
-            singleRenderRecorder.ProcessRecording(clip, VideoOutputFileBaseName(clip.name), onComplete);
+            singleRenderRecorder.ProcessRecording(clip, VideoOutputFileBaseName(clip.name), onComplete, null, null);
         }
         #endregion
 

@@ -6,6 +6,7 @@ using SolriBex.DataManagement.Data;
 using SolriBex.DataManagement.Enum;
 using SolriBex.EnvironmentManagement;
 using Newtonsoft.Json;
+using Loyalty;
 
 namespace SolriBex.Viewer.Manager
 {
@@ -74,7 +75,7 @@ namespace SolriBex.Viewer.Manager
                 return;
             }
 
-            wwwLoader.Request(nftURL, WWWLoaderFactory.DataType.TEXT, null,
+            wwwLoader.Request(nftURL, WWWLoaderFactory.DataType.Text, null,
                 (progress) =>
                 {
                     OnDownloadProgress("Loading OpenSea data.", progress);
@@ -88,7 +89,7 @@ namespace SolriBex.Viewer.Manager
                     }
 
                     // Get NFT Picture
-                    wwwLoader.Request(nftData.ImageURL(), WWWLoaderFactory.DataType.TEXTURE, null,
+                    wwwLoader.Request(nftData.ImageURL(), WWWLoaderFactory.DataType.Sprite, null,
                         (progress) =>
                         {
                             OnDownloadProgress("Loading NFT Picture.", progress);
@@ -143,7 +144,7 @@ namespace SolriBex.Viewer.Manager
 
             OnSetNftJsonUrl(nftURL);
 
-            wwwLoader.Request(nftURL, WWWLoaderFactory.DataType.TEXT, null,
+            wwwLoader.Request(nftURL, WWWLoaderFactory.DataType.Text, null,
                 (progress) =>
                 {
                     OnDownloadProgress("Loading Tordelio Server data.", progress);

@@ -30,6 +30,7 @@ using SolriBex.DataManagement.Enum;
 using SolriBex.EnvironmentManagement;
 using SolriBex.Viewer.DataManagement.Data;
 using SolriBex.Viewer.DataManagement.Enum;
+using Loyalty;
 using static uLipSync.TargetBlendShapeNameListLoader;
 using static VelreLin.Utility.GoogleSheet.CSVParser;
 using static SolriBex.ComponentCollection;
@@ -561,7 +562,7 @@ namespace SolriBex.Viewer.Manager
                 wwwLoader.Request(UserManager.ONLINE_DATA, WWWLoaderFactory.DataType.Text, () => { ui.NowLoadingOpen("Loading User Login Data"); }, progress => { ui.NowLoadingProgress("Loading User Login Data", progress); }, (data) =>
                 {
                     UserLoginDataDownloadComplete(data);
-                    ui.NowLoadingClose();
+                    ui.NowLoadingClose("");
                     InternalOnCheckUserLogin(userName, pwd, onComplete, onError);
                 }, (error) => {
                     UserLoginDataDownloadError(error);
@@ -615,7 +616,7 @@ namespace SolriBex.Viewer.Manager
 
         void SetCollectionShaderData(NFTGroup collection, SolriBexShaderData data)
         {
-            graphic.AssignShaderData(collection, spawnPoint.gameObject, data);
+            graphic.AssignShaderData(collection, spawnPoint.gameObject, data, true);
         }
 
         void InternalOnServerUpdate(NFTGroup gr, TraitsData dt)
@@ -1208,7 +1209,7 @@ namespace SolriBex.Viewer.Manager
 
         void RecordingStudioInit(Action onComplete)
         {
-            recordStudioManager = new RecordStudioManager();
+            recordStudioManager = gameObject.AddComponent<RecordStudioManager>();
             recordStudioManager.OnBuildCharacter = (nftId, onComplete, onError) => {
                 assetManager.OnCharacterReady += () => {
                     assetManager.OnCharacterReady -= onComplete;

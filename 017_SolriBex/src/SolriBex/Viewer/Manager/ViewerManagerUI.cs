@@ -17,7 +17,7 @@ using VelreLin;
 using VelreLin.ArtTool;
 using VelreLin.Tool.NodeEditor;
 
-using VelreLin.ShaderShadow;
+using VelreLin.Shader.Shadow;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.Rendering;
 using SolriBex.Viewer.Camera;

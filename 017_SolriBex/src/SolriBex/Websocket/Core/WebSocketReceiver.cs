@@ -2,6 +2,7 @@ using System;
 using SolriBex.Utilities.Logging;
 using Cysharp.Threading.Tasks;
 using WebSocketSharp;
+using Logger = SolriBex.Utilities.Logging.Logger;
 
 namespace SolriBex.Websocket.Core
 {
