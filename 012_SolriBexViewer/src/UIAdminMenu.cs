@@ -130,9 +130,9 @@ namespace SolriBex.Viewer
             // Underscores are removed from the enum name for display, so a role such as "A_B"
             // shows as "AB".
             txtUserAuthority.SetValue((userAccess.ToString()).Replace("_", ""));
-            sectionNewCollection.Access(userAccess == UserAccess.Administrator || userAccess == UserAccess.Marketing);
-            sectionCollectionData.Access(userAccess == UserAccess.Administrator || userAccess == UserAccess.Developer || userAccess == UserAccess.Marketing);
-            sectionJsonToStagging.Access(userAccess == UserAccess.Administrator || userAccess == UserAccess.Art || userAccess == UserAccess.Marketing);
+            sectionNewCollection.Access(userAccess == UserAccess.Admin || userAccess == UserAccess.Marketing);
+            sectionCollectionData.Access(userAccess == UserAccess.Admin || userAccess == UserAccess.Developer || userAccess == UserAccess.Marketing);
+            sectionJsonToStagging.Access(userAccess == UserAccess.Admin || userAccess == UserAccess.Art || userAccess == UserAccess.Marketing);
         }
         
         public void SetCollection(NFTGroup collection)
@@ -169,7 +169,7 @@ namespace SolriBex.Viewer
             var text = _traitsUpdateStatus.GetComponentInChildren<TMPro.TMP_Text>();
             switch(status)
             {
-                case UpdateStatus.Processing:
+                case UpdateStatus.Ongoing:
                     // Alpha 76 of 255 gives roughly 30 percent opacity for all three status
                     // colours.
                     image.color = new Color32(53,53,53,76);
@@ -180,7 +180,7 @@ namespace SolriBex.Viewer
                     text.SetText("Update Successfull! " + message, true);
                     Invoke("HideUpdateStatus", 5f);
                     break;
-                case UpdateStatus.Fail:
+                case UpdateStatus.Failed:
                     image.color = new Color32(255, 0, 0, 76);
                     text.SetText("Update Failed! " + message, true);
                     Invoke("HideUpdateStatus", 5f);
@@ -190,7 +190,7 @@ namespace SolriBex.Viewer
         
         private void InternalOnUpdateCurrentPressed()
         {
-            SetJsonUploadStatus(UpdateStatus.Processing, "Processing...");
+            SetJsonUploadStatus(UpdateStatus.Ongoing, "Processing...");
             OnUpdateCurrentTraits(currentCollection);
         }
         

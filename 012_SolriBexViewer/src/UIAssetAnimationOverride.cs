@@ -2,13 +2,11 @@ using System.Collections.Generic;
 using VelreLin.Tool;
 using VelreLin.Tool.UI;
 using Sirenix.Utilities;
-using VelreLin.Tools;
 using System.Linq;
 using VelreLin.Extension;
 using UnityEngine;
 using System;
 using UnityEngine.Animations.Rigging;
-using SolriBex.Enum;
 
 namespace SolriBex.Viewer
 {

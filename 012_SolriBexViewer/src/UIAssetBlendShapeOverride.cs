@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using VelreLin.Tool;
 using VelreLin.Tool.UI;
 using Sirenix.Utilities;
-using VelreLin.Tools;
 using System.Linq;
 using VelreLin.Extension;
 using UnityEngine;

@@ -278,10 +278,10 @@ namespace SolriBex.Viewer
                 case TicketStatus.ProducerPending:
                     color = Color.magenta;
                     break;
-                case TicketStatus.Started:
+                case TicketStatus.wip:
                     color = Color.yellow;
                     break;
-                case TicketStatus.Validated:
+                case TicketStatus.done:
                     color = Color.green;
                     break;
             }

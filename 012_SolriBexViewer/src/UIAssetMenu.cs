@@ -7,7 +7,6 @@ using System;
 using SolriBex.DataManagement.Enum;
 using SolriBex.DataManagement;
 using SolriBex.DataManagement.Data;
-using VelreLin.Enum;
 using Sirenix.Utilities;
 using System.Linq;
 using VelreLin.Tool;

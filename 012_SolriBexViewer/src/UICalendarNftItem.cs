@@ -113,7 +113,7 @@ namespace SolriBex.Viewer
                     return new UnityEngine.Color(1f, 0.5f, 0.5f, 1f);
                 case AssetStatus.Minting:
                     return UnityEngine.Color.blue;
-                case AssetStatus.QARejected:
+                case AssetStatus.QA_Failed:
                     return UnityEngine.Color.red;
                 case AssetStatus.QAApproved:
                     return UnityEngine.Color.green;

@@ -55,7 +55,7 @@ namespace SolriBex.Viewer
         {
             switch (view)
             {
-                case CameraViewType.Body:
+                case CameraViewType.FullBody:
                     dataBody = data;
                     break;
                 case CameraViewType.Head:
@@ -82,14 +82,14 @@ namespace SolriBex.Viewer
             
             // The button for the current view is disabled so it cannot be pressed again, which
             // also shows which view is active.
-            uiBtnBody.Enabled(view != CameraViewType.Body);
+            uiBtnBody.Enabled(view != CameraViewType.FullBody);
             uiBtnHead.Enabled(view != CameraViewType.Head);
             uiBtnRecordingStudio.Enabled(view != CameraViewType.RecordingStudio);
 
             CollectionCameraData d = null;
             switch (currentView)
             {
-                case CameraViewType.Body:   d = dataBody; break;
+                case CameraViewType.FullBody:   d = dataBody; break;
                 case CameraViewType.Head:   d = dataHead; break;
                 case CameraViewType.RecordingStudio:   d = dataRecordingStudio; break;
             }
@@ -106,7 +106,7 @@ namespace SolriBex.Viewer
         {
             switch (view)
             {
-                case CameraViewType.Body:   return dataBody.ZoomDefault;
+                case CameraViewType.FullBody:   return dataBody.ZoomDefault;
                 case CameraViewType.Head:   return dataHead.ZoomDefault;
                 case CameraViewType.RecordingStudio:   return dataRecordingStudio.ZoomDefault;
             }
@@ -118,8 +118,8 @@ namespace SolriBex.Viewer
         {
             // The listener is told about the new view before the sliders are re-initialised from
             // that view's data; OnSetCameraView must be assigned or this throws.
-            OnSetCameraView(CameraViewType.Body);
-            SelectCameraView(CameraViewType.Body);
+            OnSetCameraView(CameraViewType.FullBody);
+            SelectCameraView(CameraViewType.FullBody);
         }
 
         public void InternalOnSelectCameraHead()
@@ -142,7 +142,7 @@ namespace SolriBex.Viewer
             
             switch (currentView)
             {
-                case CameraViewType.Body:   dataBody.PosYDefault = value; break;
+                case CameraViewType.FullBody:   dataBody.PosYDefault = value; break;
                 case CameraViewType.Head:   dataHead.PosYDefault = value; break;
                 case CameraViewType.RecordingStudio:   dataRecordingStudio.PosYDefault = value; break;
             }
@@ -156,7 +156,7 @@ namespace SolriBex.Viewer
             
             switch (currentView)
             {
-                case CameraViewType.Body:   dataBody.RotationY = value; break;
+                case CameraViewType.FullBody:   dataBody.RotationY = value; break;
                 case CameraViewType.Head:   dataHead.RotationY = value; break;
                 case CameraViewType.RecordingStudio:   dataRecordingStudio.RotationY = value; break;
             }
@@ -170,7 +170,7 @@ namespace SolriBex.Viewer
 
             switch (currentView)
             {
-                case CameraViewType.Body:   dataBody.ZoomDefault = value; break;
+                case CameraViewType.FullBody:   dataBody.ZoomDefault = value; break;
                 case CameraViewType.Head:   dataHead.ZoomDefault = value; break;
                 case CameraViewType.RecordingStudio:   dataRecordingStudio.ZoomDefault = value; break;
             }

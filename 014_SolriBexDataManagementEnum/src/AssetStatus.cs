@@ -12,6 +12,11 @@ namespace SolriBex.DataManagement.Enum
         Wait_For_QA,
         QA_Failed,
         Ready,
-        Delivered
+        Delivered,
+        New,
+        DesignCompleted,
+        StudioRejected,
+        Minting,
+        QAApproved
     }
 }

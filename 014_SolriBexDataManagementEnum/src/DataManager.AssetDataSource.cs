@@ -8,6 +8,7 @@ namespace SolriBex.DataManagement.Enum
         None,
         Addressable,
         GoogleSheet,
-        PreOrder
+        PreOrder,
+        Json
     }
 }

@@ -11,6 +11,11 @@ namespace SolriBex.DataManagement.Enum
         OpenSea,
         Local_Json_Blockchain,
         Local_Json_Tordelio,
-        CLOUD
+        CLOUD,
+        BlockchainOnline,
+        OceanOnline,
+        SERVER_TEST,
+        TEST,
+        CUSTOM
     }
 }

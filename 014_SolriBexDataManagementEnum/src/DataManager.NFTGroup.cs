@@ -20,6 +20,18 @@ namespace SolriBex.DataManagement.Enum
         KP,
         RY,
         MUSEUM,
-        SolriBexWomen
+        SolriBexWomen,
+        AZUKIBOTANICAL,
+        RSIHumanAngel,
+        WIZZARDS_DRAGONS,
+        MOONBIRDS,
+        WORLD_OF_WOMEN,
+        METAMAHS_NFT,
+        HBVERSIONS,
+        LivingTeddy,
+        Byte,
+        Dojo,
+        Dogs,
+        TranquiliTea
     }
 }

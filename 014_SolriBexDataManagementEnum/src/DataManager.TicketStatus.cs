@@ -12,6 +12,9 @@ namespace SolriBex.DataManagement.Enum
         team_3d,
         velrelin,
         wait_for_fbx,
-        wip
+        wip,
+        ToStart,
+        TeamChecking,
+        ProducerPending
     }    
 }

@@ -54,6 +54,14 @@ namespace SolriBex.DataManagement.Enum
         Nose,
         Outfit,
         Special_Effect,
-        Face_Expression
+        Face_Expression,
+        PROP,
+        SEAT_COLOR,
+        HeightKind,
+        SkinKind,
+        Creature,
+        Overwear,
+        NodeType,
+        DesignType
     }
 }

@@ -17,6 +17,15 @@ namespace SolriBex.DataManagement.Enum
         Animator_3D,
         Artist_2D,
         Artist_3D,
-        Rigging_3D
+        Rigging_3D,
+        Marketing,
+        Art,
+        NFT_ARTIST,
+        MATH_ARTIST,
+        EVENT_ARTIST,
+        GLOBAL_ARTIST,
+        SOC_MEDIA_ARTIST,
+        FBX_ARTIST,
+        ART_DIRECTOR
     }
 }

@@ -10,6 +10,8 @@ namespace SolriBex.DataManagement.Enum
         Local,
         Tordelio_Stagging,
         Tordelio_Release,
-        CLOUD
+        CLOUD,
+        Addressable,
+        TEST
     }
 }

@@ -37,12 +37,12 @@ public class AddressableAutomator : MonoBehaviour
         string setName = string.Empty;
         switch (group)
         {
-            case NFTGroup.WildWinds:
+            case NFTGroup.BA:
                 // Backslash separators, so the suffixed path only resolves on Windows-style paths;
                 // any other group adds no suffix.
                 setName = "\\02_BA";
                 break;
-            case NFTGroup.ParrotPirates:
+            case NFTGroup.PP:
                 setName = "\\01_PP";
                 break;
         }

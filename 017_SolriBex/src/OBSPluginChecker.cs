@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using Unity.Collections.LowLevel.Unsafe;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

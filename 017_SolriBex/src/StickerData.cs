@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SolriBex.Viewer.Emotion;
 using TigerForge;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,4 +1,3 @@
-using SolriBex.Viewer.UI;
 using TMPro;
 using UnityEngine;
 using uLipSync;

@@ -173,15 +173,15 @@ public class TraitBlendShapeData : SerializedScriptableObject
         }
         switch (nftGroup)
         {
-            case NFTGroup.AZUKI:
+            case NFTGroup.AZ:
             case NFTGroup.AZUKIBOTANICAL:
                 // Any name without "_female" counts as male, including names with no gender marker
                 // at all.
                 var isMale = name.Contains("_female", StringComparison.OrdinalIgnoreCase) == false;
                 return isMale ? "azuki_male_msh" : "az_female_msh";
-            case NFTGroup.LILPUDGIES:
+            case NFTGroup.LP:
                 return "body";
-            case NFTGroup.PUDGYSTUFFEDTOYS:
+            case NFTGroup.PS:
                 return "Little_Pudgy_msh";
             default:
                 return "body_msh";

@@ -61,14 +61,9 @@ namespace Reown.AppKit.Unity.Model
 {
     public class Account
     {
-        public Account(string address, string chainId)
-        {
-            Address = address;
-            ChainId = chainId;
-        }
+        public Account(string address) { Address = address; }
 
         public string Address { get; }
-        public string ChainId { get; }
     }
 }
 
@@ -89,9 +84,6 @@ namespace Reown.AppKit.Unity.Connector
 
     public class AccountChangedEventArgs : EventArgs
     {
-        public AccountChangedEventArgs(Account account) { Account = account; }
-
-        public Account Account { get; }
     }
 }
 
@@ -99,13 +91,8 @@ namespace Reown.AppKit.Unity.NetworkController
 {
     public class Chain
     {
-        public Chain(string chainId, string name)
-        {
-            ChainId = chainId;
-            Name = name;
-        }
+        public Chain(string name) { Name = name; }
 
-        public string ChainId { get; }
         public string Name { get; }
     }
 
@@ -164,7 +151,7 @@ namespace Reown.AppKit.Unity
 
         public static AppKit Instance { get; private set; }
 
-        public static AppKitConfig Config { get; private set; }
+        internal static AppKitConfig Config { get; private set; }
 
         public static bool IsInitialized => Instance != null && Instance.initialized;
 

@@ -38,7 +38,7 @@ namespace Utilities.WebRequestRest
     /// <summary>The outcome of a request: a code of 0 means that no answer came (no connection).</summary>
     public class Response
     {
-        public Response(string request, string method, bool successful, string body, long code, string error)
+        internal Response(string request, string method, bool successful, string body, long code, string error)
         {
             Request = request;
             Method = method;
@@ -48,12 +48,12 @@ namespace Utilities.WebRequestRest
             Error = error;
         }
 
-        public string Request { get; }
-        public string Method { get; }
+        internal string Request { get; }
+        internal string Method { get; }
         public bool Successful { get; }
         public string Body { get; }
         public long Code { get; }
-        public string Error { get; }
+        internal string Error { get; }
         internal byte[] Data { get; set; }
 
         public override string ToString() => $"{Method} {Request} -> {Code}{(Successful ? "" : " " + Error)}";

@@ -8,11 +8,10 @@ using UnityEngine;
 
 namespace Utilities.WebRequestRest
 {
-    /// <summary>An audio download: the clip built from the answer, and the answer.</summary>
+    /// <summary>An audio download: the clip built from the answer.</summary>
     public sealed class DownloadedAudioClip
     {
         public AudioClip clip;
-        public Response response;
     }
 
     public static partial class Rest
@@ -38,7 +37,7 @@ namespace Utilities.WebRequestRest
                 Debug.LogWarning($"[{nameof(DownloadAudioClipAsync)}] {url} is no {audioType} audio: {e.Message}");
                 return null;
             }
-            return clip == null ? null : new DownloadedAudioClip { clip = clip, response = response };
+            return clip == null ? null : new DownloadedAudioClip { clip = clip };
         }
 
         private static AudioClip Decode(byte[] data, AudioType audioType, string name)

@@ -5,18 +5,20 @@ namespace UniCamEx
 {
     public static class UniCamExPlugin
     {
+        private static bool installed;
+
         /// <summary>Whether Install was called more recently than Uninstall.</summary>
-        public static bool IsInstalled { get; private set; }
+        public static bool IsVirtualCameraInstalled() => installed;
 
         public static void Install()
         {
-            IsInstalled = true;
+            installed = true;
             Debug.Log("[UniCamEx] virtual camera installed (no driver on this host)");
         }
 
         public static void Uninstall()
         {
-            IsInstalled = false;
+            installed = false;
             Debug.Log("[UniCamEx] virtual camera uninstalled");
         }
     }

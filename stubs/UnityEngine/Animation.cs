@@ -5,12 +5,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Motion : Object
-    {
-    }
-
     /// <summary>A clip: its length comes from the curves set on it (the last key's time), as in the engine.</summary>
-    public partial class AnimationClip : Motion
+    public partial class AnimationClip : Object
     {
         internal readonly List<(string path, Type type, string property, AnimationCurve curve)> curves = new List<(string, Type, string, AnimationCurve)>();
 

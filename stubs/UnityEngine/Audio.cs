@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's audio: AudioClip (keeps its samples), AudioSource (plays on the player loop, outputs nothing), UnityEngine.Audio's AudioMixer.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -12,11 +11,8 @@ namespace UnityEngine
     {
         public delegate void PCMReaderCallback(float[] data);
 
-        public delegate void PCMSetPositionCallback(int position);
-
         private float[] data = new float[0];
         private PCMReaderCallback reader;
-        private PCMSetPositionCallback setPosition;
 
         /// <summary>Frames (samples per channel).</summary>
         public int samples { get; private set; }
@@ -26,12 +22,9 @@ namespace UnityEngine
         internal bool stream { get; private set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            Create(name, lengthSamples, channels, frequency, stream, null, null);
+            Create(name, lengthSamples, channels, frequency, stream, null);
 
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback) =>
-            Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback, null);
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback, PCMSetPositionCallback pcmsetpositioncallback)
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback)
         {
             if (channels <= 0) throw new ArgumentException("Number of channels must be greater than zero.");
             if (frequency <= 0) throw new ArgumentException("Frequency must be greater than zero.");
@@ -43,7 +36,6 @@ namespace UnityEngine
                 frequency = frequency,
                 stream = stream,
                 reader = pcmreadercallback,
-                setPosition = pcmsetpositioncallback,
                 data = new float[lengthSamples * channels],
             };
             clip.name = name;
@@ -74,8 +66,6 @@ namespace UnityEngine
             EngineCallbacks.Run(() => reader(buf));
             SetData(buf, fromFrame % Math.Max(1, samples));
         }
-
-        internal void SeekTo(int frame) => setPosition?.Invoke(frame);
     }
 
     /// <summary>
@@ -108,19 +98,12 @@ namespace UnityEngine
 
         public bool isPlaying => (playing && !paused) || oneShotsLeft.Count > 0;
 
-        public float time
-        {
-            get => position;
-            set { position = Mathf.Clamp(value, 0f, m_audioClip != null ? m_audioClip.length : 0f); m_audioClip?.SeekTo((int)(position * m_audioClip.frequency)); }
-        }
-
         public void Play()
         {
             if (m_audioClip == null) return;
             if (!paused) position = 0f;
             playing = true;
             paused = false;
-            if (position == 0f) m_audioClip.SeekTo(0);
             Hook();
         }
 
@@ -175,7 +158,7 @@ namespace UnityEngine
                 position += dt;
                 if (position + 1e-5f >= len)
                 {
-                    if (loop && len > 0f) position = position + 1e-5f >= len ? Math.Max(0f, position - len) : position;
+                    if (loop && len > 0f) position = Math.Max(0f, position - len);
                     else { playing = false; position = 0f; }
                 }
             }
@@ -199,7 +182,6 @@ namespace UnityEngine.Audio
         }
 
         public bool GetFloat(string name, out float value) => parameters.TryGetValue(name ?? "", out value);
-
     }
 
     public partial class AudioMixerGroup : Object

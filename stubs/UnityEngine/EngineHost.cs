@@ -24,7 +24,7 @@ namespace UnityEngine
         /// <summary>Called once per frame after Update: stand-ins that run work over time (tweens, delays) hook here.</summary>
         public static event Action OnFrame;
 
-        /// <summary>Raised at the start of Reset (it survives Reset): stand-ins that keep work over time drop it here.</summary>
+        /// <summary>Raised at the end of Reset (it survives Reset): stand-ins that keep work over time drop it here.</summary>
         public static event Action OnReset;
 
         /// <summary>When set, an exception thrown by a component's message is rethrown to the host, not only logged.</summary>
@@ -49,7 +49,7 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears the loop, so that the next run starts from an empty scene.</summary>
         public static void Reset()
         {
-            OnReset?.Invoke();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new LoopContext());
             foreach (var r in roots.ToArray()) Object.DestroyImmediate(r);
             roots.Clear();
             tracked.Clear();
@@ -63,6 +63,7 @@ namespace UnityEngine
             Lifecycle.Reset();
             Time.Reset();
             Input.ResetInputAxes();
+            OnReset?.Invoke();
         }
 
         /// <summary>Runs an action on the loop's thread at the start of the next frame.</summary>
@@ -101,6 +102,7 @@ namespace UnityEngine
         /// <summary>One frame of the player loop.</summary>
         public static void Frame()
         {
+            if (!(System.Threading.SynchronizationContext.Current is LoopContext)) System.Threading.SynchronizationContext.SetSynchronizationContext(new LoopContext());
             Time.Advance(FrameStep);
             Action[] posted;
             lock (mainThreadQueue) { posted = mainThreadQueue.ToArray(); mainThreadQueue.Clear(); }
@@ -123,6 +125,14 @@ namespace UnityEngine
             StepCoroutines(Phase.EndOfFrame);
             ProcessDestroyQueue();
             tracked.RemoveAll(mb => mb.destroyed);
+        }
+
+        /// <summary>As in the engine, an await in the loop's code resumes on the loop's thread, at the next frame.</summary>
+        private sealed class LoopContext : System.Threading.SynchronizationContext
+        {
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => EngineHost.Post(() => d(state));
+
+            public override System.Threading.SynchronizationContext CreateCopy() => this;
         }
 
         private static void Guard(Action a)

@@ -253,8 +253,8 @@ namespace UnityEngine
 
         public Dictionary<string, string> headers => new Dictionary<string, string> { { "Content-Type", ContentType } };
 
-        internal string ContentType => "application/x-www-form-urlencoded";
+        internal string ContentType => binaries.Count > 0 ? "multipart/form-data; boundary=" + boundary : "application/x-www-form-urlencoded";
 
-        public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
+        public byte[] data => binaries.Count > 0 ? MultipartData() : Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
     }
 }

@@ -1,10 +1,10 @@
 // Stand-in for the Scriptable Render Pipeline core (UnityEngine.Rendering: GraphicsSettings, Volume, VolumeProfile) and URP (UnityEngine.Rendering.Universal): assets and volumes hold their values; nothing is rendered.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine.Rendering
 {
+    public enum CullMode { Off = 0, Front = 1, Back = 2 }
+
     public abstract partial class RenderPipelineAsset : ScriptableObject
     {
     }

@@ -1,5 +1,4 @@
 using Cinemachine;
-using SolriBex.Viewer.Camera;
 
 namespace Loyalty
 {

@@ -1,7 +1,6 @@
 namespace Loyalty
 {
     using SolriBex.Viewer;
-    using SolriBex.Viewer.UI.Model;
     using SolriBex.DataManagement.Enum;
     using Cysharp.Threading.Tasks;
     using Sirenix.OdinInspector;

@@ -80,8 +80,9 @@ namespace ZalroVia
             }
             else
             {
+                // A roll equal to the total (the range includes its end) falls to the last
+                // candidate that has a weight.
                 float roll = UnityEngine.Random.Range(0f, totalWeight);
-                index = candidates[candidates.Count - 1];
                 foreach (int candidate in candidates)
                 {
                     float weight = WeightOf(list[candidate]);
@@ -89,9 +90,9 @@ namespace ZalroVia
                     {
                         continue;
                     }
+                    index = candidate;
                     if (roll < weight)
                     {
-                        index = candidate;
                         break;
                     }
                     roll -= weight;

@@ -129,11 +129,11 @@ namespace SolriBex.Dojo
         private bool environmentSet;
         private bool isProcessingSetEnvironment;
         private float currentIncreasedSpeed;
-        private CamBasePositionType CurrentCamBasePositionType = CamBasePositionType.None;
+        private CamBasePositionType CurrentCamBasePositionType = CamBasePositionType.Center;
         private CoroutineHandle hideHandler;
         private bool isChatReady = false;
         private bool productTypeChanged;
-        private LightingConfigSource currentLightingConfigSource = LightingConfigSource.Asset;
+        private LightingConfigSource currentLightingConfigSource = LightingConfigSource.Default;
         public GameObject debugWindow;
         private bool isProcessing;
         private bool isTalking;
@@ -1213,7 +1213,7 @@ namespace SolriBex.Dojo
         {
             if (_currentCharacter && _currentCharacter.targetedCamera)
             {
-                _currentCharacter.targetedCamera.SetCameraFocusType(CamBasePositionType.None);
+                _currentCharacter.targetedCamera.SetCameraFocusType(CamBasePositionType.Center);
                 _currentCharacter.targetedCamera.ResetCam();
                 switch (CurrentDojoProduct)
                 {
@@ -1347,7 +1347,7 @@ namespace SolriBex.Dojo
             if(!productTypeChanged) return;
             if (currentCharacter && currentCharacter.targetedCamera)
             {
-                currentCharacter.targetedCamera.SetCameraFocusType(CamBasePositionType.None);
+                currentCharacter.targetedCamera.SetCameraFocusType(CamBasePositionType.Center);
                 currentCharacter.targetedCamera.ResetCam();
                 switch (CurrentDojoProduct)
                 {

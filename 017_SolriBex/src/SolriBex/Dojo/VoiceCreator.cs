@@ -4,7 +4,6 @@ using SolriBex.Domain;
 using SolriBex.Dojo.Domain;
 using SolriBex.Shared;
 using SolriBex.Studio;
-using SolriBex.Systems;
 using UnityEngine;
 
 namespace SolriBex.Dojo

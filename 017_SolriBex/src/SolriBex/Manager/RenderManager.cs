@@ -2,7 +2,6 @@ using SolriBex.DataManagement;
 using SolriBex.DataManagement.Enum;
 using SolriBex.DataManagement.Data;
 using SolriBex.Dojo.Domain;
-using SolriBex.Dojo.Factory;
 using SolriBex.Manager;
 using SolriBex.Utilities;
 using SolriBex.Utilities.Logging;
@@ -21,10 +20,7 @@ using UnityEngine.Networking;
 using UnityEngine.Rendering;
 using UnityEngine.ResourceManagement.ResourceLocations;
 using UnityEngine.UI;
-using EntryType = SolriBex.Dojo.Factory.CollectionFactory.EntryType;
 using Logger = SolriBex.Utilities.Logging.Logger;
-using SolriBex.Dojo.Factory;
-using SolriBex.Viewer.UI;
 using Loyalty;
  
  

@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using SolriBex.Studio;
 using VelreLin.Factory;
 using UnityEngine.EventSystems;
-using SolriBex.Viewer.UI;
 using SolriBex.Studio.Domain;
 
 namespace SolriBex.Studio

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using TMPro;
-using TMPro.Examples;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -13,7 +13,6 @@ using UnityEngine.Rendering;
 using System;
 using SolriBex.Dojo.Domain;
 using SolriBex.DataManagement.Enum;
-using SolriBex.Data.Domains;
 using Utilities.WebRequestRest;
 using SolriBex.Domain;
 using SolriBex.EnvironmentManagement;

@@ -7,7 +7,6 @@ using SolriBex.DataManagement.Enum;
 using SolriBex.Viewer.DataManagement.Data;
 using SolriBex.Viewer.DataManagement.Enum;
 using SolriBex.EnvironmentManagement;
-using SolriBex.ServerManagement;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
 using ZalroVia;
@@ -155,7 +154,7 @@ namespace SolriBex.Viewer.Manager
 
             switch (jsonSource)
             {
-                case JsonSource.SERVER:
+                case JsonSource.Tordelio_Release:
                     
                     configurator = new AddressableConfigurator();
                     if (EnvironmentManager.HasReference)
@@ -170,7 +169,7 @@ namespace SolriBex.Viewer.Manager
 
                     break;
                 
-                case JsonSource.SERVER_STAGING:
+                case JsonSource.Tordelio_Stagging:
                 case JsonSource.SERVER_TEST:
                 case JsonSource.TEST:
                 case JsonSource.CUSTOM:
@@ -218,7 +217,7 @@ namespace SolriBex.Viewer.Manager
             switch (server.GetPrefabsSource())
             {
 
-                case PrefabSource.SERVER:
+                case PrefabSource.Tordelio_Release:
                 {
                     configurator = new AddressableConfigurator();
                     
@@ -231,7 +230,7 @@ namespace SolriBex.Viewer.Manager
                 }
                     return;
                 
-                case PrefabSource.SERVER_STAGING:
+                case PrefabSource.Tordelio_Stagging:
                 {
                     configurator = new AddressableConfigurator();
                     
@@ -290,8 +289,8 @@ namespace SolriBex.Viewer.Manager
             
             switch (server.GetNftJsonSource())
             {
-                case JsonSource.SERVER_STAGING:
-                case JsonSource.SERVER:
+                case JsonSource.Tordelio_Stagging:
+                case JsonSource.Tordelio_Release:
                     // The server sources only request the data here. The build starts wherever
                     // that data arrives, not in this method.
                     server.LoadTordelioData(selectedNFTGroup, nftId);
@@ -836,7 +835,7 @@ namespace SolriBex.Viewer.Manager
                             
                             asset.Init();
                             GameObject go = null;
-                            if (asset.TraitType == TraitType.BACKGROUND)
+                            if (asset.TraitType == TraitType.Background)
                             {                                
                                 go = Instantiate(loaded);
 

@@ -11,7 +11,6 @@ using MagicaCloth2;
 using Viewer.Utility.Runtime; // MagicaDresser
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
-using Viewer.Utility.Runtime.RecorderStudio;
 using Loyalty;
 using Debug = UnityEngine.Debug;
 
@@ -161,7 +160,7 @@ namespace SolriBex.Viewer.Manager
             }
             assets.Add(traitType, asset);
 
-            if (asset.SuperOverride != SuperOverride.NONE)
+            if (asset.SuperOverride != SuperOverride.None)
             {
                 Debug.Log("SuperOverride found: " + asset.SuperOverride);
                 superOverrides.Add(asset.SuperOverride);
@@ -427,13 +426,13 @@ namespace SolriBex.Viewer.Manager
             // Enum.Parse is case-sensitive and throws when the gender value is not an AssetGender
             // name.
             var gender = IncludeGender(attributes);
-            if (gender == AssetGender.NONE)
+            if (gender == AssetGender.none)
                 return;
 
             List<string> excludeFromCorrection = new List<string>()
             {
-                TraitType.BACKGROUND.ToString(),
-                TraitType.GENDER.ToString(),
+                TraitType.Background.ToString(),
+                TraitType.Gender.ToString(),
                 TraitType.PROP.ToString()
             };
 
@@ -459,7 +458,7 @@ namespace SolriBex.Viewer.Manager
             skinValue = skinValue.ToLower();
             foreach (var attribute in attributes)
             {
-                if (attribute.trait_type == TraitType.SKIN_COLOR.ToString())
+                if (attribute.trait_type == TraitType.SkinColor.ToString())
                 {
                     attribute.value = attribute.value + "_" + skinValue;
                     return;
@@ -471,7 +470,7 @@ namespace SolriBex.Viewer.Manager
         public Dictionary<string, string[]> GetHiddenTraits(string collectionStr)
         {
             // Convert name to enum
-            NFTGroup collection = NFTGroup.NONE;
+            NFTGroup collection = NFTGroup.None;
             try
             {
                 // Input is upper-cased before parsing; any parse failure yields null instead of
@@ -495,7 +494,7 @@ namespace SolriBex.Viewer.Manager
                 case NFTGroup.HBVERSIONS:
                     Dictionary<string, string[]> _hbVersion = new Dictionary<string, string[]>();
                     // Only this collection has hidden traits: gender, with its two values.
-                    _hbVersion.Add(TraitType.GENDER.ToString(), new string[] { "male", "female" });
+                    _hbVersion.Add(TraitType.Gender.ToString(), new string[] { "male", "female" });
                     return _hbVersion;
                 default:
                     Debug.Log("No hidden traits for this collection");
@@ -596,7 +595,7 @@ namespace SolriBex.Viewer.Manager
         {
             // NONE means no anchor; other values use their enum name as the anchor key on the
             // body.
-            if (type == VelreLinUtilityRuntimeBaseControl.InsertType.NONE)
+            if (type == VelreLinUtilityRuntimeBaseControl.InsertType.None)
                 return null;
 
             return bodyAsset.GeAnchorTransform(type.ToString());
@@ -688,19 +687,19 @@ namespace SolriBex.Viewer.Manager
         {
             foreach (var attribute in attributes)
             {
-                if (attribute.trait_type == TraitType.GENDER.ToString())
+                if (attribute.trait_type == TraitType.Gender.ToString())
                 {
                     return (AssetGender)Enum.Parse(typeof(AssetGender), attribute.value);
                 }
             }
 
-            return AssetGender.NONE;
+            return AssetGender.none;
         }
         string IncludeSkinColor(List<NFTAttribute> attributes)
         {
             foreach (var attribute in attributes)
             {
-                if (attribute.trait_type == TraitType.SKIN.ToString())
+                if (attribute.trait_type == TraitType.Skin.ToString())
                 {
                     return attribute.value;
                 }
@@ -740,13 +739,13 @@ namespace SolriBex.Viewer.Manager
 
         public void BackgroundAssetState(bool state)
         {
-            if (!assets.ContainsKey(TraitType.BACKGROUND))
+            if (!assets.ContainsKey(TraitType.Background))
             {
                 Debug.LogWarning("BackgroundAssetState(" + state + ")");
                 return;
             }
 
-            assets[TraitType.BACKGROUND].gameObject.SetActive(state);
+            assets[TraitType.Background].gameObject.SetActive(state);
         }
 
         public ComponentAsset GetBodyAsset()
@@ -838,7 +837,7 @@ namespace SolriBex.Viewer.Manager
             // Folder layout is collection/asset/trait/[gender/]name/, e.g.
             // ".../HBVERSIONS/asset/hair/MALE/long/". The collection and gender keep their enum
             // casing while the trait is lower-cased.
-            var folder = "Assets/_SolriBex/Art/" + data.NftCollection.ToString() + "/" + "asset/" + data.TraitType.ToString().ToLower() + "/" + (data.Gender == AssetGender.NONE?"":data.Gender.ToString() + "/");
+            var folder = "Assets/_SolriBex/Art/" + data.NftCollection.ToString() + "/" + "asset/" + data.TraitType.ToString().ToLower() + "/" + (data.Gender == AssetGender.none?"":data.Gender.ToString() + "/");
             Debug.Log(folder);
 
             string fixedName = "";
@@ -863,7 +862,7 @@ namespace SolriBex.Viewer.Manager
             Debug.Log(fixedName);
 
             // Remove unncecessary Gender flag
-            if (data.Gender != AssetGender.NONE)
+            if (data.Gender != AssetGender.none)
             {
                 // The lower-case gender tag is dropped so both genders share one folder name.
                 fixedName = fixedName.Replace("_" + data.Gender.ToString().ToLower(), "");
@@ -983,7 +982,7 @@ namespace SolriBex.Viewer.Manager
             catch {
                 Debug.LogError("Not able to find matching NFTGroup in " + collection + " from " + baseName + ".");
             }
-            return NFTGroup.NONE;
+            return NFTGroup.None;
         }
 
         #endregion

@@ -268,19 +268,19 @@ namespace SolriBex.Viewer.Manager
             // the loader as is.
             switch (nftCollection)
             {
-                case NFTGroup.AZUKI:
+                case NFTGroup.AZ:
                     return "https://ipfs.io/ipfs/QmZcH4YvBVVRJtdn4RdbaqgspFU8gH6P9vomDpBVpAL3u4/" + index.ToString();
-                case NFTGroup.BORED_APE:
+                case NFTGroup.BA:
                     return "https://ipfs.io/ipfs/QmeSjSinHpPnmXmspMjwiXyN6zS4E9zccariGR3jxcaWtq/" + index.ToString();
                 case NFTGroup.WIZZARDS_DRAGONS:
                     return null;
-                case NFTGroup.BETAKKUMA:
+                case NFTGroup.BK:
                     return "https://nft-datastore.studio.example/betakkuma/" + index.ToString();
-                case NFTGroup.BEANZ:
+                case NFTGroup.BN:
                     return "https://ipfs.io/ipfs/QmdYeDpkVZedk1mkGodjNmF35UNxwafhFLVvsHrWgJoz6A/beanz_metadata/" + index.ToString();
-                case NFTGroup.AZUKI_ELEMENTAL:
+                case NFTGroup.EM:
                     return "https://elementals-metadata.azuki.com/elemental/" + index.ToString();
-                case NFTGroup.PUDGY_PENGUINS:
+                case NFTGroup.PP:
                     return "https://api.pudgypenguins.io/lil/" + index.ToString();
                 case NFTGroup.MOONBIRDS:
                     return "https://ipfs.io/ipfs/bafybeibc5sgo2plmjkq2tzmhrn54bk3crhnc23zd2msg4ea7a4pxrkgfna/" + index.ToString();
@@ -303,31 +303,31 @@ namespace SolriBex.Viewer.Manager
             // download requests ids 0 through this value.
             switch (nftCollection)
             {
-                case NFTGroup.AZUKI:
+                case NFTGroup.AZ:
                     totalNft = 9999;
                     break;
-                case NFTGroup.BORED_APE:
+                case NFTGroup.BA:
                     totalNft = 9999;
                     break;
                 case NFTGroup.WIZZARDS_DRAGONS:
                     totalNft = 9999;
                     break;
-                case NFTGroup.BEANZ:
+                case NFTGroup.BN:
                     totalNft = 19950;
                     break;
-                case NFTGroup.BETAKKUMA:
+                case NFTGroup.BK:
                     totalNft = 2500;
                     break;
-                case NFTGroup.AZUKI_ELEMENTAL:
+                case NFTGroup.EM:
                     totalNft = 19999;
                     break;
-                case NFTGroup.A_Kid_Named_KYLYNN:
+                case NFTGroup.KK:
                     totalNft = 19999;
                     break;
                 case NFTGroup.METAMAHS_NFT:
                     totalNft = 3000;
                     break;
-                case NFTGroup.PUDGY_PENGUINS:
+                case NFTGroup.PP:
                     totalNft = 19999;
                     break;
                 case NFTGroup.MOONBIRDS:
@@ -354,19 +354,19 @@ namespace SolriBex.Viewer.Manager
         {
             switch (nftCollection)
             {
-                case NFTGroup.AZUKI:
+                case NFTGroup.AZ:
                     return "https://opensea.io/collection/azuki";
-                case NFTGroup.BORED_APE:
+                case NFTGroup.BA:
                     return "https://opensea.io/collection/boredapeyachtclub";
                 case NFTGroup.WIZZARDS_DRAGONS:
                     return "";
-                case NFTGroup.BETAKKUMA:
+                case NFTGroup.BK:
                     return "https://opensea.io/collection/betakkumanft";
-                case NFTGroup.BEANZ:
+                case NFTGroup.BN:
                     return "https://opensea.io/collection/beanzofficial";
-                case NFTGroup.AZUKI_ELEMENTAL:
+                case NFTGroup.EM:
                     return "https://opensea.io/collection/azukielementals";
-                case NFTGroup.PUDGY_PENGUINS:
+                case NFTGroup.PP:
                     return "https://opensea.io/collection/lilpudgys";
                 case NFTGroup.MOONBIRDS:
                     return "https://opensea.io/collection/pudgypenguins";

@@ -58,12 +58,12 @@ namespace SolriBex.Viewer.Manager
             // for views missing from dataView. The ranges are stored here but are not enforced in
             // this class.
             SetDefaultData();
-            SetCameraView(CameraViewType.BODY);
+            SetCameraView(CameraViewType.FullBody);
         }
         private void SetDefaultData()
         {
             // Init runs these Add calls; calling it a second time throws on the duplicate keys.
-            dataView.Add(CameraViewType.BODY, new CollectionCameraData()
+            dataView.Add(CameraViewType.FullBody, new CollectionCameraData()
             {
                 PosYDefault = 0f,
                 PosYRange   = new Vector2(-3f, 3f),
@@ -72,7 +72,7 @@ namespace SolriBex.Viewer.Manager
                 ZoomDefault = 12f,
                 ZoomRange   = new Vector2(3f, 150f)
             });
-            dataView.Add(CameraViewType.HEAD, new CollectionCameraData()
+            dataView.Add(CameraViewType.Head, new CollectionCameraData()
             {
                 PosYDefault    = 0f,
                 PosYRange      = new Vector2(0f, 3f),
@@ -81,7 +81,7 @@ namespace SolriBex.Viewer.Manager
                 ZoomDefault    = 3f,
                 ZoomRange      = new Vector2(1f, 30f)
             });
-            dataView.Add(CameraViewType.FACE, new CollectionCameraData()
+            dataView.Add(CameraViewType.RecordingStudio, new CollectionCameraData()
             {
                 PosYDefault    = 0f,
                 PosYRange      = new Vector2(0f, 3f),
@@ -239,8 +239,8 @@ namespace SolriBex.Viewer.Manager
         {
             // Field of view is stored for HEAD and BODY but applied to the single active virtual
             // camera, so the last call sets the lens.
-            CameraFOV(GetData(CameraViewType.HEAD), value);
-            CameraFOV(GetData(CameraViewType.BODY), value);
+            CameraFOV(GetData(CameraViewType.Head), value);
+            CameraFOV(GetData(CameraViewType.FullBody), value);
         }
 
         //--------------------------------------------------
@@ -253,7 +253,7 @@ namespace SolriBex.Viewer.Manager
             Transform head = trRoot.FindTransform("head");
             if (head)
             {
-                dataView[CameraViewType.HEAD].PosYDefault = head.position.y;
+                dataView[CameraViewType.Head].PosYDefault = head.position.y;
             }
             else
             {
@@ -269,7 +269,7 @@ namespace SolriBex.Viewer.Manager
             }
             // The body height is the midpoint between the body bone and the root, e.g. bone y 1.8
             // and root y 0 give 0.9.
-            dataView[CameraViewType.BODY].PosYDefault = (body.position.y + trRoot.position.y) * 0.5f;
+            dataView[CameraViewType.FullBody].PosYDefault = (body.position.y + trRoot.position.y) * 0.5f;
 
             // This reapplies the current view so that new heights take effect at once.
             SetCameraView(currentView);

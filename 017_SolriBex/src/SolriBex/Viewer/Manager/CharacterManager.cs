@@ -55,7 +55,7 @@ namespace SolriBex.Viewer.Manager
             {
                 Debug.Log(logPrefix + item.DataType.ToString() + "." + item.SettingName + ";");
 
-                if (item.DataType != CharacterPresetDataType.MATERIAL) { continue; }
+                if (item.DataType != CharacterPresetDataType.MaterialSetting) { continue; }
 
                 bool matFound = false;
                 // The name test is a substring match, so an empty AssetName matches the first

@@ -37,7 +37,7 @@ namespace SolriBex.Viewer.Manager
             // joined for it.
             userRestrictions.Add(new UserBranchRestrictions
             {
-                UserAccess = UserAccess.GENERAL_USER,
+                UserAccess = UserAccess.Guest,
                 BlockedBranches = null
             });
 
@@ -79,13 +79,13 @@ namespace SolriBex.Viewer.Manager
             });
             userRestrictions.Add(new UserBranchRestrictions
             {
-                UserAccess = UserAccess.QA_TESTER,
+                UserAccess = UserAccess.QA,
                 BlockedBranches = ART_PROD_BRANCH_RESTRICTION
             });
 
             userRestrictions.Add(new UserBranchRestrictions
             {
-                UserAccess = UserAccess.VIEWER_DEVELOPERS,
+                UserAccess = UserAccess.Developer,
                 BlockedBranches = DEV_PROD_BRANCH_RESTRICTION
             });
         }
@@ -145,7 +145,7 @@ namespace SolriBex.Viewer.Manager
             }
 
             // Generate new hook script
-            string scriptContent = userAccess == UserAccess.GENERAL_USER ?
+            string scriptContent = userAccess == UserAccess.Guest ?
         SetupBlockingHook() : GenerateHookScript(userAccess, restriction.BlockedBranches);
 
             // Overwrites any pre-push hook already present, including one not written here.

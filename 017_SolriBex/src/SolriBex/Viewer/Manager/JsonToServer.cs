@@ -100,7 +100,7 @@ namespace SolriBex.Viewer.Manager
             }
             catch (Exception)
             {
-                OnTraitsUpdateDone?.Invoke(UpdateStatus.FAILED, "Json File Does not exist yet!");
+                OnTraitsUpdateDone?.Invoke(UpdateStatus.Failed, "Json File Does not exist yet!");
                 return false;
             }
 
@@ -187,12 +187,12 @@ namespace SolriBex.Viewer.Manager
                     {
                         traitsIndex = $"{_internalCounter} / {_jsonFilePaths.Length}";
                     }
-                    OnTraitsUpdateDone?.Invoke(UpdateStatus.SUCCESS, $"[{data.CollectionID}]-[{data.tokenID}] {traitsIndex}");
+                    OnTraitsUpdateDone?.Invoke(UpdateStatus.Success, $"[{data.CollectionID}]-[{data.tokenID}] {traitsIndex}");
                 }
                 else
                 {
                     Debug.LogError("Update Data Failed: " + request.error);
-                    OnTraitsUpdateDone?.Invoke(UpdateStatus.FAILED, request.error);
+                    OnTraitsUpdateDone?.Invoke(UpdateStatus.Failed, request.error);
                 }
 
                 // Set on both success and failure so the sequential loop in UpdateAllData never

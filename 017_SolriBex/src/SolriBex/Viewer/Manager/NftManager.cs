@@ -65,7 +65,7 @@ namespace SolriBex.Viewer.Manager
 			var generated         = collection.ToString() + "/";
 			var assets            = new List<AssetData>();
 			var ignoretype        = new string[] { "offhand", "headgear", "neck", "special"};
-			var possibleGenders   = (collection == NFTGroup.RSIHuman || collection == NFTGroup.RSIHumanAngel)
+			var possibleGenders   = (collection == NFTGroup.AZ || collection == NFTGroup.RSIHumanAngel)
 				? new string[] { "female", "male" }
 				: new string[] { "none" };
 
@@ -151,7 +151,7 @@ namespace SolriBex.Viewer.Manager
 			foreach (var asset in openSeaDatas)
 			{
 				// Only RSIPuppet produces rows; other collections give a header-only file.
-				if (collection == NFTGroup.RSIPuppet)
+				if (collection == NFTGroup.BK)
 				{
 					csvLines.Add(PreOrderData.GoogleSheetNFTLine(collection, asset));
 					continue;
@@ -286,7 +286,7 @@ namespace SolriBex.Viewer.Manager
 							case TraitType.Eyes:
 							case TraitType.Face:
 							case TraitType.Hair:
-							case TraitType.Headwear:
+							case TraitType.Headgear:
 							case TraitType.Mouth:
 							case TraitType.Neck:
 							case TraitType.Pants:
@@ -408,32 +408,32 @@ namespace SolriBex.Viewer.Manager
 
 				switch (collection)
 				{
-					case NFTGroup.RSIHuman:
+					case NFTGroup.AZ:
 					case NFTGroup.RSIHumanAngel:
 						onChainData = JsonFixAZ(preOrder, onChainData, addressableDico);
 						break;
 					
-					case NFTGroup.DoodlinzHuman:
+					case NFTGroup.BA:
 						onChainData = JsonFixBA(preOrder, onChainData, addressableDico);
 						break;
 					
-					case NFTGroup.DoodlinzVampire:
+					case NFTGroup.BD:
 						onChainData = JsonFixBD(preOrder, onChainData, addressableDico);
 						break;
 					
-					case NFTGroup.RSIPuppet:
+					case NFTGroup.BK:
 						onChainData = JsonFixBK(preOrder, onChainData, addressableDico);
 						break;
 
-					case NFTGroup.Angeluz:
+					case NFTGroup.KP:
 						onChainData = JsonFixKP(preOrder, onChainData, addressableDico);
 						break;
 
-					case NFTGroup.Nodeverse:
+					case NFTGroup.LP:
 						onChainData = JsonFixLP(preOrder, onChainData, addressableDico);
 						break;
 
-					case NFTGroup.TransparentSphere:
+					case NFTGroup.T01:
 						onChainData = JsonFixT01(preOrder, onChainData, addressableDico);
 						break;
 					
@@ -549,7 +549,7 @@ namespace SolriBex.Viewer.Manager
 		private OpenSeaData JsonFixBK(PreOrderData preOrder, OpenSeaData openSea, Dictionary<string, AssetData> addressableDico)
 		{
 			Debug.Log($"JsonFixBK()");
-			openSea.EditAttributes(TraitType.FaceExpression.ToString(), preOrder.FaceExpression);
+			openSea.EditAttributes(TraitType.Face_Expression.ToString(), preOrder.FaceExpression);
 			AssignSelfOverrideValue(openSea, addressableDico);
 			openSea.EditAttributes(TraitType.Type.ToString(),                  preOrder.Type);
 			openSea.EditAttributes(TraitType.Background.ToString(),            preOrder.Background);
@@ -779,8 +779,8 @@ namespace SolriBex.Viewer.Manager
 			string json = null;
 			switch (source)
 			{
-				case JsonSource.Blockchain: json = GetLocaLJsonBlockchain(collection, nftId); break;
-				case JsonSource.Tordelio:     json = GetLocaLJsonTordelio(collection, nftId);     break;
+				case JsonSource.Local_Json_Blockchain: json = GetLocaLJsonBlockchain(collection, nftId); break;
+				case JsonSource.Local_Json_Tordelio:     json = GetLocaLJsonTordelio(collection, nftId);     break;
 			}
 
 			if (string.IsNullOrEmpty(json)) return null;
@@ -838,9 +838,9 @@ namespace SolriBex.Viewer.Manager
 		{
 			switch (collection)
 			{
-				case NFTGroup.DoodlinzVampire:
-				case NFTGroup.TransparentSphere:
-				case NFTGroup.Angeluz:
+				case NFTGroup.BD:
+				case NFTGroup.T01:
+				case NFTGroup.KP:
 					return true;
 				default:
 					return false;

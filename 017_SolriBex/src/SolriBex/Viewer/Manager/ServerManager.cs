@@ -83,7 +83,7 @@ namespace SolriBex.Viewer.Manager
                 (data) =>
                 {
                     OpenSeaData nftData = OpenSeaData.Deserialize(data.DataText);
-                    if (nftJsonSource == JsonSource.ONLINE_OPENSEA)
+                    if (nftJsonSource == JsonSource.OpenSea)
                     {
                         OnNftDataReceived(nftCollection, OpenSeaDataToTordelioData(nftData));
                     }

@@ -91,7 +91,7 @@ namespace SolriBex.Viewer.Manager
         {
             if (currentUser == null)
                 return false;
-            return currentUser.UserAccess == UserAccess.ADMINISTRATOR;
+            return currentUser.UserAccess == UserAccess.Admin;
         }
         #endregion
 
@@ -100,7 +100,7 @@ namespace SolriBex.Viewer.Manager
         {
             if (currentUser == null)
                 return false;
-            return currentUser.UserAccess == UserAccess.DEVELOPER || currentUser.UserAccess == UserAccess.ADMINISTRATOR;
+            return currentUser.UserAccess == UserAccess.Developer || currentUser.UserAccess == UserAccess.Admin;
         }
 
         #endregion

@@ -14,12 +14,10 @@ using UnityEngine.Events;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using VelreLin.Utility.GoogleSheet;
-using static CoreProcess;
-using static ComponentCollection;
 using VelreLin.Shader.Shadow;
 using DreamTeamMobile;
 
-using static GeneralExtension;
+using static VelreLin.Extension.GeneralExtension;
 using Sirenix.Utilities;
 using DG.Tweening;
 using SolriBex.Build;
@@ -33,7 +31,6 @@ using SolriBex.Viewer.DataManagement.Enum;
 using Loyalty;
 using static uLipSync.TargetBlendShapeNameListLoader;
 using static VelreLin.Utility.GoogleSheet.CSVParser;
-using static SolriBex.ComponentCollection;
 
 namespace SolriBex.Viewer.Manager
 {
@@ -382,12 +379,12 @@ namespace SolriBex.Viewer.Manager
             switch (server.GetNftJsonSource())
             {
                 case JsonSource.BlockchainOnline:
-                case JsonSource.OpenSeaOnline:
+                case JsonSource.OpenSea:
                 case JsonSource.OceanOnline:
                     onComplete(data); // online data will be loaded via assetBuilder.LoadByID()
                     return;
-                case JsonSource.LocalPreOrder:
-                case JsonSource.LocalForNftPicture:
+                case JsonSource.Local_Json_Tordelio:
+                case JsonSource.Local_Json_Blockchain:
                     data = nftManager.LocalData(server.GetNftJsonSource(), userPref.Collection, nftId);
                     if (data != null)
                     {
@@ -593,8 +590,8 @@ namespace SolriBex.Viewer.Manager
 
         void InternalOnUserLogout()
         {
-            userPref.UserName = UserAccess.Viewer.ToString();
-            userPref.UserAccess = UserAccess.Viewer;
+            userPref.UserName = UserAccess.Guest.ToString();
+            userPref.UserAccess = UserAccess.Guest;
             userManager.SaveUserPrefs(userPref);
 
             SetUser(userPref.UserName, userPref.UserAccess);
@@ -606,8 +603,8 @@ namespace SolriBex.Viewer.Manager
             cameraManager.SetCameraPosition(CameraViewType.Head, data.CameraHead.PosYDefault);
             cameraManager.SetCameraZoom(CameraViewType.Head, data.CameraHead.ZoomDefault);
             
-            cameraManager.SetCameraPosition(CameraViewType.Body, data.CameraBody.PosYDefault);
-            cameraManager.SetCameraZoom(CameraViewType.Body, data.CameraBody.ZoomDefault);
+            cameraManager.SetCameraPosition(CameraViewType.FullBody, data.CameraBody.PosYDefault);
+            cameraManager.SetCameraZoom(CameraViewType.FullBody, data.CameraBody.ZoomDefault);
 
             ui.RefreshViewerCameraSetting();
             ui.SetCollectionData(collectionData);
@@ -1245,12 +1242,12 @@ namespace SolriBex.Viewer.Manager
                 data.Clip = clip;
                 animation.PlayClip(clip);
                 InternalOnSetEmotion(data.EmotionName, data.EmotionPhoneme, data.EmotionCoef);
-                cameraManager.SetViewType(CameraViewType.RecordStudio);
-                cameraManager.SetCameraPosition(CameraViewType.RecordStudio, data.CameraPositionY);
-                cameraManager.SetCameraRotation(CameraViewType.RecordStudio, data.CameraEulerAnglesY);
-                cameraManager.SetCameraZoom(CameraViewType.RecordStudio, data.CameraZoom);
-                ui.SelectViewerCameraView(CameraViewType.RecordStudio);
-                ui.SetViewerCameraData(CameraViewType.RecordStudio, cameraManager.GetData(CameraViewType.RecordStudio));
+                cameraManager.SetViewType(CameraViewType.RecordingStudio);
+                cameraManager.SetCameraPosition(CameraViewType.RecordingStudio, data.CameraPositionY);
+                cameraManager.SetCameraRotation(CameraViewType.RecordingStudio, data.CameraEulerAnglesY);
+                cameraManager.SetCameraZoom(CameraViewType.RecordingStudio, data.CameraZoom);
+                ui.SelectViewerCameraView(CameraViewType.RecordingStudio);
+                ui.SetViewerCameraData(CameraViewType.RecordingStudio, cameraManager.GetData(CameraViewType.RecordingStudio));
                 ui.SetRecordingStudioData(data);
             };
             ui.OnRecordStudioSavePreset = (data, onComplete) => {
@@ -1274,9 +1271,9 @@ namespace SolriBex.Viewer.Manager
                     return;
                 }
                 cameraManager.ViewerCameraState(false);
-                cameraManager.SetViewType(CameraViewType.RecordStudio);
-                cameraManager.SetCameraPosition(CameraViewType.RecordStudio, data.CameraPositionY);
-                cameraManager.SetCameraRotation(CameraViewType.RecordStudio, data.CameraEulerAnglesY);
+                cameraManager.SetViewType(CameraViewType.RecordingStudio);
+                cameraManager.SetCameraPosition(CameraViewType.RecordingStudio, data.CameraPositionY);
+                cameraManager.SetCameraRotation(CameraViewType.RecordingStudio, data.CameraEulerAnglesY);
 
                 var clip = GetRecordStudioClip(data.ClipName);
 
@@ -1301,7 +1298,7 @@ namespace SolriBex.Viewer.Manager
             ui.OnOpenBatchRenderOutputFolder = (presetName) => { recordStudioManager.OpenBatchRenderOutputFolder(userPref.Collection, presetName, (error) => { ui.Prompt("Open Folder", error); }); };
             ui.OnOpenBatchRenderOutputFolderRoot = () => { recordStudioManager.OpenBatchRenderOutputFolderRoot(userPref.Collection, (error) => { ui.Prompt("Open Folder", error); }); };            
             ui.OnBatchRender = data => {
-                server.SetNftJsonSource(JsonSource.LocalForNftPicture);
+                server.SetNftJsonSource(JsonSource.Local_Json_Blockchain);
                 cameraManager.ViewerCameraState(false);
                 if (data.CharactersIdx == null)
                 {
@@ -1330,7 +1327,7 @@ namespace SolriBex.Viewer.Manager
                     ui.Prompt("Batch Render - ERROR", error);
                 });
             };
-            ui.OnSelectMainCamera = () => { cameraManager.SetViewType(CameraViewType.RecordStudio); };
+            ui.OnSelectMainCamera = () => { cameraManager.SetViewType(CameraViewType.RecordingStudio); };
             ui.OnOverrideBackgroundState = state => { assetManager.BackgroundAssetState(!state); };
             ui.OnOverrideBackgroundColor = color => { cameraManager.SetBackgroundColor(color); }; 
 
@@ -1343,8 +1340,8 @@ namespace SolriBex.Viewer.Manager
         void ServerInit(Action onComplete)
         {
             server.SetWWWLoader(wwwLoader);
-            server.SetNftJsonSource(JsonSource.OpenSeaOnline); // OpenSea      
-            server.SetPrefabSource(PrefabSource.AddressableName);
+            server.SetNftJsonSource(JsonSource.OpenSea); // OpenSea      
+            server.SetPrefabSource(PrefabSource.Addressable);
             server.OnDownloadComplete = ui.NowLoadingClose;
             server.OnDownloadProgress = ui.ServerLoadingProgress;
             server.OnDownloadError = ui.ServerLoadingError;
@@ -1370,9 +1367,9 @@ namespace SolriBex.Viewer.Manager
             ui.SetViewerVersion(resource.text);
             ui.SetGitBranchName(GitManager.GetBranchName());
             SetUser(userPref.UserName, userPref.UserAccess);
-            ui.SetViewerCameraData(CameraViewType.Body, cameraManager.GetData(CameraViewType.Body));
+            ui.SetViewerCameraData(CameraViewType.FullBody, cameraManager.GetData(CameraViewType.FullBody));
             ui.SetViewerCameraData(CameraViewType.Head, cameraManager.GetData(CameraViewType.Head));
-            ui.SetViewerCameraData(CameraViewType.RecordStudio, cameraManager.GetData(CameraViewType.RecordStudio));
+            ui.SetViewerCameraData(CameraViewType.RecordingStudio, cameraManager.GetData(CameraViewType.RecordingStudio));
             ui.SetEmotionValues(Enum.GetNames(typeof(NewEmotion)));
             cameraManager.OnRefreshCameraUI = ui.RefreshViewerCameraSetting;            
             ui.SetJsonSourceItems(GetJsonSourceValues(), userPref.JsonSource.ToString());
@@ -1384,8 +1381,8 @@ namespace SolriBex.Viewer.Manager
         string[] GetJsonSourceValues()
         {
             List<string> stringValues = new List<string>(Enum.GetNames(typeof(JsonSource)));
-            stringValues.Remove(JsonSource.LocalForNftPicture.ToString());
-            stringValues.Remove(JsonSource.LocalPreOrder.ToString());
+            stringValues.Remove(JsonSource.Local_Json_Blockchain.ToString());
+            stringValues.Remove(JsonSource.Local_Json_Tordelio.ToString());
             return stringValues.ToArray();
         }
 
@@ -1416,10 +1413,10 @@ namespace SolriBex.Viewer.Manager
 
             background.Clear();
             assetManager.SetDataManager(dataManager);
-            var server = JsonSource.LocalForNftPicture;
+            var server = JsonSource.Local_Json_Blockchain;
             var assetSource = PrefabSource.Local;
 
-            cameraManager.SetViewType(CameraViewType.Body);
+            cameraManager.SetViewType(CameraViewType.FullBody);
             ui.SelectViewerCameraView(cameraManager.GetViewType());
             ui.SetViewerCameraBackgroundColor(cameraManager.GetBackgroundColor());
 

@@ -11,25 +11,19 @@ using SolriBex.DataManagement.Enum;
 using Sirenix.Utilities;
 using Sirenix.OdinInspector;
 using VelreLin.Tool.UI;
-using VelreLin.Tool.Debugging;
 using VelreLin.Extension;
 using VelreLin;
-using VelreLin.ArtTool;
-using VelreLin.Tool.NodeEditor;
 
 using VelreLin.Shader.Shadow;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.Rendering;
-using SolriBex.Viewer.Camera;
 using Reown.AppKit;
 using Reown.AppKit.Unity;
 using Reown.AppKit.Unity.Model;
-using SolriBex.DataManagement.VelreLin;
 using static SolriBex.DataManagement.Data.AssetData;
 using uLipSync;
 using SolriBex.Viewer.DataManagement.Enum;
 using DG.Tweening;
-using SolriBex.Viewer.DataManagement.Renderer;
 
 namespace SolriBex.Viewer.Manager
 {
