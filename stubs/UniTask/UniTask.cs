@@ -433,6 +433,8 @@ namespace Cysharp.Threading.Tasks
         public Action MoveNext { get; }
 
         /// <summary>The method goes on on the loop's thread, also after awaiting a Task that ends on another thread (as the engine's synchronization context would have it).</summary>
+        internal static StateMachineRunner<TStateMachine> For(TStateMachine stateMachine) => new StateMachineRunner<TStateMachine> { StateMachine = stateMachine };
+
         internal StateMachineRunner()
         {
             Action direct = () => StateMachine.MoveNext();
@@ -476,12 +478,7 @@ namespace Cysharp.Threading.Tasks
             where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine
         {
             promise ??= new Promise<bool>();
-            if (runner == null)
-            {
-                var r = new StateMachineRunner<TStateMachine>();
-                runner = r;
-                r.StateMachine = stateMachine;
-            }
+            runner ??= StateMachineRunner<TStateMachine>.For(stateMachine);
             awaiter.OnCompleted(runner.MoveNext);
         }
 
@@ -489,12 +486,7 @@ namespace Cysharp.Threading.Tasks
             where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
         {
             promise ??= new Promise<bool>();
-            if (runner == null)
-            {
-                var r = new StateMachineRunner<TStateMachine>();
-                runner = r;
-                r.StateMachine = stateMachine;
-            }
+            runner ??= StateMachineRunner<TStateMachine>.For(stateMachine);
             awaiter.UnsafeOnCompleted(runner.MoveNext);
         }
     }
@@ -545,12 +537,7 @@ namespace Cysharp.Threading.Tasks
             where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine
         {
             promise ??= new Promise<T>();
-            if (runner == null)
-            {
-                var r = new StateMachineRunner<TStateMachine>();
-                runner = r;
-                r.StateMachine = stateMachine;
-            }
+            runner ??= StateMachineRunner<TStateMachine>.For(stateMachine);
             awaiter.OnCompleted(runner.MoveNext);
         }
 
@@ -558,12 +545,7 @@ namespace Cysharp.Threading.Tasks
             where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
         {
             promise ??= new Promise<T>();
-            if (runner == null)
-            {
-                var r = new StateMachineRunner<TStateMachine>();
-                runner = r;
-                r.StateMachine = stateMachine;
-            }
+            runner ??= StateMachineRunner<TStateMachine>.For(stateMachine);
             awaiter.UnsafeOnCompleted(runner.MoveNext);
         }
     }
@@ -592,24 +574,14 @@ namespace Cysharp.Threading.Tasks
         public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            if (runner == null)
-            {
-                var r = new StateMachineRunner<TStateMachine>();
-                runner = r;
-                r.StateMachine = stateMachine;
-            }
+            runner ??= StateMachineRunner<TStateMachine>.For(stateMachine);
             awaiter.OnCompleted(runner.MoveNext);
         }
 
         public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
             where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine
         {
-            if (runner == null)
-            {
-                var r = new StateMachineRunner<TStateMachine>();
-                runner = r;
-                r.StateMachine = stateMachine;
-            }
+            runner ??= StateMachineRunner<TStateMachine>.For(stateMachine);
             awaiter.UnsafeOnCompleted(runner.MoveNext);
         }
     }
