@@ -44,6 +44,17 @@ namespace UnityEngine
 
         internal static void RemoveRoot(GameObject go) => roots.Remove(go);
 
+        /// <summary>
+        /// Makes an object that the host built inactive an asset, as a prefab is: out of the scene, active in itself,
+        /// its components not awoken; Instantiate gives live copies of it.
+        /// </summary>
+        public static GameObject Prefab(GameObject go)
+        {
+            roots.Remove(go);
+            go.SetActiveSilently(true);
+            return go;
+        }
+
         internal static void Track(MonoBehaviour mb) { if (!tracked.Contains(mb)) tracked.Add(mb); }
 
         /// <summary>Destroys every object and clears the loop, so that the next run starts from an empty scene.</summary>

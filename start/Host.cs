@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Start
+{
+    /// <summary>
+    /// The host's part, as the engine's player would do it: builds a scene, runs the player loop at the pace of real
+    /// time, and reads the user's actions from standard input, one a line, until Application.Quit or the end of input.
+    /// </summary>
+    public static class Host
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.WriteLine("usage: dotnet run --project start -- <scene>   scenes: " + string.Join(", ", SceneKit.SceneNames));
+                return 2;
+            }
+            var settings = Settings.Load();
+            EngineHost.Reset();
+            settings.MapHosts();
+            if (!SceneKit.Build(args[0], settings))
+            {
+                Console.WriteLine("unknown scene " + args[0] + "; scenes: " + string.Join(", ", SceneKit.SceneNames));
+                return 2;
+            }
+
+            var lines = new BlockingCollection<string>();
+            var reader = new Thread(() =>
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null) lines.Add(line);
+                lines.CompleteAdding();
+            }) { IsBackground = true };
+            reader.Start();
+
+            var clock = Stopwatch.StartNew();
+            long frame = 0;
+            int waitFrames = 0;
+            while (!EngineHost.QuitRequested)
+            {
+                if (waitFrames > 0) waitFrames--;
+                else if (lines.TryTake(out var line))
+                {
+                    Console.WriteLine("> " + line);
+                    try { waitFrames = Run(line); }
+                    catch (Exception e) { Console.WriteLine("! " + e.Message); }
+                }
+                else if (lines.IsCompleted) break;
+                EngineHost.Frame();
+                frame++;
+                var due = TimeSpan.FromSeconds(frame * EngineHost.FrameStep) - clock.Elapsed;
+                if (due > TimeSpan.Zero) Thread.Sleep(due);
+            }
+            return 0;
+        }
+
+        /// <summary>Carries out one input line; gives the number of frames to wait before the next.</summary>
+        public static int Run(string line)
+        {
+            var parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return 0;
+            string arg(int i) => parts.Length > i ? parts[i] : throw new ArgumentException("missing argument: " + line);
+            switch (parts[0])
+            {
+                case "click": Click(Get(arg(1))); return 0;
+                case "type": Type(Get(arg(1)), parts.Length > 2 ? parts[2] : ""); return 0;
+                case "pick": Pick(Get(arg(1)), int.Parse(arg(2))); return 0;
+                case "toggle": Widget<Toggle>(Get(arg(1))).isOn = arg(2) == "on"; return 0;
+                case "slide": Widget<Slider>(Get(arg(1))).value = float.Parse(arg(2), CultureInfo.InvariantCulture); return 0;
+                case "key": PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg(1), true)); return 0;
+                case "wait": return int.Parse(arg(1));
+                case "show": Console.Write(Show(Get(arg(1)))); return 0;
+                case "quit": Application.Quit(); return 0;
+                default: throw new ArgumentException("unknown action " + parts[0] + " (click, type, pick, toggle, slide, key, wait, show, quit)");
+            }
+        }
+
+        static GameObject Get(string path) => SceneKit.Find(path) ?? throw new ArgumentException("no object at " + path);
+
+        static T Widget<T>(GameObject go) where T : Component =>
+            go.GetComponent<T>() ?? go.GetComponentsInChildren<T>(true).FirstOrDefault() ?? throw new ArgumentException("no " + typeof(T).Name + " at " + SceneKit.PathOf(go.transform));
+
+        public static void Click(GameObject go)
+        {
+            var widget = (Component)go.GetComponent<Selectable>() ?? Widget<Button>(go);
+            ((IPointerClickHandler)widget).OnPointerClick(new PointerEventData(EventSystem.current));
+        }
+
+        public static void Type(GameObject go, string text)
+        {
+            var field = Widget<TMP_InputField>(go);
+            field.text = text;
+            field.onEndEdit.Invoke(text);
+        }
+
+        /// <summary>A dropdown's option: its index, or for a list of rows, the row's select button.</summary>
+        public static void Pick(GameObject go, int index)
+        {
+            var tmp = go.GetComponent<TMP_Dropdown>();
+            if (tmp) { tmp.value = index; return; }
+            var rows = go.GetComponentsInChildren<Button>(false).Where(b => b.name == "BtnSelect").ToArray();
+            if (index < 0 || index >= rows.Length) throw new ArgumentException("no option " + index + " at " + SceneKit.PathOf(go.transform) + " (" + rows.Length + " shown)");
+            Click(rows[index].gameObject);
+        }
+
+        public static void PressKey(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            EngineHost.Frame();
+            Input.SetKey(key, false);
+        }
+
+        /// <summary>The texts and the widgets' values of the active objects under the object, a line each.</summary>
+        public static string Show(GameObject go)
+        {
+            var text = new StringBuilder();
+            foreach (var t in go.GetComponentsInChildren<Transform>(false))
+            {
+                var path = SceneKit.PathOf(t);
+                var input = t.GetComponent<TMP_InputField>();
+                if (input) text.AppendLine(path + " [input] " + input.text);
+                var tmp = t.GetComponent<TMP_Text>();
+                if (tmp && !string.IsNullOrEmpty(tmp.text) && !(input && input.textComponent == tmp) && !(t.parent && t.parent.GetComponent<TMP_InputField>())) text.AppendLine(path + " " + tmp.text);
+                var toggle = t.GetComponent<Toggle>();
+                if (toggle) text.AppendLine(path + " [toggle] " + (toggle.isOn ? "on" : "off"));
+                var slider = t.GetComponent<Slider>();
+                if (slider) text.AppendLine(path + " [slider] " + slider.value.ToString(CultureInfo.InvariantCulture));
+                var dropdown = t.GetComponent<TMP_Dropdown>();
+                if (dropdown) text.AppendLine(path + " [dropdown] " + dropdown.value + (dropdown.options.Count > dropdown.value && dropdown.value >= 0 ? " " + dropdown.options[dropdown.value].text : ""));
+            }
+            return text.ToString();
+        }
+    }
+}

@@ -1,0 +1,264 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace Start
+{
+    /// <summary>Marks a public static method that builds a scene: void (Settings).</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class SceneAttribute : Attribute
+    {
+        public string Name { get; }
+        public SceneAttribute(string name) { Name = name; }
+    }
+
+    /// <summary>
+    /// What the engine's scene and prefab files would hold, built in code: objects, serialized references, blank
+    /// placeholders for the engine objects that a scene sets and the code never does, and the widgets' inspector calls.
+    /// </summary>
+    public static class SceneKit
+    {
+        const BindingFlags Instance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        static readonly Assembly program = typeof(SolriBex.EnvironmentManagement.EnvironmentManager).Assembly;
+
+        public static IEnumerable<string> SceneNames =>
+            SceneMethods().Select(m => m.GetCustomAttribute<SceneAttribute>().Name);
+
+        static IEnumerable<MethodInfo> SceneMethods() =>
+            typeof(SceneKit).Assembly.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.Static))
+                .Where(m => m.IsDefined(typeof(SceneAttribute)));
+
+        /// <summary>Builds the named scene; false when there is none of that name.</summary>
+        public static bool Build(string name, Settings settings)
+        {
+            var method = SceneMethods().FirstOrDefault(m => m.GetCustomAttribute<SceneAttribute>().Name == name);
+            if (method == null) return false;
+            try { method.Invoke(null, new object[] { settings }); }
+            catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+            return true;
+        }
+
+        #region Objects
+
+        /// <summary>A new object under the parent (a root when null); UI objects get a RectTransform.</summary>
+        public static GameObject Node(string name, Transform parent = null, bool ui = false)
+        {
+            var go = new GameObject(name);
+            if (ui || parent is RectTransform) go.AddComponent<RectTransform>();
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        public static T Node<T>(string name, Transform parent = null, bool ui = false) where T : Component => Node(name, parent, ui).AddComponent<T>();
+
+        /// <summary>Sets a serialized field, as the inspector would.</summary>
+        public static void Wire(object target, string field, object value)
+        {
+            var f = Field(target.GetType(), field) ?? throw new MissingFieldException(target.GetType().Name + "." + field);
+            f.SetValue(target, value);
+        }
+
+        public static object Read(object target, string field) => Field(target.GetType(), field)?.GetValue(target);
+
+        static FieldInfo Field(Type type, string field)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, Instance);
+                if (f != null) return f;
+            }
+            return null;
+        }
+
+        /// <summary>Adds an inspector-set call of the event: a method of a scene object, by name.</summary>
+        public static void Persist(UnityEventBase unityEvent, UnityEngine.Object target, string method)
+        {
+            var calls = (List<PersistentCall>)typeof(UnityEventBase).GetField("m_PersistentCalls", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(unityEvent);
+            calls.Add(new PersistentCall { target = target, methodName = method });
+        }
+
+        /// <summary>A path from the root: Root/Panel/Button.</summary>
+        public static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+        /// <summary>The object at the path (inactive ones too), or null.</summary>
+        public static GameObject Find(string path)
+        {
+            var parts = path.Split('/');
+            var current = EngineHost.Roots.FirstOrDefault(r => r.name == parts[0])?.transform;
+            for (int i = 1; i < parts.Length && current != null; i++)
+                current = Children(current).FirstOrDefault(c => c.name == parts[i]);
+            return current != null ? current.gameObject : null;
+        }
+
+        public static IEnumerable<Transform> Children(Transform t)
+        {
+            for (int i = 0; i < t.childCount; i++) yield return t.GetChild(i);
+        }
+
+        #endregion
+
+        #region Placeholders
+
+        static bool IsProjectType(Type t) => t.Assembly == program;
+
+        static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(Instance))
+                    if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.Name.Contains("<"))
+                        yield return f;
+        }
+
+        /// <summary>
+        /// One pass over the project's components under the root: each serialized field that is still empty gets what
+        /// the engine's serializer gives (an empty list or array, a new serializable object, an empty string) or, for
+        /// an engine type, a blank placeholder of its type as a child named after the field. A placeholder of the
+        /// project's own component type is filled the same way. Then each widget calls the handler that its name says.
+        /// </summary>
+        public static void Fill(GameObject root, int depth = 5)
+        {
+            foreach (var c in root.GetComponentsInChildren<MonoBehaviour>(true).ToArray())
+                if (IsProjectType(c.GetType())) FillComponent(c, depth);
+            foreach (var c in root.GetComponentsInChildren<MonoBehaviour>(true).ToArray())
+                if (IsProjectType(c.GetType())) JoinUi(c);
+            filled.Clear();
+        }
+
+        /// <summary>The same pass on one component alone (a manager whose other fields are the code's own state).</summary>
+        public static void Fill(MonoBehaviour component)
+        {
+            FillComponent(component, 5);
+            JoinUi(component);
+            filled.Clear();
+        }
+
+        static readonly HashSet<Component> filled = new HashSet<Component>();
+
+        static void FillComponent(Component c, int depth)
+        {
+            if (!filled.Add(c)) return;
+            foreach (var f in SerializedFields(c.GetType()))
+            {
+                var value = f.GetValue(c);
+                if (value is UnityEngine.Object uo ? uo : value != null) continue;
+                var made = Make(f.FieldType, c.transform, f.Name, depth);
+                if (made != null) f.SetValue(c, made);
+            }
+        }
+
+        static object Make(Type type, Transform parent, string name, int depth)
+        {
+            if (type == typeof(string)) return "";
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
+            if (!typeof(UnityEngine.Object).IsAssignableFrom(type))
+            {
+                if (type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute)) && type.GetConstructor(Type.EmptyTypes) != null && !typeof(Delegate).IsAssignableFrom(type))
+                    return Activator.CreateInstance(type);
+                return null;
+            }
+            if (depth <= 0) return null;
+            if (type == typeof(GameObject)) return Node(name, parent).gameObject;
+            if (type == typeof(Transform) || type == typeof(RectTransform)) return Node(name, parent, type == typeof(RectTransform)).transform;
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                var concrete = Concrete(type);
+                if (concrete == null) return null;
+                var component = Node(name, parent, typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(concrete) || parent is RectTransform).AddComponent(concrete);
+                if (component is TMP_InputField input && input.textComponent == null) input.textComponent = Node<TextMeshProUGUI>("Text", input.transform);
+                if (IsProjectType(concrete)) FillComponent(component, depth - 1);
+                return component;
+            }
+            if (type == typeof(Material)) return new Material(Shader.Find("Standard")) { name = name };
+            if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(4, 4) { name = name };
+            if (type == typeof(Sprite)) return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
+            if (type == typeof(AudioClip)) return AudioClip.Create(name, 44100, 1, 44100, false);
+            if (type == typeof(TextAsset)) return new TextAsset("") { name = name };
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && IsProjectType(type))
+            {
+                var asset = ScriptableObject.CreateInstance(type);
+                asset.name = name;
+                return asset;
+            }
+            return null;
+        }
+
+        static readonly Dictionary<Type, Type> concretes = new Dictionary<Type, Type>
+        {
+            { typeof(Graphic), typeof(Image) }, { typeof(MaskableGraphic), typeof(Image) },
+            { typeof(TMP_Text), typeof(TextMeshProUGUI) }, { typeof(Selectable), typeof(Button) },
+            { typeof(Renderer), typeof(MeshRenderer) },
+        };
+
+        static Type Concrete(Type type)
+        {
+            if (concretes.TryGetValue(type, out var c)) return c;
+            return type.IsAbstract || type.IsInterface ? null : type;
+        }
+
+        #endregion
+
+        #region Inspector calls
+
+        /// <summary>
+        /// The calls that a scene sets on its widgets, as the handlers' names say: a Btn... method is the onClick of
+        /// the button of that name (its field, or a child made for it); a handler of a text input, toggle, slider or
+        /// dropdown is the value event of the component's only widget of that kind ("...EditEnd" the end of the edit).
+        /// </summary>
+        static void JoinUi(MonoBehaviour c)
+        {
+            var fields = SerializedFields(c.GetType()).ToArray();
+            for (var t = c.GetType(); t != null && IsProjectType(t); t = t.BaseType)
+            {
+                foreach (var m in t.GetMethods(Instance))
+                {
+                    if (m.IsSpecialName || m.IsGenericMethodDefinition) continue;
+                    var ps = m.GetParameters();
+                    if (ps.Length == 0 && m.Name.StartsWith("Btn") && m.ReturnType == typeof(void)) JoinButton(c, m.Name, fields);
+                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(string) && (m.Name.Contains("Input") || m.Name.Contains("Text")))
+                    {
+                        var input = Only<TMP_InputField>(c, fields);
+                        if (input == null) continue;
+                        bool end = m.Name.Contains("EditEnd") || m.Name.Contains("EndEdit");
+                        Persist(end ? input.onEndEdit : input.onValueChanged, c, m.Name);
+                    }
+                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(bool) && m.Name.Contains("Toggle")) Join(Only<Toggle>(c, fields)?.onValueChanged, c, m.Name);
+                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(float) && m.Name.Contains("Slider")) Join(Only<Slider>(c, fields)?.onValueChanged, c, m.Name);
+                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(int) && m.Name.Contains("Dropdown")) Join(Only<TMP_Dropdown>(c, fields)?.onValueChanged, c, m.Name);
+                }
+            }
+        }
+
+        static void Join(UnityEventBase e, UnityEngine.Object target, string method)
+        {
+            if (e != null) Persist(e, target, method);
+        }
+
+        static T Only<T>(MonoBehaviour c, FieldInfo[] fields) where T : Component
+        {
+            var found = fields.Where(f => typeof(T).IsAssignableFrom(f.FieldType)).Select(f => f.GetValue(c) as T).Where(v => v).ToArray();
+            return found.Length == 1 ? found[0] : null;
+        }
+
+        static void JoinButton(MonoBehaviour c, string method, FieldInfo[] fields)
+        {
+            string fieldName = char.ToLowerInvariant(method[0]) + method.Substring(1);
+            var field = fields.FirstOrDefault(f => string.Equals(f.Name, fieldName, StringComparison.OrdinalIgnoreCase) || string.Equals(f.Name, "_" + fieldName, StringComparison.OrdinalIgnoreCase));
+            var value = field?.GetValue(c);
+            Button button = value as Button ?? (value as GameObject)?.GetComponent<Button>() ?? (value as Component)?.GetComponent<Button>();
+            if (!button && value is GameObject go) button = go.AddComponent<Button>();
+            if (!button) button = Children(c.transform).FirstOrDefault(x => x.name == method)?.GetComponent<Button>();
+            if (!button) button = Node<Button>(method, c.transform, true);
+            Persist(button.onClick, c, method);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,84 @@
+using System.Collections.Generic;
+using System.Linq;
+using Cinemachine;
+using Loyalty;
+using SolriBex.DataManagement.Enum;
+using SolriBex.EnvironmentManagement;
+using SolriBex.Viewer;
+using SolriBex.Viewer.Manager;
+using UnityEngine;
+using VelreLin.Shader.Shadow;
+using VelreLin.Tool.UI;
+
+namespace Start
+{
+    /// <summary>The viewer's scene: the manager's object with its children, the main camera, the environment, the UI.</summary>
+    public static class ViewerScene
+    {
+        /// <summary>The panels that ViewerManagerUI looks up under the UI root; the animation menu holds its own four.</summary>
+        static readonly System.Type[] panels =
+        {
+            typeof(UIAdminMenu), typeof(UIAmbienceMenu), typeof(UIAssetMenu), typeof(UIAssetSettingMenu), typeof(UICalendarMenu),
+            typeof(UICameraMenu), typeof(UICharacterBuilderProgress), typeof(UICharacterBuilderProgressWidget), typeof(UICharacterPreset),
+            typeof(UIColorPicker), typeof(UIDojoCameraMenu), typeof(UICollectionMenu), typeof(UIIntro), typeof(UIServerData), typeof(UIPrompt),
+            typeof(UIUserLogin), typeof(UIUserInfo), typeof(UITopBar), typeof(UINowLoading), typeof(UIRecorderStudioMenu),
+            typeof(UIRecorderStudioPreview), typeof(UISettingMenu), typeof(UISandboxMenu), typeof(UIDebug), typeof(UIDebugTab),
+        };
+
+        static readonly System.Type[] animationPanels =
+        {
+            typeof(UIAnimationPlayerMenu), typeof(UIEmotionMenu), typeof(UIEmotionSequencerMenu), typeof(UILipsyncPreviewMenu),
+        };
+
+        [Scene("viewer")]
+        public static void Build(Settings settings)
+        {
+            Content.RegisterAll(settings);
+            var root = SceneKit.Node("Viewer");
+            root.SetActive(false);
+            var viewer = root.AddComponent<ViewerManager>();
+            var builder = root.AddComponent<AssetBuilder>();
+            SceneKit.Wire(builder, "staggingEnv", Content.Environment(settings, "Staging"));
+            SceneKit.Wire(builder, "productionEnv", Content.Environment(settings, "Production"));
+            SceneKit.Wire(builder, "configs", Content.Configurations().ToList());
+
+            var background = SceneKit.Node<BackgroundManager>("BackgroundManager", root.transform);
+            SceneKit.Wire(background, "trParent", SceneKit.Node("Backgrounds", background.transform).transform);
+
+            var cameraManager = SceneKit.Node<CameraManager>("CameraManager", root.transform);
+            var positionY = SceneKit.Node("PositionY", cameraManager.transform).transform;
+            var rotationY = SceneKit.Node("RotationY", positionY).transform;
+            var zoom = SceneKit.Node("Zoom", rotationY).transform;
+            var camera = SceneKit.Node<Camera>("Main Camera", zoom);
+            camera.tag = "MainCamera";
+            camera.gameObject.AddComponent<CinemachineBrain>();
+            SceneKit.Wire(cameraManager, "trCamera", camera.transform);
+            SceneKit.Wire(cameraManager, "trPositionY", positionY);
+            SceneKit.Wire(cameraManager, "trRotationY", rotationY);
+            SceneKit.Wire(cameraManager, "trZoom", zoom);
+            SceneKit.Wire(cameraManager, "cameraBackground", SceneKit.Node<Camera>("Background Camera", cameraManager.transform));
+
+            SceneKit.Node<Light>("Directional Light", root.transform);
+            SceneKit.Wire(viewer, "spawnPoint", SceneKit.Node("SpawnPoint", root.transform).transform);
+            var shadowPrefab = SceneKit.Node("ShadowManager");
+            shadowPrefab.SetActive(false);
+            shadowPrefab.AddComponent<ShadowManager>();
+            SceneKit.Wire(viewer, "goShadowManagerPrefab", EngineHost.Prefab(shadowPrefab));
+
+            var ui = SceneKit.Node("UI", null, true);
+            ui.SetActive(false);
+            var canvas = ui.AddComponent<Canvas>();
+            foreach (var panel in panels) SceneKit.Node(panel.Name, ui.transform).AddComponent(panel);
+            var animation = SceneKit.Node<UIAnimationMenu>(nameof(UIAnimationMenu), ui.transform);
+            foreach (var panel in animationPanels) SceneKit.Node(panel.Name, animation.transform).AddComponent(panel);
+            SceneKit.Fill(ui);
+            SceneKit.Wire(viewer, "goUIManagerRoot", ui);
+            SceneKit.Wire(viewer, "uiCanvas", canvas);
+            SceneKit.Fill(viewer);
+
+            Content.Environments(settings);
+            ui.SetActive(true);
+            root.SetActive(true);
+        }
+    }
+}
