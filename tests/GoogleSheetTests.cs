@@ -105,6 +105,24 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void DownloadDatasOnStart_WritesEachSheetOfTheConfigurationFile()
+        {
+            // The configuration file, as the factory's configFile field names it under its dataPath.
+            Directory.CreateDirectory(Root);
+            File.WriteAllText(Path.Combine(Root, "sheets.json"), new JObject(new JProperty("Datas", new JArray(
+                new JObject { ["Url"] = baseUrl + "sheet.csv", ["Directory"] = "A/", ["File"] = "one.json" },
+                new JObject { ["Url"] = baseUrl + "sheet.csv", ["Directory"] = "B/", ["File"] = "two.json" }))).ToString());
+            var factory = new GameObject("GoogleSheetFactory").AddComponent<GoogleSheetFactory>();
+            factory.DownloadDatasOnStart = true;
+            UiKit.Wire(factory, "dataPath", Root + "/");
+            UiKit.Wire(factory, "configFile", "sheets.json");
+
+            var written = new[] { Path.Combine(Root, "A", "one.json"), Path.Combine(Root, "B", "two.json") };
+            Assert.True(EngineHost.RunUntil(() => written.All(File.Exists)));
+            foreach (var file in written) AssertRows(JObject.Parse(File.ReadAllText(file))["data"]);
+        }
+
+        [Fact]
         public void HttpError_ReachesOnErrorNotOnSuccess()
         {
             string reported = null, error = null;

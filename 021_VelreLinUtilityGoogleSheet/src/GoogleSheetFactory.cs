@@ -58,9 +58,8 @@ namespace VelreLin.Utility.GoogleSheet {
         protected virtual void DownloadOnStart () {
             DebugLog ("DownloadOnStart()");
 
-            // Parsing an empty string gives a null object here, so the next line throws before any
-            // download starts.
-            GoogleSheetDatas localData = JsonUtility.FromJson<GoogleSheetDatas> ("");
+            // The configuration is read from dataPath plus configFile, joined as SaveLocal joins paths.
+            GoogleSheetDatas localData = JsonUtility.FromJson<GoogleSheetDatas> (File.ReadAllText (dataPath + configFile));
 
             Datas = localData.Datas;
 
