@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's GPU side (ComputeShader, ComputeBuffer, AsyncGPUReadback, Graphics.Blit, Unity.Collections.NativeArray): buffers keep their data, kernels run nothing, readbacks hand the buffer's data back on the next frame.
+// Stand-in for the Unity engine's GPU side (ComputeShader, ComputeBuffer, AsyncGPUReadback, Graphics.Blit, Unity.Collections.NativeArray): buffers keep their data, kernels run only where the asset's builder gives one in C#, readbacks hand the buffer's data back on the next frame.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -45,9 +45,19 @@ namespace UnityEngine
         public void SetData(Array source)
         {
             var handle = GCHandle.Alloc(source, GCHandleType.Pinned);
-            try { Marshal.Copy(handle.AddrOfPinnedObject(), data, 0, Math.Min(data.Length, Buffer.ByteLength(source))); }
+            try { Marshal.Copy(handle.AddrOfPinnedObject(), data, 0, Math.Min(data.Length, ByteLength(source))); }
             finally { handle.Free(); }
         }
+
+        public void GetData(Array destination)
+        {
+            var handle = GCHandle.Alloc(destination, GCHandleType.Pinned);
+            try { Marshal.Copy(data, 0, handle.AddrOfPinnedObject(), Math.Min(data.Length, ByteLength(destination))); }
+            finally { handle.Free(); }
+        }
+
+        /// <summary>The array's size in bytes, for arrays of structs (Vector3, Vector4...) as well as of primitives.</summary>
+        private static int ByteLength(Array array) => array.Length * Marshal.SizeOf(array.GetType().GetElementType());
 
         internal byte[] Bytes => data;
 
@@ -55,16 +65,20 @@ namespace UnityEngine
         public void Dispose() => Release();
     }
 
-    /// <summary>Keeps the values set on it; Dispatch runs no kernel (there is no GPU here).</summary>
+    /// <summary>Keeps the values set on it; Dispatch runs no kernel (there is no GPU here) but the asset's <see cref="Kernel"/>, if whoever built the asset gave one.</summary>
     public partial class ComputeShader : Object
     {
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+        /// <summary>The asset's kernel, in C#: called on Dispatch with the kernel index and a lookup of the buffers and values set, by name.</summary>
+        public Action<int, Func<string, object>> Kernel { get; set; }
 
         public void SetBuffer(int kernelIndex, string name, ComputeBuffer buffer) => values[kernelIndex + "/" + name] = buffer;
         public void SetFloat(string name, float value) => values[name] = value;
         public void SetInt(string name, int value) => values[name] = value;
         public void SetMatrix(string name, Matrix4x4 value) => values[name] = value;
-        public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) { }
+        public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) =>
+            Kernel?.Invoke(kernelIndex, name => values.TryGetValue(kernelIndex + "/" + name, out var b) ? b : values.TryGetValue(name, out var v) ? v : null);
     }
 
     public static partial class Graphics
