@@ -151,6 +151,54 @@ namespace Start
                 var made = Make(f.FieldType, c.transform, f.Name, depth);
                 if (made != null) f.SetValue(c, made);
             }
+            if (Shapes.TryGetValue(c.GetType(), out var shape)) shape(c);
+            if (depth <= 0) return;
+            // A panel that its code finds among its children (a private field of a UI panel type) is part of its prefab.
+            for (var t = c.GetType(); t != null && IsProjectType(t); t = t.BaseType)
+                foreach (var f in t.GetFields(Instance))
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true) && typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && IsProjectType(f.FieldType)
+                        && f.FieldType.Name.StartsWith("UI") && !f.FieldType.IsAbstract && !c.GetComponentInChildren(f.FieldType, true)
+                        && !Children(c.transform.root).Any(p => p.GetComponent(f.FieldType)))
+                        FillComponent(Node(f.FieldType.Name, c.transform, true).AddComponent(f.FieldType), depth - 1);
+        }
+
+        /// <summary>
+        /// What a widget's prefab holds beyond its fields: the children that its code looks up by type.
+        /// </summary>
+        public static readonly Dictionary<Type, Action<Component>> Shapes = new Dictionary<Type, Action<Component>>
+        {
+            {
+                typeof(VelreLin.Tool.UI.UISettingDropdown), c =>
+                {
+                    var list = ((GameObject)Read(c, "goDropdownListRoot")).transform;
+                    var input = Node<TMP_InputField>("InputField", c.transform, true);
+                    input.textComponent = Node<TextMeshProUGUI>("Text", input.transform);
+                    var item = Node<VelreLin.Tool.UI.UISettingDropdownItem>("Item", list, true);
+                    Node<TextMeshProUGUI>("Label", item.transform);
+                    FillComponent(item, 3);
+                }
+            },
+            {
+                typeof(VelreLin.Tool.UI.UISettingItemColor), c =>
+                {
+                    foreach (var (name, color) in new[] { ("white", Color.white), ("black", Color.black), ("grey", Color.grey), ("red", Color.red), ("green", Color.green), ("blue", Color.blue) })
+                    {
+                        var swatch = Node<VelreLin.Tool.UI.UISettingItemColorItem>("UISettingColorItem-" + name, c.transform, true);
+                        FillComponent(swatch, 2);
+                        ((Image)Read(swatch, "imgColor")).color = color;
+                    }
+                }
+            },
+            { typeof(SolriBex.Viewer.UIAssetList), c => FillComponent(Node<VelreLin.Tool.UI.UISettingDropdown>("Dropdown", c.transform, true), 3) },
+            { typeof(SolriBex.Viewer.UIAssetSettingMenu), c => ScrollView(c) },
+            { typeof(SolriBex.Viewer.UICalendarMenu), c => ScrollView(c) },
+            { typeof(SolriBex.Viewer.UIColorPicker), c => Node<HSVPicker.ColorPicker>("ColorPicker", c.transform, true) },
+        };
+
+        static void ScrollView(Component c)
+        {
+            var scroll = Node<ScrollRect>("Scroll View", c.transform, true);
+            scroll.content = Node("Content", scroll.transform, true).GetComponent<RectTransform>();
         }
 
         static object Make(Type type, Transform parent, string name, int depth)
@@ -165,7 +213,12 @@ namespace Start
                 return null;
             }
             if (depth <= 0) return null;
-            if (type == typeof(GameObject)) return Node(name, parent).gameObject;
+            if (type == typeof(GameObject))
+            {
+                var go = Node(name, parent);
+                if (name.StartsWith("goBtn") || name.StartsWith("btn")) go.AddComponent<Button>();
+                return go;
+            }
             if (type == typeof(Transform) || type == typeof(RectTransform)) return Node(name, parent, type == typeof(RectTransform)).transform;
             if (typeof(Component).IsAssignableFrom(type))
             {

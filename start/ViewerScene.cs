@@ -6,6 +6,7 @@ using SolriBex.DataManagement.Enum;
 using SolriBex.EnvironmentManagement;
 using SolriBex.Viewer;
 using SolriBex.Viewer.Manager;
+using SolriBex.Viewer.DataManagement.Enum;
 using UnityEngine;
 using VelreLin.Shader.Shadow;
 using VelreLin.Tool.UI;
@@ -69,6 +70,8 @@ namespace Start
             ui.SetActive(false);
             var canvas = ui.AddComponent<Canvas>();
             foreach (var panel in panels) SceneKit.Node(panel.Name, ui.transform).AddComponent(panel);
+            var tabs = ui.GetComponentInChildren<UIDebugTab>(true).transform;
+            foreach (var section in System.Enum.GetNames(typeof(UISectionType))) SceneKit.Node<UIDebugTabItem>(section, tabs);
             var animation = SceneKit.Node<UIAnimationMenu>(nameof(UIAnimationMenu), ui.transform);
             foreach (var panel in animationPanels) SceneKit.Node(panel.Name, animation.transform).AddComponent(panel);
             SceneKit.Fill(ui);

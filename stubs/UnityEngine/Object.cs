@@ -550,8 +550,7 @@ namespace UnityEngine
         {
             foreach (var g in go.SelfAndDescendants(true).ToArray())
             {
-                if (!g.activeSelf) continue;
-                if (g != go && g.activeInHierarchy != active) continue;
+                if (g != go && (!g.activeSelf || g.activeInHierarchy != active)) continue;
                 foreach (var c in g.AllComponents.ToArray())
                 {
                     if (active)

@@ -1201,7 +1201,6 @@ namespace SolriBex.Viewer.Manager
         {
             dataManager = new DataManager();
             dataManager.LoadData("Assets/_SolriBex/Resources/data/", onComplete);
-            onComplete();
         }
 
         void RecordingStudioInit(Action onComplete)
@@ -1450,7 +1449,7 @@ namespace SolriBex.Viewer.Manager
                 assetBuilder.Init();
                 onComplete();
                 ui.NowLoadingClose("Done");
-                ui.DestroyLogin();
+                if (destroyLoginIfEditor && Application.isEditor) ui.DestroyLogin();
             }, error => { Debug.LogError(error); });
         }
 
