@@ -108,7 +108,9 @@ namespace Start
         {
             var tmp = go.GetComponent<TMP_Dropdown>();
             if (tmp) { tmp.value = index; return; }
-            var rows = go.GetComponentsInChildren<Button>(false).Where(b => b.name == "BtnSelect").ToArray();
+            var rows = go.GetComponentsInChildren<Button>(true).Where(b => b.name == "BtnSelect" && b.transform.parent.gameObject.activeSelf).ToArray();
+            var open = go.GetComponentsInChildren<Button>(true).FirstOrDefault(b => b.name == "BtnOpenDropdown");
+            if (open) Click(open.gameObject);
             if (index < 0 || index >= rows.Length) throw new ArgumentException("no option " + index + " at " + SceneKit.PathOf(go.transform) + " (" + rows.Length + " shown)");
             Click(rows[index].gameObject);
         }

@@ -190,6 +190,7 @@ namespace Start
                 }
             },
             { typeof(SolriBex.Viewer.UIAssetList), c => FillComponent(Node<VelreLin.Tool.UI.UISettingDropdown>("Dropdown", c.transform, true), 3) },
+            { typeof(VelreLin.Tool.UI.UISettingButtonSub), c => Node<TextMeshProUGUI>("Label", c.transform, true) },
             { typeof(SolriBex.Viewer.UIAssetSettingMenu), c => ScrollView(c) },
             { typeof(SolriBex.Viewer.UICalendarMenu), c => ScrollView(c) },
             { typeof(SolriBex.Viewer.UIColorPicker), c => Node<HSVPicker.ColorPicker>("ColorPicker", c.transform, true) },
