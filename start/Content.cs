@@ -8,6 +8,7 @@ using SolriBex.DataManagement.Enum;
 using SolriBex.EnvironmentManagement;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using TraitType = SolriBex.DataManagement.Enum.TraitType;
 
 namespace Start
 {
@@ -62,6 +63,73 @@ namespace Start
             return EngineHost.Prefab(go);
         }
 
+        /// <summary>
+        /// A trait's blank prefab, with what the loaders look up on it: its ComponentAsset (trait type, body or not), a
+        /// skinned mesh with its material; a body also carries the dresser that equips the other parts, and the
+        /// animation component with its animator.
+        /// </summary>
+        public static GameObject AssetPrefab(string address, string traitType, bool isBody)
+        {
+            var go = new GameObject(address);
+            go.SetActive(false);
+            var asset = go.AddComponent<SolriBex.ComponentAsset>();
+            System.Enum.TryParse(traitType, out TraitType trait);
+            SceneKit.Wire(asset, "traitType", trait);
+            SceneKit.Wire(asset, "isbody", isBody);
+            SceneKit.Wire(asset, "goGraphicRoot", SceneKit.Node("Graphic", go.transform).gameObject);
+            SceneKit.Wire(asset, "goVfxRoot", SceneKit.Node("Vfx", go.transform).gameObject);
+            SceneKit.Wire(asset, "goPhysicRoot", SceneKit.Node("Physic", go.transform).gameObject);
+            SceneKit.Serialized(asset);
+            var mesh = SceneKit.Node<SkinnedMeshRenderer>(isBody ? "body" : "Mesh", go.transform.Find("Graphic"));
+            mesh.sharedMesh = new Mesh { name = address };
+            mesh.sharedMaterial = new Material(Shader.Find("Standard")) { name = address };
+            SceneKit.Wire(asset, "selfSkinnedMeshes", new[] { mesh });
+            SceneKit.Wire(asset, "bodySkinnedMeshes", new SkinnedMeshRenderer[0]);
+            if (isBody)
+            {
+                SceneKit.Fill(go.AddComponent<MagicaDresser>());
+                // The bones that the camera looks up by name.
+                var head = SceneKit.Node("head", go.transform).transform;
+                head.localPosition = new Vector3(0, 1.6f, 0);
+                SceneKit.Node("head_m_end_def", head).transform.localPosition = new Vector3(0, 0.2f, 0);
+                go.AddComponent<Animator>();
+                go.AddComponent<Animancer.AnimancerComponent>();
+                go.AddComponent<NewBodyController>().animationMapper = AnimationMap();
+            }
+            return EngineHost.Prefab(go);
+        }
+
+        static NewMapGroup animationMap;
+
+        /// <summary>
+        /// The characters' emotion rules and their clips (character_animations.json beside the code): each clip a blank
+        /// one of the given length.
+        /// </summary>
+        public static NewMapGroup AnimationMap()
+        {
+            if (animationMap) return animationMap;
+            var file = Path.Combine(System.AppContext.BaseDirectory, "Data", "character_animations.json");
+            animationMap = ScriptableObject.CreateInstance<NewMapGroup>();
+            animationMap.emotionActList = new List<NewEmotionRuleSO>();
+            foreach (var item in JObject.Parse(File.ReadAllText(file))["rules"])
+            {
+                var rule = ScriptableObject.CreateInstance<NewEmotionRuleSO>();
+                rule.emotion = (NewEmotion)System.Enum.Parse(typeof(NewEmotion), (string)item["emotion"]);
+                rule.act = (NewAct)System.Enum.Parse(typeof(NewAct), (string)item["act"]);
+                rule.name = rule.emotion + "-" + rule.act;
+                rule.lowerEmotion = new List<WeightedEmotion>();
+                rule.mixable = new List<WeightedClipTransition>();
+                rule.unmixable = item["clips"].Select(c =>
+                {
+                    var clip = new AnimationClip { name = (string)c["name"] };
+                    clip.SetCurve("", typeof(Transform), "localPosition.x", new AnimationCurve(new Keyframe(0, 0), new Keyframe((float)c["length"], 0)));
+                    return new WeightedClipTransition { clip = new Animancer.ClipTransition { Clip = clip } };
+                }).ToList();
+                animationMap.emotionActList.Add(rule);
+            }
+            return animationMap;
+        }
+
         /// <summary>Each address that an asset row names, and each collection's base models, as a blank prefab.</summary>
         public static void RegisterAll(Settings settings)
         {
@@ -71,7 +139,7 @@ namespace Start
                 foreach (var row in rows ?? new JArray())
                 {
                     string address = (string)row["addressable_grp"];
-                    if (!string.IsNullOrEmpty(address)) AddressableContent.Register(address, Prefab(address));
+                    if (!string.IsNullOrEmpty(address)) AddressableContent.Register(address, AssetPrefab(address, (string)row["trait_type"], (bool?)row["is_body"] == true));
                 }
             }
         }

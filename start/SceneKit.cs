@@ -139,6 +139,13 @@ namespace Start
             filled.Clear();
         }
 
+        /// <summary>What the engine's serializer gives a component's empty fields (lists, arrays, strings, plain objects), and no placeholders.</summary>
+        public static void Serialized(MonoBehaviour component)
+        {
+            foreach (var f in SerializedFields(component.GetType()))
+                if (f.GetValue(component) == null && !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) f.SetValue(component, Make(f.FieldType, component.transform, f.Name, 0));
+        }
+
         static readonly HashSet<Component> filled = new HashSet<Component>();
 
         static void FillComponent(Component c, int depth)
@@ -196,6 +203,13 @@ namespace Start
             { typeof(SolriBex.Viewer.UIColorPicker), c => Node<HSVPicker.ColorPicker>("ColorPicker", c.transform, true) },
         };
 
+        /// <summary>A button as the editor makes one: its image, and its label as a child.</summary>
+        static void ButtonShape(Button button)
+        {
+            button.targetGraphic = button.gameObject.AddComponent<Image>();
+            Node<TextMeshProUGUI>("Text", button.transform, true);
+        }
+
         static void ScrollView(Component c)
         {
             var scroll = Node<ScrollRect>("Scroll View", c.transform, true);
@@ -217,7 +231,7 @@ namespace Start
             if (type == typeof(GameObject))
             {
                 var go = Node(name, parent);
-                if (name.StartsWith("goBtn") || name.StartsWith("btn")) go.AddComponent<Button>();
+                if (name.StartsWith("goBtn") || name.StartsWith("btn")) ButtonShape(go.AddComponent<Button>());
                 return go;
             }
             if (type == typeof(Transform) || type == typeof(RectTransform)) return Node(name, parent, type == typeof(RectTransform)).transform;
@@ -227,6 +241,7 @@ namespace Start
                 if (concrete == null) return null;
                 var component = Node(name, parent, typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(concrete) || parent is RectTransform).AddComponent(concrete);
                 if (component is TMP_InputField input && input.textComponent == null) input.textComponent = Node<TextMeshProUGUI>("Text", input.transform);
+                if (component is Button button) ButtonShape(button);
                 if (IsProjectType(concrete)) FillComponent(component, depth - 1);
                 return component;
             }

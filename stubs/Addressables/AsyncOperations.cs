@@ -47,7 +47,16 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             }
             var handlers = completed;
             completed = null;
-            handlers?.Invoke(new AsyncOperationHandle<T>(this));
+            // As in the engine, an exception in a completion callback is logged and leaves the operation as it ended.
+            foreach (Action<AsyncOperationHandle<T>> handler in handlers?.GetInvocationList() ?? new Delegate[0])
+            {
+                try { handler(new AsyncOperationHandle<T>(this)); }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                    if (EngineHost.ThrowExceptions) throw;
+                }
+            }
         }
 
         internal void AddCompleted(Action<AsyncOperationHandle<T>> handler)

@@ -296,6 +296,14 @@ namespace SolriBex.Viewer.Manager
                     server.LoadTordelioData(selectedNFTGroup, nftId);
                     break;
                 
+                // The online sources build where ServerManager.LoadOpenSeaData hands the data on.
+                case JsonSource.BlockchainOnline:
+                case JsonSource.OpenSea:
+                case JsonSource.OceanOnline:
+                    break;
+
+                case JsonSource.Local_Json_Blockchain:
+                case JsonSource.Local_Json_Tordelio:
                 case JsonSource.SERVER_TEST:
                 case JsonSource.TEST:
                     OpenSeaData jsonData = nftManager.LocalData(server.GetNftJsonSource(), selectedNFTGroup, nftId);

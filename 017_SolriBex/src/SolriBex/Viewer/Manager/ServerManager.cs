@@ -83,7 +83,7 @@ namespace SolriBex.Viewer.Manager
                 (data) =>
                 {
                     OpenSeaData nftData = OpenSeaData.Deserialize(data.DataText);
-                    if (nftJsonSource == JsonSource.OpenSea)
+                    if (nftJsonSource == JsonSource.OpenSea || nftJsonSource == JsonSource.BlockchainOnline || nftJsonSource == JsonSource.OceanOnline)
                     {
                         OnNftDataReceived(nftCollection, OpenSeaDataToTordelioData(nftData));
                     }

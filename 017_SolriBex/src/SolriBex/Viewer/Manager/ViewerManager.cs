@@ -381,6 +381,8 @@ namespace SolriBex.Viewer.Manager
                 case JsonSource.BlockchainOnline:
                 case JsonSource.OpenSea:
                 case JsonSource.OceanOnline:
+                case JsonSource.Tordelio_Stagging:
+                case JsonSource.Tordelio_Release:
                     onComplete(data); // online data will be loaded via assetBuilder.LoadByID()
                     return;
                 case JsonSource.Local_Json_Tordelio:
