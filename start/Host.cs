@@ -108,9 +108,12 @@ namespace Start
         {
             var tmp = go.GetComponent<TMP_Dropdown>();
             if (tmp) { tmp.value = index; return; }
-            var rows = go.GetComponentsInChildren<Button>(true).Where(b => b.name == "BtnSelect" && b.transform.parent.gameObject.activeSelf).ToArray();
-            var open = go.GetComponentsInChildren<Button>(true).FirstOrDefault(b => b.name == "BtnOpenDropdown");
+            var list = go.GetComponent<VelreLin.Tool.UI.UISettingDropdown>() ?? go.GetComponentsInChildren<VelreLin.Tool.UI.UISettingDropdown>(true).FirstOrDefault()
+                ?? throw new ArgumentException("no dropdown at " + SceneKit.PathOf(go.transform));
+            var open = list.GetComponentsInChildren<Button>(true).FirstOrDefault(b => b.name == "BtnOpenDropdown");
             if (open) Click(open.gameObject);
+            var root = (GameObject)SceneKit.Read(list, "goDropdownListRoot");
+            var rows = root.GetComponentsInChildren<Button>(true).Where(b => b.name == "BtnSelect" && b.transform.parent.gameObject.activeSelf).ToArray();
             if (index < 0 || index >= rows.Length) throw new ArgumentException("no option " + index + " at " + SceneKit.PathOf(go.transform) + " (" + rows.Length + " shown)");
             Click(rows[index].gameObject);
         }

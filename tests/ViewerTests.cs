@@ -81,5 +81,53 @@ namespace Program.Tests
                 Find("UI/UIAssetMenu").GetComponentsInChildren<SolriBex.Viewer.UIAssetList>().Where(l => l.name.StartsWith("AssetList-")).Select(l => l.Key));
             Assert.True(EngineHost.RunUntil(() => Find("UI/UICalendarMenu").GetComponentsInChildren<SolriBex.Viewer.UICalendarNftItem>().Length == 3, 200));
         }
+    
+        void ChooseAz()
+        {
+            Host.Run("pick UI/UIAssetMenu/collectionList " + (int)SolriBex.DataManagement.Enum.NFTGroup.AZ);
+            Assert.True(EngineHost.RunUntil(() => Find("UI/UIAssetMenu/AssetList-skin") != null, 200));
+        }
+
+        static string[] Parts() => Find("Viewer/SpawnPoint").GetComponentsInChildren<SolriBex.ComponentAsset>().Select(a => a.name).OrderBy(n => n).ToArray();
+
+        [Fact]
+        public void LoadByTokenId_FromTheMetadataHost_BuildsTheCharacterAndShowsItsJson()
+        {
+            StartViewer();
+            ChooseAz();
+            Host.Run("type UI/UIAssetMenu/inputNftId 0");
+            Host.Run("click UI/UIAssetMenu/BtnApplyNft");
+            Assert.True(EngineHost.RunUntil(() => Parts().Length == 3, 300));
+            Assert.Equal(new[] { "az/clothing/kimono", "az/hair/pink_hairband", "az/skin/human" }, Parts());
+            Assert.Contains("Pink Hairband", Text("UI/UIServerData/txtNftData"));
+            Assert.Equal("x4", Text("UI/UIAnimationMenu/UIAnimationPlayerMenu/txtClipCountFromCharacter"));
+
+            Host.Run("click UI/UIAssetMenu/BtnNextNft");
+            Assert.True(EngineHost.RunUntil(() => Parts().Contains("az/skin/blue"), 300));
+
+            Host.Run("type UI/UIAssetMenu/inputNftId 7");
+            Host.Run("click UI/UIAssetMenu/BtnApplyNft");
+            Assert.True(EngineHost.RunUntil(() => Find("UI/UINowLoading/txtErrorLog").GetComponent<TMPro.TMP_Text>().text.Contains("404"), 300));
+        }
+
+        [Fact]
+        public void ComposeByTraits_RebuildsTheCharacter_AndGenderFiltersTheOtherLists()
+        {
+            StartViewer();
+            ChooseAz();
+            Host.Run("pick UI/UIAssetMenu/AssetList-skin 2");
+            Assert.True(EngineHost.RunUntil(() => Parts().SequenceEqual(new[] { "az/skin/blue" }), 300));
+
+            int Rows(string list)
+            {
+                try { Host.Run("pick UI/UIAssetMenu/" + list + " 99"); }
+                catch (ArgumentException e) { return int.Parse(e.Message.Split('(')[1].Split(' ')[0]); }
+                return -1;
+            }
+            int before = Rows("AssetList-hair");
+            Host.Run("pick UI/UIAssetMenu/AssetList-gender 2");
+            EngineHost.RunFrames(5);
+            Assert.True(Rows("AssetList-hair") < before);
+        }
     }
 }

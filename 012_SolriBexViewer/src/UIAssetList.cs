@@ -239,7 +239,7 @@ namespace SolriBex.Viewer
             // containing "_red". The asset names themselves are compared without lowercasing.
             filter = "_" + filter.ToLower();
 
-            foreach (string asset in assets.Keys)
+            foreach (string asset in assets.Keys.Concat(assetDatas.Keys))
             {
                 Debug.Log("asset = " + asset);
                 if (!asset.Contains(filter))
