@@ -95,8 +95,54 @@ namespace Start
                 go.AddComponent<Animator>();
                 go.AddComponent<Animancer.AnimancerComponent>();
                 go.AddComponent<NewBodyController>().animationMapper = AnimationMap();
+                Face(go, mesh);
             }
             return EngineHost.Prefab(go);
+        }
+
+        /// <summary>
+        /// The body's face (character_face.json beside the code): the blend shapes of its mesh, the lip-sync keys per
+        /// phoneme and the body keys per emotion; and the character's components that drive them.
+        /// </summary>
+        static void Face(GameObject body, SkinnedMeshRenderer mesh)
+        {
+            var face = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Data", "character_face.json")));
+            foreach (string shape in face["blendShapes"]) mesh.sharedMesh.AddBlendShapeFrame(shape, 100f, new Vector3[0], new Vector3[0], new Vector3[0]);
+            List<NewEmotion> Emotions(JToken item) => item["emotions"].Select(e => (NewEmotion)System.Enum.Parse(typeof(NewEmotion), (string)e)).ToList();
+            var blendshape = body.AddComponent<CharacterBlendshape>();
+            blendshape.lipsyncData = face["lipsync"].Select(item => new LipsyncEmoji
+            {
+                emotions = Emotions(item),
+                blendshapeKeys = new List<RendererBlendshapeKeyValuePair>
+                {
+                    new RendererBlendshapeKeyValuePair
+                    {
+                        Renderer = mesh,
+                        BlendshapeKeys = item["keys"].Select(k => new LipsyncBlendshapeKeys { phoneme = (string)k["phoneme"], key = (string)k["key"], maxWeight = (float)k["maxWeight"], renderer = mesh }).ToList(),
+                    },
+                },
+            }).ToList();
+            blendshape.bodyBlendshapeData = face["body"].Select(item => new EmotionBasedBody
+            {
+                emotions = Emotions(item),
+                blendshapeKeys = new List<BodyBlendshapeKeyValuePair>
+                {
+                    new BodyBlendshapeKeyValuePair
+                    {
+                        Renderer = mesh,
+                        BlendshapeKeys = item["keys"].Select(k => new BlendshapeKeys { key = (string)k["key"], maxWeight = (float)k["maxWeight"], renderer = mesh }).ToList(),
+                    },
+                },
+            }).ToList();
+            blendshape.renderers = new List<SkinnedMeshRenderer> { mesh };
+            SceneKit.Serialized(blendshape);
+            var entity = body.AddComponent<CharacterEntity>();
+            entity.animancer = body.GetComponent<Animancer.AnimancerComponent>();
+            entity.audioSource = body.AddComponent<AudioSource>();
+            entity.BodyControl = body.GetComponent<NewBodyController>();
+            entity.uLipSync = blendshape.uli = body.AddComponent<uLipSync.uLipSync>();
+            entity.dresser = body.GetComponent<MagicaDresser>();
+            entity.characterBlendshape = blendshape;
         }
 
         static NewMapGroup animationMap;

@@ -53,7 +53,8 @@ namespace Start
                 {
                     Console.WriteLine("> " + line);
                     try { waitFrames = Run(line); }
-                    catch (Exception e) { Console.WriteLine("! " + e.Message); }
+                    catch (LineException e) { Console.WriteLine("! " + e.Message); }
+                    catch (Exception e) { UnityEngine.Debug.LogException(e); }
                 }
                 else if (lines.IsCompleted) break;
                 EngineHost.Frame();
@@ -69,7 +70,7 @@ namespace Start
         {
             var parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return 0;
-            string arg(int i) => parts.Length > i ? parts[i] : throw new ArgumentException("missing argument: " + line);
+            string arg(int i) => parts.Length > i ? parts[i] : throw new LineException("missing argument: " + line);
             switch (parts[0])
             {
                 case "click": Click(Get(arg(1))); return 0;
@@ -81,14 +82,14 @@ namespace Start
                 case "wait": return int.Parse(arg(1));
                 case "show": Console.Write(Show(Get(arg(1)))); return 0;
                 case "quit": Application.Quit(); return 0;
-                default: throw new ArgumentException("unknown action " + parts[0] + " (click, type, pick, toggle, slide, key, wait, show, quit)");
+                default: throw new LineException("unknown action " + parts[0] + " (click, type, pick, toggle, slide, key, wait, show, quit)");
             }
         }
 
-        static GameObject Get(string path) => SceneKit.Find(path) ?? throw new ArgumentException("no object at " + path);
+        static GameObject Get(string path) => SceneKit.Find(path) ?? throw new LineException("no object at " + path);
 
         static T Widget<T>(GameObject go) where T : Component =>
-            go.GetComponent<T>() ?? go.GetComponentsInChildren<T>(true).FirstOrDefault() ?? throw new ArgumentException("no " + typeof(T).Name + " at " + SceneKit.PathOf(go.transform));
+            go.GetComponent<T>() ?? go.GetComponentsInChildren<T>(true).FirstOrDefault() ?? throw new LineException("no " + typeof(T).Name + " at " + SceneKit.PathOf(go.transform));
 
         public static void Click(GameObject go)
         {
@@ -109,12 +110,12 @@ namespace Start
             var tmp = go.GetComponent<TMP_Dropdown>();
             if (tmp) { tmp.value = index; return; }
             var list = go.GetComponent<VelreLin.Tool.UI.UISettingDropdown>() ?? go.GetComponentsInChildren<VelreLin.Tool.UI.UISettingDropdown>(true).FirstOrDefault()
-                ?? throw new ArgumentException("no dropdown at " + SceneKit.PathOf(go.transform));
+                ?? throw new LineException("no dropdown at " + SceneKit.PathOf(go.transform));
             var open = list.GetComponentsInChildren<Button>(true).FirstOrDefault(b => b.name == "BtnOpenDropdown");
             if (open) Click(open.gameObject);
             var root = (GameObject)SceneKit.Read(list, "goDropdownListRoot");
             var rows = root.GetComponentsInChildren<Button>(true).Where(b => b.name == "BtnSelect" && b.transform.parent.gameObject.activeSelf).ToArray();
-            if (index < 0 || index >= rows.Length) throw new ArgumentException("no option " + index + " at " + SceneKit.PathOf(go.transform) + " (" + rows.Length + " shown)");
+            if (index < 0 || index >= rows.Length) throw new LineException("no option " + index + " at " + SceneKit.PathOf(go.transform) + " (" + rows.Length + " shown)");
             Click(rows[index].gameObject);
         }
 
@@ -145,5 +146,14 @@ namespace Start
             }
             return text.ToString();
         }
+    }
+}
+
+namespace Start
+{
+    /// <summary>An input line that can't be carried out (no such object, widget or option).</summary>
+    public class LineException : Exception
+    {
+        public LineException(string message) : base(message) { }
     }
 }

@@ -75,6 +75,10 @@ namespace Start
             var animation = SceneKit.Node<UIAnimationMenu>(nameof(UIAnimationMenu), ui.transform);
             foreach (var panel in animationPanels) SceneKit.Node(panel.Name, animation.transform).AddComponent(panel);
             SceneKit.Fill(ui);
+            // What the scene sets in the inspector: the phonemes of the emotion menus, the lip-sync test clips.
+            foreach (var menu in ui.GetComponentsInChildren<UIEmotionMenu>(true)) SceneKit.Wire(menu, "letters", new[] { "A", "I", "U", "E", "O", "N" });
+            SceneKit.Wire(ui.GetComponentInChildren<UILipsyncPreviewMenu>(true), "clipsForTest",
+                new List<AudioClip> { AudioClip.Create("test_voice_short", 44100, 1, 44100, false), AudioClip.Create("test_voice_long", 3 * 44100, 1, 44100, false) });
             SceneKit.Wire(viewer, "goUIManagerRoot", ui);
             SceneKit.Wire(viewer, "uiCanvas", canvas);
             SceneKit.Fill(viewer);

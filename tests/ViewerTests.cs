@@ -121,7 +121,7 @@ namespace Program.Tests
             int Rows(string list)
             {
                 try { Host.Run("pick UI/UIAssetMenu/" + list + " 99"); }
-                catch (ArgumentException e) { return int.Parse(e.Message.Split('(')[1].Split(' ')[0]); }
+                catch (LineException e) { return int.Parse(e.Message.Split('(')[1].Split(' ')[0]); }
                 return -1;
             }
             int before = Rows("AssetList-hair");
