@@ -124,12 +124,15 @@ namespace Start
         /// </summary>
         public static void Fill(GameObject root, int depth = 5)
         {
+            nesting++;
             foreach (var c in root.GetComponentsInChildren<MonoBehaviour>(true).ToArray())
                 if (IsProjectType(c.GetType())) FillComponent(c, depth);
             foreach (var c in root.GetComponentsInChildren<MonoBehaviour>(true).ToArray())
                 if (IsProjectType(c.GetType())) JoinUi(c);
-            filled.Clear();
+            if (--nesting == 0) filled.Clear();
         }
+
+        static int nesting;
 
         /// <summary>The same pass on one component alone (a manager whose other fields are the code's own state).</summary>
         public static void Fill(MonoBehaviour component)
@@ -199,9 +202,20 @@ namespace Start
             { typeof(SolriBex.Viewer.UIAssetList), c => FillComponent(Node<VelreLin.Tool.UI.UISettingDropdown>("Dropdown", c.transform, true), 3) },
             { typeof(VelreLin.Tool.UI.UISettingButtonSub), c => Node<TextMeshProUGUI>("Label", c.transform, true) },
             { typeof(SolriBex.Viewer.UIAssetSettingMenu), c => ScrollView(c) },
+            { typeof(SolriBex.Viewer.UIEmotionSequencerMenu), c => Wire(c, "_templatePrefab", Prefab<SolriBex.Viewer.UIEmotionSequencerTemplate>("UIEmotionSequencerTemplate")) },
             { typeof(SolriBex.Viewer.UICalendarMenu), c => ScrollView(c) },
             { typeof(SolriBex.Viewer.UIColorPicker), c => Node<HSVPicker.ColorPicker>("ColorPicker", c.transform, true) },
         };
+
+        /// <summary>A widget's prefab: an asset object out of the scene that carries the component, filled as a scene's are.</summary>
+        static GameObject Prefab<T>(string name) where T : MonoBehaviour
+        {
+            var go = Node(name, null, true);
+            go.SetActive(false);
+            go.AddComponent<T>();
+            Fill(go, 3);
+            return EngineHost.Prefab(go);
+        }
 
         /// <summary>A button as the editor makes one: its image, and its label as a child.</summary>
         static void ButtonShape(Button button)

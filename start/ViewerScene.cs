@@ -8,6 +8,7 @@ using SolriBex.Viewer;
 using SolriBex.Viewer.Manager;
 using SolriBex.Viewer.DataManagement.Enum;
 using UnityEngine;
+using UnityEngine.Rendering;
 using VelreLin.Shader.Shadow;
 using VelreLin.Tool.UI;
 
@@ -59,7 +60,13 @@ namespace Start
             SceneKit.Wire(cameraManager, "trZoom", zoom);
             SceneKit.Wire(cameraManager, "cameraBackground", SceneKit.Node<Camera>("Background Camera", cameraManager.transform));
 
+            SceneKit.Node<CinemachineVirtualCamera>("Virtual Camera", cameraManager.transform);
+            var showcase = SceneKit.Node<CameraShowcaseManager>("CameraShowcase");
+            showcase.gameObject.SetActive(false);
+            SceneKit.Fill(showcase);
             SceneKit.Node<Light>("Directional Light", root.transform);
+            // The project's graphics settings: the render pipeline asset.
+            GraphicsSettings.defaultRenderPipeline = ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset>();
             SceneKit.Wire(viewer, "spawnPoint", SceneKit.Node("SpawnPoint", root.transform).transform);
             var shadowPrefab = SceneKit.Node("ShadowManager");
             shadowPrefab.SetActive(false);
@@ -86,6 +93,7 @@ namespace Start
             Content.Environments(settings);
             ui.SetActive(true);
             root.SetActive(true);
+            showcase.gameObject.SetActive(true);
         }
     }
 }

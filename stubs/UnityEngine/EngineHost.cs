@@ -312,6 +312,8 @@ namespace UnityEngine
                     if (EngineHost.ThrowExceptions) throw;
                     return;
                 }
+                // The routine may have stopped its own coroutine meanwhile (StopAllCoroutines from inside it).
+                if (Done) return;
                 if (!moved) { stack.Pop(); continue; }
                 var current = top.Current;
                 if (current is IEnumerator nested && !(current is CustomYieldInstruction)) { stack.Push(nested); continue; }

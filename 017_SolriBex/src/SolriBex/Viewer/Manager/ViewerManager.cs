@@ -965,6 +965,8 @@ namespace SolriBex.Viewer.Manager
             ui.OnPlayAudioClip = InternalPlayAudioLipsync;
             ui.OnPauseAudioClip = lipsyncPreviewManager.PauseAudioClip;
             ui.OnStopAudioClip = InternalStopAudioLipsync;
+            ui.OnPitchAudioChanged = lipsyncPreviewManager.ChangePitchAudioClip;
+            ui.OnVolumeAudioChanged = lipsyncPreviewManager.ChangeVolumeAudioClip;
             ui.OnPlayEmotionSequencer = InternalPlayEmotionSequence;
             ui.OnAssetServerVersionEdited = (version) => { AppVersionConfig.RuntimeAppVersion = version; };
             ui.OnJsonSourceEdited = InternalOnJsonSourceEdited;
