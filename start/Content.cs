@@ -82,7 +82,12 @@ namespace Start
             SceneKit.Serialized(asset);
             var mesh = SceneKit.Node<SkinnedMeshRenderer>(isBody ? "body" : "Mesh", go.transform.Find("Graphic"));
             mesh.sharedMesh = new Mesh { name = address };
-            mesh.sharedMaterial = new Material(Shader.Find("Standard")) { name = address };
+            // The collection's own toon shader, as the art's materials use it.
+            System.Enum.TryParse(address.Split('/')[0], true, out NFTGroup group);
+            mesh.sharedMaterial = new Material(Shader.Find(SolriBex.DataManagement.Data.SolriBexShaderData.ShaderName(group))) { name = address };
+            // A material of that shader holds the shader's properties (the names that the shader data writes).
+            foreach (var property in typeof(SolriBex.DataManagement.Data.SolriBexShaderData).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Where(f => f.IsLiteral && f.Name.StartsWith("PROP_")))
+                mesh.sharedMaterial.SetFloat((string)property.GetRawConstantValue(), 0f);
             SceneKit.Wire(asset, "selfSkinnedMeshes", new[] { mesh });
             SceneKit.Wire(asset, "bodySkinnedMeshes", new SkinnedMeshRenderer[0]);
             if (isBody)
@@ -96,6 +101,10 @@ namespace Start
                 go.AddComponent<Animancer.AnimancerComponent>();
                 go.AddComponent<NewBodyController>().animationMapper = AnimationMap();
                 Face(go, mesh);
+                // The presets of the collection's characters (character_presets/<collection>_*.json beside the code).
+                var presets = Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "Data", "character_presets"), address.Split('/')[0] + "_*.json")
+                    .Select(f => new TextAsset(File.ReadAllText(f)) { name = Path.GetFileNameWithoutExtension(f) }).ToList();
+                SceneKit.Wire(go.AddComponent<CharacterPreset>(), "presets", presets);
             }
             return EngineHost.Prefab(go);
         }

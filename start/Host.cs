@@ -68,16 +68,20 @@ namespace Start
         /// <summary>Carries out one input line; gives the number of frames to wait before the next.</summary>
         public static int Run(string line)
         {
-            var parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            var parts = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return 0;
-            string arg(int i) => parts.Length > i ? parts[i] : throw new LineException("missing argument: " + line);
+            string rest = parts.Length > 1 ? parts[1] : "";
+            // An object's name may hold spaces: for the actions that end with a value, the value is the last word.
+            int cut = rest.LastIndexOf(' ');
+            string path = cut > 0 ? rest.Substring(0, cut) : rest, value = cut > 0 ? rest.Substring(cut + 1) : "";
+            string arg(int i) => (i == 1 ? rest : value) is var a && a.Length > 0 ? a : throw new LineException("missing argument: " + line);
             switch (parts[0])
             {
                 case "click": Click(Get(arg(1))); return 0;
-                case "type": Type(Get(arg(1)), parts.Length > 2 ? parts[2] : ""); return 0;
-                case "pick": Pick(Get(arg(1)), int.Parse(arg(2))); return 0;
-                case "toggle": Widget<Toggle>(Get(arg(1))).isOn = arg(2) == "on"; return 0;
-                case "slide": Widget<Slider>(Get(arg(1))).value = float.Parse(arg(2), CultureInfo.InvariantCulture); return 0;
+                case "type": Type(Get(rest.Split(' ')[0]), rest.Contains(' ') ? rest.Substring(rest.IndexOf(' ') + 1) : ""); return 0;
+                case "pick": Pick(Get(path), int.Parse(arg(2))); return 0;
+                case "toggle": Widget<Toggle>(Get(path)).isOn = arg(2) == "on"; return 0;
+                case "slide": Widget<Slider>(Get(path)).value = float.Parse(arg(2), CultureInfo.InvariantCulture); return 0;
                 case "key": PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg(1), true)); return 0;
                 case "wait": return int.Parse(arg(1));
                 case "show": Console.Write(Show(Get(arg(1)))); return 0;

@@ -90,11 +90,21 @@ namespace Start
         /// <summary>The object at the path (inactive ones too), or null.</summary>
         public static GameObject Find(string path)
         {
-            var parts = path.Split('/');
-            var current = EngineHost.Roots.FirstOrDefault(r => r.name == parts[0])?.transform;
-            for (int i = 1; i < parts.Length && current != null; i++)
-                current = Children(current).FirstOrDefault(c => c.name == parts[i]);
-            return current != null ? current.gameObject : null;
+            // A name may hold '/' itself (the code names some objects after their assets): the longest match wins.
+            foreach (var root in EngineHost.Roots)
+            {
+                var found = Match(root.transform, path);
+                if (found != null) return found.gameObject;
+            }
+            return null;
+        }
+
+        static Transform Match(Transform t, string path)
+        {
+            if (path == t.name) return t;
+            if (!path.StartsWith(t.name + "/")) return null;
+            string rest = path.Substring(t.name.Length + 1);
+            return Children(t).OrderByDescending(c => c.name.Length).Select(c => Match(c, rest)).FirstOrDefault(m => m != null);
         }
 
         public static IEnumerable<Transform> Children(Transform t)
@@ -305,16 +315,17 @@ namespace Start
                     if (m.IsSpecialName || m.IsGenericMethodDefinition) continue;
                     var ps = m.GetParameters();
                     if (ps.Length == 0 && m.Name.StartsWith("Btn") && m.ReturnType == typeof(void)) JoinButton(c, m.Name, fields);
+                    else if (ps.Length == 0 && m.Name.StartsWith("Toggle")) Join(Only<Toggle>(c, fields, t)?.onValueChanged, c, m.Name);
                     else if (ps.Length == 1 && ps[0].ParameterType == typeof(string) && (m.Name.Contains("Input") || m.Name.Contains("Text")))
                     {
-                        var input = Only<TMP_InputField>(c, fields);
+                        var input = Only<TMP_InputField>(c, fields, t);
                         if (input == null) continue;
                         bool end = m.Name.Contains("EditEnd") || m.Name.Contains("EndEdit");
                         Persist(end ? input.onEndEdit : input.onValueChanged, c, m.Name);
                     }
-                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(bool) && m.Name.Contains("Toggle")) Join(Only<Toggle>(c, fields)?.onValueChanged, c, m.Name);
-                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(float) && m.Name.Contains("Slider")) Join(Only<Slider>(c, fields)?.onValueChanged, c, m.Name);
-                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(int) && m.Name.Contains("Dropdown")) Join(Only<TMP_Dropdown>(c, fields)?.onValueChanged, c, m.Name);
+                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(bool) && m.Name.Contains("Toggle")) Join(Only<Toggle>(c, fields, t)?.onValueChanged, c, m.Name);
+                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(float) && m.Name.Contains("Slider")) Join(Only<Slider>(c, fields, t)?.onValueChanged, c, m.Name);
+                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(int) && m.Name.Contains("Dropdown")) Join(Only<TMP_Dropdown>(c, fields, t)?.onValueChanged, c, m.Name);
                 }
             }
         }
@@ -324,10 +335,13 @@ namespace Start
             if (e != null) Persist(e, target, method);
         }
 
-        static T Only<T>(MonoBehaviour c, FieldInfo[] fields) where T : Component
+        /// <summary>The component's only widget of the kind: among those of the handler's own class first, else among all.</summary>
+        static T Only<T>(MonoBehaviour c, FieldInfo[] fields, Type declaring) where T : Component
         {
-            var found = fields.Where(f => typeof(T).IsAssignableFrom(f.FieldType)).Select(f => f.GetValue(c) as T).Where(v => v).ToArray();
-            return found.Length == 1 ? found[0] : null;
+            var all = fields.Where(f => typeof(T).IsAssignableFrom(f.FieldType)).ToArray();
+            var own = all.Where(f => f.DeclaringType == declaring).ToArray();
+            var chosen = own.Length == 1 ? own : all;
+            return chosen.Length == 1 ? chosen[0].GetValue(c) as T : null;
         }
 
         static void JoinButton(MonoBehaviour c, string method, FieldInfo[] fields)

@@ -129,5 +129,176 @@ namespace Program.Tests
             EngineHost.RunFrames(5);
             Assert.True(Rows("AssetList-hair") < before);
         }
+    
+        void LoadToken(int id)
+        {
+            ChooseAz();
+            Host.Run("type UI/UIAssetMenu/inputNftId " + id);
+            Host.Run("click UI/UIAssetMenu/BtnApplyNft");
+            Assert.True(EngineHost.RunUntil(() => Parts().Length == 3, 300));
+            EngineHost.RunFrames(5);
+        }
+
+        static GameObject Body() => Find("Viewer/SpawnPoint").GetComponentsInChildren<SolriBex.ComponentAsset>().First(a => a.IsBody).gameObject;
+
+        static float Weight(string shape)
+        {
+            var mesh = Body().GetComponentsInChildren<SkinnedMeshRenderer>().First(r => r.name == "body");
+            return mesh.GetBlendShapeWeight(mesh.sharedMesh.GetBlendShapeIndex(shape));
+        }
+
+        /// <summary>Picks the option of the list dropdown that shows the label.</summary>
+        static void PickLabel(string path, string label)
+        {
+            for (int i = 0; ; i++)
+            {
+                Host.Run("pick " + path + " " + i);
+                var list = Find(path).GetComponentInChildren<VelreLin.Tool.UI.UISettingDropdown>(true) ?? Find(path).GetComponent<VelreLin.Tool.UI.UISettingDropdown>();
+                if (list.GetValue() == label) return;
+            }
+        }
+
+        [Fact]
+        public void SwitchPrefabSourceAndVersion_ReloadsTheCatalogueFromTheContentServer_AndRebuilds()
+        {
+            var requests = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            content.Log = requests.Enqueue;
+            StartViewer();
+            LoadToken(0);
+            PickLabel("UI/UIAssetMenu/assetServerVersion", SolriBex.Build.AppVersionConfig.APP_VERSIONS[0]);
+            PickLabel("UI/UIAssetMenu/dropdownPrefabSource", "Tordelio_Release");
+            Assert.True(EngineHost.RunUntil(() => requests.Any(r => r.Contains("/catalog/production/" + SolriBex.Build.AppVersionConfig.APP_VERSIONS[0] + "/")), 300));
+            Assert.True(EngineHost.RunUntil(() => Parts().Length == 3, 300));
+        }
+
+        [Fact]
+        public void AssetRecords_OpenTheirUrls_AndTheSettingsPanelShowsTheAsset()
+        {
+            StartViewer();
+            LoadToken(0);
+            Host.Run("click UI/UIAssetMenu/AssetList-hair/btnNotion");
+            Assert.Equal("https://notion.example/az/pink_hairband", Application.OpenedUrls.Last());
+            Host.Run("click UI/UIAssetMenu/AssetList-hair/BtnRefreshAssetSettings");
+            Assert.Equal("az/hair/pink_hairband", Find("UI/UIAssetSettingMenu/txtAddressableGrp/inputValue").GetComponent<TMPro.TMP_InputField>().text);
+            Assert.Equal("Hair", Find("UI/UIAssetSettingMenu/txtTraitType/inputValue").GetComponent<TMPro.TMP_InputField>().text);
+        }
+
+        [Fact]
+        public void ShaderSettingsOfAMaterial_ChangeTheCharactersMaterial()
+        {
+            StartViewer();
+            LoadToken(0);
+            Host.Run("click UI/UIAssetMenu/AssetList-skin/BtnRefreshAssetSettings");
+            var item = Find("UI/UIAssetSettingMenu/UIAssetShaderOverride").GetComponentsInChildren<SolriBex.Viewer.UIShaderOverrideItem>().First(i => i.name.Contains("az/skin/human"));
+            Host.Run("toggle " + SceneKit.PathOf(item.transform) + "/UIShaderSettingMenu/uiRimIntensity/toggleOverride on");
+            Host.Run("slide " + SceneKit.PathOf(item.transform) + "/UIShaderSettingMenu/uiRimIntensity/slider 0.75");
+            var material = Body().GetComponentsInChildren<SkinnedMeshRenderer>().First(r => r.name == "body").sharedMaterial;
+            Assert.Equal(0.75f, material.GetFloat("_RimIntensity"), 3);
+        }
+
+        [Fact]
+        public void CollectionPresetAndShowcaseCamera_AreSavedUnderTheKeysTheirReaderReads()
+        {
+            StartViewer();
+            LoadToken(0);
+            Host.Run("slide UI/UICollectionMenu/uiCameraFOV/slider 20");
+            Host.Run("click UI/UICollectionMenu/BtnSavePreset");
+            Host.Run("slide UI/UIDojoCameraMenu/_fovInput/slider 50");
+            Host.Run("click UI/UIDojoCameraMenu/_saveButton");
+            var file = System.IO.Path.Combine(Application.dataPath, "_SolriBex", "Resources", "data", "collection", "collection_data_AZ.json");
+            var saved = Newtonsoft.Json.JsonConvert.DeserializeObject<SolriBex.DataManagement.Data.CollectionData>(System.IO.File.ReadAllText(file));
+            Assert.Equal(20f, saved.CameraFOV);
+            Assert.Equal(50f, saved.DojoCameraData.LandscapeData.Fov);
+        }
+
+        [Fact]
+        public void ViewerCamera_FollowsItsButtonsSlidersAndKeys()
+        {
+            StartViewer();
+            LoadToken(0);
+            var manager = Find("Viewer/CameraManager").GetComponent<SolriBex.Viewer.Manager.CameraManager>();
+            Host.Run("click UI/UICameraMenu/uiBtnHead");
+            Assert.Equal(SolriBex.DataManagement.Enum.CameraViewType.Head, manager.GetViewType());
+            Host.Run("slide UI/UICameraMenu/uiTransformZoom/slider 5");
+            Assert.Equal(5f, manager.GetZoom(), 3);
+            float before = manager.GetEulerAngleY();
+            Host.Run("key LeftArrow");
+            Assert.NotEqual(before, manager.GetEulerAngleY());
+        }
+
+        [Fact]
+        public void Animations_PlayPauseAndStepThroughTheCharactersClips()
+        {
+            StartViewer();
+            LoadToken(0);
+            var animancer = Body().GetComponent<Animancer.AnimancerComponent>();
+            Host.Run("click UI/UIAnimationMenu/UIAnimationPlayerMenu/BtnPlayClip");
+            EngineHost.RunFrames(3);
+            Assert.True(animancer.IsPlaying());
+            Host.Run("click UI/UIAnimationMenu/UIAnimationPlayerMenu/BtnPauseClip");
+            Assert.False(animancer.IsPlaying());
+            Host.Run("click UI/UIAnimationMenu/UIAnimationPlayerMenu/BtnNextClip");
+            EngineHost.RunFrames(3);
+            Assert.Equal("idle_breath", Find("UI/UIAnimationMenu/UIAnimationPlayerMenu/uiDropDownCharacterClips").GetComponent<VelreLin.Tool.UI.UISettingDropdown>().GetValue());
+        }
+
+        [Fact]
+        public void EmotionPose_SequenceAndLipsyncPreview_DriveTheCharactersFaceAndVoice()
+        {
+            StartViewer();
+            LoadToken(0);
+            PickLabel("UI/UIAnimationMenu/UIEmotionMenu/uiPhoneme", "A");
+            PickLabel("UI/UIAnimationMenu/UIEmotionMenu/uiEmotion", "Joy");
+            EngineHost.RunFrames(20);
+            Assert.Equal(100f, Weight("smile"), 1);
+            Assert.True(Weight("mouth_a") > 0);
+
+            Host.Run("click UI/UIAnimationMenu/UIEmotionSequencerMenu/_addTemplateBtn");
+            var template = Find("UI/UIAnimationMenu/UIEmotionSequencerMenu").GetComponentInChildren<SolriBex.Viewer.UIEmotionSequencerTemplate>();
+            PickLabel(SceneKit.PathOf(template.transform.GetComponentInChildren<VelreLin.Tool.UI.UISettingDropdown>(true).transform), "Sadness");
+            Host.Run("click UI/UIAnimationMenu/UIEmotionSequencerMenu/_playBtn");
+            Assert.True(EngineHost.RunUntil(() => Body().GetComponent<CharacterBlendshape>().CurrentEmotion == NewEmotion.Sadness, 100));
+
+            PickLabel("UI/UIAnimationMenu/UILipsyncPreviewMenu/selectClipDropDown", "test_voice_long");
+            Host.Run("click UI/UIAnimationMenu/UILipsyncPreviewMenu/goBtnPlay");
+            Host.Run("slide UI/UIAnimationMenu/UILipsyncPreviewMenu/pitchSlider/slider 1.5");
+            var voice = Body().GetComponent<CharacterEntity>().audioSource;
+            Assert.True(voice.isPlaying);
+            Assert.Equal("test_voice_long", voice.clip.name);
+            Assert.Equal(1.5f, voice.pitch, 3);
+        }
+
+        [Fact]
+        public void GraphicsAndAmbience_ChangeThePipelineAndTheLight()
+        {
+            StartViewer();
+            Host.Run("toggle UI/UISettingMenu/UISettingGraphicMenu/uiHDR/toggle off");
+            Assert.False(((UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset)UnityEngine.Rendering.GraphicsSettings.currentRenderPipeline).supportsHDR);
+            Host.Run("slide UI/UIAmbienceMenu/uiLightIntensity/slider 0.5");
+            Assert.Equal(0.5f, Find("Viewer/Directional Light").GetComponent<Light>().intensity, 3);
+        }
+    
+        [Fact]
+        public void BlendShapeOverride_SetsTheWeightOnTheBody()
+        {
+            StartViewer();
+            LoadToken(0);
+            Host.Run("click UI/UIAssetMenu/AssetList-skin/BtnRefreshAssetSettings");
+            PickLabel("UI/UIAssetSettingMenu/UIAssetBlendShapeOverride/uiBlendShapeSelect", "smile");
+            Host.Run("click UI/UIAssetSettingMenu/UIAssetBlendShapeOverride/uiAddNew");
+            var item = Find("UI/UIAssetSettingMenu/UIAssetBlendShapeOverride").GetComponentsInChildren<SolriBex.Viewer.UIAssetBlendShapeOverrideItem>().Last();
+            Host.Run("slide " + SceneKit.PathOf(item.transform) + "/uiWeight/slider 40");
+            EngineHost.RunFrames(3);
+            Assert.Equal(40f, Weight("smile"), 1);
+        }
+    
+        [Fact]
+        public void CharacterPreset_OfTheToken_IsShown()
+        {
+            StartViewer();
+            LoadToken(0);
+            Assert.True(Find("UI/UICharacterPreset/goExists").activeSelf);
+            Assert.Equal("az_0_preset", Text("UI/UICharacterPreset/txtExistingPresetName"));
+        }
     }
 }

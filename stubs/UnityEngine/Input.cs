@@ -5,7 +5,8 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0, Escape = 27, Space = 32, Alpha1 = 49, B = 98, D = 100, G = 103, O = 111, P = 112,
+        None = 0, Escape = 27, Space = 32, Alpha1 = 49, A = 97, B = 98, D = 100, G = 103, O = 111, P = 112, S = 115, W = 119,
+        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
         RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
     }
 
@@ -54,7 +55,15 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
-        public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
+        /// <summary>A value the host set, else, as the engine's default input settings map them, the arrow and WASD keys for Horizontal and Vertical.</summary>
+        public static float GetAxis(string axisName)
+        {
+            if (axes.TryGetValue(axisName, out var v)) return v;
+            float Keys(KeyCode plus, KeyCode plus2, KeyCode minus, KeyCode minus2) => (GetKey(plus) || GetKey(plus2) ? 1f : 0f) - (GetKey(minus) || GetKey(minus2) ? 1f : 0f);
+            if (axisName == "Horizontal") return Keys(KeyCode.RightArrow, KeyCode.D, KeyCode.LeftArrow, KeyCode.A);
+            if (axisName == "Vertical") return Keys(KeyCode.UpArrow, KeyCode.W, KeyCode.DownArrow, KeyCode.S);
+            return 0f;
+        }
 
         /// <summary>Clears every key, button, axis and touch.</summary>
         public static void ResetInputAxes()
