@@ -135,6 +135,8 @@ namespace Start
                 if (toggle) text.AppendLine(path + " [toggle] " + (toggle.isOn ? "on" : "off"));
                 var slider = t.GetComponent<Slider>();
                 if (slider) text.AppendLine(path + " [slider] " + slider.value.ToString(CultureInfo.InvariantCulture));
+                var group = t.GetComponent<CanvasGroup>();
+                if (group) text.AppendLine(path + " [group] " + (group.alpha > 0f ? "shown" : "hidden"));
                 var dropdown = t.GetComponent<TMP_Dropdown>();
                 if (dropdown) text.AppendLine(path + " [dropdown] " + dropdown.value + (dropdown.options.Count > dropdown.value && dropdown.value >= 0 ? " " + dropdown.options[dropdown.value].text : ""));
             }

@@ -84,7 +84,7 @@ namespace Utilities.WebRequestRest
         public static Task<Response> PostAsync(string url, WWWForm form, RestParameters parameters = null, CancellationToken cancellationToken = default)
         {
             var content = new ByteArrayContent(form?.data ?? Array.Empty<byte>());
-            content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
+            content.Headers.TryAddWithoutValidation("Content-Type", form?.headers["Content-Type"] ?? "application/x-www-form-urlencoded");
             return Send(HttpMethod.Post, url, content, parameters, cancellationToken, null);
         }
 

@@ -89,10 +89,14 @@ namespace Servers
         {
             var request = context.Request;
             string body = null;
+            byte[] bytes = null;
             if (request.HasEntityBody)
-                using (var reader = new StreamReader(request.InputStream, request.ContentEncoding ?? Encoding.UTF8)) body = reader.ReadToEnd();
+            {
+                using (var buffer = new MemoryStream()) { request.InputStream.CopyTo(buffer); bytes = buffer.ToArray(); }
+                body = (request.ContentEncoding ?? Encoding.UTF8).GetString(bytes);
+            }
             Response response;
-            try { response = Handle(request, body); }
+            try { response = Handle(request, body, bytes); }
             catch (Exception e) { response = Response.Text(500, e.Message); }
             response ??= Response.Text(404, "not found: " + request.Url.AbsolutePath);
             Log(Name + ": " + request.HttpMethod + " " + request.Url.PathAndQuery + " -> " + response.Status);
@@ -110,6 +114,9 @@ namespace Servers
 
         /// <summary>The answer to a request, or null for 404.</summary>
         protected abstract Response Handle(HttpListenerRequest request, string body);
+
+        /// <summary>The same with the body's bytes as sent (an upload's file); by default the text alone is used.</summary>
+        protected virtual Response Handle(HttpListenerRequest request, string body, byte[] bytes) => Handle(request, body);
     }
 
     public class Response

@@ -44,12 +44,10 @@ namespace SolriBex.Studio
             // On failure the previous list is kept, so indices already shown to the user stay
             // valid.
             var result = await FetchAvatarListAsync();
+            // FetchAvatarListAsync has already raised OnAvatarListRefreshed.
             if (result != null)
             {
                 currentBytesData = result;
-                // FetchAvatarListAsync already raised this event, so a successful refresh notifies
-                // listeners twice.
-                OnAvatarListRefreshed?.Invoke(result);
             }
         }
 

@@ -1,0 +1,128 @@
+using System.Linq;
+using DG.Tweening;
+using Loyalty;
+using Reown.AppKit.Unity;
+using SolriBex.Studio;
+using TMPro;
+using Tracking4All;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Start
+{
+    /// <summary>
+    /// The studio's scene: the StudioManager root with its managers and the avatar's place, the UI with
+    /// StudioManagerUI and its menus as children (their widgets blank), the version banner, the wallet service's
+    /// object and the EnvironmentManager.
+    /// </summary>
+    public static class StudioScene
+    {
+        /// <summary>The menus that StudioManagerUI looks up among its children; the login menu sits in the boarding menu.</summary>
+        static readonly System.Type[] menus =
+        {
+            typeof(UIAvatarMenu), typeof(UIBackgroundMenu), typeof(UIColorPickerMenu), typeof(UIFaceTrackingMenu),
+            typeof(UIPermissionMenu), typeof(UILoadingScreen), typeof(UIQuickAnimationMenu), typeof(UITutorialMenu), typeof(UIAppMenu),
+            typeof(UIUpdater), typeof(UISplash), typeof(UISettingsMenu), typeof(UINoBytes), typeof(UIVirtualCameraPopup),
+            typeof(UIManualUpdate), typeof(UISpoutMenu), typeof(UIReCallibrateMenu), typeof(UIRotateMenu), typeof(UISmoothingConfigMenu),
+            typeof(UIReportMenu),
+        };
+
+        static readonly System.Type[] managers =
+        {
+            typeof(BoardingManager), typeof(Web3Manager), typeof(AvatarSelectionManager), typeof(BackgroundManager), typeof(ColorPickerManager),
+            typeof(VirtualCameraManager), typeof(SettingsManager), typeof(PermissionManager), typeof(ReportManager), typeof(SpoutManager),
+        };
+
+        [Scene("studio")]
+        public static void Build(Settings settings)
+        {
+            var environments = Content.Environments(settings);
+            SceneKit.Node<AppKit>("AppKit");
+
+            var root = SceneKit.Node("Studio");
+            root.SetActive(false);
+            var studio = root.AddComponent<StudioManager>();
+            SceneKit.Wire(studio, "environmentName", settings.Environments.Keys.First());
+            SceneKit.Wire(studio, "environmentManager", environments);
+            foreach (var type in managers)
+            {
+                var manager = SceneKit.Node(type.Name, root.transform).AddComponent(type);
+                SceneKit.Wire(studio, char.ToLowerInvariant(type.Name[0]) + type.Name.Substring(1), manager);
+            }
+            SceneKit.Wire(root.GetComponentInChildren<ReportManager>(true), "subject", "Bug report");
+            var avatar = SceneKit.Node("Avatar", root.transform);
+            avatar.AddComponent<PosePuppet>();
+            SceneKit.Wire(studio, "avatarRoot", avatar.transform);
+
+            var ui = SceneKit.Node("UI", null, true);
+            ui.SetActive(false);
+            ui.AddComponent<Canvas>();
+            ui.AddComponent<CanvasScaler>();
+            var studioUI = SceneKit.Node<StudioManagerUI>(nameof(StudioManagerUI), ui.transform);
+            studioUI.gameObject.AddComponent<CanvasGroup>();
+            SceneKit.Wire(studio, "ui", studioUI);
+            foreach (var menu in menus) SceneKit.Node(menu.Name, studioUI.transform).AddComponent(menu);
+            var boarding = SceneKit.Node<UIBoardingMenu>(nameof(UIBoardingMenu), studioUI.transform);
+            var login = SceneKit.Node<UILoginMenu>(nameof(UILoginMenu), boarding.transform);
+            SceneKit.Wire(boarding, "loginMenu", login);
+            SceneKit.Wire(login, "resendTimer", 30f);
+            var digits = SceneKit.Node<UIInputGroup>("otpInputGroup", login.transform);
+            SceneKit.Wire(login, "otpInputGroup", digits);
+            SceneKit.Wire(digits, "inputOtps", Enumerable.Range(1, 6).Select(i => SceneKit.Node<UIInputOTP>("Digit" + i, digits.transform)).ToArray());
+
+            var app = studioUI.GetComponentInChildren<UIAppMenu>(true);
+            SceneKit.Wire(app, "uiSettingsMenu", studioUI.GetComponentInChildren<UISettingsMenu>(true));
+            SceneKit.Wire(app, "uiReportMenu", studioUI.GetComponentInChildren<UIReportMenu>(true));
+            var picker = studioUI.GetComponentInChildren<UIColorPickerMenu>(true);
+            var flexible = SceneKit.Node<FlexibleColorPicker>("flexibleColorPicker", picker.transform);
+            SceneKit.Wire(picker, "flexibleColorPicker", flexible);
+            var pickerManager = root.GetComponentInChildren<ColorPickerManager>(true);
+            SceneKit.Wire(pickerManager, "colorPicker", flexible);
+            SceneKit.Wire(pickerManager, "colorPickerMenu", picker);
+
+            var splash = studioUI.GetComponentInChildren<UISplash>(true);
+            var logo = SceneKit.Node<DOTweenAnimation>("Logo", splash.transform);
+            var logoGroup = logo.gameObject.AddComponent<CanvasGroup>();
+            logoGroup.alpha = 0f;
+            logo.animationType = DOTweenAnimationType.Fade;
+            logo.target = logoGroup;
+            logo.endValueFloat = 1f;
+            logo.duration = 1f;
+            SceneKit.Wire(splash, "tweenAnimation", logo);
+
+            SceneKit.Wire(studioUI.GetComponentInChildren<UIAvatarMenu>(true), "avatarDetailPrefab", Row<UIAvatarDetail>("UIAvatarDetail"));
+            var backgrounds = studioUI.GetComponentInChildren<UIBackgroundMenu>(true);
+            SceneKit.Wire(backgrounds, "backgroundDetailPrefab", Row<UIBackgroundDetail>("UIBackgroundDetail"));
+            SceneKit.Wire(backgrounds, "colorDetailPrefab", Row<UIColorDetail>("UIColorDetail"));
+            var report = studioUI.GetComponentInChildren<UIReportMenu>(true);
+            var contacts = new System.Collections.Generic.List<string> { "Email", "Discord", "Telegram" };
+            SceneKit.Wire(report, "options", contacts);
+            var contact = SceneKit.Node<TMP_Dropdown>("contactDropdown", report.transform);
+            contact.captionText = SceneKit.Node<TextMeshProUGUI>("Caption", contact.transform);
+            contact.AddOptions(contacts);
+            SceneKit.Wire(report, "contactDropdown", contact);
+
+            var banner = SceneKit.Node<UIVersionBanner>(nameof(UIVersionBanner), ui.transform);
+            SceneKit.Wire(banner, "speed", 100f);
+            SceneKit.Node<UIBanner>(nameof(UIBanner), ui.transform);
+            SceneKit.Wire(ui.GetComponentInChildren<UIBanner>(true), "bannerId", "Welcome");
+
+            SceneKit.Fill(ui);
+            SceneKit.Fill(root);
+            ui.SetActive(true);
+            root.SetActive(true);
+        }
+
+        /// <summary>A list row's prefab: the component, its select button named BtnSelect, its highlight off, the rest blank.</summary>
+        static T Row<T>(string name) where T : MonoBehaviour
+        {
+            var go = SceneKit.Node(name, null, true);
+            go.SetActive(false);
+            var row = go.AddComponent<T>();
+            SceneKit.Wire(row, "btnSelect", SceneKit.Node<Button>("BtnSelect", go.transform, true));
+            SceneKit.Fill(row);
+            ((Transform)SceneKit.Read(row, "highlight")).gameObject.SetActive(false);
+            return EngineHost.Prefab(go).GetComponent<T>();
+        }
+    }
+}
