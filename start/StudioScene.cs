@@ -102,6 +102,11 @@ namespace Start
             contact.AddOptions(contacts);
             SceneKit.Wire(report, "contactDropdown", contact);
 
+            var rotate = SceneKit.Node<Slider>("sliderRotate", studioUI.GetComponentInChildren<UIRotateMenu>(true).transform);
+            rotate.minValue = -180f;
+            rotate.maxValue = 180f;
+            SceneKit.Wire(studioUI.GetComponentInChildren<UIRotateMenu>(true), "sliderRotate", rotate);
+
             var banner = SceneKit.Node<UIVersionBanner>(nameof(UIVersionBanner), ui.transform);
             SceneKit.Wire(banner, "speed", 100f);
             SceneKit.Node<UIBanner>(nameof(UIBanner), ui.transform);
@@ -109,6 +114,8 @@ namespace Start
 
             SceneKit.Fill(ui);
             SceneKit.Fill(root);
+            var permissions = studioUI.GetComponentInChildren<UIPermissionMenu>(true);
+            foreach (var check in new[] { "checkCamera", "checkAccess" }) ((GameObject)SceneKit.Read(permissions, check)).SetActive(false);
             ui.SetActive(true);
             root.SetActive(true);
         }

@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using Cysharp.Threading.Tasks;
 using Servers;
 using SolriBex.Studio;
 using Start;
@@ -35,18 +37,40 @@ namespace Program.Tests
             backend.Stop();
             content.Stop();
             HostMap.Clear();
+            WebCamTexture.SetDevices(null);
+            Application.OpenedUrls.Clear();
             base.Dispose();
         }
 
         /// <summary>Builds the studio as the start does, pointed at the servers, and runs it to the sign-in screen.</summary>
-        void Open()
+        void Open(string shown = Ui + "UIBoardingMenu")
         {
             var settings = Settings.Load();
             settings.Servers["backend"] = "127.0.0.1:" + backend.Port;
             settings.Servers["content"] = "127.0.0.1:" + content.Port;
             settings.MapHosts();
             StudioScene.Build(settings);
-            Assert.True(EngineHost.RunUntil(() => Shown(Ui + "UIBoardingMenu")));
+            EngineHost.RunFrames(2);
+            Assert.True(Until(() => Shown(shown)));
+        }
+
+        /// <summary>Quits and starts the studio again (PlayerPrefs stay).</summary>
+        void Restart(string shown)
+        {
+            EngineHost.Reset();
+            Open(shown);
+        }
+
+        /// <summary>Runs frames until the condition holds, giving the servers' threads time to answer (at most 20 s).</summary>
+        static bool Until(Func<bool> condition)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (clock.Elapsed < TimeSpan.FromSeconds(20))
+            {
+                if (EngineHost.RunUntil(condition, 10)) return true;
+                System.Threading.Thread.Sleep(2);
+            }
+            return false;
         }
 
         static void Run(params string[] lines)
@@ -66,11 +90,11 @@ namespace Program.Tests
         void SignIn()
         {
             Run("click " + Ui + "UIBoardingMenu/btnConnectWallet", "type " + Login + "inputEmail " + Email, "click " + Login + "btnSendOtp");
-            Assert.True(EngineHost.RunUntil(() => backend.CodeFor(Email) != null && Text(Login + "otpLabel").Contains("sent")));
+            Assert.True(Until(() => backend.CodeFor(Email) != null && Text(Login + "otpLabel").Contains("sent")));
             string code = backend.CodeFor(Email);
             for (int i = 0; i < 6; i++) Run("type " + Login + "otpInputGroup/Digit" + (i + 1) + " " + code[i]);
             Run("click " + Login + "btnLogin");
-            Assert.True(EngineHost.RunUntil(() => SceneKit.Find(Ui + "UIAvatarMenu/avatarListParent").transform.childCount > 0));
+            Assert.True(Until(() => SceneKit.Find(Ui + "UIAvatarMenu/avatarListParent").transform.childCount > 0));
         }
 
         [Fact]
@@ -81,18 +105,249 @@ namespace Program.Tests
             Assert.Equal("Trial Byte", Text(Ui + "UIAvatarMenu/avatarListParent/UIAvatarDetail(Clone)/textAvatarName"));
 
             Run("pick " + Ui + "UIAvatarMenu/avatarListParent 0");
-            Assert.True(EngineHost.RunUntil(() => SceneKit.Find(Ui + "UIBackgroundMenu/imagePresetParent").transform.childCount == 3));
+            Assert.True(Until(() => SceneKit.Find(Ui + "UIBackgroundMenu/imagePresetParent").transform.childCount == 3));
             Assert.Equal(101, PlayerPrefs.GetInt("RecentByteId"));
             Assert.True(Shown(Ui + "UIAvatarMenu/bannerFreeTrial"));
 
             Run("pick " + Ui + "UIBackgroundMenu/imagePresetParent 1");
-            Assert.True(EngineHost.RunUntil(() => Requested("PUT /ms/chat-bot/v1/builds/101/TRIAL -> 200")));
+            Assert.True(Until(() => Requested("PUT /ms/chat-bot/v1/builds/101/TRIAL -> 200")));
 
-            Assert.True(EngineHost.RunUntil(() => Shown(Ui + "UIAvatarMenu/widgetFreeTrial"), 1000));
+            Assert.True(Until(() => Shown(Ui + "UIAvatarMenu/widgetFreeTrial")));
             Assert.False(Shown(Ui + "UIAvatarMenu/bannerFreeTrial"));
             backend.Clock = () => DateTime.UtcNow.AddSeconds(9);
             Run("pick " + Ui + "UIBackgroundMenu/imagePresetParent 2");
-            Assert.True(EngineHost.RunUntil(() => Requested("PUT /ms/chat-bot/v1/builds/101/TRIAL -> 403")));
+            Assert.True(Until(() => Requested("PUT /ms/chat-bot/v1/builds/101/TRIAL -> 403")));
         }
-    }
+    
+        [Fact]
+        public void AnotherPublishedVersionStopsAtTheManualUpdateScreen()
+        {
+            content.Root = Path.Combine(Root, "content");
+            Directory.CreateDirectory(Path.Combine(content.Root, "catalog/staging/Apps/StandaloneWindows64"));
+            File.WriteAllText(Path.Combine(content.Root, "catalog/staging/Apps/StandaloneWindows64/latest_version.txt"), "2.1.0.0");
+            Open(Ui + "UIManualUpdate");
+            EngineHost.RunFrames(50);
+            Assert.False(Shown(Ui + "UIBoardingMenu"));
+
+            Run("click " + Ui + "UIManualUpdate/btnGo");
+            Assert.Equal(new[] { SceneKit.Find(Ui + "UIManualUpdate").GetComponent<UIManualUpdate>().url }, Application.OpenedUrls);
+            Assert.True(EngineHost.QuitRequested);
+        }
+
+        [Fact]
+        public void ASavedSessionIsAuthorizedOnTheNextStart()
+        {
+            Open();
+            SignIn();
+            Restart(Ui + "UIAvatarMenu");
+            Assert.True(Until(() => SceneKit.Find(Ui + "UIAvatarMenu/avatarListParent").transform.childCount == 1));
+            Assert.False(Shown(Ui + "UIBoardingMenu"));
+        }
+
+        [Fact]
+        public void AnUnauthorisedSavedSessionIsLoggedOut()
+        {
+            PlayerPrefs.SetString("AccessToken", "expired");
+            PlayerPrefs.SetInt("AccountId", 9);
+            Open();
+            Assert.True(Until(() => !PlayerPrefs.HasKey("AccessToken")));
+            Assert.True(Requested("POST /ms/auth/svc/v1/authorize -> 200"));
+            Assert.True(Shown(Ui + "UIBoardingMenu"));
+        }
+
+        [Fact]
+        public void AMalformedAddressAnEmptyCodeAndAWrongCodeShowWhatTheLoginMenuSays()
+        {
+            Open();
+            Run("type " + Login + "inputEmail ada@", "click " + Login + "btnSendOtp");
+            Assert.Equal("Please enter a valid email address.", Text(Login + "label"));
+            Assert.False(Requested("otp"));
+
+            Run("type " + Login + "inputEmail " + Email, "click " + Login + "btnSendOtp");
+            Assert.True(Until(() => Text(Login + "otpLabel").Contains("sent")));
+            Assert.False(SceneKit.Find(Login + "btnLogin").GetComponent<Button>().interactable);
+            string wrong = backend.CodeFor(Email) == "000000" ? "111111" : "000000";
+            for (int i = 0; i < 6; i++) Run("type " + Login + "otpInputGroup/Digit" + (i + 1) + " " + wrong[i]);
+            Run("click " + Login + "btnLogin");
+            Assert.True(Until(() => Text(Login + "otpLabel").Contains("doesn't match")));
+            Assert.False(PlayerPrefs.HasKey("AccessToken"));
+
+            EngineHost.RunFrames(1600);
+            Run("click " + Login + "btnResendOtp");
+            Assert.True(Until(() => Text(Login + "otpLabel").Contains("resent")));
+        }
+
+        [Fact]
+        public void LogOutEndsTheSessionAndShowsTheSignIn()
+        {
+            Open();
+            SignIn();
+            Run("click " + Ui + "UIBoardingMenu/btnLogout");
+            Assert.True(Until(() => Requested("POST /ms/auth/v1/logout -> 200") && Shown(Ui + "UIBoardingMenu")));
+            Assert.False(PlayerPrefs.HasKey("AccessToken"));
+        }
+
+        [Fact]
+        public void TheWalletServiceNeverConnectsAndAWalletWithNoBytesSeesTheNoBytesScreen()
+        {
+            Open();
+            Run("click " + Login + "btnConnectWallet");
+            EngineHost.RunFrames(50);
+            Assert.False(Requested("/ms/auth/v1/challenges"));
+
+            var key = Nethereum.Signer.EthECKey.GenerateKey();
+            var boarding = SceneKit.Find("Studio/BoardingManager").GetComponent<BoardingManager>();
+            ChallengeResponse challenge = null;
+            boarding.OnChallengeReceived += (c, _) => challenge = c;
+            boarding.Challenge(key.GetPublicAddress()).Forget();
+            Assert.True(Until(() => challenge != null && Shown(Ui + "UIBoardingMenu/widgetSign")));
+            var signature = new Nethereum.Signer.EthereumMessageSigner().EncodeUTF8AndSign(challenge.Nonce, key);
+            boarding.Login(new LoginRequest { Nonce = challenge.Nonce, WalletPublicKey = key.GetPublicAddress(), Signature = signature }).Forget();
+            Assert.True(Until(() => Shown(Ui + "UINoBytes")));
+        }
+
+        [Fact]
+        public void AnUploadedBackgroundIsReusedAndDeleted()
+        {
+            Open();
+            SignIn();
+            Run("pick " + Ui + "UIAvatarMenu/avatarListParent 0");
+            string file = Path.Combine(Root, "mine.png");
+            File.WriteAllBytes(file, new Texture2D(8, 8).EncodeToPNG());
+            SFB.StandaloneFileBrowser.QueueSelection(file);
+            Run("click " + Ui + "UIBackgroundMenu/btnUploadTop");
+            Assert.True(Until(() => SceneKit.Find(Ui + "UIBackgroundMenu/imageUploadedParent").transform.childCount == 1));
+
+            Run("pick " + Ui + "UIBackgroundMenu/imageUploadedParent 0");
+            Assert.True(Until(() => Requested("background image http://127.0.0.1:" + backend.Port + "/uploads/")));
+            var manager = SceneKit.Find("Studio/BackgroundManager").GetComponent<BackgroundManager>();
+            int id = ((System.Collections.Generic.Dictionary<int, Texture2D>)SceneKit.Read(manager, "_uploadedImageCache")).Keys.Single();
+            manager.DeleteUploadedBackground(id).Forget();
+            Assert.True(Until(() => Requested("DELETE /ms/media-upload/v1/bytes/background-images/" + id + " -> 204")));
+        }
+
+        [Fact]
+        public void APickedColourBecomesTheBackgroundAndARecentColour()
+        {
+            Open();
+            SignIn();
+            Run("pick " + Ui + "UIAvatarMenu/avatarListParent 0", "click " + Ui + "UIBackgroundMenu/btnColorPicker");
+            Assert.True(Shown(Ui + "UIColorPickerMenu"));
+            var input = SceneKit.Find(Ui + "UIColorPickerMenu/colorInputField").GetComponent<TMP_InputField>();
+            input.onSubmit.Invoke("#FF0000");
+            input.onSubmit.Invoke("#00FF00");
+            Assert.True(Until(() => Requested("background color #00FF00")));
+            Assert.Equal(1, SceneKit.Find(Ui + "UIBackgroundMenu/colorRecentParent").transform.childCount);
+
+            Restart(Ui + "UIAvatarMenu");
+            Assert.True(Until(() => SceneKit.Find(Ui + "UIBackgroundMenu/colorRecentParent").transform.childCount == 1));
+            Run("pick " + Ui + "UIBackgroundMenu/colorRecentParent 0");
+            Assert.True(Until(() => requests.Count(r => r.Contains("background color #00FF00")) == 2));
+        }
+
+        [Fact]
+        public void SettingsAreSavedAndReadBackOnTheNextStart()
+        {
+            const string Menu = Ui + "UISettingsMenu/";
+            Open();
+            Run("toggle " + Menu + "toggleHandTracking on", "click " + Menu + "btnPrev", "toggle " + Menu + "toggleSmoothness on");
+            var saved = Newtonsoft.Json.JsonConvert.DeserializeObject<SolriBex.Studio.Domain.UserSettings>(PlayerPrefs.GetString("UserSettings"));
+            Assert.True(saved.HandTrackingActive && saved.HighSmoothness);
+            Assert.Equal(45, saved.TargetFPS);
+
+            Restart(Ui + "UIBoardingMenu");
+            Assert.True(SceneKit.Find(Menu + "toggleHandTracking").GetComponent<Toggle>().isOn);
+            Assert.True(SceneKit.Find(Menu + "toggleSmoothness").GetComponent<Toggle>().isOn);
+            Assert.Equal("45", Text(Menu + "textFPS"));
+            Assert.Equal(45, Application.targetFrameRate);
+        }
+
+        [Fact]
+        public void TheWebcamsThatTheHostGivesAreListedAndPreviewed()
+        {
+            WebCamTexture.SetDevices("Desk camera", "USB camera");
+            Open();
+            var dropdown = SceneKit.Find(Ui + "UIFaceTrackingMenu/dropdownCamera").GetComponent<TMP_Dropdown>();
+            Assert.Equal(new[] { "Desk camera", "USB camera" }, dropdown.options.Select(o => o.text));
+            Run("toggle " + Ui + "UIFaceTrackingMenu/toggleShowPreview on");
+            Assert.True(Shown(Ui + "UIFaceTrackingMenu/imagePreview"));
+        }
+
+        [Fact]
+        public void TheVirtualCameraAsksToBeInstalledAndSpoutTurnsTheSenderOn()
+        {
+            UniCamEx.UniCamExPlugin.Uninstall();
+            Open();
+            Run("click " + Ui + "UIFaceTrackingMenu/btnStartVirtualCamera");
+            Assert.True(Shown(Ui + "UIVirtualCameraPopup"));
+            Run("click " + Ui + "UIVirtualCameraPopup/btnInstall");
+            Assert.True(UniCamEx.UniCamExPlugin.IsVirtualCameraInstalled());
+            Assert.True(SceneKit.Find(Ui + "UIVirtualCameraPopup/objRestart").activeSelf);
+            UniCamEx.UniCamExPlugin.Uninstall();
+
+            var sender = SceneKit.Find("Studio/SpoutManager/sender").GetComponent<Klak.Spout.SpoutSender>();
+            Run("toggle " + Ui + "UISpoutMenu/toggleActivateSpout on", "toggle " + Ui + "UISpoutMenu/toggleActivateSpout off");
+            Assert.False(sender.enabled);
+            Run("toggle " + Ui + "UISpoutMenu/toggleActivateSpout on");
+            Assert.True(sender.enabled);
+        }
+
+        [Fact]
+        public void AGrantedCameraIsCheckedAndClosesThePermissionsScreen()
+        {
+            Open();
+            Assert.True(Shown(Ui + "UIPermissionMenu"));
+            Assert.False(SceneKit.Find(Ui + "UIPermissionMenu/checkAccess").activeSelf);
+            Run("click " + Ui + "UIPermissionMenu/btnRequestAccess");
+            Assert.True(SceneKit.Find(Ui + "UIPermissionMenu/checkAccess").activeSelf);
+            Application.platform = RuntimePlatform.OSXPlayer;
+            try
+            {
+                Run("click " + Ui + "UIPermissionMenu/btnRequestCamera");
+                Assert.True(Until(() => !Shown(Ui + "UIPermissionMenu")));
+                Assert.True(SceneKit.Find(Ui + "UIPermissionMenu/checkCamera").activeSelf);
+            }
+            finally
+            {
+                Application.platform = RuntimePlatform.LinuxPlayer;
+            }
+        }
+
+        [Fact]
+        public void AReportOpensAMailToTheAddressesOfTheContentServer()
+        {
+            Open();
+            Run("click " + Ui + "UIAppMenu/reportButton", "type " + Ui + "UIReportMenu/descriptionInput The avatar froze", "type " + Ui + "UIReportMenu/accountIdInput 12",
+                "click " + Ui + "UIReportMenu/submitButton");
+            Assert.True(Until(() => Application.OpenedUrls.Count == 1));
+            Assert.StartsWith("mailto:support@studio.example,qa@studio.example?subject=Bug%20report&body=Contact%3A%20%5BEmail%5D%2012", Application.OpenedUrls[0]);
+            Assert.Contains("The%20avatar%20froze", Application.OpenedUrls[0]);
+        }
+
+        [Fact]
+        public void TheAvatarRotatesAndResets()
+        {
+            Open();
+            var avatar = SceneKit.Find("Studio/Avatar").transform;
+            Run("slide " + Ui + "UIRotateMenu/sliderRotate 45");
+            Assert.Equal(45f, avatar.localEulerAngles.y, 3);
+            Run("click " + Ui + "UIRotateMenu/btnReset");
+            Assert.Equal(Quaternion.identity, avatar.localRotation);
+        }
+
+        [Fact]
+        public void TheVersionLabelTheBannerAndTheTutorialShow()
+        {
+            Open();
+            Assert.Equal("STAGINGMAC_2.0.9.8.LIVESTREAM", Text("UI/UIVersionBanner/versionText"));
+            Assert.Equal("app version: 2.0.9.8.Livestream", Text(Ui + "appVersion"));
+            Run("click UI/UIBanner/closeButton");
+            Assert.False(SceneKit.Find("UI/UIBanner").activeSelf);
+            Assert.Equal(1, PlayerPrefs.GetInt("BannerWelcome"));
+            Run("click " + Ui + "UIAppMenu/tutorialToggle");
+            Assert.True(Shown(Ui + "UIAppMenu/tutorialGameObject"));
+            Run("click " + Ui + "UIAppMenu/tutorialGameObject/btnDownloadOBS");
+            Assert.Equal(new[] { "https://obsproject.com/" }, Application.OpenedUrls);
+        }
+}
 }

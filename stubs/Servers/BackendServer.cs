@@ -17,8 +17,9 @@ namespace Servers
     /// <summary>
     /// The REST API under the code's REST base. It holds accounts, sessions, codes and uploads in memory, from what
     /// earlier requests stored: an e-mail code is printed on the console (never mailed); a wallet signs the nonce of
-    /// its challenge; an account is given the trial byte of data/backend/bytes.json, whose countdown runs from the
-    /// account's first sign-in on this server's clock. An owned byte is given only by a caller's own GiveByte.
+    /// its challenge; a new e-mail account is given the trial byte of data/backend/bytes.json, whose countdown runs
+    /// from the account's creation on this server's clock; a wallet account starts with none. An owned byte is given
+    /// only by a caller's own GiveByte.
     /// </summary>
     public class BackendServer : HttpStandIn
     {
@@ -177,7 +178,8 @@ namespace Servers
         Account NewAccount(string type, string email, string wallet)
         {
             var account = new Account { Id = nextId++, Type = type, Email = email, Wallet = wallet, TrialStart = Clock() };
-            foreach (var entry in catalogue.Where(b => (bool)b["trial"])) account.Bytes.Add((JObject)entry["build"].DeepClone());
+            if (type == "email")
+                foreach (var entry in catalogue.Where(b => (bool)b["trial"])) account.Bytes.Add((JObject)entry["build"].DeepClone());
             accounts.Add(account);
             return account;
         }
@@ -240,6 +242,7 @@ namespace Servers
             if (type != "image" && type != "color") return Error(400, "background_type must be image or color");
             b["background"] = (string)body["background"];
             b["background_type"] = type;
+            Log("backend: byte " + b["byte_id"] + " of account " + account.Id + ": background " + type + " " + b["background"]);
             if (type == "color")
             {
                 account.Colors.RemoveAll(c => string.Equals(c.Color, (string)body["background"], StringComparison.OrdinalIgnoreCase));

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's webcam access: a machine with no cameras (WebCamTexture.devices is empty); an authorization request is answered on the next frame.
+// Stand-in for the Unity engine's webcam access: the cameras are those the host gives (UNITY_STUB_WEBCAMS, comma separated, or SetDevices), none by default; an authorization request is answered on the next frame.
 using System;
 
 namespace UnityEngine
@@ -10,7 +10,12 @@ namespace UnityEngine
 
     public sealed partial class WebCamTexture : Texture
     {
-        public static WebCamDevice[] devices => new WebCamDevice[0];
+        private static string[] hostDevices;
+
+        public static WebCamDevice[] devices => Array.ConvertAll(hostDevices ?? (Environment.GetEnvironmentVariable("UNITY_STUB_WEBCAMS") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries), n => new WebCamDevice { name = n });
+
+        /// <summary>Host API: the cameras that the machine has (null: those of UNITY_STUB_WEBCAMS).</summary>
+        public static void SetDevices(params string[] names) => hostDevices = names;
     }
 
     [Flags]

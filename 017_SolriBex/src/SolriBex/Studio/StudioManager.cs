@@ -34,7 +34,6 @@ namespace SolriBex.Studio
 
         private ChallengeResponse _challenge;
         private string _walletAddress;
-        private bool _cameraGranted, _accessGranted;
 
         private void Awake()
         {
@@ -285,23 +284,21 @@ namespace SolriBex.Studio
             ui.OnCameraRequested += permissionManager.RequestCameraAccess;
             ui.OnRequestAccessibility += permissionManager.RequestAccessibilityAccess;
             ui.OnAccessibilityRequested += permissionManager.RequestAccessibilityAccess;
-            permissionManager.OnCameraAccessGranted += () => Granted(ref _cameraGranted, ui.GrantCamera);
+            permissionManager.OnCameraAccessGranted += () =>
+            {
+                ui.GrantCamera();
+                ui.HidePermission();
+            };
             permissionManager.OnCameraAccessDenied += ui.RevokeCamera;
-            permissionManager.OnAccessibilityAccessGranted += () => Granted(ref _accessGranted, ui.GrantAccess);
+            permissionManager.OnAccessibilityAccessGranted += () =>
+            {
+                ui.GrantAccess();
+                ui.SetRestart(true);
+            };
             permissionManager.OnAccessibilityAccessDenied += ui.RevokeAccess;
             ui.OnRestartApp += Application.Quit;
 
             ui.OnReportSubmitted += report => reportManager.SendReport(report, avatarSelectionManager.SelectedAvatar);
-        }
-
-        /// <summary>Shows the grant; once camera and accessibility are both granted, the permissions screen closes.</summary>
-        private void Granted(ref bool granted, Action show)
-        {
-            granted = true;
-            show();
-            ui.SetRestart(_cameraGranted && _accessGranted);
-            if (_cameraGranted && _accessGranted)
-                ui.HidePermission();
         }
 
         #endregion
