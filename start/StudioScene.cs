@@ -107,6 +107,19 @@ namespace Start
             rotate.maxValue = 180f;
             SceneKit.Wire(studioUI.GetComponentInChildren<UIRotateMenu>(true), "sliderRotate", rotate);
 
+            var smoothing = studioUI.GetComponentInChildren<UISmoothingConfigMenu>(true);
+            foreach (var part in new[] { "face", "body", "hand", "finger" })
+            {
+                SceneKit.Wire(smoothing, part + "SmoothHighValue", 0.8f);
+                SceneKit.Wire(smoothing, part + "SmoothLowValue", 0.3f);
+            }
+            var learnMore = SceneKit.Node<TextMeshProUGUI>("label", login.transform);
+            SceneKit.Wire(learnMore.gameObject.AddComponent<UITextLinkHandler>(), "useLinkInText", true);
+            SceneKit.Wire(login, "label", learnMore);
+            var reportButton = SceneKit.Node<Button>("reportButton", app.transform);
+            SceneKit.Wire(app, "reportButton", reportButton);
+            reportButton.gameObject.AddComponent<UITooltip>().targetTooltip = SceneKit.Node("Tooltip", reportButton.transform);
+
             var banner = SceneKit.Node<UIVersionBanner>(nameof(UIVersionBanner), ui.transform);
             SceneKit.Wire(banner, "speed", 100f);
             SceneKit.Node<UIBanner>(nameof(UIBanner), ui.transform);

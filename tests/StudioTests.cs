@@ -349,5 +349,46 @@ namespace Program.Tests
             Run("click " + Ui + "UIAppMenu/tutorialGameObject/btnDownloadOBS");
             Assert.Equal(new[] { "https://obsproject.com/" }, Application.OpenedUrls);
         }
+
+        [Fact]
+        public void RecalibrateAsksThePosePuppetToCalibrateAgain()
+        {
+            Open();
+            var puppet = SceneKit.Find("Studio/Avatar").GetComponent<Tracking4All.PosePuppet>();
+            SceneKit.Wire(puppet, "calibrated", true);
+            Run("click " + Ui + "UIReCallibrateMenu/btnReCallibrate");
+            Assert.False((bool)SceneKit.Read(puppet, "calibrated"));
+        }
+
+        [Fact]
+        public void TheSmoothingPanelOpensAndFollowsHighSmoothness()
+        {
+            const string Panel = Ui + "UISmoothingConfigMenu/";
+            Open();
+            Run("toggle " + Panel + "_openPanelBtn on");
+            Assert.True(SceneKit.Find(Panel + "_panelGO").activeSelf);
+            Run("toggle " + Ui + "UISettingsMenu/toggleSmoothness on");
+            Assert.Equal(0.8f, SceneKit.Find(Panel + "_faceSmoothingSlider").GetComponent<Slider>().value);
+            Run("type " + Panel + "_bodySmoothingInputField 0.5");
+            Assert.Equal(0.5f, SceneKit.Find(Panel + "_bodySmoothingSlider").GetComponent<Slider>().value);
+        }
+
+        [Fact]
+        public void ATooltipShowsOnHoverAndTheLearnMoreLinkOpens()
+        {
+            Open();
+            var tooltip = SceneKit.Find(Ui + "UIAppMenu/reportButton").GetComponent<UITooltip>();
+            Assert.False(tooltip.targetTooltip.activeSelf);
+            tooltip.OnPointerEnter(null);
+            Assert.True(tooltip.targetTooltip.activeSelf);
+            tooltip.OnPointerExit(null);
+            Assert.False(tooltip.targetTooltip.activeSelf);
+
+            SceneKit.Find("Studio/BoardingManager").GetComponent<BoardingManager>().SendOTP(new OTPRequest { Email = "" }).Forget();
+            var label = SceneKit.Find(Login + "label");
+            Assert.True(Until(() => label.GetComponent<TMP_Text>().text.Contains("Learn more")));
+            label.GetComponent<UITextLinkHandler>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+            Assert.Equal(new[] { label.GetComponent<TMP_Text>().textInfo.linkInfo[0].GetLinkID() }, Application.OpenedUrls);
+        }
 }
 }

@@ -44,6 +44,7 @@ namespace SolriBex.Studio
         private void Start()
         {
             ui.Initialization();
+            ui.SetTargetAvatar(null);
             backgroundManager.Initialize();
             colorPickerManager.Initialization();
             virtualCameraManager.Initialization();
@@ -189,7 +190,6 @@ namespace SolriBex.Studio
                     ui.HideFreeTrialBanner();
                 }
 
-                ui.SetTargetAvatar(null);
                 backgroundManager.FetchPresets(avatarSelectionManager.SelectedSymbol).Forget();
                 backgroundManager.FetchUploadedBackgrounds().Forget();
                 backgroundManager.FetchRecentColors().Forget();
