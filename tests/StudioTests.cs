@@ -390,5 +390,26 @@ namespace Program.Tests
             label.GetComponent<UITextLinkHandler>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
             Assert.Equal(new[] { label.GetComponent<TMP_Text>().textInfo.linkInfo[0].GetLinkID() }, Application.OpenedUrls);
         }
+
+        [Fact]
+        public void AnOwnedAvatarHasNoTrialAndOneClickSendsOneChange()
+        {
+            Open();
+            SignIn();
+            backend.GiveByte(Email, 202);
+            Restart(Ui + "UIAvatarMenu");
+            Assert.True(Until(() => SceneKit.Find(Ui + "UIAvatarMenu/avatarListParent").transform.childCount == 2));
+            Run("pick " + Ui + "UIAvatarMenu/avatarListParent 0");
+            Assert.True(Until(() => Requested("GET /ms/chat-bot/v1/bytes/trial") && SceneKit.Find(Ui + "UIBackgroundMenu/imagePresetParent").transform.childCount == 3));
+            Run("pick " + Ui + "UIAvatarMenu/avatarListParent 1");
+            Assert.True(Until(() => Requested("byte_symbol=BD&background_type=image")));
+            EngineHost.RunFrames(20);
+            Assert.False(Shown(Ui + "UIAvatarMenu/bannerFreeTrial"));
+
+            Run("pick " + Ui + "UIBackgroundMenu/imagePresetParent 1", "wait 20");
+            Assert.True(Until(() => Requested("PUT /ms/chat-bot/v1/builds/202/BD -> 200")));
+            EngineHost.RunFrames(20);
+            Assert.Single(requests, r => r.Contains("PUT /ms/chat-bot/v1/builds/"));
+        }
 }
 }

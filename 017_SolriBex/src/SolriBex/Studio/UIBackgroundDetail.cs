@@ -13,10 +13,12 @@ namespace SolriBex.Studio
         public Action OnSelect;
 
         /// <summary>
-        /// Each call adds another click listener, and OnSelect runs before the highlight is shown.
+        /// Clears earlier listeners, so a detail reused by a refresh keeps one; OnSelect runs before the
+        /// highlight is shown.
         /// </summary>
         public void Initialize()
         {
+            btnSelect.onClick.RemoveAllListeners();
             btnSelect.onClick.AddListener(() =>
             {
                 OnSelect?.Invoke();
