@@ -76,6 +76,9 @@ namespace Start
             var picker = studioUI.GetComponentInChildren<UIColorPickerMenu>(true);
             var flexible = SceneKit.Node<FlexibleColorPicker>("flexibleColorPicker", picker.transform);
             SceneKit.Wire(picker, "flexibleColorPicker", flexible);
+            var mode = SceneKit.Node<TMP_Dropdown>("dropdownMode", picker.transform);
+            mode.AddOptions(new System.Collections.Generic.List<string> { "HEX", "RGBA", "HSLA" });
+            SceneKit.Wire(picker, "dropdownMode", mode);
             var pickerManager = root.GetComponentInChildren<ColorPickerManager>(true);
             SceneKit.Wire(pickerManager, "colorPicker", flexible);
             SceneKit.Wire(pickerManager, "colorPickerMenu", picker);

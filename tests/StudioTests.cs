@@ -411,5 +411,21 @@ namespace Program.Tests
             EngineHost.RunFrames(20);
             Assert.Single(requests, r => r.Contains("PUT /ms/chat-bot/v1/builds/"));
         }
+
+        [Fact]
+        public void TheColourThatThePickerShowsAsRgbaOrHslaReadsBackAsTheSameColour()
+        {
+            const string Picker = Ui + "UIColorPickerMenu/";
+            Open();
+            var flexible = SceneKit.Find(Picker + "flexibleColorPicker").GetComponent<FlexibleColorPicker>();
+            var input = SceneKit.Find(Picker + "colorInputField").GetComponent<TMP_InputField>();
+            flexible.SetColor(new Color(1f, 0f, 0f, 1f));
+            foreach (var mode in new[] { 1, 2 })
+            {
+                Run("pick " + Picker + "dropdownMode " + mode);
+                input.onSubmit.Invoke(input.text);
+                Assert.Equal("FF0000", ColorUtility.ToHtmlStringRGB(flexible.color));
+            }
+        }
 }
 }

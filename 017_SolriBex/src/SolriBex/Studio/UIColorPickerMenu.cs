@@ -56,7 +56,8 @@ namespace SolriBex.Studio
                     colorInputField.SetTextWithoutNotify(rgba);
                     break;
                 case 2:
-                    colorInputField.SetTextWithoutNotify($"hsla({h * 360f:F0}, {s * 100f:F0}%, {v * 100f:F0}%, {color.a})");
+                    float l = v * (1f - s / 2f);
+                    colorInputField.SetTextWithoutNotify($"hsla({h * 360f:F0}, {(l <= 0f || l >= 1f ? 0f : (v - l) / Mathf.Min(l, 1f - l)) * 100f:F0}%, {l * 100f:F0}%, {color.a})");
                     break;
             }
 
@@ -124,7 +125,7 @@ namespace SolriBex.Studio
             }
 
             // Standard RGB or RGBA
-            var matchStandard = Regex.Match(input, @"rgb(a?)\(\s*(\d+)\s*,\s*(\d+)\s*,\s*(\d+)(?:\s*,\s*([\d\.]+))?\s*\)");
+            var matchStandard = Regex.Match(input, @"rgba?\(\s*(\d+)\s*,\s*(\d+)\s*,\s*(\d+)(?:\s*,\s*([\d\.]+))?\s*\)");
 
             // RGB with dot separator or comma/space-separated with optional alpha
             var matchDots = Regex.Match(input, @"^(\d+)[,\s]+(\d+)[,\s]+(\d+)(?:[,\s]+([\d\.]+))?$");
