@@ -1,4 +1,3 @@
-using System;
 using Cysharp.Threading.Tasks;
 using Loyalty;
 using SolriBex.EnvironmentManagement;
