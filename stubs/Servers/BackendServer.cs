@@ -26,8 +26,8 @@ namespace Servers
         public override string Name => "backend";
         public override int DefaultPort => 8702;
 
-        /// <summary>How long the trial lasts from the account's creation (BACKEND_TRIAL_SECONDS, else 120 s).</summary>
-        public int TrialSeconds { get; set; } = int.TryParse(Environment.GetEnvironmentVariable("BACKEND_TRIAL_SECONDS"), out var s) ? s : 120;
+        /// <summary>How long the trial lasts from the account's creation.</summary>
+        public int TrialSeconds { get; set; } = 120;
 
         /// <summary>How long an e-mail code stays valid.</summary>
         public TimeSpan CodeLifetime { get; set; } = TimeSpan.FromMinutes(10);
