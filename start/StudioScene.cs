@@ -130,6 +130,10 @@ namespace Start
 
             SceneKit.Fill(ui);
             SceneKit.Fill(root);
+            // Nothing initialises the report menu: the scene holds it hidden.
+            var reportGroup = (CanvasGroup)SceneKit.Read(report, "canvasGroup");
+            reportGroup.alpha = 0f;
+            reportGroup.interactable = reportGroup.blocksRaycasts = false;
             var permissions = studioUI.GetComponentInChildren<UIPermissionMenu>(true);
             foreach (var check in new[] { "checkCamera", "checkAccess" }) ((GameObject)SceneKit.Read(permissions, check)).SetActive(false);
             ui.SetActive(true);

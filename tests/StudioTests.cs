@@ -317,9 +317,11 @@ namespace Program.Tests
         public void AReportOpensAMailToTheAddressesOfTheContentServer()
         {
             Open();
+            Assert.False(Shown(Ui + "UIReportMenu"));
             Run("click " + Ui + "UIAppMenu/reportButton", "type " + Ui + "UIReportMenu/descriptionInput The avatar froze", "type " + Ui + "UIReportMenu/accountIdInput 12",
                 "click " + Ui + "UIReportMenu/submitButton");
             Assert.True(Until(() => Application.OpenedUrls.Count == 1));
+            Assert.False(Shown(Ui + "UIReportMenu"));
             Assert.StartsWith("mailto:support@studio.example,qa@studio.example?subject=Bug%20report&body=Contact%3A%20%5BEmail%5D%2012", Application.OpenedUrls[0]);
             Assert.Contains("The%20avatar%20froze", Application.OpenedUrls[0]);
         }
