@@ -161,7 +161,7 @@ namespace Start
             if (!typeof(UnityEngine.Object).IsAssignableFrom(type))
             {
                 if (type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute)) && type.GetConstructor(Type.EmptyTypes) != null && !typeof(Delegate).IsAssignableFrom(type))
-                    return Activator.CreateInstance(type);
+                    return FillPlain(Activator.CreateInstance(type), depth);
                 return null;
             }
             if (depth <= 0) return null;
@@ -173,6 +173,7 @@ namespace Start
                 if (concrete == null) return null;
                 var component = Node(name, parent, typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(concrete) || parent is RectTransform).AddComponent(concrete);
                 if (component is TMP_InputField input && input.textComponent == null) input.textComponent = Node<TextMeshProUGUI>("Text", input.transform);
+                if (component is SkinnedMeshRenderer skin && skin.sharedMesh == null) skin.sharedMesh = new Mesh { name = name };
                 if (IsProjectType(concrete)) FillComponent(component, depth - 1);
                 return component;
             }
@@ -185,9 +186,18 @@ namespace Start
             {
                 var asset = ScriptableObject.CreateInstance(type);
                 asset.name = name;
-                return asset;
+                return FillPlain(asset, depth);
             }
             return null;
+        }
+
+        /// <summary>The serializer's part for an object that is no component: its empty lists, arrays, strings and serializable objects.</summary>
+        static object FillPlain(object target, int depth)
+        {
+            if (depth > 0 && IsProjectType(target.GetType()))
+                foreach (var f in SerializedFields(target.GetType()))
+                    if (f.GetValue(target) == null && !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType)) f.SetValue(target, Make(f.FieldType, null, f.Name, depth - 1));
+            return target;
         }
 
         static readonly Dictionary<Type, Type> concretes = new Dictionary<Type, Type>

@@ -76,6 +76,7 @@ public class AddressableConfigurator
             return;
         }
         isProcessing = true;
+        onError += error => isProcessing = false;
 
         string slug = EnvironmentManager.GetEnvironmentValue("CATALOG_SLUG", config, onError);
         Debug.Log("slug: " + slug + " config: " + config);
@@ -94,6 +95,7 @@ public class AddressableConfigurator
         {
             string errorMessage = "baseURL is null. CATALOG_BASE_URL no found in EnvironmentManager";
             Debug.LogError(errorMessage);
+            onError.Invoke(errorMessage);
             return;
         }
         DownloadAndLoadCatalog(baseURL, slug, cancellationToken, () =>

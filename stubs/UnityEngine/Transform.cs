@@ -60,6 +60,7 @@ namespace UnityEngine
         internal void SetParentInternal(Transform p, bool worldPositionStays)
         {
             if (p == parentTransform) return;
+            for (var a = p; a != null; a = a.parentTransform) if (a == this) return; // the engine makes no object its own parent or a child of its own child
             bool wasActive = gameObject != null && gameObject.activeInHierarchy;
             Vector3 pos = position;
             Quaternion rot = rotation;

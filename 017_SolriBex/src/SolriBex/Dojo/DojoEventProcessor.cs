@@ -21,6 +21,8 @@ namespace SolriBex.Dojo
         /// </summary>
         private Queue<string> _systemMessageQueue = new Queue<string>();
         private Queue<string> _messageQueue = new Queue<string>();
+        /// <summary>Guards both queues: messages arrive on the socket's thread and leave on the main thread.</summary>
+        private readonly object _queueLock = new object();
 
         private const string SpecificEvent = "app/set-environment";
 
@@ -43,13 +45,9 @@ namespace SolriBex.Dojo
                 // Parses once to route; a message without valid JSON throws here and is not
                 // queued.
                 var websocketEvent = JsonConvert.DeserializeObject<WebsocketEvent>(message);
-                if (websocketEvent.eventName == SpecificEvent)
+                lock (_queueLock)
                 {
-                    _systemMessageQueue.Enqueue(message);
-                }
-                else
-                {
-                    _messageQueue.Enqueue(message);
+                    (websocketEvent.eventName == SpecificEvent ? _systemMessageQueue : _messageQueue).Enqueue(message);
                 }
             }
         }
@@ -59,25 +57,31 @@ namespace SolriBex.Dojo
             if (_messageQueue == null)
                 return;
 
-            // With no EnvironmentSet delegate, the setup queue is never drained and only ordinary
-            // events run.
+            // Setup events run first, whenever they arrive; ordinary events wait while
+            // EnvironmentSet returns false.
+            while (TryDequeue(_systemMessageQueue, out var systemMessage))
+            {
+                ProcessMessage(systemMessage);
+            }
+
             if (EnvironmentSet != null && !EnvironmentSet())
             {
-                while (_systemMessageQueue.Count > 0)
-                {
-                    var systemMessage = _systemMessageQueue.Dequeue();
-                    ProcessMessage(systemMessage);
-                }
-
                 return;
             }
 
 
             // Drains everything queued so far in one frame, in arrival order.
-            while (_messageQueue.Count > 0)
+            while (TryDequeue(_messageQueue, out var message))
             {
-                var message = _messageQueue.Dequeue();
                 ProcessMessage(message);
+            }
+        }
+
+        private bool TryDequeue(Queue<string> queue, out string message)
+        {
+            lock (_queueLock)
+            {
+                return queue.TryDequeue(out message);
             }
         }
 

@@ -282,6 +282,7 @@ namespace SolriBex.Dojo
             ws.OnConnected -= OnConnected;
             ws.OnError -= Ws_OnError;
             ws.OnDisconnected -= Ws_OnClose;
+            ws.OnMessageReceived -= QueueEvent;
         }
 
         private void Ws_OnError(string error)
@@ -357,9 +358,8 @@ namespace SolriBex.Dojo
         }
 
         /// <summary>
-        /// Environment requests are ignored while one is still loading; the flag is cleared only in
-        /// LoadAssetData, so a failed ChangeEnvironment that never calls it leaves later requests
-        /// ignored.
+        /// Environment requests are ignored while one is still loading; the flag is cleared in
+        /// LoadAssetData, or when ChangeEnvironment fails.
         /// </summary>
         private async void OnSetEnvironment(string e)
         {
@@ -376,7 +376,7 @@ namespace SolriBex.Dojo
                 environmentSet = false;
                 Logger.Log("Setting up to => " + environmentRequest.data);
                 Singleton<EnvironmentManager>.Instance.SetEnvironment(environmentRequest.data, Debug.LogWarning);
-                configurator.ChangeEnvironment(() => LoadAssetData(true), Debug.LogError);
+                configurator.ChangeEnvironment(() => LoadAssetData(true), error => { Debug.LogError(error); isProcessingSetEnvironment = false; });
             }
         }
 
@@ -1250,7 +1250,7 @@ namespace SolriBex.Dojo
             currentCollectionConfig = configuration;
             if (currentCharacter)
             {
-                currentCharacter.BodyControl?.HandleEntrance();
+                currentCharacter.BodyControl?.HandleEntrance(() => CharacterEntity.OnReadyChat?.Invoke());
                 SetupCamera(currentCharacter);
                 voiceCreator.AudioPlayer = currentCharacter.audioSource;
                 

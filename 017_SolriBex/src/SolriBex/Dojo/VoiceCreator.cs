@@ -74,7 +74,7 @@ namespace SolriBex.Dojo
                 return;
             }
             // Outside the wait state, a new clip is only considered about every 0.1 s. This timer
-            // is shared with PCMVoiceNext, so the two methods take turns.
+            // is shared with PCMVoiceNext while it has clips queued, so the two methods take turns.
             if (!onWaitState)
             {
                 m_CurrentFixedUpdateTime += Time.deltaTime;
@@ -141,7 +141,7 @@ namespace SolriBex.Dojo
 
         private void PCMVoiceNext()
         {
-            if (DisableVoice)
+            if (DisableVoice || clipFromPCMQueue.Count == 0)
             {
                 return;
             }
@@ -172,10 +172,6 @@ namespace SolriBex.Dojo
                 {
                     return;
                 }
-            }
-            if (clipFromPCMQueue.Count == 0)
-            {
-                return;
             }
             if (clipFromPCMQueue.TryDequeue(out PCMCreationRequest pcmRequest))
             {

@@ -51,7 +51,7 @@ namespace SolriBex.Websocket.Core
 
             _webSocket.OnClose += (sender, e) => { OnDisconnected?.Invoke(e.Code); };
             
-            _webSocket.ConnectAsync();
+            System.Threading.Tasks.Task.Run(_webSocket.Connect);
             
             Logger.Log("Connecting to WebSocket at " + _url);
             
