@@ -40,10 +40,10 @@ namespace Start
             return manager;
         }
 
-        /// <summary>The collection configurations (collection_configurations.json beside the data).</summary>
-        public static IEnumerable<CollectionConfiguration> Configurations()
+        /// <summary>The collection configurations (collection_configurations.json beside the data, or the file given).</summary>
+        public static IEnumerable<CollectionConfiguration> Configurations(string file = null)
         {
-            var file = Path.Combine(DataFolder, "collection", "collection_configurations.json");
+            file ??= Path.Combine(DataFolder, "collection", "collection_configurations.json");
             foreach (var item in JArray.Parse(File.ReadAllText(file)))
             {
                 var config = ScriptableObject.CreateInstance<CollectionConfiguration>();

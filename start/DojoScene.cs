@@ -98,11 +98,11 @@ namespace Start
         static Dictionary<string, string> Copy() =>
             JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Path.Combine(Content.DataFolder, "dojo", "copy.json")));
 
-        /// <summary>Each collection configuration as an addressable asset; the references that the dojo lists.</summary>
+        /// <summary>Each collection configuration (the dojo's own too: the default character's) as an addressable asset; the references that the dojo lists.</summary>
         static List<AssetReference> RegisterConfigurations()
         {
             var references = new List<AssetReference>();
-            foreach (var config in Content.Configurations())
+            foreach (var config in Content.Configurations().Concat(Content.Configurations(Path.Combine(Content.DataFolder, "dojo", "collection_configurations.json"))))
             {
                 string guid = new Guid(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes("config/" + config.slug))).ToString("N");
                 AddressableContent.Register("config/" + config.slug, config, guid);
@@ -112,12 +112,12 @@ namespace Start
         }
 
         /// <summary>
-        /// The characters' content: a base model under "group/default/value" for each body row of the asset data, and each
+        /// The characters' content: a base model under "group/default/value" for each body row of the asset data (the dojo's own too), and each
         /// row's part under its address, as blank prefabs with the components that the render manager looks up.
         /// </summary>
         public static void RegisterCharacters()
         {
-            foreach (var file in Directory.GetFiles(Content.DataFolder, "asset_data_*.json"))
+            foreach (var file in Directory.GetFiles(Content.DataFolder, "asset_data_*.json").Concat(Directory.GetFiles(Path.Combine(Content.DataFolder, "dojo"), "asset_data_*.json")))
             {
                 foreach (var row in (JObject.Parse(File.ReadAllText(file))["data"] as JArray) ?? new JArray())
                 {

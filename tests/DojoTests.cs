@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Servers;
+using SolriBex.Dojo;
 using Start;
 using UnityEngine;
 using Xunit;
@@ -60,6 +61,9 @@ namespace Program.Tests
         protected bool Until(string name, int times = 1, int maxFrames = 3000) =>
             EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return Count(name) >= times; }, maxFrames);
 
+        /// <summary>Runs frames, a millisecond apart.</summary>
+        protected static void Frames(int count) => EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return false; }, count);
+
         protected void SetEnvironment(string name = "Staging")
         {
             Send("app/set-environment", name);
@@ -72,38 +76,85 @@ namespace Program.Tests
             Assert.True(Until("app/hide-loading-screen"));
         }
 
+        static GameObject SpawnPoint => SceneKit.Find("Dojo/SpawnPoint");
+
+        static CharacterEntity Character => SpawnPoint.GetComponentInChildren<CharacterEntity>();
+
         [Fact]
-        public void SetEnvironmentLoadsTheCatalogueTheCopyAndTheConfigurations()
+        public void TheAppReconnectsAndHandlesEachEventOnce()
         {
             StartDojo();
             SetEnvironment();
-            Assert.Equal(2, SolriBex.Manager.RenderManager.ConfigsCount);
+            client.Stop();
+            relay.Stop();
+            Frames(250);
+            relay.Start(relay.DefaultPort);
+            client.Start(relay.Port);
+            Assert.True(Until("app/app-ready", 2));
+            Send("app/toggle-debug");
+            Frames(50);
+            Assert.True(SceneKit.Find("UI/DebugWindow").activeSelf);
         }
 
         [Fact]
-        public void ChangeCharacterByTraitsBuildsTheCharacter()
+        public void SetEnvironmentLoadsTheCatalogueTheCopyAndTheConfigurationsAgainAndAfterAFailure()
+        {
+            Settings.Environments["Broken"] = new System.Collections.Generic.Dictionary<string, string>(Settings.Environments["Staging"]) { ["CATALOG_SLUG"] = "missing" };
+            StartDojo();
+            SetEnvironment();
+            Assert.Equal("{\"data\":\"Ready: 0% loaded\",\"event\":\"app/process-info\"}", received.Last());
+            Assert.Equal(3, SolriBex.Manager.RenderManager.ConfigsCount);
+            Send("app/set-environment", "Broken");
+            Assert.False(Until("app/process-info", 2, 300));
+            Send("app/set-environment", "Production");
+            Assert.True(Until("app/process-info", 2));
+            BuildCharacter();
+        }
+
+        [Fact]
+        public void ChangeCharacterByTraitsBuildsTheCharacterAndChangesItWithTheTransition()
         {
             StartDojo();
             SetEnvironment();
             BuildCharacter();
             Assert.True(Until("app/signal-ready-chat"));
+            var first = Character;
+            Assert.Equal("az/default/human", first.name);
+            Send("app/change-character-by-traits");
+            Assert.True(Until("app/show-loading-screen"));
+            Assert.True(Until("app/hide-loading-screen", 2));
+            Assert.True(first == null);
+            Assert.Equal("byte/default/byte_default", Character.name);
+            Assert.True(Until("app/signal-ready-chat", 2));
         }
-    
+
         [Fact]
-        public void AReplyIsSpokenWithSpeechFromTheTtsServer()
+        public void RepliesAreSpokenWithSpeechFromTheTtsServerAndStopGenerateAborts()
         {
             StartDojo();
             SetEnvironment();
             BuildCharacter();
             Send("app/chatbot-start-process");
             Send("app/chatbot-voice-send", new { voiceID = "alloy", voice = "Hello there, I am your guide.", emotion = "Happy", voicePitch = 0 });
+            Send("app/chatbot-voice-send", new { voice = "Let us begin." });
             Send("app/chatbot-end-process");
-            var voice = UnityEngine.Object.FindObjectOfType<SolriBex.Dojo.VoiceCreator>();
-            EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return voice.voiceQueue.Count > 0; }, 2000);
-            System.Console.WriteLine("queue " + voice.voiceQueue.Count + " player " + voice.AudioPlayer + " global " + voice.globalSource + " creating " + voice.isCreating);
-            EngineHost.RunFrames(20);
-            System.Console.WriteLine("queue " + voice.voiceQueue.Count + " player " + voice.AudioPlayer + " playing " + voice.AudioPlayer?.isPlaying + " global " + voice.globalSource.isPlaying + " creating " + voice.isCreating);
+            Assert.True(Until("app/start-talking"));
+            var audio = Character.audioSource;
+            Assert.True(audio.isPlaying);
+            Assert.InRange(audio.clip.length, TtsServer.Seconds("Hello there, I am your guide."), TtsServer.Seconds("Hello there, I am your guide.") + 0.03);
+            Assert.True(Character.uLipSync.enabled);
+            Assert.Equal("Hello there, I am your guide.", SceneKit.Find("UI/LandscapeSubtitle/Panel/subtitleText").GetComponent<TMPro.TMP_Text>().text);
             Assert.True(Until("app/end-talking"));
+            Assert.Equal(2, Count("app/voice-played"));
+            Assert.False(Character.uLipSync.enabled);
+
+            Send("app/chatbot-start-process");
+            Send("app/chatbot-voice-send", new { voice = "A second reply that goes on for a while, and a while longer." });
+            Send("app/chatbot-end-process");
+            Assert.True(Until("app/start-talking", 2));
+            Send("app/stop-generate");
+            Assert.True(Until("app/end-talking", 2, 20));
+            Assert.False(audio.isPlaying);
         }
     }
 }
