@@ -25,7 +25,11 @@ namespace Program.Tests
 
         public DojoTests()
         {
-            relay.Start(relay.DefaultPort);
+            for (int i = 0; ; i++)
+            {
+                try { relay.Start(relay.DefaultPort); break; }
+                catch (System.Net.Sockets.SocketException) when (i < 100) { System.Threading.Thread.Sleep(100); } // another run's relay
+            }
             content.Start(0);
             tts.Start(0);
             Settings.Servers["content"] = "127.0.0.1:" + content.Port;
@@ -155,6 +159,41 @@ namespace Program.Tests
             Send("app/stop-generate");
             Assert.True(Until("app/end-talking", 2, 20));
             Assert.False(audio.isPlaying);
+        }
+
+        /// <summary>Silent PCM16 mono speech at 24 kHz, base64, as the host sends it.</summary>
+        static string Pcm(double seconds) => Convert.ToBase64String(new byte[(int)(seconds * 24000) * 2]);
+
+        [Fact]
+        public void ReadyMadeSpeechIsPlayed()
+        {
+            StartDojo();
+            SetEnvironment();
+            BuildCharacter();
+            Send("app/chatbot-voice-speech", new { voice = Pcm(0.5), emotion = "Happy" });
+            Send("app/chatbot-end-process");
+            Assert.True(Until("app/start-talking"));
+            Assert.Equal(0.5f, Character.audioSource.clip.length, 3);
+            Assert.True(Until("app/end-talking"));
+        }
+
+        [Theory]
+        [InlineData("playback")]
+        [InlineData("stream")]
+        public void StreamedSpeechIsPlayedInBothModes(string mode)
+        {
+            StartDojo();
+            SetEnvironment();
+            BuildCharacter();
+            Send("app/start-audio-stream", new { mode, sampleRate = 24000, channels = 1, bufferLength = 240000 });
+            Send("app/feed-audio-stream", new { voice = Pcm(0.3) });
+            Send("app/feed-audio-stream", new { voice = Pcm(0.3) });
+            Assert.True(Until("app/start-talking"));
+            Assert.True(Character.audioSource.isPlaying);
+            Send("app/stop-audio-stream");
+            Send("app/chatbot-end-process");
+            Assert.True(Until("app/end-talking"));
+            Assert.False(Character.audioSource.isPlaying);
         }
     }
 }

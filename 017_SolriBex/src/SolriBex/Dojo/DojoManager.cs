@@ -1021,7 +1021,7 @@ namespace SolriBex.Dojo
                 cache = true,
                 actor = "actor",
                 CancellationTokenSource = new CancellationTokenSource(),
-                taskID = Guid.NewGuid().ToString()
+                taskID = currentTaskID = Guid.NewGuid().ToString()
             };
             
             voiceCreator.EnqueueAudioToPlay(request);
