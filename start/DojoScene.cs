@@ -143,6 +143,23 @@ namespace Start
             return EngineHost.Prefab(prefab);
         }
 
+        /// <summary>The character's animation map: for each act, a neutral rule that plays a blank one-second clip named after it.</summary>
+        static NewMapGroup Acts()
+        {
+            var mapper = ScriptableObject.CreateInstance<NewMapGroup>();
+            mapper.emotionActList = new List<NewEmotionRuleSO>();
+            foreach (NewAct act in Enum.GetValues(typeof(NewAct)))
+            {
+                var clip = new AnimationClip { name = "Neutral " + act };
+                clip.SetCurve("", typeof(Transform), "localPosition.y", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 0)));
+                var rule = ScriptableObject.CreateInstance<NewEmotionRuleSO>();
+                rule.act = act;
+                rule.mixable = new List<WeightedClipTransition> { new WeightedClipTransition { clip = new ClipTransition { Clip = clip } } };
+                mapper.emotionActList.Add(rule);
+            }
+            return mapper;
+        }
+
         static GameObject Blank(string name, params Type[] components)
         {
             var go = new GameObject(name);
@@ -167,9 +184,8 @@ namespace Start
             var entity = prefab.GetComponent<CharacterEntity>();
             entity.GetSelf();
             entity.targetedCamera = camera;
-            var mapper = ScriptableObject.CreateInstance<NewMapGroup>();
-            mapper.emotionActList = new List<NewEmotionRuleSO>();
-            entity.BodyControl.animationMapper = mapper;
+            entity.BodyControl.animationMapper = Acts();
+            entity.audioSource.outputAudioMixerGroup = new UnityEngine.Audio.AudioMixerGroup { audioMixer = new UnityEngine.Audio.AudioMixer() };
             SceneKit.Fill(prefab);
             return EngineHost.Prefab(prefab);
         }

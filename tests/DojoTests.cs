@@ -195,5 +195,47 @@ namespace Program.Tests
             Assert.True(Until("app/end-talking"));
             Assert.False(Character.audioSource.isPlaying);
         }
+
+        static string Act(CharacterEntity character) => character.animancer.States.Current?.Clip?.name;
+
+        bool UntilAct(CharacterEntity character, string act) => EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return Act(character) == "Neutral " + act; }, 500);
+
+        [Fact]
+        public void TheCharacterReactsWhileIdle()
+        {
+            StartDojo();
+            SetEnvironment();
+            BuildCharacter();
+            Assert.True(Until("app/signal-ready-chat"));
+            var character = Character;
+            Send("app/client-connected");
+            Assert.True(UntilAct(character, "Hello"));
+            Send("app/start-recording");
+            Assert.True(UntilAct(character, "Hearing"));
+            for (int i = 0; i < 2; i++)
+            {
+                Send("app/recording-no-result");
+                Assert.True(UntilAct(character, "NoResult"));
+                Assert.True(UntilAct(character, "Idle"));
+            }
+            Send("app/recording-no-result");
+            Assert.False(UntilAct(character, "NoResult"));
+            Send("app/start-preview-emotion", "Happy");
+            Assert.True(UntilAct(character, "Talking"));
+            Send("app/stop-preview-emotion");
+            Assert.True(UntilAct(character, "Idle"));
+            Send("app/set-talking-speed", 1.25);
+            Frames(20);
+            Assert.Equal(1.25f, character.audioSource.pitch);
+            Assert.True(character.audioSource.outputAudioMixerGroup.audioMixer.GetFloat("PitchShift", out var shift) && Math.Abs(shift - 0.8f) < 1e-4);
+            Send("app/hide-character", 0.5);
+            Frames(20);
+            Assert.True(SpawnPoint.activeSelf);
+            Frames(40);
+            Assert.False(SpawnPoint.activeSelf);
+            Send("app/show-character", 0);
+            Frames(20);
+            Assert.True(SpawnPoint.activeSelf);
+        }
     }
 }
