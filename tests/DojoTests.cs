@@ -80,6 +80,14 @@ namespace Program.Tests
             Assert.True(Until("app/hide-loading-screen"));
         }
 
+        /// <summary>The dojo with its environment set and the first character built.</summary>
+        protected void StartWithCharacter()
+        {
+            StartDojo();
+            SetEnvironment();
+            BuildCharacter();
+        }
+
         static GameObject SpawnPoint => SceneKit.Find("Dojo/SpawnPoint");
 
         static CharacterEntity Character => SpawnPoint.GetComponentInChildren<CharacterEntity>();
@@ -118,9 +126,7 @@ namespace Program.Tests
         [Fact]
         public void ChangeCharacterByTraitsBuildsTheCharacterAndChangesItWithTheTransition()
         {
-            StartDojo();
-            SetEnvironment();
-            BuildCharacter();
+            StartWithCharacter();
             Assert.True(Until("app/signal-ready-chat"));
             var first = Character;
             Assert.Equal("az/default/human", first.name);
@@ -135,9 +141,7 @@ namespace Program.Tests
         [Fact]
         public void RepliesAreSpokenWithSpeechFromTheTtsServerAndStopGenerateAborts()
         {
-            StartDojo();
-            SetEnvironment();
-            BuildCharacter();
+            StartWithCharacter();
             Send("app/chatbot-start-process");
             Send("app/chatbot-voice-send", new { voiceID = "alloy", voice = "Hello there, I am your guide.", emotion = "Happy", voicePitch = 0 });
             Send("app/chatbot-voice-send", new { voice = "Let us begin." });
@@ -167,9 +171,7 @@ namespace Program.Tests
         [Fact]
         public void ReadyMadeSpeechIsPlayed()
         {
-            StartDojo();
-            SetEnvironment();
-            BuildCharacter();
+            StartWithCharacter();
             Send("app/chatbot-voice-speech", new { voice = Pcm(0.5), emotion = "Happy" });
             Send("app/chatbot-end-process");
             Assert.True(Until("app/start-talking"));
@@ -182,9 +184,7 @@ namespace Program.Tests
         [InlineData("stream")]
         public void StreamedSpeechIsPlayedInBothModes(string mode)
         {
-            StartDojo();
-            SetEnvironment();
-            BuildCharacter();
+            StartWithCharacter();
             Send("app/start-audio-stream", new { mode, sampleRate = 24000, channels = 1, bufferLength = 240000 });
             Send("app/feed-audio-stream", new { voice = Pcm(0.3) });
             Send("app/feed-audio-stream", new { voice = Pcm(0.3) });
@@ -203,9 +203,7 @@ namespace Program.Tests
         [Fact]
         public void TheCharacterReactsWhileIdle()
         {
-            StartDojo();
-            SetEnvironment();
-            BuildCharacter();
+            StartWithCharacter();
             Assert.True(Until("app/signal-ready-chat"));
             var character = Character;
             Send("app/client-connected");
@@ -236,6 +234,57 @@ namespace Program.Tests
             Send("app/show-character", 0);
             Frames(20);
             Assert.True(SpawnPoint.activeSelf);
+        }
+
+        [Fact]
+        public void TheStudioRecordsItsAudioAndSetsThePosition()
+        {
+            StartWithCharacter();
+            Send("app/change-product-type", 2);
+            Send("app/studio-request-audio", new { voiceID = "alloy", voicePitch = 0, voiceTexts = new[] { "Welcome to the studio. Today we record." } });
+            Assert.True(Until("app/studio-audio-ready"));
+            Assert.Equal(0, Count("app/voice-played"));
+            Send("app/studio-set-emotion", new { emotion = "Happy" });
+            Send("app/studio-set-subtitle-visibility", true);
+            Send("app/studio-start-record");
+            Assert.True(Until("app/start-talking"));
+            Assert.True(SceneKit.Find("UI/LandscapeSubtitle/Panel").activeSelf);
+            Assert.Equal("Welcome to the studio.", SceneKit.Find("UI/LandscapeSubtitle/Panel/subtitleText").GetComponent<TMPro.TMP_Text>().text);
+            Assert.True(Until("app/end-talking"));
+            Assert.Equal(2, Count("app/voice-played"));
+            Send("app/studio-set-position", new { zoom = 0.25, rotation_x = 30, rotation_y = 0.5, pan_x = 0.1, pan_y = 0.2 });
+            Frames(20);
+            Send("app/studio-request-position");
+            Assert.True(Until("app/studio-send-position"));
+            var position = JObject.Parse((string)JObject.Parse(received.Last(m => m.Contains("studio-send-position")))["data"]);
+            Assert.Equal(0.25f, (float)position["zoom"], 3);
+        }
+
+        [Fact]
+        public void TheSceneLookChangesWithTheBackgroundThemeAndProductType()
+        {
+            StartWithCharacter();
+            var image = SceneKit.Find("RenderManager/BackgroundCanvas/ImageBackground").GetComponent<UnityEngine.UI.Image>();
+            Send("app/change-background-color", new { hexColor = "#FF0000" });
+            Frames(20);
+            Assert.Equal(Color.red, image.color);
+            Send("app/change-background-image", new { imageUri = "http://127.0.0.1:" + content.Port + "/images/az-sky.png" });
+            Frames(20);
+            Assert.Equal("az/background/sky", SceneKit.Find("BackgroundManager/Backgrounds").transform.GetChild(0).name);
+            Send("app/change-background-image", new { imageUri = "http://127.0.0.1:" + content.Port + "/images/photo.png" });
+            Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return image.sprite != null; }, 500));
+            Assert.Equal(8, image.sprite.texture.width);
+            Send("app/setting-change-theme", 1);
+            Send("app/change-product-type", 1);
+            Frames(20);
+            Assert.True(SceneKit.Find("Dojo/Floor/DarkModeFloor").activeSelf);
+            Assert.False(SceneKit.Find("Dojo/Floor/LightModeFloor").activeSelf);
+            Assert.False(SceneKit.Find("Dojo/Floor").activeSelf);
+            Send("app/setting-change-theme", 0);
+            Send("app/change-product-type", 0);
+            Frames(20);
+            Assert.True(SceneKit.Find("Dojo/Floor/LightModeFloor").activeSelf);
+            Assert.True(SceneKit.Find("Dojo/Floor").activeSelf);
         }
     }
 }
