@@ -28,7 +28,7 @@ namespace Program.Tests
             for (int i = 0; ; i++)
             {
                 try { relay.Start(relay.DefaultPort); break; }
-                catch (System.Net.Sockets.SocketException) when (i < 100) { System.Threading.Thread.Sleep(100); } // another run's relay
+                catch (InvalidOperationException) when (i < 600) { System.Threading.Thread.Sleep(100); } // another run's relay
             }
             content.Start(0);
             tts.Start(0);
@@ -285,6 +285,27 @@ namespace Program.Tests
             Frames(20);
             Assert.True(SceneKit.Find("Dojo/Floor/LightModeFloor").activeSelf);
             Assert.True(SceneKit.Find("Dojo/Floor").activeSelf);
+        }
+
+        [Fact]
+        public void EachDebugButtonSendsTheEventItsNameSays()
+        {
+            var handled = new System.Collections.Generic.List<string>();
+            Application.LogCallback log = (text, trace, type) => { if (text.Contains("Processing event: ")) handled.Add(text.Substring(text.IndexOf("app/"))); };
+            Application.logMessageReceived += log;
+            try
+            {
+                StartWithCharacter();
+                Send("app/toggle-debug");
+                EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return SceneKit.Find("UI/DebugWindow").activeSelf; }, 500);
+                Host.Run("type UI/DebugWindow/EventQueuer/inputText Hello.");
+                foreach (var button in new[] { "btnStart", "btnRandom", "btnStop", "btnNoResult", "btnChangeMode", "btnChange" })
+                    Host.Run("click UI/DebugWindow/EventQueuer/" + button);
+                Frames(5);
+                Assert.Equal(new[] { "app/chatbot-start-process", "app/chatbot-voice-send", "app/chatbot-end-process", "app/recording-no-result", "app/setting-change-mode", "app/change-character-by-traits" },
+                    handled.SkipWhile(e => e != "app/chatbot-start-process").Take(6));
+            }
+            finally { Application.logMessageReceived -= log; }
         }
     }
 }

@@ -63,8 +63,8 @@ public class EventQueuer : MonoBehaviour
         btnStart.onClick.AddListener(OnStart);
         btnRandom.onClick.AddListener(OnRandom);
         btnStop.onClick.AddListener(OnStop);
-        btnNoResult.onClick.AddListener(OnStopGenerate);
-        btnChangeMode.onClick.AddListener(OnEvent);
+        btnNoResult.onClick.AddListener(OnNoResult);
+        btnChangeMode.onClick.AddListener(OnChangeMode);
         // The slug comes from the environment key "SLUG_" plus the upper-cased slug field, so
         // "azuki" looks up "SLUG_AZUKI". If either that value or the metadata URL is empty, the
         // handler returns before any request.
@@ -145,8 +145,7 @@ public class EventQueuer : MonoBehaviour
     }
 
     /// <summary>
-    /// Sends whatever JSON is in traitsJSON; Awake binds this to btnChangeMode. The field must
-    /// parse as TraitsData.
+    /// Sends whatever JSON is in traitsJSON. The field must parse as TraitsData.
     /// </summary>
     void OnEvent()
     {
