@@ -113,11 +113,11 @@ namespace Start
         {
             var tmp = go.GetComponent<TMP_Dropdown>();
             if (tmp) { tmp.value = index; return; }
-            var list = go.GetComponent<VelreLin.Tool.UI.UISettingDropdown>() ?? go.GetComponentsInChildren<VelreLin.Tool.UI.UISettingDropdown>(true).FirstOrDefault()
-                ?? throw new LineException("no dropdown at " + SceneKit.PathOf(go.transform));
-            var open = list.GetComponentsInChildren<Button>(true).FirstOrDefault(b => b.name == "BtnOpenDropdown");
+            // The project's list dropdown is opened first; its rows are shown wherever its list is.
+            var list = go.GetComponent<VelreLin.Tool.UI.UISettingDropdown>() ?? go.GetComponentsInChildren<VelreLin.Tool.UI.UISettingDropdown>(true).FirstOrDefault();
+            var open = list ? list.GetComponentsInChildren<Button>(true).FirstOrDefault(b => b.name == "BtnOpenDropdown") : null;
             if (open) Click(open.gameObject);
-            var root = (GameObject)SceneKit.Read(list, "goDropdownListRoot");
+            var root = list ? (GameObject)SceneKit.Read(list, "goDropdownListRoot") : go;
             var rows = root.GetComponentsInChildren<Button>(true).Where(b => b.name == "BtnSelect" && b.transform.parent.gameObject.activeSelf).ToArray();
             if (index < 0 || index >= rows.Length) throw new LineException("no option " + index + " at " + SceneKit.PathOf(go.transform) + " (" + rows.Length + " shown)");
             Click(rows[index].gameObject);

@@ -1,0 +1,311 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Servers;
+using SolriBex.Dojo;
+using Start;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>
+    /// The dojo as the start builds it, driven through the relay as its web client would: the relay on the port that the
+    /// app's code names (8080), the content and speech servers on free ports.
+    /// </summary>
+    public class DojoTests : EngineTest
+    {
+        readonly RelayServer relay = new RelayServer();
+        readonly ContentServer content = new ContentServer();
+        readonly TtsServer tts = new TtsServer();
+        readonly RelayClient client = new RelayClient();
+        readonly ConcurrentQueue<string> received = new ConcurrentQueue<string>();
+        protected readonly Settings Settings = Settings.Load();
+
+        public DojoTests()
+        {
+            for (int i = 0; ; i++)
+            {
+                try { relay.Start(relay.DefaultPort); break; }
+                catch (InvalidOperationException) when (i < 600) { System.Threading.Thread.Sleep(100); } // another run's relay
+            }
+            content.Start(0);
+            tts.Start(0);
+            Settings.Servers["content"] = "127.0.0.1:" + content.Port;
+            Settings.Servers["tts"] = "127.0.0.1:" + tts.Port;
+            client.Log = line => { if (line.StartsWith("< ")) received.Enqueue(line.Substring(2)); };
+            client.Start(relay.Port);
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            client.Stop();
+            relay.Stop();
+            content.Stop();
+            tts.Stop();
+        }
+
+        /// <summary>Builds the dojo and waits until the app has said that it is ready.</summary>
+        protected void StartDojo()
+        {
+            SceneKit.Build("dojo", Settings);
+            Assert.True(Until("app/app-ready"));
+        }
+
+        protected void Send(string name, object data = null) =>
+            client.Send(new JObject { ["event"] = name, ["data"] = data == null ? null : JToken.FromObject(data) }.ToString(Newtonsoft.Json.Formatting.None));
+
+        protected string[] Events => received.Select(m => (string)JObject.Parse(m)["event"]).ToArray();
+
+        protected int Count(string name) => Events.Count(e => e == name);
+
+        /// <summary>Runs frames, a millisecond apart for the sockets' threads, until the app has sent the event (the n-th time).</summary>
+        protected bool Until(string name, int times = 1, int maxFrames = 3000) =>
+            EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return Count(name) >= times; }, maxFrames);
+
+        /// <summary>Runs frames, a millisecond apart.</summary>
+        protected static void Frames(int count) => EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return false; }, count);
+
+        protected void SetEnvironment(string name = "Staging")
+        {
+            Send("app/set-environment", name);
+            Assert.True(Until("app/process-info"));
+        }
+
+        protected void BuildCharacter(string traits = "{\"collectionID\":\"az\",\"attributes\":[{\"trait_type\":\"skin\",\"value\":\"Human\"},{\"trait_type\":\"hair\",\"value\":\"Black Spiky\"}]}")
+        {
+            Send("app/change-character-by-traits", JObject.Parse(traits));
+            Assert.True(Until("app/hide-loading-screen"));
+        }
+
+        /// <summary>The dojo with its environment set and the first character built.</summary>
+        protected void StartWithCharacter()
+        {
+            StartDojo();
+            SetEnvironment();
+            BuildCharacter();
+        }
+
+        static GameObject SpawnPoint => SceneKit.Find("Dojo/SpawnPoint");
+
+        static CharacterEntity Character => SpawnPoint.GetComponentInChildren<CharacterEntity>();
+
+        [Fact]
+        public void TheAppReconnectsAndHandlesEachEventOnce()
+        {
+            StartDojo();
+            SetEnvironment();
+            client.Stop();
+            relay.Stop();
+            Frames(250);
+            relay.Start(relay.DefaultPort);
+            client.Start(relay.Port);
+            Assert.True(Until("app/app-ready", 2));
+            Send("app/toggle-debug");
+            Frames(50);
+            Assert.True(SceneKit.Find("UI/DebugWindow").activeSelf);
+        }
+
+        [Fact]
+        public void SetEnvironmentLoadsTheCatalogueTheCopyAndTheConfigurationsAgainAndAfterAFailure()
+        {
+            Settings.Environments["Broken"] = new System.Collections.Generic.Dictionary<string, string>(Settings.Environments["Staging"]) { ["CATALOG_SLUG"] = "missing" };
+            StartDojo();
+            SetEnvironment();
+            Assert.Equal("{\"data\":\"Ready: 0% loaded\",\"event\":\"app/process-info\"}", received.Last());
+            Assert.Equal(3, SolriBex.Manager.RenderManager.ConfigsCount);
+            Send("app/set-environment", "Broken");
+            Assert.False(Until("app/process-info", 2, 300));
+            Send("app/set-environment", "Production");
+            Assert.True(Until("app/process-info", 2));
+            BuildCharacter();
+        }
+
+        [Fact]
+        public void ChangeCharacterByTraitsBuildsTheCharacterAndChangesItWithTheTransition()
+        {
+            StartWithCharacter();
+            Assert.True(Until("app/signal-ready-chat"));
+            var first = Character;
+            Assert.Equal("az/default/human", first.name);
+            Send("app/change-character-by-traits");
+            Assert.True(Until("app/show-loading-screen"));
+            Assert.True(Until("app/hide-loading-screen", 2));
+            Assert.True(first == null);
+            Assert.Equal("byte/default/byte_default", Character.name);
+            Assert.True(Until("app/signal-ready-chat", 2));
+        }
+
+        [Fact]
+        public void RepliesAreSpokenWithSpeechFromTheTtsServerAndStopGenerateAborts()
+        {
+            StartWithCharacter();
+            Send("app/chatbot-start-process");
+            Send("app/chatbot-voice-send", new { voiceID = "alloy", voice = "Hello there, I am your guide.", emotion = "Happy", voicePitch = 0 });
+            Send("app/chatbot-voice-send", new { voice = "Let us begin." });
+            Send("app/chatbot-end-process");
+            Assert.True(Until("app/start-talking"));
+            var audio = Character.audioSource;
+            Assert.True(audio.isPlaying);
+            Assert.InRange(audio.clip.length, TtsServer.Seconds("Hello there, I am your guide."), TtsServer.Seconds("Hello there, I am your guide.") + 0.03);
+            Assert.True(Character.uLipSync.enabled);
+            Assert.Equal("Hello there, I am your guide.", SceneKit.Find("UI/LandscapeSubtitle/Panel/subtitleText").GetComponent<TMPro.TMP_Text>().text);
+            Assert.True(Until("app/end-talking"));
+            Assert.Equal(2, Count("app/voice-played"));
+            Assert.False(Character.uLipSync.enabled);
+
+            Send("app/chatbot-start-process");
+            Send("app/chatbot-voice-send", new { voice = "A second reply that goes on for a while, and a while longer." });
+            Send("app/chatbot-end-process");
+            Assert.True(Until("app/start-talking", 2));
+            Send("app/stop-generate");
+            Assert.True(Until("app/end-talking", 2, 20));
+            Assert.False(audio.isPlaying);
+        }
+
+        /// <summary>Silent PCM16 mono speech at 24 kHz, base64, as the host sends it.</summary>
+        static string Pcm(double seconds) => Convert.ToBase64String(new byte[(int)(seconds * 24000) * 2]);
+
+        [Fact]
+        public void ReadyMadeSpeechIsPlayed()
+        {
+            StartWithCharacter();
+            Send("app/chatbot-voice-speech", new { voice = Pcm(0.5), emotion = "Happy" });
+            Send("app/chatbot-end-process");
+            Assert.True(Until("app/start-talking"));
+            Assert.Equal(0.5f, Character.audioSource.clip.length, 3);
+            Assert.True(Until("app/end-talking"));
+        }
+
+        [Theory]
+        [InlineData("playback")]
+        [InlineData("stream")]
+        public void StreamedSpeechIsPlayedInBothModes(string mode)
+        {
+            StartWithCharacter();
+            Send("app/start-audio-stream", new { mode, sampleRate = 24000, channels = 1, bufferLength = 240000 });
+            Send("app/feed-audio-stream", new { voice = Pcm(0.3) });
+            Send("app/feed-audio-stream", new { voice = Pcm(0.3) });
+            Assert.True(Until("app/start-talking"));
+            Assert.True(Character.audioSource.isPlaying);
+            Send("app/stop-audio-stream");
+            Send("app/chatbot-end-process");
+            Assert.True(Until("app/end-talking"));
+            Assert.False(Character.audioSource.isPlaying);
+        }
+
+        static string Act(CharacterEntity character) => character.animancer.States.Current?.Clip?.name;
+
+        bool UntilAct(CharacterEntity character, string act) => EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return Act(character) == "Neutral " + act; }, 500);
+
+        [Fact]
+        public void TheCharacterReactsWhileIdle()
+        {
+            StartWithCharacter();
+            Assert.True(Until("app/signal-ready-chat"));
+            var character = Character;
+            Send("app/client-connected");
+            Assert.True(UntilAct(character, "Hello"));
+            Send("app/start-recording");
+            Assert.True(UntilAct(character, "Hearing"));
+            for (int i = 0; i < 2; i++)
+            {
+                Send("app/recording-no-result");
+                Assert.True(UntilAct(character, "NoResult"));
+                Assert.True(UntilAct(character, "Idle"));
+            }
+            Send("app/recording-no-result");
+            Assert.False(UntilAct(character, "NoResult"));
+            Send("app/start-preview-emotion", "Happy");
+            Assert.True(UntilAct(character, "Talking"));
+            Send("app/stop-preview-emotion");
+            Assert.True(UntilAct(character, "Idle"));
+            Send("app/set-talking-speed", 1.25);
+            Frames(20);
+            Assert.Equal(1.25f, character.audioSource.pitch);
+            Assert.True(character.audioSource.outputAudioMixerGroup.audioMixer.GetFloat("PitchShift", out var shift) && Math.Abs(shift - 0.8f) < 1e-4);
+            Send("app/hide-character", 0.5);
+            Frames(20);
+            Assert.True(SpawnPoint.activeSelf);
+            Frames(40);
+            Assert.False(SpawnPoint.activeSelf);
+            Send("app/show-character", 0);
+            Frames(20);
+            Assert.True(SpawnPoint.activeSelf);
+        }
+
+        [Fact]
+        public void TheStudioRecordsItsAudioAndSetsThePosition()
+        {
+            StartWithCharacter();
+            Send("app/change-product-type", 2);
+            Send("app/studio-request-audio", new { voiceID = "alloy", voicePitch = 0, voiceTexts = new[] { "Welcome to the studio. Today we record." } });
+            Assert.True(Until("app/studio-audio-ready"));
+            Assert.Equal(0, Count("app/voice-played"));
+            Send("app/studio-set-emotion", new { emotion = "Happy" });
+            Send("app/studio-set-subtitle-visibility", true);
+            Send("app/studio-start-record");
+            Assert.True(Until("app/start-talking"));
+            Assert.True(SceneKit.Find("UI/LandscapeSubtitle/Panel").activeSelf);
+            Assert.Equal("Welcome to the studio.", SceneKit.Find("UI/LandscapeSubtitle/Panel/subtitleText").GetComponent<TMPro.TMP_Text>().text);
+            Assert.True(Until("app/end-talking"));
+            Assert.Equal(2, Count("app/voice-played"));
+            Send("app/studio-set-position", new { zoom = 0.25, rotation_x = 30, rotation_y = 0.5, pan_x = 0.1, pan_y = 0.2 });
+            Frames(20);
+            Send("app/studio-request-position");
+            Assert.True(Until("app/studio-send-position"));
+            var position = JObject.Parse((string)JObject.Parse(received.Last(m => m.Contains("studio-send-position")))["data"]);
+            Assert.Equal(0.25f, (float)position["zoom"], 3);
+        }
+
+        [Fact]
+        public void TheSceneLookChangesWithTheBackgroundThemeAndProductType()
+        {
+            StartWithCharacter();
+            var image = SceneKit.Find("RenderManager/BackgroundCanvas/ImageBackground").GetComponent<UnityEngine.UI.Image>();
+            Send("app/change-background-color", new { hexColor = "#FF0000" });
+            Frames(20);
+            Assert.Equal(Color.red, image.color);
+            Send("app/change-background-image", new { imageUri = "http://127.0.0.1:" + content.Port + "/images/az-sky.png" });
+            Frames(20);
+            Assert.Equal("az/background/sky", SceneKit.Find("BackgroundManager/Backgrounds").transform.GetChild(0).name);
+            Send("app/change-background-image", new { imageUri = "http://127.0.0.1:" + content.Port + "/images/photo.png" });
+            Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return image.sprite != null; }, 500));
+            Assert.Equal(8, image.sprite.texture.width);
+            Send("app/setting-change-theme", 1);
+            Send("app/change-product-type", 1);
+            Frames(20);
+            Assert.True(SceneKit.Find("Dojo/Floor/DarkModeFloor").activeSelf);
+            Assert.False(SceneKit.Find("Dojo/Floor/LightModeFloor").activeSelf);
+            Assert.False(SceneKit.Find("Dojo/Floor").activeSelf);
+            Send("app/setting-change-theme", 0);
+            Send("app/change-product-type", 0);
+            Frames(20);
+            Assert.True(SceneKit.Find("Dojo/Floor/LightModeFloor").activeSelf);
+            Assert.True(SceneKit.Find("Dojo/Floor").activeSelf);
+        }
+
+        [Fact]
+        public void EachDebugButtonSendsTheEventItsNameSays()
+        {
+            var handled = new System.Collections.Generic.List<string>();
+            Application.LogCallback log = (text, trace, type) => { if (text.Contains("Processing event: ")) handled.Add(text.Substring(text.IndexOf("app/"))); };
+            Application.logMessageReceived += log;
+            try
+            {
+                StartWithCharacter();
+                Send("app/toggle-debug");
+                EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return SceneKit.Find("UI/DebugWindow").activeSelf; }, 500);
+                Host.Run("type UI/DebugWindow/EventQueuer/inputText Hello.");
+                foreach (var button in new[] { "btnStart", "btnRandom", "btnStop", "btnNoResult", "btnChangeMode", "btnChange" })
+                    Host.Run("click UI/DebugWindow/EventQueuer/" + button);
+                Frames(5);
+                Assert.Equal(new[] { "app/chatbot-start-process", "app/chatbot-voice-send", "app/chatbot-end-process", "app/recording-no-result", "app/setting-change-mode", "app/change-character-by-traits" },
+                    handled.SkipWhile(e => e != "app/chatbot-start-process").Take(6));
+            }
+            finally { Application.logMessageReceived -= log; }
+        }
+    }
+}
