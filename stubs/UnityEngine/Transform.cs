@@ -60,6 +60,11 @@ namespace UnityEngine
         internal void SetParentInternal(Transform p, bool worldPositionStays)
         {
             if (p == parentTransform) return;
+            if (p != null && p.IsChildOf(this))
+            {
+                Debug.LogError("Cannot make " + name + " a child of itself or of its own child");
+                return;
+            }
             bool wasActive = gameObject != null && gameObject.activeInHierarchy;
             Vector3 pos = position;
             Quaternion rot = rotation;

@@ -480,7 +480,7 @@ namespace SolriBex.Tester
                 _isChangingProcess = true;
 
                 var request = new RenderRequest(targetConfig, finalData, OnCheck, OnAllAdditionalAssetLoaded,
-                    error => { OnError(error); });
+                    error => { OnError(error); }, _spawnPoint);
                 RenderManager.Instance.Load(request).Forget();
                 isHidden = false;
             }
