@@ -1,7 +1,10 @@
 // Stand-in for the content hosts (published sheets, the content catalogue, metadata, images and other documents): serves its data folder.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.RegularExpressions;
 
 namespace Servers
@@ -10,7 +13,9 @@ namespace Servers
     /// Serves the files of its data folder by path, and two forms that the code reads:
     /// a published sheet (/spreadsheets/d/e/{id}/pub?gid=N...) as the CSV of sheets/{id}/{gid}.csv, and the content
     /// catalogue ({slug}/{version}/{platform}/catalog_remote.json under /catalog), made from the JSON of
-    /// catalog/{slug}/catalog.json and encrypted as AddressableConfigurator reads it.
+    /// catalog/{slug}/catalog.json and encrypted as AddressableConfigurator reads it. A storage bucket's object under a
+    /// V2 signed URL (/{bucket}/{path}?GoogleAccessId=&amp;Expires=&amp;Signature=) is served from gcs/{bucket}/{path} once the
+    /// signature checks out against the account's public key (gcs/keys/{account}.pem); a catalog.json there is encrypted too.
     /// </summary>
     public class ContentServer : HttpStandIn
     {
@@ -35,6 +40,7 @@ namespace Servers
         {
             if (request.HttpMethod != "GET") return null;
             string path = WebUtility.UrlDecode(request.Url.AbsolutePath);
+            if (request.QueryString["GoogleAccessId"] != null) return Signed(request, path);
             var m = sheet.Match(path);
             if (m.Success) return File(Path.Combine("sheets", m.Groups[1].Value, (request.QueryString["gid"] ?? "0") + ".csv"));
             m = catalog.Match(path);
@@ -50,9 +56,26 @@ namespace Servers
             return Response.Bytes(System.IO.File.ReadAllBytes(file), type ?? "application/octet-stream");
         }
 
-        Response Catalog(string slug)
+        Response Signed(HttpListenerRequest request, string path)
         {
-            string file = Path.Combine(Root, "catalog", slug, "catalog.json");
+            string account = request.QueryString["GoogleAccessId"], expires = request.QueryString["Expires"], signature = request.QueryString["Signature"];
+            string key = Path.Combine(Root, "gcs", "keys", Path.GetFileName(account) + ".pem");
+            if (!System.IO.File.Exists(key) || signature == null || !long.TryParse(expires, out long until)) return Response.Text(403, "AccessDenied");
+            if (DateTimeOffset.UtcNow.ToUnixTimeSeconds() > until) return Response.Text(400, "ExpiredToken");
+            using var rsa = RSA.Create();
+            rsa.ImportFromPem(System.IO.File.ReadAllText(key));
+            byte[] signed;
+            try { signed = Convert.FromBase64String(signature); } catch (FormatException) { return Response.Text(403, "SignatureDoesNotMatch"); }
+            if (!rsa.VerifyData(Encoding.UTF8.GetBytes("GET\n\n\n" + expires + "\n" + path), signed, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1))
+                return Response.Text(403, "SignatureDoesNotMatch");
+            string relative = Path.Combine("gcs", path.TrimStart('/'));
+            return Path.GetFileName(path) == "catalog.json" ? Encrypted(Path.Combine(Root, relative)) : File(relative);
+        }
+
+        Response Catalog(string slug) => Encrypted(Path.Combine(Root, "catalog", slug, "catalog.json"));
+
+        Response Encrypted(string file)
+        {
             if (!System.IO.File.Exists(file)) return null;
             var encrypted = SimpleWha.Xaib(System.IO.File.ReadAllText(file), CatalogPassword);
             return Response.Text(200, encrypted.Xaib + "[pepega]" + encrypted.Wuli, "application/octet-stream");
