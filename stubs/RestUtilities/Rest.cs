@@ -135,6 +135,7 @@ namespace Utilities.WebRequestRest
         internal static Task<Response> Send(HttpMethod method, string url, HttpContent content, RestParameters parameters, CancellationToken cancellationToken, Action<string, bool> onChunk)
         {
             var done = new TaskCompletionSource<Response>();
+            Interlocked.Increment(ref EngineHost.PendingIo);
             _ = Task.Run(async () =>
             {
                 Response response;
@@ -144,6 +145,7 @@ namespace Utilities.WebRequestRest
                 }
                 catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
                 {
+                    Interlocked.Decrement(ref EngineHost.PendingIo);
                     EngineHost.Post(() => done.TrySetCanceled(cancellationToken));
                     return;
                 }
@@ -151,6 +153,7 @@ namespace Utilities.WebRequestRest
                 {
                     response = new Response(url, method.Method, false, null, 0, e.Message);
                 }
+                Interlocked.Decrement(ref EngineHost.PendingIo);
                 EngineHost.Post(() => done.TrySetResult(response));
             });
             return done.Task;

@@ -42,6 +42,7 @@ namespace Servers
             public readonly List<JObject> Bytes = new List<JObject>();
             public readonly List<(int Id, string Color)> Colors = new List<(int, string)>();
             public readonly List<(int Id, string Url)> Uploads = new List<(int, string)>();
+            public readonly List<JObject> Events = new List<JObject>();
         }
 
         readonly object gate = new object();
@@ -85,6 +86,7 @@ namespace Servers
         }
 
         static readonly Regex build = new Regex(@"^/ms/chat-bot/v1/builds/(\d+)/([^/]+)$");
+        static readonly Regex stream = new Regex(@"^/ms/chatbot/v1/avatars/(\d+)/stream_messages$");
         static readonly Regex upload = new Regex(@"^/ms/media-upload/v1/bytes/background-images/(\d+)$");
 
         protected override Response Handle(HttpListenerRequest request, string body) => Handle(request, body, null);
@@ -104,6 +106,7 @@ namespace Servers
                     case "POST /ms/auth/v1/login": return WalletLogin(Body(body));
                     case "POST /ms/auth/svc/v1/authorize": return Authorize(Body(body));
                 }
+                if (method == "POST" && stream.IsMatch(path)) return Stream(Body(body));
                 var account = Bearer(request);
                 if (account == null) return Error(401, "not signed in");
                 var m = build.Match(path);
@@ -121,6 +124,7 @@ namespace Servers
                     case "GET /ms/media-upload/v1/bytes/background-images":
                         return Json(new { background_images = account.Uploads.Select(u => new { id = u.Id, image_url = u.Url, account_id = account.Id }) });
                     case "POST /ms/media-upload/v1/bytes/background-images": return Upload(request, account, bytes);
+                    case "POST /ms/events/track/": return Track(account, Body(body));
                     case "GET /ms/media-upload/v1/bytes/colors": return Json(new { byte_colors = account.Colors.AsEnumerable().Reverse().Select(c => new { id = c.Id, color = c.Color }) });
                 }
                 m = upload.Match(path);
@@ -129,6 +133,39 @@ namespace Servers
                 return null;
             }
         }
+
+        #region Chat stream and tracking
+
+        /// <summary>
+        /// The chatbot's reply, streamed as server-sent lines: the last user message said back, a word a chunk, then
+        /// a final "done" chunk.
+        /// </summary>
+        Response Stream(JObject body)
+        {
+            var last = (body["messages"] as JArray)?.LastOrDefault(m => (string)m["role"] == "user");
+            if (last == null) return Error(400, "messages with a user message are required");
+            var words = ("You said: " + (string)last["content"]).Split(' ');
+            var lines = words.Select((w, i) => "data: " + JsonConvert.SerializeObject(new { action = "message", content = new[] { w + (i < words.Length - 1 ? " " : "") }, emotion = "neutral" }))
+                .Append("data: " + JsonConvert.SerializeObject(new { action = "done", content = new string[0], emotion = "neutral" }));
+            return Response.Text(200, string.Join("\n", lines) + "\n", "text/event-stream");
+        }
+
+        /// <summary>A tracking event of the signed-in account, kept with the account.</summary>
+        Response Track(Account account, JObject body)
+        {
+            if (string.IsNullOrEmpty((string)body["event_name"])) return Error(400, "event_name is required");
+            account.Events.Add(body);
+            Log("backend: event " + (string)body["event_type"] + "/" + (string)body["event_name"] + " of account " + account.Id);
+            return Json(new { status = "ok" });
+        }
+
+        /// <summary>The events tracked for the account of the address (or wallet).</summary>
+        public IReadOnlyList<JObject> EventsOf(string emailOrWallet)
+        {
+            lock (gate) return accounts.FirstOrDefault(a => string.Equals(a.Email ?? a.Wallet, emailOrWallet, StringComparison.OrdinalIgnoreCase))?.Events.ToList();
+        }
+
+        #endregion
 
         #region Sign-in
 
