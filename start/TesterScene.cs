@@ -24,7 +24,7 @@ namespace Start
         public static void Build(Settings settings)
         {
             Content.RegisterAll(settings);
-            Avatars.RegisterAll();
+            DojoScene.RegisterCharacters();
             var configs = new List<AssetReference>();
             foreach (var config in Content.Configurations())
             {
