@@ -2,10 +2,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 
 namespace Servers
 {
@@ -41,6 +43,7 @@ namespace Servers
             if (request.HttpMethod != "GET") return null;
             string path = WebUtility.UrlDecode(request.Url.AbsolutePath);
             if (request.QueryString["GoogleAccessId"] != null) return Signed(request, path);
+            if (path == "/youtube/v3/videos" || path == "/youtube/v3/liveChat/messages") return YouTube(request, path);
             var m = sheet.Match(path);
             if (m.Success) return File(Path.Combine("sheets", m.Groups[1].Value, (request.QueryString["gid"] ?? "0") + ".csv"));
             m = catalog.Match(path);
@@ -70,6 +73,34 @@ namespace Servers
                 return Response.Text(403, "SignatureDoesNotMatch");
             string relative = Path.Combine("gcs", path.TrimStart('/'));
             return Path.GetFileName(path) == "catalog.json" ? Encrypted(Path.Combine(Root, relative)) : File(relative);
+        }
+
+        /// <summary>
+        /// The YouTube Data API's two reads, from youtube/videos/{id}.json (activeLiveChatId) and youtube/chats/{chatId}.json
+        /// (the chat's messages, in order): a video's live details, and a page of chat messages from pageToken (an offset).
+        /// </summary>
+        Response YouTube(HttpListenerRequest request, string path)
+        {
+            if (string.IsNullOrEmpty(request.QueryString["key"])) return Response.Json("{\"error\":{\"code\":403,\"message\":\"The request is missing a valid API key.\"}}", 403);
+            if (path == "/youtube/v3/videos")
+            {
+                string video = Path.Combine(Root, "youtube", "videos", Path.GetFileName(request.QueryString["id"] ?? "") + ".json");
+                var items = new JArray();
+                if (System.IO.File.Exists(video)) items.Add(new JObject { ["id"] = request.QueryString["id"], ["liveStreamingDetails"] = JObject.Parse(System.IO.File.ReadAllText(video)) });
+                return Response.Json(new JObject { ["kind"] = "youtube#videoListResponse", ["items"] = items }.ToString());
+            }
+            string chat = Path.Combine(Root, "youtube", "chats", Path.GetFileName(request.QueryString["liveChatId"] ?? "") + ".json");
+            if (!System.IO.File.Exists(chat)) return Response.Json("{\"error\":{\"code\":404,\"message\":\"liveChatNotFound\"}}", 404);
+            var messages = JArray.Parse(System.IO.File.ReadAllText(chat));
+            int from = int.TryParse(request.QueryString["pageToken"], out int t) ? t : 0;
+            int count = int.TryParse(request.QueryString["maxResults"], out int m) ? m : 500;
+            var page = new JArray(messages.Skip(from).Take(count).Select(x => new JObject
+            {
+                ["id"] = x["id"],
+                ["snippet"] = new JObject { ["displayMessage"] = x["text"], ["publishedAt"] = x["publishedAt"] },
+                ["authorDetails"] = new JObject { ["displayName"] = x["author"] },
+            }));
+            return Response.Json(new JObject { ["items"] = page, ["nextPageToken"] = (from + page.Count).ToString(), ["pollingIntervalMillis"] = 2000 }.ToString());
         }
 
         Response Catalog(string slug) => Encrypted(Path.Combine(Root, "catalog", slug, "catalog.json"));

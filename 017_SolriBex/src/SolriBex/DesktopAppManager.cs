@@ -86,6 +86,7 @@ namespace SolriBex
             Debug.Log("Logging in with Token.");
             // The parameter is not used; the request relies on RestHttp.AccessToken set before
             // this call.
+            StudioAPI.BaseURL = EnvironmentManager.GetEnvironmentValue("REST_BASE_URL", config, null);
             var (buildDetails, code) = await StudioAPI.GetBuildDefault();
             if (DesktopAppUtils.IsResultOK(code))
             {
