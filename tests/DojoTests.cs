@@ -25,7 +25,11 @@ namespace Program.Tests
 
         public DojoTests()
         {
-            relay.Start(relay.DefaultPort);
+            for (int i = 0; ; i++)
+            {
+                try { relay.Start(relay.DefaultPort); break; }
+                catch (System.Net.Sockets.SocketException) when (i < 100) { System.Threading.Thread.Sleep(100); } // another run's relay
+            }
             content.Start(0);
             tts.Start(0);
             Settings.Servers["content"] = "127.0.0.1:" + content.Port;
@@ -155,6 +159,83 @@ namespace Program.Tests
             Send("app/stop-generate");
             Assert.True(Until("app/end-talking", 2, 20));
             Assert.False(audio.isPlaying);
+        }
+
+        /// <summary>Silent PCM16 mono speech at 24 kHz, base64, as the host sends it.</summary>
+        static string Pcm(double seconds) => Convert.ToBase64String(new byte[(int)(seconds * 24000) * 2]);
+
+        [Fact]
+        public void ReadyMadeSpeechIsPlayed()
+        {
+            StartDojo();
+            SetEnvironment();
+            BuildCharacter();
+            Send("app/chatbot-voice-speech", new { voice = Pcm(0.5), emotion = "Happy" });
+            Send("app/chatbot-end-process");
+            Assert.True(Until("app/start-talking"));
+            Assert.Equal(0.5f, Character.audioSource.clip.length, 3);
+            Assert.True(Until("app/end-talking"));
+        }
+
+        [Theory]
+        [InlineData("playback")]
+        [InlineData("stream")]
+        public void StreamedSpeechIsPlayedInBothModes(string mode)
+        {
+            StartDojo();
+            SetEnvironment();
+            BuildCharacter();
+            Send("app/start-audio-stream", new { mode, sampleRate = 24000, channels = 1, bufferLength = 240000 });
+            Send("app/feed-audio-stream", new { voice = Pcm(0.3) });
+            Send("app/feed-audio-stream", new { voice = Pcm(0.3) });
+            Assert.True(Until("app/start-talking"));
+            Assert.True(Character.audioSource.isPlaying);
+            Send("app/stop-audio-stream");
+            Send("app/chatbot-end-process");
+            Assert.True(Until("app/end-talking"));
+            Assert.False(Character.audioSource.isPlaying);
+        }
+
+        static string Act(CharacterEntity character) => character.animancer.States.Current?.Clip?.name;
+
+        bool UntilAct(CharacterEntity character, string act) => EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return Act(character) == "Neutral " + act; }, 500);
+
+        [Fact]
+        public void TheCharacterReactsWhileIdle()
+        {
+            StartDojo();
+            SetEnvironment();
+            BuildCharacter();
+            Assert.True(Until("app/signal-ready-chat"));
+            var character = Character;
+            Send("app/client-connected");
+            Assert.True(UntilAct(character, "Hello"));
+            Send("app/start-recording");
+            Assert.True(UntilAct(character, "Hearing"));
+            for (int i = 0; i < 2; i++)
+            {
+                Send("app/recording-no-result");
+                Assert.True(UntilAct(character, "NoResult"));
+                Assert.True(UntilAct(character, "Idle"));
+            }
+            Send("app/recording-no-result");
+            Assert.False(UntilAct(character, "NoResult"));
+            Send("app/start-preview-emotion", "Happy");
+            Assert.True(UntilAct(character, "Talking"));
+            Send("app/stop-preview-emotion");
+            Assert.True(UntilAct(character, "Idle"));
+            Send("app/set-talking-speed", 1.25);
+            Frames(20);
+            Assert.Equal(1.25f, character.audioSource.pitch);
+            Assert.True(character.audioSource.outputAudioMixerGroup.audioMixer.GetFloat("PitchShift", out var shift) && Math.Abs(shift - 0.8f) < 1e-4);
+            Send("app/hide-character", 0.5);
+            Frames(20);
+            Assert.True(SpawnPoint.activeSelf);
+            Frames(40);
+            Assert.False(SpawnPoint.activeSelf);
+            Send("app/show-character", 0);
+            Frames(20);
+            Assert.True(SpawnPoint.activeSelf);
         }
     }
 }
