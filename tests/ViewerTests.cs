@@ -105,6 +105,12 @@ namespace Program.Tests
             Host.Run("click UI/UIAssetMenu/BtnNextNft");
             Assert.True(EngineHost.RunUntil(() => Parts().Contains("az/skin/blue"), 300));
 
+            PickLabel("UI/UIAssetMenu/dropdownJsonSource", "Tordelio_Stagging");
+            Host.Run("type UI/UIAssetMenu/inputNftId 2");
+            Host.Run("click UI/UIAssetMenu/BtnApplyNft");
+            Assert.True(EngineHost.RunUntil(() => Parts().Contains("az/hair/black_spiky") && Parts().Contains("az/skin/human"), 300));
+
+            PickLabel("UI/UIAssetMenu/dropdownJsonSource", "BlockchainOnline");
             Host.Run("type UI/UIAssetMenu/inputNftId 7");
             Host.Run("click UI/UIAssetMenu/BtnApplyNft");
             Assert.True(EngineHost.RunUntil(() => Find("UI/UINowLoading/txtErrorLog").GetComponent<TMPro.TMP_Text>().text.Contains("404"), 300));
