@@ -147,6 +147,8 @@ namespace Start
                 if (slider) text.AppendLine(path + " [slider] " + slider.value.ToString(CultureInfo.InvariantCulture));
                 var group = t.GetComponent<CanvasGroup>();
                 if (group) text.AppendLine(path + " [group] " + (group.alpha > 0f ? "shown" : "hidden"));
+                var list = t.GetComponent<VelreLin.Tool.UI.UISettingDropdown>();
+                if (list) text.AppendLine(path + " [options] " + string.Join(", ", list.GetValues()));
                 var dropdown = t.GetComponent<TMP_Dropdown>();
                 if (dropdown) text.AppendLine(path + " [dropdown] " + dropdown.value + (dropdown.options.Count > dropdown.value && dropdown.value >= 0 ? " " + dropdown.options[dropdown.value].text : ""));
             }

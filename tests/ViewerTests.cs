@@ -77,15 +77,20 @@ namespace Program.Tests
             StartViewer();
             Host.Run("pick UI/UIAssetMenu/collectionList " + (int)SolriBex.DataManagement.Enum.NFTGroup.AZ);
             Assert.True(EngineHost.RunUntil(() => Find("UI/UIAssetMenu/AssetList-skin") != null, 200));
+            EngineHost.RunFrames(2);
             Assert.Equal(new[] { "gender", "skin", "hair", "clothing" },
                 Find("UI/UIAssetMenu").GetComponentsInChildren<SolriBex.Viewer.UIAssetList>().Where(l => l.name.StartsWith("AssetList-")).Select(l => l.Key));
             Assert.True(EngineHost.RunUntil(() => Find("UI/UICalendarMenu").GetComponentsInChildren<SolriBex.Viewer.UICalendarNftItem>().Length == 3, 200));
+            EngineHost.RunFrames(2);
+            Assert.Equal(new[] { "None", "pink_hairband", "black_spiky", "long_female", "short_male" },
+                Find("UI/UIAssetMenu/AssetList-hair").GetComponentInChildren<VelreLin.Tool.UI.UISettingDropdown>().GetValues());
         }
     
         void ChooseAz()
         {
             Host.Run("pick UI/UIAssetMenu/collectionList " + (int)SolriBex.DataManagement.Enum.NFTGroup.AZ);
             Assert.True(EngineHost.RunUntil(() => Find("UI/UIAssetMenu/AssetList-skin") != null, 200));
+            EngineHost.RunFrames(2);
         }
 
         static string[] Parts() => Find("Viewer/SpawnPoint").GetComponentsInChildren<SolriBex.ComponentAsset>().Select(a => a.name).OrderBy(n => n).ToArray();

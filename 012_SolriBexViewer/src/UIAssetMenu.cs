@@ -397,6 +397,7 @@ namespace SolriBex.Viewer
             Debug.Log("UIAssetMenu.RefreshView()");
 
             BackupAssets();
+            Clear();
             SetAssetDataSource();
             SetAssets(assetsBackup);
         }
