@@ -108,12 +108,12 @@ namespace Program.Tests
             Assert.Equal("x4", Text("UI/UIAnimationMenu/UIAnimationPlayerMenu/txtClipCountFromCharacter"));
 
             Host.Run("click UI/UIAssetMenu/BtnNextNft");
-            Assert.True(EngineHost.RunUntil(() => Parts().Contains("az/skin/blue"), 300));
+            Assert.True(EngineHost.RunUntil(() => Parts().SequenceEqual(new[] { "az/clothing/hoodie", "az/hair/black_spiky", "az/skin/blue" }), 300));
 
+            // The backend's metadata of the same token names a trait that the catalogue doesn't hold: the rest is built.
             PickLabel("UI/UIAssetMenu/dropdownJsonSource", "Tordelio_Stagging");
-            Host.Run("type UI/UIAssetMenu/inputNftId 2");
-            Host.Run("click UI/UIAssetMenu/BtnApplyNft");
-            Assert.True(EngineHost.RunUntil(() => Parts().Contains("az/hair/black_spiky") && Parts().Contains("az/skin/human"), 300));
+            Assert.True(EngineHost.RunUntil(() => Parts().SequenceEqual(new[] { "az/hair/black_spiky", "az/skin/blue" }), 300));
+            Assert.Equal("[clothing] samurai_armor not exist", Text("Viewer/assetInformationError"));
 
             PickLabel("UI/UIAssetMenu/dropdownJsonSource", "BlockchainOnline");
             Host.Run("type UI/UIAssetMenu/inputNftId 7");
