@@ -307,5 +307,30 @@ namespace Program.Tests
             }
             finally { Application.logMessageReceived -= log; }
         }
+
+        [Fact]
+        public void TheSceneLoaderSetsTheEnvironmentAndLoadsTheDojo()
+        {
+            var logged = new ConcurrentQueue<string>();
+            Application.LogCallback log = (text, trace, type) => logged.Enqueue(text);
+            Application.logMessageReceived += log;
+            content.Log = logged.Enqueue;
+            try
+            {
+                SceneKit.Build("scene-loader", Settings);
+                Assert.True(Until("app/app-ready"));
+                Send("app/set-environment", "Production");
+                Send("app/get-asset-version", "2.0.9");
+                Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return logged.Contains("Sucess"); }, 500));
+                Assert.Contains(logged, l => l.StartsWith("content: GET /catalog/production/"));
+                Assert.Contains(logged, l => l.EndsWith("Asset Version: 2.0.9"));
+                Send("app/load-scene", "dojo");
+                Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return SceneKit.Find("Dojo") != null; }, 500));
+                Frames(5);
+                Assert.Null(SceneKit.Find("SceneLoader"));
+                SetEnvironment();
+            }
+            finally { Application.logMessageReceived -= log; }
+        }
     }
 }

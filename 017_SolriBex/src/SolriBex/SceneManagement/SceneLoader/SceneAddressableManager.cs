@@ -25,7 +25,7 @@ namespace SolriBex.SceneManagement.SceneLoader
     public class SceneAddressableManager : MonoBehaviour
     {
         [SerializeField] private float timeCheck = 2.0f;
-        private AddressableConfigurator configurator = default;
+        private AddressableConfigurator configurator = new AddressableConfigurator();
         private WebSocketReceiver ws = default;
         [SerializeField] private EnvironmentConfig config;
 
@@ -93,6 +93,7 @@ namespace SolriBex.SceneManagement.SceneLoader
             ws.OnConnected += OnConnected;
             ws.OnError += Ws_OnError;
             ws.OnDisconnected += Ws_OnClose;
+            ws.OnMessageReceived += QueueEvent;
 
             ws.Connect().Forget();
 
@@ -135,6 +136,7 @@ namespace SolriBex.SceneManagement.SceneLoader
             ws.OnConnected -= OnConnected;
             ws.OnError -= Ws_OnError;
             ws.OnDisconnected -= Ws_OnClose;
+            ws.OnMessageReceived -= QueueEvent;
         }
 
         void OnSetEnvironment(string e)
@@ -203,6 +205,7 @@ namespace SolriBex.SceneManagement.SceneLoader
             ws.OnConnected -= OnConnected;
             ws.OnError -= Ws_OnError;
             ws.OnDisconnected -= Ws_OnClose;
+            ws.OnMessageReceived -= QueueEvent;
         }
 
         private void Ws_OnError(string error)
