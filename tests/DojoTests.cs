@@ -25,17 +25,23 @@ namespace Program.Tests
 
         public DojoTests()
         {
-            for (int i = 0; ; i++)
-            {
-                try { relay.Start(relay.DefaultPort); break; }
-                catch (InvalidOperationException) when (i < 600) { System.Threading.Thread.Sleep(100); } // another run's relay
-            }
+            StartRelay();
             content.Start(0);
             tts.Start(0);
             Settings.Servers["content"] = "127.0.0.1:" + content.Port;
             Settings.Servers["tts"] = "127.0.0.1:" + tts.Port;
             client.Log = line => { if (line.StartsWith("< ")) received.Enqueue(line.Substring(2)); };
             client.Start(relay.Port);
+        }
+
+        /// <summary>The relay on its port, once another run's relay (or its closing connections) has let go of it.</summary>
+        void StartRelay()
+        {
+            for (int i = 0; ; i++)
+            {
+                try { relay.Start(relay.DefaultPort); return; }
+                catch (Exception e) when (i < 600 && (e is InvalidOperationException || e is System.Net.Sockets.SocketException)) { System.Threading.Thread.Sleep(100); }
+            }
         }
 
         public override void Dispose()
@@ -100,7 +106,7 @@ namespace Program.Tests
             client.Stop();
             relay.Stop();
             Frames(250);
-            relay.Start(relay.DefaultPort);
+            StartRelay();
             client.Start(relay.Port);
             Assert.True(Until("app/app-ready", 2));
             Send("app/toggle-debug");
@@ -321,9 +327,8 @@ namespace Program.Tests
                 Assert.True(Until("app/app-ready"));
                 Send("app/set-environment", "Production");
                 Send("app/get-asset-version", "2.0.9");
-                Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return logged.Contains("Sucess"); }, 500));
+                Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return logged.Contains("Sucess") && logged.Any(l => l.EndsWith("Asset Version: 2.0.9")); }, 500));
                 Assert.Contains(logged, l => l.StartsWith("content: GET /catalog/production/"));
-                Assert.Contains(logged, l => l.EndsWith("Asset Version: 2.0.9"));
                 Send("app/load-scene", "dojo");
                 Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return SceneKit.Find("Dojo") != null; }, 500));
                 Frames(5);
