@@ -8,6 +8,7 @@ using Loyalty;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SolriBex;
+using SolriBex.AILivestream;
 using SolriBex.DataManagement.Enum;
 using SolriBex.Dojo;
 using SolriBex.Dojo.UI;
@@ -81,9 +82,30 @@ namespace Start
             SceneKit.Wire(dojo, "debugWindow", debug);
             var queuer = SceneKit.Node<EventQueuer>(nameof(EventQueuer), debug.transform, true);
             queuer.websocketManager = dojo;
+            LiveChat(ui.transform);
             SceneKit.Fill(debug);
             SceneKit.Fill(dojo);
             root.SetActive(true);
+        }
+
+        /// <summary>The live chat panel: the readers with the streams its inspector names, and a button for each Start/Stop call.</summary>
+        static void LiveChat(Transform parent)
+        {
+            var panel = SceneKit.Node<LiveChatDebug>("LiveChat", parent, true);
+            var streams = new (string reader, Type type, string field, string id)[]
+            {
+                ("youtubeChatReader", typeof(YouTubeLiveChatReader), "youtubeVideoId", "dojo-live"),
+                ("tiktokChatReader", typeof(TikTokLiveChatReader), "tiktokHostId", "dojo-live"),
+                ("instagramChatReader", typeof(InstagramLiveChatReader), "instagramStreamId", "dojo-ig-live"),
+                ("twitchChatReader", typeof(TwitchLiveChatReader), "twitchChannelId", "dojo-live"),
+            };
+            foreach (var (reader, type, field, id) in streams)
+            {
+                SceneKit.Wire(panel, reader, SceneKit.Node(type.Name, panel.transform, true).AddComponent(type));
+                SceneKit.Wire(panel, field, id);
+            }
+            foreach (var method in typeof(LiveChatDebug).GetMethods().Where(m => m.DeclaringType == typeof(LiveChatDebug) && m.GetParameters().Length == 0))
+                SceneKit.Persist(SceneKit.Node<Button>(method.Name, panel.transform, true).onClick, panel, method.Name);
         }
 
         static UISubtitle Subtitle(string name, Transform parent)

@@ -337,5 +337,27 @@ namespace Program.Tests
             }
             finally { Application.logMessageReceived -= log; }
         }
+
+        [Fact]
+        public void LiveChatMessagesAreReadAndLoggedAndTikTokFailsToConnect()
+        {
+            var logged = new ConcurrentQueue<string>();
+            Application.LogCallback log = (text, trace, type) => logged.Enqueue(text);
+            Application.logMessageReceived += log;
+            Settings.MapHosts();
+            try
+            {
+                StartDojo();
+                foreach (var chat in new[] { "YouTube", "Twitch", "Instagram", "TikTok" }) Host.Run("click UI/LiveChat/Start" + chat + "Chat");
+                var expected = new[] { "Aiko: Hello dojo!", "Ben: Can you wave?", "Chie: Nice moves", "Dara: hi from twitch", "Emi: hi from instagram", "Error connecting to TikTok live chat" };
+                Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return expected.All(e => logged.Any(l => l.Contains(e))); }, 500));
+                Assert.Single(logged, l => l.Contains("Chie: Nice moves"));
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+                UnityEngine.Networking.HostMap.Clear();
+            }
+        }
     }
 }

@@ -10,7 +10,8 @@ namespace Servers
     /// Serves the files of its data folder by path, and two forms that the code reads:
     /// a published sheet (/spreadsheets/d/e/{id}/pub?gid=N...) as the CSV of sheets/{id}/{gid}.csv, and the content
     /// catalogue ({slug}/{version}/{platform}/catalog_remote.json under /catalog), made from the JSON of
-    /// catalog/{slug}/catalog.json and encrypted as AddressableConfigurator reads it.
+    /// catalog/{slug}/catalog.json and encrypted as AddressableConfigurator reads it. A page of a paged list (?pageToken=P)
+    /// is the file {path}.P.json.
     /// </summary>
     public class ContentServer : HttpStandIn
     {
@@ -39,6 +40,7 @@ namespace Servers
             if (m.Success) return File(Path.Combine("sheets", m.Groups[1].Value, (request.QueryString["gid"] ?? "0") + ".csv"));
             m = catalog.Match(path);
             if (m.Success) return Catalog(m.Groups[1].Value);
+            if (request.QueryString["pageToken"] is string page) return File(path.TrimStart('/') + "." + page + ".json");
             return File(path.TrimStart('/')) ?? File(path.TrimStart('/') + ".json");
         }
 
