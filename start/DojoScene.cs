@@ -157,11 +157,26 @@ namespace Start
             }
         }
 
+        /// <summary>
+        /// A part: its physics root (a cloth under "physic_to_Head", which goes to the body's head bone), its effects root
+        /// (a particle system that emits from the body) and its variants (the default one for no super override).
+        /// </summary>
         static GameObject Part(string address, TraitType traitType)
         {
             var prefab = Blank(address, typeof(ComponentAsset));
-            prefab.GetComponent<ComponentAsset>().TraitType = traitType;
-            SceneKit.Fill(prefab);
+            var asset = prefab.GetComponent<ComponentAsset>();
+            asset.TraitType = traitType;
+            var physic = SceneKit.Node<ComponentAssetPhysic>("Physic", prefab.transform);
+            SceneKit.Wire(physic, "subRoots", new[] { SceneKit.Node<MagicaCloth2.MagicaCloth>("physic_to_Head", physic.transform).gameObject });
+            var vfx = SceneKit.Node<ComponentAssetVfx>("Vfx", prefab.transform);
+            SceneKit.Wire(vfx, "setSkinnedMeshRenderer", new[] { SceneKit.Node<ParticleSystem>("Particles", vfx.transform) });
+            var variants = SceneKit.Node<ComponentAssetSuperOverride>("Variants", prefab.transform);
+            var standard = SceneKit.Node("Default", variants.transform);
+            standard.SetActive(false);
+            SceneKit.Wire(variants, "settings", new[] { new SolriBex.DataManagement.Data.SelfOverrideData { SuperOverride = SuperOverride.None, goTarget = standard } });
+            SceneKit.Wire(asset, "goPhysicRoot", physic.gameObject);
+            SceneKit.Wire(asset, "goVfxRoot", vfx.gameObject);
+            SceneKit.Wire(asset, "constraintBonesToBodySkeleton", new Transform[0]);
             return EngineHost.Prefab(prefab);
         }
 
@@ -198,7 +213,17 @@ namespace Start
             var asset = prefab.GetComponent<ComponentAsset>();
             asset.TraitType = traitType;
             asset.IsBody = true;
+            SceneKit.Wire(asset, "bodyAsset", asset);
             SceneKit.Node("HeadLevel", prefab.transform);
+            var head = SceneKit.Node("Head", SceneKit.Node("Spine", SceneKit.Node("Hips", SceneKit.Node("Armature", prefab.transform).transform).transform).transform);
+            head.AddComponent<MagicaCloth2.ColliderComponent>();
+            var body = SceneKit.Node<SkinnedMeshRenderer>("body", prefab.transform);
+            body.sharedMesh = new Mesh { name = "body" };
+            body.sharedMaterial = new Material(Shader.Find("Standard")) { name = "body" };
+            body.bones = head.GetComponentsInParent<Transform>(true).Reverse().Skip(2).ToArray();
+            var bodyData = typeof(MagicaDresser).GetNestedType("SkinnedMeshData", System.Reflection.BindingFlags.NonPublic);
+            var bodyList = (System.Collections.IList)SceneKit.Read(prefab.GetComponent<MagicaDresser>(), "skinnedMeshDatas");
+            bodyList.Add(Activator.CreateInstance(bodyData, ScriptableObject.CreateInstance<BodyPartType>(), body));
             var showcase = SceneKit.Node("Showcase Camera", prefab.transform);
             var camera = showcase.AddComponent<TargetedCamera>();
             SceneKit.Wire(camera, "_freeLookCamera", showcase.AddComponent<CinemachineFreeLook>());

@@ -118,9 +118,12 @@ namespace Program.Tests
         public void SetEnvironmentLoadsTheCatalogueTheCopyAndTheConfigurationsAgainAndAfterAFailure()
         {
             Settings.Environments["Broken"] = new System.Collections.Generic.Dictionary<string, string>(Settings.Environments["Staging"]) { ["CATALOG_SLUG"] = "missing" };
+            var served = new ConcurrentQueue<string>();
+            content.Log = served.Enqueue;
             StartDojo();
             SetEnvironment();
-            Assert.Equal("{\"data\":\"Ready: 0% loaded\",\"event\":\"app/process-info\"}", received.Last());
+            Assert.Contains(served, l => l.StartsWith("content: GET /catalog/staging/"));
+            Assert.Contains(served, l => l == "content: GET /static/unity/copy.json -> 200");
             Assert.Equal(3, SolriBex.Manager.RenderManager.ConfigsCount);
             Send("app/set-environment", "Broken");
             Assert.False(Until("app/process-info", 2, 300));
@@ -358,6 +361,22 @@ namespace Program.Tests
                 Application.logMessageReceived -= log;
                 UnityEngine.Networking.HostMap.Clear();
             }
+        }
+
+        [Fact]
+        public void TheAssetComponentsRunOnTheBuiltCharacter()
+        {
+            StartWithCharacter();
+            var character = Character;
+            var cloth = UnityEngine.Object.FindObjectOfType<MagicaCloth2.MagicaCloth>();
+            var head = cloth.transform.parent;
+            Assert.Equal("Head", head.name);
+            Assert.True(head.IsChildOf(character.transform));
+            Assert.Contains(head.GetComponent<MagicaCloth2.ColliderComponent>(), cloth.SerializeData.colliderCollisionConstraint.colliderList);
+            Assert.True(cloth.enabled);
+            var particles = UnityEngine.Object.FindObjectOfType<ParticleSystem>();
+            Assert.Equal(character.transform.Find("body").GetComponent<SkinnedMeshRenderer>(), particles.shape.skinnedMeshRenderer);
+            Assert.True(particles.transform.parent.parent.GetComponentInChildren<SolriBex.ComponentAssetSuperOverride>(true).transform.Find("Default").gameObject.activeSelf);
         }
     }
 }

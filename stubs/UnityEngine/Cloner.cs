@@ -113,9 +113,11 @@ namespace UnityEngine
                 return list;
             }
             if (type.IsValueType) return value;
-            if (type.IsSerializable && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            if (type.IsSerializable)
             {
-                var copy = Activator.CreateInstance(type, true);
+                // as the engine's serializer, a class without a parameterless constructor is copied too
+                var copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
                 CopyFields(value, copy, map);
                 return copy;
             }

@@ -276,7 +276,8 @@ namespace UnityEngine
         public bool isStatic { get; set; }
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => !destroyed && activeSelfValue && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public SceneManagement.Scene scene => default;
+        /// <summary>The active scene for an object in it; none (no roots) for a prefab asset.</summary>
+        public SceneManagement.Scene scene => EngineHost.Roots.Contains(transform.root.gameObject) ? SceneManagement.SceneManager.GetActiveScene() : default;
 
         internal IReadOnlyList<Component> AllComponents => components;
 
