@@ -53,6 +53,7 @@ namespace Start
             SceneKit.Wire(render.AddComponent<RenderManager>(), "_imageBackground", image);
             render.SetActive(true);
 
+            SceneKit.Fill(SceneKit.Node<AvatarTrackerManager>("AvatarTrackerManager"));
             SceneKit.Node<WebSocketReceiver>("WebSocketReceiver");
             SceneKit.Node<LipsyncProfileManager>("LipsyncProfileManager");
 
@@ -180,6 +181,27 @@ namespace Start
             return EngineHost.Prefab(prefab);
         }
 
+        /// <summary>
+        /// The tracking rig on a character, as its setup leaves it: the tracker with its avatar and its data (the head's
+        /// path), the "Head IK" that follows the head's position and the head that takes the Head IK's rotation.
+        /// </summary>
+        static void Rig(GameObject character, Transform head)
+        {
+            var avatar = character.AddComponent<Tracking4All.Avatar>();
+            character.AddComponent<Tracking4All.AvatarSkeleton>();
+            var data = ScriptableObject.CreateInstance<CharacterTrackerData>();
+            data.boneDatas.Add(new BoneData { boneName = "head_m_def", bonePath = "Armature/Hips/Spine/Head" });
+            var tracker = character.AddComponent<CharacterTracker>();
+            SceneKit.Wire(tracker, "_avatar", avatar);
+            SceneKit.Wire(tracker, "_trackerData", data);
+            var headIK = SceneKit.Node<SolriBex.Studio.TransferTargetTransform>("Head IK", character.transform);
+            SceneKit.Wire(headIK, "_target", head);
+            headIK.SetTransferRot(false);
+            var transfer = head.gameObject.AddComponent<SolriBex.Studio.TransferTargetTransform>();
+            SceneKit.Wire(transfer, "_target", headIK.transform);
+            transfer.SetTransferPos(false);
+        }
+
         /// <summary>The character's animation map: for each act, a neutral rule that plays a blank one-second clip named after it.</summary>
         static NewMapGroup Acts()
         {
@@ -221,6 +243,7 @@ namespace Start
             body.sharedMesh = new Mesh { name = "body" };
             body.sharedMaterial = new Material(Shader.Find("Standard")) { name = "body" };
             body.bones = head.GetComponentsInParent<Transform>(true).Reverse().Skip(2).ToArray();
+            Rig(prefab, head.transform);
             var bodyData = typeof(MagicaDresser).GetNestedType("SkinnedMeshData", System.Reflection.BindingFlags.NonPublic);
             var bodyList = (System.Collections.IList)SceneKit.Read(prefab.GetComponent<MagicaDresser>(), "skinnedMeshDatas");
             bodyList.Add(Activator.CreateInstance(bodyData, ScriptableObject.CreateInstance<BodyPartType>(), body));

@@ -378,5 +378,21 @@ namespace Program.Tests
             Assert.Equal(character.transform.Find("body").GetComponent<SkinnedMeshRenderer>(), particles.shape.skinnedMeshRenderer);
             Assert.True(particles.transform.parent.parent.GetComponentInChildren<SolriBex.ComponentAssetSuperOverride>(true).transform.Find("Default").gameObject.activeSelf);
         }
+
+        [Fact]
+        public void TheTrackingRigRunsOnTheCharacterWithNoLandmarks()
+        {
+            StartWithCharacter();
+            var character = Character;
+            var tracker = character.GetComponent<CharacterTracker>();
+            var head = character.transform.Find("Armature/Hips/Spine/Head");
+            Assert.Equal(character.transform.Find("Head IK"), tracker.HeadIK.transform);
+            Assert.Equal(head, tracker.HeadIK.Target);
+            character.transform.position = new Vector3(0, 1, 0);
+            Frames(5);
+            Assert.Equal(head.position, tracker.HeadIK.transform.position);
+            Assert.False(tracker.IsBodyTrackerEnabled);
+            Assert.Equal("Body", character.GetComponent<Tracking4All.Avatar>().Tracked.ToString());
+        }
     }
 }
