@@ -166,6 +166,9 @@ namespace Program.Tests
             Assert.False(Character.uLipSync.enabled);
 
             Send("app/chatbot-start-process");
+            Send("app/chatbot-voice-send", new { voice = " " });
+            Send("app/chatbot-end-process");
+            Send("app/chatbot-start-process");
             Send("app/chatbot-voice-send", new { voice = "A second reply that goes on for a while, and a while longer." });
             Send("app/chatbot-end-process");
             Assert.True(Until("app/start-talking", 2));
@@ -242,6 +245,10 @@ namespace Program.Tests
             Assert.False(SpawnPoint.activeSelf);
             Send("app/show-character", 0);
             Frames(20);
+            Assert.True(SpawnPoint.activeSelf);
+            Send("app/hide-character", 1);
+            Send("app/show-character", 0);
+            Frames(100);
             Assert.True(SpawnPoint.activeSelf);
         }
 

@@ -485,8 +485,8 @@ namespace SolriBex.Dojo
                 bool wasHidden = isHidden;
                 isHidden = false;
                 
-                // The pending hide coroutine is not killed here, so a show arriving within the
-                // hide delay is undone when that coroutine deactivates the spawn point.
+                // The pending hide is cancelled, so a show arriving within the hide delay holds.
+                Timing.KillCoroutines(hideHandler);
                 spawnPoint.gameObject.SetActive(true);
                 // Re-enter idle mode when showing character
                 // If we were hidden, restart idle mode to ensure proper restoration

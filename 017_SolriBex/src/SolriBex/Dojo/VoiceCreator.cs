@@ -235,11 +235,10 @@ namespace SolriBex.Dojo
                 {
                     isCreating = true;
                     AudioClip clip = await ttsManager.SpeechifyNew(currentVoice.message, currentVoice.voiceID, currentVoice.CancellationTokenSource.Token);
-                    // When synthesis returns no clip, isCreating stays true, so no later request
-                    // in the queue is started.
+                    // A request that gives no clip is dropped, and the next one in the queue starts.
+                    isCreating = false;
                     if (clip)
                     {
-                        isCreating = false;
                         // A request aborted by ForceStop while synthesis was running is dropped
                         // after it completes.
                         if (currentVoice.aborted)
