@@ -55,7 +55,10 @@ namespace Start
 
             SceneKit.Fill(SceneKit.Node<AvatarTrackerManager>("AvatarTrackerManager"));
             SceneKit.Node<WebSocketReceiver>("WebSocketReceiver");
-            SceneKit.Node<LipsyncProfileManager>("LipsyncProfileManager");
+            var lipsync = SceneKit.Node<LipsyncProfileManager>("LipsyncProfileManager");
+            var profile = ScriptableObject.CreateInstance<uLipSync.Profile>();
+            profile.name = "Default";
+            SceneKit.Wire(lipsync, "_defaultLipsyncProfile", profile);
 
             SceneKit.Node<UnityEngine.EventSystems.EventSystem>("EventSystem");
             var ui = SceneKit.Node("UI", null, true);

@@ -169,9 +169,10 @@ namespace Program.Tests
             Send("app/chatbot-voice-send", new { voice = " " });
             Send("app/chatbot-end-process");
             Send("app/chatbot-start-process");
-            Send("app/chatbot-voice-send", new { voice = "A second reply that goes on for a while, and a while longer." });
+            Send("app/chatbot-voice-send", new { voice = "A second reply that goes on for a while, and a while longer.", voicePitch = 1 });
             Send("app/chatbot-end-process");
             Assert.True(Until("app/start-talking", 2));
+            Assert.Equal("Default", Character.uLipSync.profile.name);
             Send("app/stop-generate");
             Assert.True(Until("app/end-talking", 2, 20));
             Assert.False(audio.isPlaying);
