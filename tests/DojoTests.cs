@@ -185,10 +185,12 @@ namespace Program.Tests
         public void ReadyMadeSpeechIsPlayed()
         {
             StartWithCharacter();
+            Send("app/studio-set-subtitle-visibility", true);
             Send("app/chatbot-voice-speech", new { voice = Pcm(0.5), emotion = "Happy" });
             Send("app/chatbot-end-process");
             Assert.True(Until("app/start-talking"));
             Assert.Equal(0.5f, Character.audioSource.clip.length, 3);
+            Assert.Equal("", SceneKit.Find("UI/LandscapeSubtitle/Panel/subtitleText").GetComponent<TMPro.TMP_Text>().text);
             Assert.True(Until("app/end-talking"));
         }
 

@@ -267,12 +267,12 @@ namespace SolriBex.Dojo
 
         public void EnqueueAudioToPlay(VoiceCreationRequest req)
         {
-            // The message is treated as Base64 PCM at 24000 Hz mono, not as text.
+            // The message is treated as Base64 PCM at 24000 Hz mono, not as text, so the result
+            // carries no text to show.
             AudioClip clip = AudioUtilities.CreateAudioClipFromPCMBase64(req.message, 24000, 1, true);
             voiceQueue.Enqueue(new VoiceCreationResult
             {
                 taskID = req.taskID,
-                message = req.message,
                 clip = clip,
                 global = req.global,
                 actor = req.actor
