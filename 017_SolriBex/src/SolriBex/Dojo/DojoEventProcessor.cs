@@ -47,7 +47,14 @@ namespace SolriBex.Dojo
                 var websocketEvent = JsonConvert.DeserializeObject<WebsocketEvent>(message);
                 lock (_queueLock)
                 {
-                    (websocketEvent.eventName == SpecificEvent ? _systemMessageQueue : _messageQueue).Enqueue(message);
+                    if (websocketEvent.eventName == SpecificEvent)
+                    {
+                        _systemMessageQueue.Enqueue(message);
+                    }
+                    else
+                    {
+                        _messageQueue.Enqueue(message);
+                    }
                 }
             }
         }
