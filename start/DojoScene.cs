@@ -8,6 +8,7 @@ using Loyalty;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SolriBex;
+using SolriBex.AILivestream;
 using SolriBex.DataManagement.Enum;
 using SolriBex.Dojo;
 using SolriBex.Dojo.UI;
@@ -52,8 +53,12 @@ namespace Start
             SceneKit.Wire(render.AddComponent<RenderManager>(), "_imageBackground", image);
             render.SetActive(true);
 
+            SceneKit.Fill(SceneKit.Node<AvatarTrackerManager>("AvatarTrackerManager"));
             SceneKit.Node<WebSocketReceiver>("WebSocketReceiver");
-            SceneKit.Node<LipsyncProfileManager>("LipsyncProfileManager");
+            var lipsync = SceneKit.Node<LipsyncProfileManager>("LipsyncProfileManager");
+            var profile = ScriptableObject.CreateInstance<uLipSync.Profile>();
+            profile.name = "Default";
+            SceneKit.Wire(lipsync, "_defaultLipsyncProfile", profile);
 
             SceneKit.Node<UnityEngine.EventSystems.EventSystem>("EventSystem");
             var ui = SceneKit.Node("UI", null, true);
@@ -81,9 +86,32 @@ namespace Start
             SceneKit.Wire(dojo, "debugWindow", debug);
             var queuer = SceneKit.Node<EventQueuer>(nameof(EventQueuer), debug.transform, true);
             queuer.websocketManager = dojo;
+            LiveChat(ui.transform, settings);
             SceneKit.Fill(debug);
             SceneKit.Fill(dojo);
             root.SetActive(true);
+        }
+
+        /// <summary>The live chat panel: the readers with the streams its inspector names, and a button for each Start/Stop call.</summary>
+        static void LiveChat(Transform parent, Settings settings)
+        {
+            var panel = SceneKit.Node<LiveChatDebug>("LiveChat", parent, true);
+            var streams = new (string reader, Type type, string field, string id)[]
+            {
+                ("youtubeChatReader", typeof(YouTubeLiveChatReader), "youtubeVideoId", "dojo-live"),
+                ("tiktokChatReader", typeof(TikTokLiveChatReader), "tiktokHostId", "dojo-live"),
+                ("instagramChatReader", typeof(InstagramLiveChatReader), "instagramStreamId", "dojo-ig-live"),
+                ("twitchChatReader", typeof(TwitchLiveChatReader), "twitchChannelId", "dojo-live"),
+            };
+            foreach (var (reader, type, field, id) in streams)
+            {
+                var component = SceneKit.Node(type.Name, panel.transform, true).AddComponent(type);
+                if (component is YouTubeLiveChatReader) SceneKit.Wire(component, "apiKey", settings.Value("YOUTUBE_API_KEY") ?? "");
+                SceneKit.Wire(panel, reader, component);
+                SceneKit.Wire(panel, field, id);
+            }
+            foreach (var method in typeof(LiveChatDebug).GetMethods().Where(m => m.DeclaringType == typeof(LiveChatDebug) && m.GetParameters().Length == 0))
+                SceneKit.Persist(SceneKit.Node<Button>(method.Name, panel.transform, true).onClick, panel, method.Name);
         }
 
         static UISubtitle Subtitle(string name, Transform parent)
@@ -135,12 +163,48 @@ namespace Start
             }
         }
 
+        /// <summary>
+        /// A part: its physics root (a cloth under "physic_to_Head", which goes to the body's head bone), its effects root
+        /// (a particle system that emits from the body) and its variants (the default one for no super override).
+        /// </summary>
         static GameObject Part(string address, TraitType traitType)
         {
             var prefab = Blank(address, typeof(ComponentAsset));
-            prefab.GetComponent<ComponentAsset>().TraitType = traitType;
-            SceneKit.Fill(prefab);
+            var asset = prefab.GetComponent<ComponentAsset>();
+            asset.TraitType = traitType;
+            var physic = SceneKit.Node<ComponentAssetPhysic>("Physic", prefab.transform);
+            SceneKit.Wire(physic, "subRoots", new[] { SceneKit.Node<MagicaCloth2.MagicaCloth>("physic_to_Head", physic.transform).gameObject });
+            var vfx = SceneKit.Node<ComponentAssetVfx>("Vfx", prefab.transform);
+            SceneKit.Wire(vfx, "setSkinnedMeshRenderer", new[] { SceneKit.Node<ParticleSystem>("Particles", vfx.transform) });
+            var variants = SceneKit.Node<ComponentAssetSuperOverride>("Variants", prefab.transform);
+            var standard = SceneKit.Node("Default", variants.transform);
+            standard.SetActive(false);
+            SceneKit.Wire(variants, "settings", new[] { new SolriBex.DataManagement.Data.SelfOverrideData { SuperOverride = SuperOverride.None, goTarget = standard } });
+            SceneKit.Wire(asset, "goPhysicRoot", physic.gameObject);
+            SceneKit.Wire(asset, "goVfxRoot", vfx.gameObject);
+            SceneKit.Wire(asset, "constraintBonesToBodySkeleton", new Transform[0]);
             return EngineHost.Prefab(prefab);
+        }
+
+        /// <summary>
+        /// The tracking rig on a character, as its setup leaves it: the tracker with its avatar and its data (the head's
+        /// path), the "Head IK" that follows the head's position and the head that takes the Head IK's rotation.
+        /// </summary>
+        static void Rig(GameObject character, Transform head)
+        {
+            var avatar = character.AddComponent<Tracking4All.Avatar>();
+            character.AddComponent<Tracking4All.AvatarSkeleton>();
+            var data = ScriptableObject.CreateInstance<CharacterTrackerData>();
+            data.boneDatas.Add(new BoneData { boneName = "head_m_def", bonePath = "Armature/Hips/Spine/Head" });
+            var tracker = character.AddComponent<CharacterTracker>();
+            SceneKit.Wire(tracker, "_avatar", avatar);
+            SceneKit.Wire(tracker, "_trackerData", data);
+            var headIK = SceneKit.Node<SolriBex.Studio.TransferTargetTransform>("Head IK", character.transform);
+            SceneKit.Wire(headIK, "_target", head);
+            headIK.SetTransferRot(false);
+            var transfer = head.gameObject.AddComponent<SolriBex.Studio.TransferTargetTransform>();
+            SceneKit.Wire(transfer, "_target", headIK.transform);
+            transfer.SetTransferPos(false);
         }
 
         /// <summary>The character's animation map: for each act, a neutral rule that plays a blank one-second clip named after it.</summary>
@@ -176,7 +240,18 @@ namespace Start
             var asset = prefab.GetComponent<ComponentAsset>();
             asset.TraitType = traitType;
             asset.IsBody = true;
+            SceneKit.Wire(asset, "bodyAsset", asset);
             SceneKit.Node("HeadLevel", prefab.transform);
+            var head = SceneKit.Node("Head", SceneKit.Node("Spine", SceneKit.Node("Hips", SceneKit.Node("Armature", prefab.transform).transform).transform).transform);
+            head.AddComponent<MagicaCloth2.ColliderComponent>();
+            var body = SceneKit.Node<SkinnedMeshRenderer>("body", prefab.transform);
+            body.sharedMesh = new Mesh { name = "body" };
+            body.sharedMaterial = new Material(Shader.Find("Standard")) { name = "body" };
+            body.bones = head.GetComponentsInParent<Transform>(true).Reverse().Skip(2).ToArray();
+            Rig(prefab, head.transform);
+            var bodyData = typeof(MagicaDresser).GetNestedType("SkinnedMeshData", System.Reflection.BindingFlags.NonPublic);
+            var bodyList = (System.Collections.IList)SceneKit.Read(prefab.GetComponent<MagicaDresser>(), "skinnedMeshDatas");
+            bodyList.Add(Activator.CreateInstance(bodyData, ScriptableObject.CreateInstance<BodyPartType>(), body));
             var showcase = SceneKit.Node("Showcase Camera", prefab.transform);
             var camera = showcase.AddComponent<TargetedCamera>();
             SceneKit.Wire(camera, "_freeLookCamera", showcase.AddComponent<CinemachineFreeLook>());

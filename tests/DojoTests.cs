@@ -25,17 +25,23 @@ namespace Program.Tests
 
         public DojoTests()
         {
-            for (int i = 0; ; i++)
-            {
-                try { relay.Start(relay.DefaultPort); break; }
-                catch (InvalidOperationException) when (i < 600) { System.Threading.Thread.Sleep(100); } // another run's relay
-            }
+            StartRelay();
             content.Start(0);
             tts.Start(0);
             Settings.Servers["content"] = "127.0.0.1:" + content.Port;
             Settings.Servers["tts"] = "127.0.0.1:" + tts.Port;
             client.Log = line => { if (line.StartsWith("< ")) received.Enqueue(line.Substring(2)); };
             client.Start(relay.Port);
+        }
+
+        /// <summary>The relay on its port, once another run's relay (or its closing connections) has let go of it.</summary>
+        void StartRelay()
+        {
+            for (int i = 0; ; i++)
+            {
+                try { relay.Start(relay.DefaultPort); return; }
+                catch (Exception e) when (i < 600 && (e is InvalidOperationException || e is System.Net.Sockets.SocketException)) { System.Threading.Thread.Sleep(100); }
+            }
         }
 
         public override void Dispose()
@@ -100,7 +106,7 @@ namespace Program.Tests
             client.Stop();
             relay.Stop();
             Frames(250);
-            relay.Start(relay.DefaultPort);
+            StartRelay();
             client.Start(relay.Port);
             Assert.True(Until("app/app-ready", 2));
             Send("app/toggle-debug");
@@ -112,9 +118,12 @@ namespace Program.Tests
         public void SetEnvironmentLoadsTheCatalogueTheCopyAndTheConfigurationsAgainAndAfterAFailure()
         {
             Settings.Environments["Broken"] = new System.Collections.Generic.Dictionary<string, string>(Settings.Environments["Staging"]) { ["CATALOG_SLUG"] = "missing" };
+            var served = new ConcurrentQueue<string>();
+            content.Log = served.Enqueue;
             StartDojo();
             SetEnvironment();
-            Assert.Equal("{\"data\":\"Ready: 0% loaded\",\"event\":\"app/process-info\"}", received.Last());
+            Assert.Contains(served, l => l.StartsWith("content: GET /catalog/staging/"));
+            Assert.Contains(served, l => l == "content: GET /static/unity/copy.json -> 200");
             Assert.Equal(3, SolriBex.Manager.RenderManager.ConfigsCount);
             Send("app/set-environment", "Broken");
             Assert.False(Until("app/process-info", 2, 300));
@@ -157,9 +166,13 @@ namespace Program.Tests
             Assert.False(Character.uLipSync.enabled);
 
             Send("app/chatbot-start-process");
-            Send("app/chatbot-voice-send", new { voice = "A second reply that goes on for a while, and a while longer." });
+            Send("app/chatbot-voice-send", new { voice = " " });
+            Send("app/chatbot-end-process");
+            Send("app/chatbot-start-process");
+            Send("app/chatbot-voice-send", new { voice = "A second reply that goes on for a while, and a while longer.", voicePitch = 1 });
             Send("app/chatbot-end-process");
             Assert.True(Until("app/start-talking", 2));
+            Assert.Equal("Default", Character.uLipSync.profile.name);
             Send("app/stop-generate");
             Assert.True(Until("app/end-talking", 2, 20));
             Assert.False(audio.isPlaying);
@@ -172,10 +185,12 @@ namespace Program.Tests
         public void ReadyMadeSpeechIsPlayed()
         {
             StartWithCharacter();
+            Send("app/studio-set-subtitle-visibility", true);
             Send("app/chatbot-voice-speech", new { voice = Pcm(0.5), emotion = "Happy" });
             Send("app/chatbot-end-process");
             Assert.True(Until("app/start-talking"));
             Assert.Equal(0.5f, Character.audioSource.clip.length, 3);
+            Assert.Equal("", SceneKit.Find("UI/LandscapeSubtitle/Panel/subtitleText").GetComponent<TMPro.TMP_Text>().text);
             Assert.True(Until("app/end-talking"));
         }
 
@@ -233,6 +248,10 @@ namespace Program.Tests
             Assert.False(SpawnPoint.activeSelf);
             Send("app/show-character", 0);
             Frames(20);
+            Assert.True(SpawnPoint.activeSelf);
+            Send("app/hide-character", 1);
+            Send("app/show-character", 0);
+            Frames(100);
             Assert.True(SpawnPoint.activeSelf);
         }
 
@@ -306,6 +325,84 @@ namespace Program.Tests
                     handled.SkipWhile(e => e != "app/chatbot-start-process").Take(6));
             }
             finally { Application.logMessageReceived -= log; }
+        }
+
+        [Fact]
+        public void TheSceneLoaderSetsTheEnvironmentAndLoadsTheDojo()
+        {
+            var logged = new ConcurrentQueue<string>();
+            Application.LogCallback log = (text, trace, type) => logged.Enqueue(text);
+            Application.logMessageReceived += log;
+            content.Log = logged.Enqueue;
+            try
+            {
+                SceneKit.Build("scene-loader", Settings);
+                Assert.True(Until("app/app-ready"));
+                Send("app/set-environment", "Production");
+                Send("app/get-asset-version", "2.0.9");
+                Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return logged.Contains("Sucess") && logged.Any(l => l.EndsWith("Asset Version: 2.0.9")); }, 500));
+                Assert.Contains(logged, l => l.StartsWith("content: GET /catalog/production/"));
+                Send("app/load-scene", "dojo");
+                Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return SceneKit.Find("Dojo") != null; }, 500));
+                Frames(5);
+                Assert.Null(SceneKit.Find("SceneLoader"));
+                SetEnvironment();
+            }
+            finally { Application.logMessageReceived -= log; }
+        }
+
+        [Fact]
+        public void LiveChatMessagesAreReadAndLoggedAndTikTokFailsToConnect()
+        {
+            var logged = new ConcurrentQueue<string>();
+            Application.LogCallback log = (text, trace, type) => logged.Enqueue(text);
+            Application.logMessageReceived += log;
+            Settings.MapHosts();
+            try
+            {
+                StartDojo();
+                foreach (var chat in new[] { "YouTube", "Twitch", "Instagram", "TikTok" }) Host.Run("click UI/LiveChat/Start" + chat + "Chat");
+                var expected = new[] { "Aiko: Hello dojo!", "Ben: Can you wave?", "Chie: Nice moves", "Dara: hi from twitch", "Emi: hi from instagram", "Error connecting to TikTok live chat" };
+                Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return expected.All(e => logged.Any(l => l.Contains(e))); }, 500));
+                Assert.Single(logged, l => l.Contains("Chie: Nice moves"));
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+                UnityEngine.Networking.HostMap.Clear();
+            }
+        }
+
+        [Fact]
+        public void TheAssetComponentsRunOnTheBuiltCharacter()
+        {
+            StartWithCharacter();
+            var character = Character;
+            var cloth = UnityEngine.Object.FindObjectOfType<MagicaCloth2.MagicaCloth>();
+            var head = cloth.transform.parent;
+            Assert.Equal("Head", head.name);
+            Assert.True(head.IsChildOf(character.transform));
+            Assert.Contains(head.GetComponent<MagicaCloth2.ColliderComponent>(), cloth.SerializeData.colliderCollisionConstraint.colliderList);
+            Assert.True(cloth.enabled);
+            var particles = UnityEngine.Object.FindObjectOfType<ParticleSystem>();
+            Assert.Equal(character.transform.Find("body").GetComponent<SkinnedMeshRenderer>(), particles.shape.skinnedMeshRenderer);
+            Assert.True(particles.transform.parent.parent.GetComponentInChildren<SolriBex.ComponentAssetSuperOverride>(true).transform.Find("Default").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void TheTrackingRigRunsOnTheCharacterWithNoLandmarks()
+        {
+            StartWithCharacter();
+            var character = Character;
+            var tracker = character.GetComponent<CharacterTracker>();
+            var head = character.transform.Find("Armature/Hips/Spine/Head");
+            Assert.Equal(character.transform.Find("Head IK"), tracker.HeadIK.transform);
+            Assert.Equal(head, tracker.HeadIK.Target);
+            character.transform.position = new Vector3(0, 1, 0);
+            Frames(5);
+            Assert.Equal(head.position, tracker.HeadIK.transform.position);
+            Assert.False(tracker.IsBodyTrackerEnabled);
+            Assert.Equal("Body", character.GetComponent<Tracking4All.Avatar>().Tracked.ToString());
         }
     }
 }

@@ -18,6 +18,7 @@ namespace Servers
     /// catalog/{slug}/catalog.json and encrypted as AddressableConfigurator reads it. A storage bucket's object under a
     /// V2 signed URL (/{bucket}/{path}?GoogleAccessId=&amp;Expires=&amp;Signature=) is served from gcs/{bucket}/{path} once the
     /// signature checks out against the account's public key (gcs/keys/{account}.pem); a catalog.json there is encrypted too.
+    /// A page of a paged list (?pageToken=P) is the file {path}.P.json.
     /// </summary>
     public class ContentServer : HttpStandIn
     {
@@ -48,6 +49,7 @@ namespace Servers
             if (m.Success) return File(Path.Combine("sheets", m.Groups[1].Value, (request.QueryString["gid"] ?? "0") + ".csv"));
             m = catalog.Match(path);
             if (m.Success) return Catalog(m.Groups[1].Value);
+            if (request.QueryString["pageToken"] is string page) return File(path.TrimStart('/') + "." + page + ".json");
             return File(path.TrimStart('/')) ?? File(path.TrimStart('/') + ".json");
         }
 

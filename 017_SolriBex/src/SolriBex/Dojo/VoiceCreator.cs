@@ -235,11 +235,10 @@ namespace SolriBex.Dojo
                 {
                     isCreating = true;
                     AudioClip clip = await ttsManager.SpeechifyNew(currentVoice.message, currentVoice.voiceID, currentVoice.CancellationTokenSource.Token);
-                    // When synthesis returns no clip, isCreating stays true, so no later request
-                    // in the queue is started.
+                    // A request that gives no clip is dropped, and the next one in the queue starts.
+                    isCreating = false;
                     if (clip)
                     {
-                        isCreating = false;
                         // A request aborted by ForceStop while synthesis was running is dropped
                         // after it completes.
                         if (currentVoice.aborted)
@@ -268,12 +267,12 @@ namespace SolriBex.Dojo
 
         public void EnqueueAudioToPlay(VoiceCreationRequest req)
         {
-            // The message is treated as Base64 PCM at 24000 Hz mono, not as text.
+            // The message is treated as Base64 PCM at 24000 Hz mono, not as text, so the result
+            // carries no text to show.
             AudioClip clip = AudioUtilities.CreateAudioClipFromPCMBase64(req.message, 24000, 1, true);
             voiceQueue.Enqueue(new VoiceCreationResult
             {
                 taskID = req.taskID,
-                message = req.message,
                 clip = clip,
                 global = req.global,
                 actor = req.actor
