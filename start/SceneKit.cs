@@ -194,6 +194,14 @@ namespace Start
             { typeof(SolriBex.Viewer.UIAssetSettingMenu), c => ScrollView(c) },
             { typeof(SolriBex.Viewer.UICalendarMenu), c => ScrollView(c) },
             { typeof(SolriBex.Viewer.UIColorPicker), c => Node<HSVPicker.ColorPicker>("ColorPicker", c.transform, true) },
+            {
+                typeof(SolriBex.Viewer.UIAdminMenu), c =>
+                {
+                    var status = (GameObject)Read(c, "_traitsUpdateStatus");
+                    status.AddComponent<Image>();
+                    Node<TextMeshProUGUI>("Text", status.transform, true);
+                }
+            },
         };
 
         static void ScrollView(Component c)

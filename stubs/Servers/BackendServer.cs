@@ -103,6 +103,7 @@ namespace Servers
                     case "POST /ms/auth/v1/challenges": return Challenge(Body(body));
                     case "POST /ms/auth/v1/login": return WalletLogin(Body(body));
                     case "POST /ms/auth/svc/v1/authorize": return Authorize(Body(body));
+                    case "PUT /ms/web3/svc/v1/bytes/asset": return Asset(request, Body(body));
                 }
                 var account = Bearer(request);
                 if (account == null) return Error(401, "not signed in");
@@ -290,6 +291,19 @@ namespace Servers
         }
 
         #endregion
+
+        /// <summary>The traits of each token that a service put (PUT bytes/asset), in the order they came.</summary>
+        public List<JObject> Assets { get; } = new List<JObject>();
+
+        /// <summary>A service's report of one token's traits (a bearer token, no session): kept, the last one of a token wins.</summary>
+        Response Asset(HttpListenerRequest request, JObject body)
+        {
+            if (!(request.Headers["Authorization"] ?? "").StartsWith("Bearer ")) return Error(401, "no service token");
+            if (body == null || body["collection_name"] == null || body["token_id"] == null || !(body["attributes"] is JArray)) return Error(400, "collection_name, token_id and attributes are needed");
+            Assets.RemoveAll(a => (string)a["collection_name"] == (string)body["collection_name"] && (int)a["token_id"] == (int)body["token_id"]);
+            Assets.Add(body);
+            return Json(new { collection_name = body["collection_name"], token_id = body["token_id"], attributes = body["attributes"] });
+        }
 
         static JObject Body(string body)
         {

@@ -83,6 +83,9 @@ namespace SolriBex.Viewer.Manager
             // 0 to 9999 the total shown is 9999 while 10000 requests may go out.
             totalNftToDownload = indexTo - indexFrom;
             string directory   = NftManager.LocalJsonBlockchainDirectory(collection);
+            // One count per request still out and one for the loop: whichever ends last completes the range.
+            int pending = 1;
+            Action done = () => { if (--pending == 0) { OnDownloadComplete(DOWNLOAD_PROGRESSS_LABEL_JSON + "done"); onComplete(); } };
 
             // Files already on disk are skipped, so a rerun only fetches the gaps; requests are
             // started together and complete in any order.
@@ -91,11 +94,11 @@ namespace SolriBex.Viewer.Manager
                 string file = directory + NftManager.LocalJsonFile(i);
                 if (!File.Exists(file))
                 {
-                    // The range-level onComplete is never passed on; completion is seen only
-                    // through the per-file progress callback.
-                    InternalDownloadJsonToLocal(collection, i, InternalDownloadJsonRangeToLocalCheckLast, onError);
+                    pending++;
+                    InternalDownloadJsonToLocal(collection, i, (f, v) => { InternalDownloadJsonRangeToLocalCheckLast(f, v); done(); }, e => { onError(e); done(); });
                 }
             }
+            done();
         }
 
         private void InternalDownloadJsonRangeToLocalCheckLast(string file, string value)
@@ -194,15 +197,19 @@ namespace SolriBex.Viewer.Manager
         {
             totalNftToDownload = indexTo - indexFrom;
             string directory = LocalPictureDirectory(collection);
+            int pending = 1;
+            Action done = () => { if (--pending == 0) { OnDownloadComplete(DOWNLOAD_PROGRESSS_LABEL_PICTURE + "done"); onComplete(); } };
 
             for (int i = indexFrom; i < indexTo + 1; i++)
             {
                 string file = directory + LocalPictureFile(i);
                 if (!File.Exists(file))
                 {
-                    InternalDownloadPictureToLocal(collection, i, InternalDownloadPictureRangeToLocalCheckLast, onError);
+                    pending++;
+                    InternalDownloadPictureToLocal(collection, i, (f, v) => { InternalDownloadPictureRangeToLocalCheckLast(f, v); done(); }, e => { onError(e); done(); });
                 }
             }
+            done();
         }
 
         private void InternalDownloadPictureRangeToLocalCheckLast(string file, string value)

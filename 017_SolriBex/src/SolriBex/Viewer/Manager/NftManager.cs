@@ -114,6 +114,7 @@ namespace SolriBex.Viewer.Manager
 			// Example: a dataPath of "/p/Assets" writes to
 			// "/p/Local/GoogleSheetBase-<collection>.txt".
 			var pathFile = Application.dataPath.Replace("/Assets", $"/Local/GoogleSheetBase-{collection}.txt");
+			Directory.CreateDirectory(Path.GetDirectoryName(pathFile));
 			File.WriteAllText(pathFile, string.Join("\n", csvLines));
 			Debug.Log($"File saved: {pathFile}");
 
@@ -164,6 +165,7 @@ namespace SolriBex.Viewer.Manager
 			csvLines.Insert(1, PreOrderData.GoogleSheetHeaderLine1(collection));
 			
 			var pathFile = Application.dataPath.Replace("/Assets", $"/Local/PreOrderFromNftJson-{collection}.txt");
+			Directory.CreateDirectory(Path.GetDirectoryName(pathFile));
 			File.WriteAllText(pathFile, string.Join("\n", csvLines));
 			Debug.Log($"File saved: {pathFile}");
 		}

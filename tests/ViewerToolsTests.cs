@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Linq;
+using Servers;
+using SolriBex.DataManagement.Enum;
+using SolriBex.Viewer;
+using Start;
+using UnityEngine;
+using Xunit;
+
+namespace Program.Tests
+{
+    /// <summary>The viewer's tools (calendar, admin, sandbox, record studio) on the scene that the start builds.</summary>
+    public class ViewerToolsTests : EngineTest
+    {
+        readonly ContentServer content = new ContentServer();
+        readonly BackendServer backend = new BackendServer();
+        readonly System.Collections.Concurrent.ConcurrentQueue<string> requests = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+        public ViewerToolsTests()
+        {
+            content.Log = requests.Enqueue;
+            content.Start(0);
+            backend.Start(0);
+        }
+
+        public override void Dispose()
+        {
+            content.Stop();
+            backend.Stop();
+            base.Dispose();
+        }
+
+        static GameObject Find(string path) => SceneKit.Find(path);
+
+        static string Text(string path) => Find(path).GetComponent<TMPro.TMP_Text>().text;
+
+        /// <summary>The folder beside Assets, where the tools write (NFT/..., Local/...).</summary>
+        static string Project(string relative) => Path.Combine(Path.GetDirectoryName(Application.dataPath), relative);
+
+        /// <summary>Builds the viewer as the start does, runs it to ready, logs in as the admin and picks a collection.</summary>
+        void StartViewer(NFTGroup collection = NFTGroup.AZ)
+        {
+            var settings = Settings.Load();
+            settings.Servers["content"] = "127.0.0.1:" + content.Port;
+            settings.Servers["backend"] = "127.0.0.1:" + backend.Port;
+            settings.MapHosts();
+            ViewerScene.Build(settings);
+            Assert.True(EngineHost.RunUntil(() => Find("UI/UIIntro/goViewerReady").activeSelf && !Find("UI/UINowLoading").activeSelf, 300));
+            Host.Run("type UI/UIUserLogin/uiUser alice");
+            Host.Run("type UI/UIUserLogin/uiPwd wonder");
+            Host.Run("click UI/UIUserLogin/UISettingButtonSub");
+            Assert.True(EngineHost.RunUntil(() => Text("UI/UIUserInfo/txtUserName") == "alice(Admin)", 200));
+            Host.Run("pick UI/UIAssetMenu/collectionList " + (int)collection);
+            EngineHost.RunFrames(30);
+        }
+
+        [Fact]
+        public void Calendar_DownloadsThePreOrderSheet_GroupsByDate_AndOpensANote()
+        {
+            StartViewer();
+            var calendar = Find("UI/UICalendarMenu");
+            Assert.True(EngineHost.RunUntil(() => calendar.GetComponentsInChildren<UICalendarNftItem>().Length == 3, 200));
+            Assert.Equal(2, calendar.GetComponentsInChildren<UICalendarDateItem>().Length);
+            Assert.Contains(requests, l => l.Contains("/AZ_SHEET/pub?gid=1"));
+
+            var first = calendar.GetComponentsInChildren<UICalendarNftItem>()[0];
+            Host.Click(SceneKit.Children(first.transform).First(c => c.name == "btnNoteStudio").gameObject);
+            Assert.Equal("Hairband clips the left ear", Text("UI/UIPrompt/txtMessage"));
+        }
+
+        [Fact]
+        public void Admin_DownloadsRebuildsExportsAndPushesTraits()
+        {
+            StartViewer();
+            Host.Run("pick UI/UIAdminMenu/dropdownCollection " + (int)NFTGroup.AZ);
+            Host.Run("click UI/UIAdminMenu/btnDownloadBlockchainJsonToLocal");
+            Assert.True(EngineHost.RunUntil(() => !Find("UI/UINowLoading").activeSelf && File.Exists(Project("NFT/Blockchain/AZ/2.json")), 3000));
+            Host.Run("click UI/UIAdminMenu/btnDownloadBlockchainPictureToLocal");
+            Assert.True(EngineHost.RunUntil(() => File.Exists(Project("NFT/Picture/AZ /2.png")) && !Find("UI/UINowLoading").activeSelf, 3000));
+
+            Host.Run("click UI/UIAdminMenu/btnDownloadAssetsData");
+            Host.Run("click UI/UIAdminMenu/btnDownloadPreOrderData");
+            Assert.True(EngineHost.RunUntil(() => !Find("UI/UIAdminMenu/goDownload").activeSelf, 200));
+            Assert.Contains("Hairband clips the left ear", File.ReadAllText(Path.Combine(Application.dataPath, "_SolriBex/Resources/data/pre_order_AZ.json")));
+
+            Host.Run("click UI/UIAdminMenu/btnUpdateMissingJsonFromPreOrder");
+            Assert.True(EngineHost.RunUntil(() => File.Exists(Project("NFT/Tordelio/AZ/2.json")), 200));
+            Host.Run("click UI/UIAdminMenu/btnExportGGsheetData");
+            Assert.Contains("Kimono", File.ReadAllText(Project("Local/GoogleSheetBase-AZ.txt")));
+
+            Host.Run("click UI/UIAdminMenu/_updateAllBtn");
+            Assert.True(EngineHost.RunUntil(() => backend.Assets.Count == 3, 200));
+            Assert.StartsWith("Update Successfull!", Find("UI/UIAdminMenu/_traitsUpdateStatus").GetComponentInChildren<TMPro.TMP_Text>().text);
+        }
+    }
+}
