@@ -93,5 +93,21 @@ namespace Program.Tests
             Assert.True(EngineHost.RunUntil(() => backend.Assets.Count == 3, 200));
             Assert.StartsWith("Update Successfull!", Find("UI/UIAdminMenu/_traitsUpdateStatus").GetComponentInChildren<TMPro.TMP_Text>().text);
         }
+
+        [Fact]
+        public void Sandbox_LoadsASceneBundleFromAUrl_AndClearsIt()
+        {
+            StartViewer();
+            Host.Run("type UI/UISandboxMenu/UISandboxAssetBundleMenu/uiBundleUrl http://127.0.0.1:" + content.Port + "/bundles/garden.bundle");
+            Host.Run("click UI/UISandboxMenu/UISandboxAssetBundleMenu/uiBundleUrlValid");
+            Assert.True(EngineHost.RunUntil(() => Text("UI/UIPrompt/txtMessage") == "Download Successful.", 200));
+            Assert.NotNull(Find("TMP_AssetBundle/Ground/Bench"));
+            Assert.NotNull(Find("TMP_AssetBundle/Garden Light").GetComponent<Light>());
+            Assert.NotNull(Find("Viewer"));
+
+            Host.Run("click UI/UISandboxMenu/uiBtnClearScene");
+            EngineHost.RunFrames(2);
+            Assert.Null(Find("TMP_AssetBundle"));
+        }
     }
 }

@@ -368,6 +368,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex { get; internal set; }
         public bool isLoaded { get; internal set; }
         public bool IsValid() => name != null;
-        public GameObject[] GetRootGameObjects() => EngineHost.Roots.ToArray();
+        public GameObject[] GetRootGameObjects() => AssetBundle.SceneRoots(name) ?? EngineHost.Roots.ToArray();
     }
 }

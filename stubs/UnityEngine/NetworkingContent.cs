@@ -41,12 +41,12 @@ namespace UnityEngine.Networking
     {
         private AssetBundle bundle;
 
-        /// <summary>A plain bundle for any bytes received (its content is not read); null when nothing came.</summary>
+        /// <summary>The bundle that the bytes received hold; null when nothing came.</summary>
         public AssetBundle assetBundle
         {
             get
             {
-                if (bundle == null && received.Length > 0) bundle = new AssetBundle();
+                if (bundle == null && received.Length > 0) bundle = new AssetBundle(received);
                 return bundle;
             }
         }

@@ -38,6 +38,7 @@ namespace UnityEngine.SceneManagement
             {
                 EngineHost.OnFrame -= Complete;
                 var scene = Record(sceneName, mode);
+                AssetBundle.BuildScene(sceneName);
                 // The host builds the scene's objects on sceneLoaded, so they are there when the operation completes.
                 EngineCallbacks.Run(() => sceneLoaded?.Invoke(scene, mode));
                 op.Finish();
@@ -54,6 +55,7 @@ namespace UnityEngine.SceneManagement
                 EngineHost.OnFrame -= Complete;
                 int i = loaded.FindIndex(s => s.name == scene.name);
                 if (i >= 0) loaded.RemoveAt(i);
+                AssetBundle.UnloadScene(scene.name);
                 op.Finish();
             }
             EngineHost.OnFrame += Complete;
