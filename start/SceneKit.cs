@@ -317,6 +317,7 @@ namespace Start
                         Persist(end ? input.onEndEdit : input.onValueChanged, c, m.Name);
                     }
                     else if (ps.Length == 1 && ps[0].ParameterType == typeof(bool) && m.Name.Contains("Toggle")) Join(Only<Toggle>(c, fields)?.onValueChanged, c, m.Name);
+                    else if (ps.Length == 0 && m.Name.StartsWith("Toggle") && m.ReturnType == typeof(void)) Join(Only<Toggle>(c, fields)?.onValueChanged, c, m.Name);
                     else if (ps.Length == 1 && ps[0].ParameterType == typeof(float) && m.Name.Contains("Slider")) Join(Only<Slider>(c, fields)?.onValueChanged, c, m.Name);
                     else if (ps.Length == 1 && ps[0].ParameterType == typeof(int) && m.Name.Contains("Dropdown")) Join(Only<TMP_Dropdown>(c, fields)?.onValueChanged, c, m.Name);
                 }

@@ -35,6 +35,7 @@ namespace Start
         public static void Build(Settings settings)
         {
             Content.RegisterAll(settings);
+            ProjectAssets.Copy();
             var root = SceneKit.Node("Viewer");
             root.SetActive(false);
             var viewer = root.AddComponent<ViewerManager>();
@@ -74,6 +75,8 @@ namespace Start
             foreach (var section in System.Enum.GetNames(typeof(UISectionType))) SceneKit.Node<UIDebugTabItem>(section, tabs);
             var animation = SceneKit.Node<UIAnimationMenu>(nameof(UIAnimationMenu), ui.transform);
             foreach (var panel in animationPanels) SceneKit.Node(panel.Name, animation.transform).AddComponent(panel);
+            // The record studio's render gate preview is the UI's own preview panel.
+            SceneKit.Wire(ui.GetComponentInChildren<UIRecorderStudioMenu>(true), "uiRenderGatePreview", ui.GetComponentInChildren<UIRecorderStudioPreview>(true));
             SceneKit.Fill(ui);
             SceneKit.Wire(viewer, "goUIManagerRoot", ui);
             SceneKit.Wire(viewer, "uiCanvas", canvas);

@@ -55,6 +55,14 @@ namespace Program.Tests
             EngineHost.RunFrames(30);
         }
 
+        /// <summary>The admin's download of the AZ tokens' metadata to NFT/Blockchain/AZ (the content server holds tokens 0 to 2).</summary>
+        void DownloadTokenJsons()
+        {
+            Host.Run("pick UI/UIAdminMenu/dropdownCollection " + (int)NFTGroup.AZ);
+            Host.Run("click UI/UIAdminMenu/btnDownloadBlockchainJsonToLocal");
+            Assert.True(EngineHost.RunUntil(() => !Find("UI/UINowLoading").activeSelf && File.Exists(Project("NFT/Blockchain/AZ/2.json")), 3000));
+        }
+
         [Fact]
         public void Calendar_DownloadsThePreOrderSheet_GroupsByDate_AndOpensANote()
         {
@@ -73,9 +81,7 @@ namespace Program.Tests
         public void Admin_DownloadsRebuildsExportsAndPushesTraits()
         {
             StartViewer();
-            Host.Run("pick UI/UIAdminMenu/dropdownCollection " + (int)NFTGroup.AZ);
-            Host.Run("click UI/UIAdminMenu/btnDownloadBlockchainJsonToLocal");
-            Assert.True(EngineHost.RunUntil(() => !Find("UI/UINowLoading").activeSelf && File.Exists(Project("NFT/Blockchain/AZ/2.json")), 3000));
+            DownloadTokenJsons();
             Host.Run("click UI/UIAdminMenu/btnDownloadBlockchainPictureToLocal");
             Assert.True(EngineHost.RunUntil(() => File.Exists(Project("NFT/Picture/AZ /2.png")) && !Find("UI/UINowLoading").activeSelf, 3000));
 
@@ -108,6 +114,65 @@ namespace Program.Tests
             Host.Run("click UI/UISandboxMenu/uiBtnClearScene");
             EngineHost.RunFrames(2);
             Assert.Null(Find("TMP_AssetBundle"));
+        }
+    
+        /// <summary>Loads token 0 of AZ from the metadata host and waits for its clips, then picks the AZ_Idle preset.</summary>
+        void LoadCharacterAndPreset()
+        {
+            Host.Run("type UI/UIAssetMenu/inputNftId 0");
+            Host.Run("click UI/UIAssetMenu/BtnApplyNft");
+            Assert.True(EngineHost.RunUntil(() => Find("UI/UIRecorderStudioMenu/UIAnimationPlayerMenu").GetComponent<UIAnimationPlayerMenu>().GetSelectedClip() != null, 300));
+            EngineHost.RunFrames(50);
+            Host.Run("pick UI/UIRecorderStudioMenu/uiPresetFiles 0");
+        }
+
+        [Fact]
+        public void RecordStudio_RecordsTheClipOfThePreset_FrameByFrame_FromTheCameraPose()
+        {
+            StartViewer();
+            LoadCharacterAndPreset();
+            Host.Run("click UI/UIRecorderStudioMenu/uiBtnRecordSequence");
+            var camera = Find("Viewer/CameraManager").GetComponent<SolriBex.Viewer.Manager.CameraManager>();
+            Assert.Equal(1.2f, camera.GetPositionY(), 3);
+            Assert.Equal(15f, camera.GetEulerAngleY(), 3);
+
+            var folder = Project("Local/RecordStudio/AZ_Idle");
+            Assert.True(EngineHost.RunUntil(() => Find("UI/UITopBar").activeSelf && Directory.Exists(folder), 300));
+            // idle_neutral lasts 2 s; the preset records it at 10 fps, frames 1 to 20, each of the gate's size.
+            Assert.Equal(Enumerable.Range(1, 20).Select(n => "idle_neutral-" + n + ".png").OrderBy(n => n),
+                Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
+            var frame = new Texture2D(2, 2);
+            frame.LoadImage(File.ReadAllBytes(Path.Combine(folder, "idle_neutral-20.png")));
+            Assert.Equal((Screen.width, Screen.height), (frame.width, frame.height));
+        }
+
+        [Fact]
+        public void BatchRender_RendersEachPreOrderFromItsLocalJson_AndEscCancelsARange()
+        {
+            StartViewer();
+            DownloadTokenJsons();
+            LoadCharacterAndPreset();
+            var assets = Find("Viewer").GetComponent<SolriBex.Viewer.Manager.AssetManager>();
+            int handlers = assets.OnCharacterReady.GetInvocationList().Length;
+
+            Host.Run("click UI/UIRecorderStudioMenu/UIRecorderStudioBatchRender/uiBtnProcess");
+            Assert.True(EngineHost.RunUntil(() => Text("UI/UIPrompt/txtTitle") == "Batch Render", 1000));
+            var folder = Project("Local/RecordStudio/AZ/AZ_Idle");
+            foreach (var id in new[] { 0, 1, 2 }) Assert.Equal(20, Directory.GetFiles(Path.Combine(folder, id.ToString())).Length);
+            Assert.Contains("# 2 :", File.ReadAllText(Path.Combine(folder, "AZ_Idle-log.txt")));
+            Assert.Equal(handlers, assets.OnCharacterReady.GetInvocationList().Length);
+
+            Directory.Delete(folder, true);
+            Host.Run("toggle UI/UIRecorderStudioMenu/UIRecorderStudioBatchRender/uiToggleRenderAll off");
+            Host.Run("type UI/UIRecorderStudioMenu/UIRecorderStudioBatchRender/uiRenderPreOrderRange/inputValueX 1");
+            Host.Run("type UI/UIRecorderStudioMenu/UIRecorderStudioBatchRender/uiRenderPreOrderRange/inputValueY 2");
+            Host.Run("click UI/UIRecorderStudioMenu/UIRecorderStudioBatchRender/uiBtnProcess");
+            Assert.True(EngineHost.RunUntil(() => Directory.Exists(Path.Combine(folder, "1")), 300));
+            Host.Run("key Escape");
+            EngineHost.RunFrames(100);
+            Assert.StartsWith("User Cancelled", Text("UI/UIPrompt/txtMessage"));
+            Assert.False(Directory.Exists(Path.Combine(folder, "2")));
+            Assert.True(File.Exists(Path.Combine(folder, "AZ_Idle-log.txt")));
         }
     }
 }

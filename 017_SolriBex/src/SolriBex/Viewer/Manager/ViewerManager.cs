@@ -1209,10 +1209,12 @@ namespace SolriBex.Viewer.Manager
         {
             recordStudioManager = gameObject.AddComponent<RecordStudioManager>();
             recordStudioManager.OnBuildCharacter = (nftId, onComplete, onError) => {
-                assetManager.OnCharacterReady += () => {
-                    assetManager.OnCharacterReady -= onComplete;
+                Action onReady = null;
+                onReady = () => {
+                    assetManager.OnCharacterReady -= onReady;
                     onComplete();
                 };
+                assetManager.OnCharacterReady += onReady;
                 PreviewCharacter(nftId, onComplete, onError, false);
             };
             recordStudioManager.OnForceEmotion = InternalOnSetEmotion;
