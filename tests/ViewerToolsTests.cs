@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using Servers;
@@ -10,24 +11,28 @@ using Xunit;
 
 namespace Program.Tests
 {
-    /// <summary>The viewer's tools (calendar, admin, sandbox, record studio) on the scene that the start builds.</summary>
+    /// <summary>The viewer's tools (calendar, admin, sandbox, record studio) and the internal render tool on the scenes that the start builds.</summary>
     public class ViewerToolsTests : EngineTest
     {
         readonly ContentServer content = new ContentServer();
         readonly BackendServer backend = new BackendServer();
-        readonly System.Collections.Concurrent.ConcurrentQueue<string> requests = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        readonly TtsServer tts = new TtsServer();
+        readonly ConcurrentQueue<string> requests = new ConcurrentQueue<string>(), spoken = new ConcurrentQueue<string>();
 
         public ViewerToolsTests()
         {
             content.Log = requests.Enqueue;
             content.Start(0);
             backend.Start(0);
+            tts.Log = spoken.Enqueue;
+            tts.Start(0);
         }
 
         public override void Dispose()
         {
             content.Stop();
             backend.Stop();
+            tts.Stop();
             base.Dispose();
         }
 
@@ -38,14 +43,19 @@ namespace Program.Tests
         /// <summary>The folder beside Assets, where the tools write (NFT/..., Local/...).</summary>
         static string Project(string relative) => Path.Combine(Path.GetDirectoryName(Application.dataPath), relative);
 
+        /// <summary>The start's settings with this test's servers.</summary>
+        Settings Servers()
+        {
+            var settings = Settings.Load();
+            foreach (var server in new StandInServer[] { content, backend, tts }) settings.Servers[server.Name] = "127.0.0.1:" + server.Port;
+            settings.MapHosts();
+            return settings;
+        }
+
         /// <summary>Builds the viewer as the start does, runs it to ready, logs in as the admin and picks a collection.</summary>
         void StartViewer(NFTGroup collection = NFTGroup.AZ)
         {
-            var settings = Settings.Load();
-            settings.Servers["content"] = "127.0.0.1:" + content.Port;
-            settings.Servers["backend"] = "127.0.0.1:" + backend.Port;
-            settings.MapHosts();
-            ViewerScene.Build(settings);
+            ViewerScene.Build(Servers());
             Assert.True(EngineHost.RunUntil(() => Find("UI/UIIntro/goViewerReady").activeSelf && !Find("UI/UINowLoading").activeSelf, 300));
             Host.Run("type UI/UIUserLogin/uiUser alice");
             Host.Run("type UI/UIUserLogin/uiPwd wonder");
@@ -87,8 +97,9 @@ namespace Program.Tests
 
             Host.Run("click UI/UIAdminMenu/btnDownloadAssetsData");
             Host.Run("click UI/UIAdminMenu/btnDownloadPreOrderData");
-            Assert.True(EngineHost.RunUntil(() => !Find("UI/UIAdminMenu/goDownload").activeSelf, 200));
-            Assert.Contains("Hairband clips the left ear", File.ReadAllText(Path.Combine(Application.dataPath, "_SolriBex/Resources/data/pre_order_AZ.json")));
+            var data = Path.Combine(Application.dataPath, "_SolriBex/Resources/data");
+            Assert.True(EngineHost.RunUntil(() => File.Exists(Path.Combine(data, "asset_data_AZ.json")) && File.Exists(Path.Combine(data, "pre_order_AZ.json")), 200));
+            Assert.Contains("Hairband clips the left ear", File.ReadAllText(Path.Combine(data, "pre_order_AZ.json")));
 
             Host.Run("click UI/UIAdminMenu/btnUpdateMissingJsonFromPreOrder");
             Assert.True(EngineHost.RunUntil(() => File.Exists(Project("NFT/Tordelio/AZ/2.json")), 200));
@@ -173,6 +184,89 @@ namespace Program.Tests
             Assert.StartsWith("User Cancelled", Text("UI/UIPrompt/txtMessage"));
             Assert.False(Directory.Exists(Path.Combine(folder, "2")));
             Assert.True(File.Exists(Path.Combine(folder, "AZ_Idle-log.txt")));
+        }
+    
+        /// <summary>
+        /// Builds the tool's scene, sets the staging environment through the JSON source (then back to OpenSea), and
+        /// loads token 0 of AZ.
+        /// </summary>
+        GameObject StartTool()
+        {
+            RenderToolScene.Build(Servers());
+            Assert.True(EngineHost.RunUntil(() => Find("UI/UIIntro/goViewerReady").activeSelf && !Find("UI/UINowLoading").activeSelf, 300));
+            Host.Run("pick UI/UIAssetMenu/dropdownJsonSource " + (int)JsonSource.Tordelio_Stagging);
+            EngineHost.RunFrames(20);
+            Host.Run("pick UI/UIAssetMenu/dropdownJsonSource " + (int)JsonSource.OpenSea);
+            Host.Run("pick UI/UIAssetMenu/collectionList " + (int)NFTGroup.AZ);
+            EngineHost.RunFrames(30);
+            Host.Run("type UI/UIAssetMenu/inputNftId 0");
+            Host.Run("click UI/UIAssetMenu/BtnApplyNft");
+            var builder = Find("Viewer").GetComponent<SolriBex.Viewer.Manager.AssetBuilder>();
+            Assert.True(EngineHost.RunUntil(() => builder.CurrentBodyModel != null, 300));
+            EngineHost.RunFrames(50);
+            return builder.CurrentBodyModel;
+        }
+
+        [Fact]
+        public void Play_CountsDown_SpeaksEachChatActOnTheCharacter_ThenTheEditingUiComesBack_AndSpaceStops()
+        {
+            var body = StartTool();
+            Host.Run("pick RenderTool/_voiceSettingDropdown 1");
+            Host.Run("type RenderTool/_chatInputField Hello there, welcome to the show");
+            Host.Run("click RenderTool/_inputActButton");
+            Host.Run("toggle RenderTool/_delayToggle on");
+            Host.Run("type RenderTool/_delayInputField 0.5");
+            Host.Run("click RenderTool/_inputActButton");
+            Host.Run("toggle RenderTool/Acts/ActRow(Clone)/_animationToggle on");
+            Host.Run("pick RenderTool/Acts/ActRow(Clone)/_animationDropdown 1");
+            Assert.True(EngineHost.RunUntil(() => Find("RenderTool/_playButton").GetComponent<UnityEngine.UI.Button>().interactable, 300));
+            Assert.Contains(spoken, l => l.Contains("\"Hello there, welcome to the show\" (voice nova)"));
+
+            Host.Run("click RenderTool/_playButton");
+            EngineHost.RunFrames(5);
+            Assert.True(Find("RenderTool/_recordingPanel").activeSelf);
+            Assert.False(Find("RenderTool/ModeSwitch/_modeUiPanel").activeSelf);
+            var audio = body.GetComponent<AudioSource>();
+            Assert.True(EngineHost.RunUntil(() => audio.isPlaying, 400));
+            Assert.True(audio.clip.length > 1.9f);
+            Assert.Equal("idle_breath", body.GetComponent<Animancer.AnimancerComponent>().States.Current.Clip.name);
+            Assert.True(EngineHost.RunUntil(() => Find("RenderTool/_mainPanel").activeSelf, 400));
+            Assert.True(Find("RenderTool/ModeSwitch/_modeUiPanel").activeSelf);
+
+            Host.Run("click RenderTool/_playButton");
+            Assert.True(EngineHost.RunUntil(() => audio.isPlaying, 400));
+            Host.Run("key Space");
+            EngineHost.RunFrames(1);
+            Assert.True(Find("RenderTool/_mainPanel").activeSelf);
+            Assert.True(Find("RenderTool/ModeSwitch/_modeUiPanel").activeSelf);
+        }
+
+        [Fact]
+        public void SceneSetup_BackgroundColourAndImage_LocalAvatar_AndCameraSliders()
+        {
+            StartTool();
+            var background = Find("RenderTool/_backgroundImage").GetComponent<UnityEngine.UI.Image>();
+            Host.Run("click RenderTool/BgPreset-1");
+            Assert.Equal(Color.blue, background.color);
+            var picture = Path.Combine(Root, "backdrop.png");
+            var texture = new Texture2D(6, 4);
+            File.WriteAllBytes(picture, texture.EncodeToPNG());
+            SFB.StandaloneFileBrowser.QueueSelection(picture);
+            Host.Run("click RenderTool/_loadBackgroundButton");
+            EngineHost.RunFrames(2);
+            Assert.Equal((6f, 4f), (background.sprite.rect.width, background.sprite.rect.height));
+
+            Host.Run("pick RenderTool/LocalAvatar/_dropdown 0");
+            EngineHost.RunFrames(2);
+            var avatar = Find("Viewer").GetComponent<SolriBex.Viewer.Manager.AssetBuilder>().CurrentBodyModel;
+            Assert.Equal("az/skin/blue(Clone)", avatar.name);
+            Assert.Equal("SpawnPoint", avatar.transform.parent.name);
+
+            Host.Run("click RenderTool/CameraSetup/focusCamBtn");
+            Host.Run("slide RenderTool/CameraSetup/yAxisSlider 1.5");
+            var camera = avatar.GetComponent<CharacterEntity>().targetedCamera;
+            Assert.Equal(100, ((Cinemachine.CinemachineFreeLook)SceneKit.Read(camera, "_freeLookCamera")).Priority);
+            Assert.Equal(1.5f, ((Cinemachine.CinemachineCameraOffset)SceneKit.Read(camera, "_cameraOffset")).m_Offset.y);
         }
     }
 }

@@ -189,7 +189,8 @@ namespace UnityEngine
 
         internal static void StopCoroutine(MonoBehaviour owner, string methodName)
         {
-            foreach (var co in coroutines.Where(c => c.Owner == owner && c.Root.GetType().Name.Contains("<" + methodName + ">")).ToArray()) StopCoroutine(co);
+            // As in the engine, only the coroutines that were started by the method's name.
+            foreach (var co in coroutines.Where(c => c.Owner == owner && c.MethodName == methodName).ToArray()) StopCoroutine(co);
         }
 
         internal static void StopAllCoroutines(MonoBehaviour owner)
@@ -265,6 +266,7 @@ namespace UnityEngine
         internal MonoBehaviour Owner { get; }
         internal IEnumerator Root { get; }
         internal bool Done { get; private set; }
+        internal string MethodName { get; set; }
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -312,6 +314,7 @@ namespace UnityEngine
                     if (EngineHost.ThrowExceptions) throw;
                     return;
                 }
+                if (Done) return;
                 if (!moved) { stack.Pop(); continue; }
                 var current = top.Current;
                 if (current is IEnumerator nested && !(current is CustomYieldInstruction)) { stack.Push(nested); continue; }

@@ -221,7 +221,9 @@ namespace UnityEngine
         {
             var m = Lifecycle.FindMethod(GetType(), methodName, value == null ? 0 : 1);
             var routine = (IEnumerator)m.Invoke(this, value == null ? null : new[] { value });
-            return StartCoroutine(routine);
+            var started = StartCoroutine(routine);
+            if (started != null) started.MethodName = methodName;
+            return started;
         }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) EngineHost.StopCoroutine(routine); }

@@ -237,7 +237,7 @@ namespace SolriBex.Viewer.Manager
             uiAsset.OnGetAssetDatas = OnGetAssetDatas;
             uiAsset.OnGetAssetDatasFromPreOrder = OnGetAssetDatasFromPreOrder;
             uiAsset.OnGetTotalNft = OnGetTotalNft;
-            uiAsset.OnSetCollection = OnSetCollection;
+            uiAsset.OnSetCollection += OnSetCollection;
             uiAsset.OnRefreshAssetSettings = OnRefreshAssetSettings;
             uiAsset.OnGetHiddenTraits = OnGetHiddenTraits;
             uiAsset.OnPreOrderFilter = OnPreOrderFilter;
