@@ -41,10 +41,10 @@ namespace Start
             return manager;
         }
 
-        /// <summary>The collection configurations (collection_configurations.json beside the data).</summary>
-        public static IEnumerable<CollectionConfiguration> Configurations()
+        /// <summary>The collection configurations (collection_configurations.json beside the data, or the file given).</summary>
+        public static IEnumerable<CollectionConfiguration> Configurations(string file = null)
         {
-            var file = Path.Combine(DataFolder, "collection", "collection_configurations.json");
+            file ??= Path.Combine(DataFolder, "collection", "collection_configurations.json");
             foreach (var item in JArray.Parse(File.ReadAllText(file)))
             {
                 var config = ScriptableObject.CreateInstance<CollectionConfiguration>();
@@ -82,7 +82,12 @@ namespace Start
             SceneKit.Serialized(asset);
             var mesh = SceneKit.Node<SkinnedMeshRenderer>(isBody ? "body" : "Mesh", go.transform.Find("Graphic"));
             mesh.sharedMesh = new Mesh { name = address };
-            mesh.sharedMaterial = new Material(Shader.Find("Standard")) { name = address };
+            // The collection's own toon shader, as the art's materials use it.
+            System.Enum.TryParse(address.Split('/')[0], true, out NFTGroup group);
+            mesh.sharedMaterial = new Material(Shader.Find(SolriBex.DataManagement.Data.SolriBexShaderData.ShaderName(group))) { name = address };
+            // A material of that shader holds the shader's properties (the names that the shader data writes).
+            foreach (var property in typeof(SolriBex.DataManagement.Data.SolriBexShaderData).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Where(f => f.IsLiteral && f.Name.StartsWith("PROP_")))
+                mesh.sharedMaterial.SetFloat((string)property.GetRawConstantValue(), 0f);
             SceneKit.Wire(asset, "selfSkinnedMeshes", new[] { mesh });
             SceneKit.Wire(asset, "bodySkinnedMeshes", new SkinnedMeshRenderer[0]);
             if (isBody)
@@ -95,8 +100,58 @@ namespace Start
                 go.AddComponent<Animator>();
                 go.AddComponent<Animancer.AnimancerComponent>();
                 go.AddComponent<NewBodyController>().animationMapper = AnimationMap();
+                Face(go, mesh);
+                // The presets of the collection's characters (character_presets/<collection>_*.json beside the code).
+                var presets = Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "Data", "character_presets"), address.Split('/')[0] + "_*.json")
+                    .Select(f => new TextAsset(File.ReadAllText(f)) { name = Path.GetFileNameWithoutExtension(f) }).ToList();
+                SceneKit.Wire(go.AddComponent<CharacterPreset>(), "presets", presets);
             }
             return EngineHost.Prefab(go);
+        }
+
+        /// <summary>
+        /// The body's face (character_face.json beside the code): the blend shapes of its mesh, the lip-sync keys per
+        /// phoneme and the body keys per emotion; and the character's components that drive them.
+        /// </summary>
+        static void Face(GameObject body, SkinnedMeshRenderer mesh)
+        {
+            var face = JObject.Parse(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Data", "character_face.json")));
+            foreach (string shape in face["blendShapes"]) mesh.sharedMesh.AddBlendShapeFrame(shape, 100f, new Vector3[0], new Vector3[0], new Vector3[0]);
+            List<NewEmotion> Emotions(JToken item) => item["emotions"].Select(e => (NewEmotion)System.Enum.Parse(typeof(NewEmotion), (string)e)).ToList();
+            var blendshape = body.AddComponent<CharacterBlendshape>();
+            blendshape.lipsyncData = face["lipsync"].Select(item => new LipsyncEmoji
+            {
+                emotions = Emotions(item),
+                blendshapeKeys = new List<RendererBlendshapeKeyValuePair>
+                {
+                    new RendererBlendshapeKeyValuePair
+                    {
+                        Renderer = mesh,
+                        BlendshapeKeys = item["keys"].Select(k => new LipsyncBlendshapeKeys { phoneme = (string)k["phoneme"], key = (string)k["key"], maxWeight = (float)k["maxWeight"], renderer = mesh }).ToList(),
+                    },
+                },
+            }).ToList();
+            blendshape.bodyBlendshapeData = face["body"].Select(item => new EmotionBasedBody
+            {
+                emotions = Emotions(item),
+                blendshapeKeys = new List<BodyBlendshapeKeyValuePair>
+                {
+                    new BodyBlendshapeKeyValuePair
+                    {
+                        Renderer = mesh,
+                        BlendshapeKeys = item["keys"].Select(k => new BlendshapeKeys { key = (string)k["key"], maxWeight = (float)k["maxWeight"], renderer = mesh }).ToList(),
+                    },
+                },
+            }).ToList();
+            blendshape.renderers = new List<SkinnedMeshRenderer> { mesh };
+            SceneKit.Serialized(blendshape);
+            var entity = body.AddComponent<CharacterEntity>();
+            entity.animancer = body.GetComponent<Animancer.AnimancerComponent>();
+            entity.audioSource = body.AddComponent<AudioSource>();
+            entity.BodyControl = body.GetComponent<NewBodyController>();
+            entity.uLipSync = blendshape.uli = body.AddComponent<uLipSync.uLipSync>();
+            entity.dresser = body.GetComponent<MagicaDresser>();
+            entity.characterBlendshape = blendshape;
         }
 
         static NewMapGroup animationMap;

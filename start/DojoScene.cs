@@ -98,11 +98,11 @@ namespace Start
         static Dictionary<string, string> Copy() =>
             JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Path.Combine(Content.DataFolder, "dojo", "copy.json")));
 
-        /// <summary>Each collection configuration as an addressable asset; the references that the dojo lists.</summary>
+        /// <summary>Each collection configuration (the dojo's own too: the default character's) as an addressable asset; the references that the dojo lists.</summary>
         static List<AssetReference> RegisterConfigurations()
         {
             var references = new List<AssetReference>();
-            foreach (var config in Content.Configurations())
+            foreach (var config in Content.Configurations().Concat(Content.Configurations(Path.Combine(Content.DataFolder, "dojo", "collection_configurations.json"))))
             {
                 string guid = new Guid(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes("config/" + config.slug))).ToString("N");
                 AddressableContent.Register("config/" + config.slug, config, guid);
@@ -112,12 +112,12 @@ namespace Start
         }
 
         /// <summary>
-        /// The characters' content: a base model under "group/default/value" for each body row of the asset data, and each
+        /// The characters' content: a base model under "group/default/value" for each body row of the asset data (the dojo's own too), and each
         /// row's part under its address, as blank prefabs with the components that the render manager looks up.
         /// </summary>
         public static void RegisterCharacters()
         {
-            foreach (var file in Directory.GetFiles(Content.DataFolder, "asset_data_*.json"))
+            foreach (var file in Directory.GetFiles(Content.DataFolder, "asset_data_*.json").Concat(Directory.GetFiles(Path.Combine(Content.DataFolder, "dojo"), "asset_data_*.json")))
             {
                 foreach (var row in (JObject.Parse(File.ReadAllText(file))["data"] as JArray) ?? new JArray())
                 {
@@ -141,6 +141,23 @@ namespace Start
             prefab.GetComponent<ComponentAsset>().TraitType = traitType;
             SceneKit.Fill(prefab);
             return EngineHost.Prefab(prefab);
+        }
+
+        /// <summary>The character's animation map: for each act, a neutral rule that plays a blank one-second clip named after it.</summary>
+        static NewMapGroup Acts()
+        {
+            var mapper = ScriptableObject.CreateInstance<NewMapGroup>();
+            mapper.emotionActList = new List<NewEmotionRuleSO>();
+            foreach (NewAct act in Enum.GetValues(typeof(NewAct)))
+            {
+                var clip = new AnimationClip { name = "Neutral " + act };
+                clip.SetCurve("", typeof(Transform), "localPosition.y", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 0)));
+                var rule = ScriptableObject.CreateInstance<NewEmotionRuleSO>();
+                rule.act = act;
+                rule.mixable = new List<WeightedClipTransition> { new WeightedClipTransition { clip = new ClipTransition { Clip = clip } } };
+                mapper.emotionActList.Add(rule);
+            }
+            return mapper;
         }
 
         static GameObject Blank(string name, params Type[] components)
@@ -167,9 +184,8 @@ namespace Start
             var entity = prefab.GetComponent<CharacterEntity>();
             entity.GetSelf();
             entity.targetedCamera = camera;
-            var mapper = ScriptableObject.CreateInstance<NewMapGroup>();
-            mapper.emotionActList = new List<NewEmotionRuleSO>();
-            entity.BodyControl.animationMapper = mapper;
+            entity.BodyControl.animationMapper = Acts();
+            entity.audioSource.outputAudioMixerGroup = new UnityEngine.Audio.AudioMixerGroup { audioMixer = new UnityEngine.Audio.AudioMixer() };
             SceneKit.Fill(prefab);
             return EngineHost.Prefab(prefab);
         }

@@ -53,7 +53,8 @@ namespace Start
                 {
                     Console.WriteLine("> " + line);
                     try { waitFrames = Run(line); }
-                    catch (Exception e) { Console.WriteLine("! " + e.Message); }
+                    catch (LineException e) { Console.WriteLine("! " + e.Message); }
+                    catch (Exception e) { UnityEngine.Debug.LogException(e); }
                 }
                 else if (lines.IsCompleted) break;
                 EngineHost.Frame();
@@ -67,28 +68,32 @@ namespace Start
         /// <summary>Carries out one input line; gives the number of frames to wait before the next.</summary>
         public static int Run(string line)
         {
-            var parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            var parts = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return 0;
-            string arg(int i) => parts.Length > i ? parts[i] : throw new ArgumentException("missing argument: " + line);
+            string rest = parts.Length > 1 ? parts[1] : "";
+            // An object's name may hold spaces: for the actions that end with a value, the value is the last word.
+            int cut = rest.LastIndexOf(' ');
+            string path = cut > 0 ? rest.Substring(0, cut) : rest, value = cut > 0 ? rest.Substring(cut + 1) : "";
+            string arg(int i) => (i == 1 ? rest : value) is var a && a.Length > 0 ? a : throw new LineException("missing argument: " + line);
             switch (parts[0])
             {
                 case "click": Click(Get(arg(1))); return 0;
-                case "type": Type(Get(arg(1)), parts.Length > 2 ? parts[2] : ""); return 0;
-                case "pick": Pick(Get(arg(1)), int.Parse(arg(2))); return 0;
-                case "toggle": Widget<Toggle>(Get(arg(1))).isOn = arg(2) == "on"; return 0;
-                case "slide": Widget<Slider>(Get(arg(1))).value = float.Parse(arg(2), CultureInfo.InvariantCulture); return 0;
+                case "type": Type(Get(rest.Split(' ')[0]), rest.Contains(' ') ? rest.Substring(rest.IndexOf(' ') + 1) : ""); return 0;
+                case "pick": Pick(Get(path), int.Parse(arg(2))); return 0;
+                case "toggle": Widget<Toggle>(Get(path)).isOn = arg(2) == "on"; return 0;
+                case "slide": Widget<Slider>(Get(path)).value = float.Parse(arg(2), CultureInfo.InvariantCulture); return 0;
                 case "key": PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg(1), true)); return 0;
                 case "wait": return int.Parse(arg(1));
                 case "show": Console.Write(Show(Get(arg(1)))); return 0;
                 case "quit": Application.Quit(); return 0;
-                default: throw new ArgumentException("unknown action " + parts[0] + " (click, type, pick, toggle, slide, key, wait, show, quit)");
+                default: throw new LineException("unknown action " + parts[0] + " (click, type, pick, toggle, slide, key, wait, show, quit)");
             }
         }
 
-        static GameObject Get(string path) => SceneKit.Find(path) ?? throw new ArgumentException("no object at " + path);
+        static GameObject Get(string path) => SceneKit.Find(path) ?? throw new LineException("no object at " + path);
 
         static T Widget<T>(GameObject go) where T : Component =>
-            go.GetComponent<T>() ?? go.GetComponentsInChildren<T>(true).FirstOrDefault() ?? throw new ArgumentException("no " + typeof(T).Name + " at " + SceneKit.PathOf(go.transform));
+            go.GetComponent<T>() ?? go.GetComponentsInChildren<T>(true).FirstOrDefault() ?? throw new LineException("no " + typeof(T).Name + " at " + SceneKit.PathOf(go.transform));
 
         public static void Click(GameObject go)
         {
@@ -108,10 +113,13 @@ namespace Start
         {
             var tmp = go.GetComponent<TMP_Dropdown>();
             if (tmp) { tmp.value = index; return; }
-            var rows = go.GetComponentsInChildren<Button>(true).Where(b => b.name == "BtnSelect" && b.transform.parent.gameObject.activeSelf).ToArray();
-            var open = go.GetComponentsInChildren<Button>(true).FirstOrDefault(b => b.name == "BtnOpenDropdown");
+            // The project's list dropdown is opened first; its rows are shown wherever its list is.
+            var list = go.GetComponent<VelreLin.Tool.UI.UISettingDropdown>() ?? go.GetComponentsInChildren<VelreLin.Tool.UI.UISettingDropdown>(true).FirstOrDefault();
+            var open = list ? list.GetComponentsInChildren<Button>(true).FirstOrDefault(b => b.name == "BtnOpenDropdown") : null;
             if (open) Click(open.gameObject);
-            if (index < 0 || index >= rows.Length) throw new ArgumentException("no option " + index + " at " + SceneKit.PathOf(go.transform) + " (" + rows.Length + " shown)");
+            var root = list ? (GameObject)SceneKit.Read(list, "goDropdownListRoot") : go;
+            var rows = root.GetComponentsInChildren<Button>(true).Where(b => b.name == "BtnSelect" && b.transform.parent.gameObject.activeSelf).ToArray();
+            if (index < 0 || index >= rows.Length) throw new LineException("no option " + index + " at " + SceneKit.PathOf(go.transform) + " (" + rows.Length + " shown)");
             Click(rows[index].gameObject);
         }
 
@@ -139,10 +147,21 @@ namespace Start
                 if (slider) text.AppendLine(path + " [slider] " + slider.value.ToString(CultureInfo.InvariantCulture));
                 var group = t.GetComponent<CanvasGroup>();
                 if (group) text.AppendLine(path + " [group] " + (group.alpha > 0f ? "shown" : "hidden"));
+                var list = t.GetComponent<VelreLin.Tool.UI.UISettingDropdown>();
+                if (list) text.AppendLine(path + " [options] " + string.Join(", ", list.GetValues()));
                 var dropdown = t.GetComponent<TMP_Dropdown>();
                 if (dropdown) text.AppendLine(path + " [dropdown] " + dropdown.value + (dropdown.options.Count > dropdown.value && dropdown.value >= 0 ? " " + dropdown.options[dropdown.value].text : ""));
             }
             return text.ToString();
         }
+    }
+}
+
+namespace Start
+{
+    /// <summary>An input line that can't be carried out (no such object, widget or option).</summary>
+    public class LineException : Exception
+    {
+        public LineException(string message) : base(message) { }
     }
 }

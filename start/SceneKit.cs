@@ -90,11 +90,21 @@ namespace Start
         /// <summary>The object at the path (inactive ones too), or null.</summary>
         public static GameObject Find(string path)
         {
-            var parts = path.Split('/');
-            var current = EngineHost.Roots.FirstOrDefault(r => r.name == parts[0])?.transform;
-            for (int i = 1; i < parts.Length && current != null; i++)
-                current = Children(current).FirstOrDefault(c => c.name == parts[i]);
-            return current != null ? current.gameObject : null;
+            // A name may hold '/' itself (the code names some objects after their assets): the longest match wins.
+            foreach (var root in EngineHost.Roots)
+            {
+                var found = Match(root.transform, path);
+                if (found != null) return found.gameObject;
+            }
+            return null;
+        }
+
+        static Transform Match(Transform t, string path)
+        {
+            if (path == t.name) return t;
+            if (!path.StartsWith(t.name + "/")) return null;
+            string rest = path.Substring(t.name.Length + 1);
+            return Children(t).OrderByDescending(c => c.name.Length).Select(c => Match(c, rest)).FirstOrDefault(m => m != null);
         }
 
         public static IEnumerable<Transform> Children(Transform t)
@@ -124,12 +134,15 @@ namespace Start
         /// </summary>
         public static void Fill(GameObject root, int depth = 5)
         {
+            nesting++;
             foreach (var c in root.GetComponentsInChildren<MonoBehaviour>(true).ToArray())
                 if (IsProjectType(c.GetType())) FillComponent(c, depth);
             foreach (var c in root.GetComponentsInChildren<MonoBehaviour>(true).ToArray())
                 if (IsProjectType(c.GetType())) JoinUi(c);
-            filled.Clear();
+            if (--nesting == 0) filled.Clear();
         }
+
+        static int nesting;
 
         /// <summary>The same pass on one component alone (a manager whose other fields are the code's own state).</summary>
         public static void Fill(MonoBehaviour component)
@@ -199,6 +212,7 @@ namespace Start
             { typeof(SolriBex.Viewer.UIAssetList), c => FillComponent(Node<VelreLin.Tool.UI.UISettingDropdown>("Dropdown", c.transform, true), 3) },
             { typeof(VelreLin.Tool.UI.UISettingButtonSub), c => Node<TextMeshProUGUI>("Label", c.transform, true) },
             { typeof(SolriBex.Viewer.UIAssetSettingMenu), c => ScrollView(c) },
+            { typeof(SolriBex.Viewer.UIEmotionSequencerMenu), c => Wire(c, "_templatePrefab", Prefab<SolriBex.Viewer.UIEmotionSequencerTemplate>("UIEmotionSequencerTemplate")) },
             { typeof(SolriBex.Viewer.UICalendarMenu), c => ScrollView(c) },
             { typeof(SolriBex.Viewer.UIColorPicker), c => Node<HSVPicker.ColorPicker>("ColorPicker", c.transform, true) },
             {
@@ -210,6 +224,16 @@ namespace Start
                 }
             },
         };
+
+        /// <summary>A widget's prefab: an asset object out of the scene that carries the component, filled as a scene's are.</summary>
+        static GameObject Prefab<T>(string name) where T : MonoBehaviour
+        {
+            var go = Node(name, null, true);
+            go.SetActive(false);
+            go.AddComponent<T>();
+            Fill(go, 3);
+            return EngineHost.Prefab(go);
+        }
 
         /// <summary>A button as the editor makes one: its image, and its label as a child.</summary>
         static void ButtonShape(Button button)
@@ -309,17 +333,17 @@ namespace Start
                     if (m.IsSpecialName || m.IsGenericMethodDefinition) continue;
                     var ps = m.GetParameters();
                     if (ps.Length == 0 && m.Name.StartsWith("Btn") && m.ReturnType == typeof(void)) JoinButton(c, m.Name, fields);
+                    else if (ps.Length == 0 && m.Name.StartsWith("Toggle")) Join(Only<Toggle>(c, fields, t)?.onValueChanged, c, m.Name);
                     else if (ps.Length == 1 && ps[0].ParameterType == typeof(string) && (m.Name.Contains("Input") || m.Name.Contains("Text")))
                     {
-                        var input = Only<TMP_InputField>(c, fields);
+                        var input = Only<TMP_InputField>(c, fields, t);
                         if (input == null) continue;
                         bool end = m.Name.Contains("EditEnd") || m.Name.Contains("EndEdit");
                         Persist(end ? input.onEndEdit : input.onValueChanged, c, m.Name);
                     }
-                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(bool) && m.Name.Contains("Toggle")) Join(Only<Toggle>(c, fields)?.onValueChanged, c, m.Name);
-                    else if (ps.Length == 0 && m.Name.StartsWith("Toggle") && m.ReturnType == typeof(void)) Join(Only<Toggle>(c, fields)?.onValueChanged, c, m.Name);
-                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(float) && m.Name.Contains("Slider")) Join(Only<Slider>(c, fields)?.onValueChanged, c, m.Name);
-                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(int) && m.Name.Contains("Dropdown")) Join(Only<TMP_Dropdown>(c, fields)?.onValueChanged, c, m.Name);
+                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(bool) && m.Name.Contains("Toggle")) Join(Only<Toggle>(c, fields, t)?.onValueChanged, c, m.Name);
+                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(float) && m.Name.Contains("Slider")) Join(Only<Slider>(c, fields, t)?.onValueChanged, c, m.Name);
+                    else if (ps.Length == 1 && ps[0].ParameterType == typeof(int) && m.Name.Contains("Dropdown")) Join(Only<TMP_Dropdown>(c, fields, t)?.onValueChanged, c, m.Name);
                 }
             }
         }
@@ -329,10 +353,13 @@ namespace Start
             if (e != null) Persist(e, target, method);
         }
 
-        static T Only<T>(MonoBehaviour c, FieldInfo[] fields) where T : Component
+        /// <summary>The component's only widget of the kind: among those of the handler's own class first, else among all.</summary>
+        static T Only<T>(MonoBehaviour c, FieldInfo[] fields, Type declaring) where T : Component
         {
-            var found = fields.Where(f => typeof(T).IsAssignableFrom(f.FieldType)).Select(f => f.GetValue(c) as T).Where(v => v).ToArray();
-            return found.Length == 1 ? found[0] : null;
+            var all = fields.Where(f => typeof(T).IsAssignableFrom(f.FieldType)).ToArray();
+            var own = all.Where(f => f.DeclaringType == declaring).ToArray();
+            var chosen = own.Length == 1 ? own : all;
+            return chosen.Length == 1 ? chosen[0].GetValue(c) as T : null;
         }
 
         static void JoinButton(MonoBehaviour c, string method, FieldInfo[] fields)

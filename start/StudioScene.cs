@@ -76,6 +76,9 @@ namespace Start
             var picker = studioUI.GetComponentInChildren<UIColorPickerMenu>(true);
             var flexible = SceneKit.Node<FlexibleColorPicker>("flexibleColorPicker", picker.transform);
             SceneKit.Wire(picker, "flexibleColorPicker", flexible);
+            var mode = SceneKit.Node<TMP_Dropdown>("dropdownMode", picker.transform);
+            mode.AddOptions(new System.Collections.Generic.List<string> { "HEX", "RGBA", "HSLA" });
+            SceneKit.Wire(picker, "dropdownMode", mode);
             var pickerManager = root.GetComponentInChildren<ColorPickerManager>(true);
             SceneKit.Wire(pickerManager, "colorPicker", flexible);
             SceneKit.Wire(pickerManager, "colorPickerMenu", picker);
@@ -102,6 +105,24 @@ namespace Start
             contact.AddOptions(contacts);
             SceneKit.Wire(report, "contactDropdown", contact);
 
+            var rotate = SceneKit.Node<Slider>("sliderRotate", studioUI.GetComponentInChildren<UIRotateMenu>(true).transform);
+            rotate.minValue = -180f;
+            rotate.maxValue = 180f;
+            SceneKit.Wire(studioUI.GetComponentInChildren<UIRotateMenu>(true), "sliderRotate", rotate);
+
+            var smoothing = studioUI.GetComponentInChildren<UISmoothingConfigMenu>(true);
+            foreach (var part in new[] { "face", "body", "hand", "finger" })
+            {
+                SceneKit.Wire(smoothing, part + "SmoothHighValue", 0.8f);
+                SceneKit.Wire(smoothing, part + "SmoothLowValue", 0.3f);
+            }
+            var learnMore = SceneKit.Node<TextMeshProUGUI>("label", login.transform);
+            SceneKit.Wire(learnMore.gameObject.AddComponent<UITextLinkHandler>(), "useLinkInText", true);
+            SceneKit.Wire(login, "label", learnMore);
+            var reportButton = SceneKit.Node<Button>("reportButton", app.transform);
+            SceneKit.Wire(app, "reportButton", reportButton);
+            reportButton.gameObject.AddComponent<UITooltip>().targetTooltip = SceneKit.Node("Tooltip", reportButton.transform);
+
             var banner = SceneKit.Node<UIVersionBanner>(nameof(UIVersionBanner), ui.transform);
             SceneKit.Wire(banner, "speed", 100f);
             SceneKit.Node<UIBanner>(nameof(UIBanner), ui.transform);
@@ -109,6 +130,12 @@ namespace Start
 
             SceneKit.Fill(ui);
             SceneKit.Fill(root);
+            // Nothing initialises the report menu: the scene holds it hidden.
+            var reportGroup = (CanvasGroup)SceneKit.Read(report, "canvasGroup");
+            reportGroup.alpha = 0f;
+            reportGroup.interactable = reportGroup.blocksRaycasts = false;
+            var permissions = studioUI.GetComponentInChildren<UIPermissionMenu>(true);
+            foreach (var check in new[] { "checkCamera", "checkAccess" }) ((GameObject)SceneKit.Read(permissions, check)).SetActive(false);
             ui.SetActive(true);
             root.SetActive(true);
         }

@@ -8,6 +8,7 @@ using SolriBex.Viewer;
 using SolriBex.Viewer.Manager;
 using SolriBex.Viewer.DataManagement.Enum;
 using UnityEngine;
+using UnityEngine.Rendering;
 using VelreLin.Shader.Shadow;
 using VelreLin.Tool.UI;
 
@@ -60,7 +61,13 @@ namespace Start
             SceneKit.Wire(cameraManager, "trZoom", zoom);
             SceneKit.Wire(cameraManager, "cameraBackground", SceneKit.Node<Camera>("Background Camera", cameraManager.transform));
 
+            SceneKit.Node<CinemachineVirtualCamera>("Virtual Camera", cameraManager.transform);
+            var showcase = SceneKit.Node<CameraShowcaseManager>("CameraShowcase");
+            showcase.gameObject.SetActive(false);
+            SceneKit.Fill(showcase);
             SceneKit.Node<Light>("Directional Light", root.transform);
+            // The project's graphics settings: the render pipeline asset.
+            GraphicsSettings.defaultRenderPipeline = ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset>();
             SceneKit.Wire(viewer, "spawnPoint", SceneKit.Node("SpawnPoint", root.transform).transform);
             var shadowPrefab = SceneKit.Node("ShadowManager");
             shadowPrefab.SetActive(false);
@@ -78,6 +85,10 @@ namespace Start
             // The record studio's render gate preview is the UI's own preview panel.
             SceneKit.Wire(ui.GetComponentInChildren<UIRecorderStudioMenu>(true), "uiRenderGatePreview", ui.GetComponentInChildren<UIRecorderStudioPreview>(true));
             SceneKit.Fill(ui);
+            // What the scene sets in the inspector: the phonemes of the emotion menus, the lip-sync test clips.
+            foreach (var menu in ui.GetComponentsInChildren<UIEmotionMenu>(true)) SceneKit.Wire(menu, "letters", new[] { "A", "I", "U", "E", "O", "N" });
+            SceneKit.Wire(ui.GetComponentInChildren<UILipsyncPreviewMenu>(true), "clipsForTest",
+                new List<AudioClip> { AudioClip.Create("test_voice_short", 44100, 1, 44100, false), AudioClip.Create("test_voice_long", 3 * 44100, 1, 44100, false) });
             SceneKit.Wire(viewer, "goUIManagerRoot", ui);
             SceneKit.Wire(viewer, "uiCanvas", canvas);
             SceneKit.Fill(viewer);
@@ -85,6 +96,7 @@ namespace Start
             Content.Environments(settings);
             ui.SetActive(true);
             root.SetActive(true);
+            showcase.gameObject.SetActive(true);
         }
     }
 }

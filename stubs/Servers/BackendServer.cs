@@ -17,16 +17,17 @@ namespace Servers
     /// <summary>
     /// The REST API under the code's REST base. It holds accounts, sessions, codes and uploads in memory, from what
     /// earlier requests stored: an e-mail code is printed on the console (never mailed); a wallet signs the nonce of
-    /// its challenge; an account is given the trial byte of data/backend/bytes.json, whose countdown runs from the
-    /// account's first sign-in on this server's clock. An owned byte is given only by a caller's own GiveByte.
+    /// its challenge; a new e-mail account is given the trial byte of data/backend/bytes.json, whose countdown runs
+    /// from the account's creation on this server's clock; a wallet account starts with none. An owned byte is given
+    /// only by a caller's own GiveByte.
     /// </summary>
     public class BackendServer : HttpStandIn
     {
         public override string Name => "backend";
         public override int DefaultPort => 8702;
 
-        /// <summary>How long the trial lasts from the account's creation (BACKEND_TRIAL_SECONDS, else 120 s).</summary>
-        public int TrialSeconds { get; set; } = int.TryParse(Environment.GetEnvironmentVariable("BACKEND_TRIAL_SECONDS"), out var s) ? s : 120;
+        /// <summary>How long the trial lasts from the account's creation.</summary>
+        public int TrialSeconds { get; set; } = 120;
 
         /// <summary>How long an e-mail code stays valid.</summary>
         public TimeSpan CodeLifetime { get; set; } = TimeSpan.FromMinutes(10);
@@ -42,6 +43,7 @@ namespace Servers
             public readonly List<JObject> Bytes = new List<JObject>();
             public readonly List<(int Id, string Color)> Colors = new List<(int, string)>();
             public readonly List<(int Id, string Url)> Uploads = new List<(int, string)>();
+            public readonly List<JObject> Events = new List<JObject>();
         }
 
         readonly object gate = new object();
@@ -85,6 +87,7 @@ namespace Servers
         }
 
         static readonly Regex build = new Regex(@"^/ms/chat-bot/v1/builds/(\d+)/([^/]+)$");
+        static readonly Regex stream = new Regex(@"^/ms/chatbot/v1/avatars/(\d+)/stream_messages$");
         static readonly Regex upload = new Regex(@"^/ms/media-upload/v1/bytes/background-images/(\d+)$");
 
         protected override Response Handle(HttpListenerRequest request, string body) => Handle(request, body, null);
@@ -105,6 +108,7 @@ namespace Servers
                     case "POST /ms/auth/svc/v1/authorize": return Authorize(Body(body));
                     case "PUT /ms/web3/svc/v1/bytes/asset": return Asset(request, Body(body));
                 }
+                if (method == "POST" && stream.IsMatch(path)) return Stream(Body(body));
                 var account = Bearer(request);
                 if (account == null) return Error(401, "not signed in");
                 var m = build.Match(path);
@@ -122,6 +126,7 @@ namespace Servers
                     case "GET /ms/media-upload/v1/bytes/background-images":
                         return Json(new { background_images = account.Uploads.Select(u => new { id = u.Id, image_url = u.Url, account_id = account.Id }) });
                     case "POST /ms/media-upload/v1/bytes/background-images": return Upload(request, account, bytes);
+                    case "POST /ms/events/track/": return Track(account, Body(body));
                     case "GET /ms/media-upload/v1/bytes/colors": return Json(new { byte_colors = account.Colors.AsEnumerable().Reverse().Select(c => new { id = c.Id, color = c.Color }) });
                 }
                 m = upload.Match(path);
@@ -130,6 +135,39 @@ namespace Servers
                 return null;
             }
         }
+
+        #region Chat stream and tracking
+
+        /// <summary>
+        /// The chatbot's reply, streamed as server-sent lines: the last user message said back, a word a chunk, then
+        /// a final "done" chunk.
+        /// </summary>
+        Response Stream(JObject body)
+        {
+            var last = (body["messages"] as JArray)?.LastOrDefault(m => (string)m["role"] == "user");
+            if (last == null) return Error(400, "messages with a user message are required");
+            var words = ("You said: " + (string)last["content"]).Split(' ');
+            var lines = words.Select((w, i) => "data: " + JsonConvert.SerializeObject(new { action = "message", content = new[] { w + (i < words.Length - 1 ? " " : "") }, emotion = "neutral" }))
+                .Append("data: " + JsonConvert.SerializeObject(new { action = "done", content = new string[0], emotion = "neutral" }));
+            return Response.Text(200, string.Join("\n", lines) + "\n", "text/event-stream");
+        }
+
+        /// <summary>A tracking event of the signed-in account, kept with the account.</summary>
+        Response Track(Account account, JObject body)
+        {
+            if (string.IsNullOrEmpty((string)body["event_name"])) return Error(400, "event_name is required");
+            account.Events.Add(body);
+            Log("backend: event " + (string)body["event_type"] + "/" + (string)body["event_name"] + " of account " + account.Id);
+            return Json(new { status = "ok" });
+        }
+
+        /// <summary>The events tracked for the account of the address (or wallet).</summary>
+        public IReadOnlyList<JObject> EventsOf(string emailOrWallet)
+        {
+            lock (gate) return accounts.FirstOrDefault(a => string.Equals(a.Email ?? a.Wallet, emailOrWallet, StringComparison.OrdinalIgnoreCase))?.Events.ToList();
+        }
+
+        #endregion
 
         #region Sign-in
 
@@ -178,7 +216,8 @@ namespace Servers
         Account NewAccount(string type, string email, string wallet)
         {
             var account = new Account { Id = nextId++, Type = type, Email = email, Wallet = wallet, TrialStart = Clock() };
-            foreach (var entry in catalogue.Where(b => (bool)b["trial"])) account.Bytes.Add((JObject)entry["build"].DeepClone());
+            if (type == "email")
+                foreach (var entry in catalogue.Where(b => (bool)b["trial"])) account.Bytes.Add((JObject)entry["build"].DeepClone());
             accounts.Add(account);
             return account;
         }
@@ -241,6 +280,7 @@ namespace Servers
             if (type != "image" && type != "color") return Error(400, "background_type must be image or color");
             b["background"] = (string)body["background"];
             b["background_type"] = type;
+            Log("backend: byte " + b["byte_id"] + " of account " + account.Id + ": background " + type + " " + b["background"]);
             if (type == "color")
             {
                 account.Colors.RemoveAll(c => string.Equals(c.Color, (string)body["background"], StringComparison.OrdinalIgnoreCase));

@@ -314,6 +314,7 @@ namespace UnityEngine
                     if (EngineHost.ThrowExceptions) throw;
                     return;
                 }
+                // The routine may have stopped its own coroutine meanwhile (StopAllCoroutines from inside it).
                 if (Done) return;
                 if (!moved) { stack.Pop(); continue; }
                 var current = top.Current;

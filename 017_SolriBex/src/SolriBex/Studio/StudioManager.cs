@@ -1,4 +1,3 @@
-using System;
 using Cysharp.Threading.Tasks;
 using Loyalty;
 using SolriBex.EnvironmentManagement;
@@ -34,7 +33,6 @@ namespace SolriBex.Studio
 
         private ChallengeResponse _challenge;
         private string _walletAddress;
-        private bool _cameraGranted, _accessGranted;
 
         private void Awake()
         {
@@ -45,6 +43,7 @@ namespace SolriBex.Studio
         private void Start()
         {
             ui.Initialization();
+            ui.SetTargetAvatar(null);
             backgroundManager.Initialize();
             colorPickerManager.Initialization();
             virtualCameraManager.Initialization();
@@ -190,7 +189,6 @@ namespace SolriBex.Studio
                     ui.HideFreeTrialBanner();
                 }
 
-                ui.SetTargetAvatar(null);
                 backgroundManager.FetchPresets(avatarSelectionManager.SelectedSymbol).Forget();
                 backgroundManager.FetchUploadedBackgrounds().Forget();
                 backgroundManager.FetchRecentColors().Forget();
@@ -285,23 +283,21 @@ namespace SolriBex.Studio
             ui.OnCameraRequested += permissionManager.RequestCameraAccess;
             ui.OnRequestAccessibility += permissionManager.RequestAccessibilityAccess;
             ui.OnAccessibilityRequested += permissionManager.RequestAccessibilityAccess;
-            permissionManager.OnCameraAccessGranted += () => Granted(ref _cameraGranted, ui.GrantCamera);
+            permissionManager.OnCameraAccessGranted += () =>
+            {
+                ui.GrantCamera();
+                ui.HidePermission();
+            };
             permissionManager.OnCameraAccessDenied += ui.RevokeCamera;
-            permissionManager.OnAccessibilityAccessGranted += () => Granted(ref _accessGranted, ui.GrantAccess);
+            permissionManager.OnAccessibilityAccessGranted += () =>
+            {
+                ui.GrantAccess();
+                ui.SetRestart(true);
+            };
             permissionManager.OnAccessibilityAccessDenied += ui.RevokeAccess;
             ui.OnRestartApp += Application.Quit;
 
             ui.OnReportSubmitted += report => reportManager.SendReport(report, avatarSelectionManager.SelectedAvatar);
-        }
-
-        /// <summary>Shows the grant; once camera and accessibility are both granted, the permissions screen closes.</summary>
-        private void Granted(ref bool granted, Action show)
-        {
-            granted = true;
-            show();
-            ui.SetRestart(_cameraGranted && _accessGranted);
-            if (_cameraGranted && _accessGranted)
-                ui.HidePermission();
         }
 
         #endregion
