@@ -74,7 +74,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void Calendar_DownloadsThePreOrderSheet_GroupsByDate_AndOpensANote()
+        public void Calendar_DownloadsThePreOrderSheet_GroupsByDate_OpensANote_AndARowLoadsItsNft()
         {
             StartViewer();
             var calendar = Find("UI/UICalendarMenu");
@@ -85,6 +85,10 @@ namespace Program.Tests
             var first = calendar.GetComponentsInChildren<UICalendarNftItem>()[0];
             Host.Click(SceneKit.Children(first.transform).First(c => c.name == "btnNoteStudio").gameObject);
             Assert.Equal("Hairband clips the left ear", Text("UI/UIPrompt/txtMessage"));
+
+            var second = calendar.GetComponentsInChildren<UICalendarNftItem>()[1];
+            Host.Click(SceneKit.Children(second.transform).First(c => c.name == "btnNftId").gameObject);
+            Assert.True(EngineHost.RunUntil(() => Find("Viewer/SpawnPoint/az/skin/blue") != null, 300));
         }
 
         [Fact]
@@ -109,6 +113,15 @@ namespace Program.Tests
             Host.Run("click UI/UIAdminMenu/_updateAllBtn");
             Assert.True(EngineHost.RunUntil(() => backend.Assets.Count == 3, 200));
             Assert.StartsWith("Update Successfull!", Find("UI/UIAdminMenu/_traitsUpdateStatus").GetComponentInChildren<TMPro.TMP_Text>().text);
+
+            Host.Run("pick UI/UIAssetMenu/dropdownJsonSource " + (int)JsonSource.Tordelio_Stagging);
+            Host.Run("type UI/UIAssetMenu/inputNftId 2");
+            Host.Run("click UI/UIAssetMenu/BtnApplyNft");
+            EngineHost.RunFrames(50);
+            backend.Assets.Clear();
+            Host.Run("click UI/UIAdminMenu/_updateCurrentBtn");
+            Assert.True(EngineHost.RunUntil(() => backend.Assets.Count == 1, 200));
+            Assert.Equal(2, (int)backend.Assets[0]["token_id"]);
         }
 
         [Fact]
@@ -187,17 +200,15 @@ namespace Program.Tests
         }
     
         /// <summary>
-        /// Builds the tool's scene, sets the staging environment through the JSON source (then back to OpenSea), and
-        /// loads token 0 of AZ.
+        /// Builds the tool's scene and loads token 0 of AZ from the staging backend's metadata (the JSON source that
+        /// sets the environment whose TTS_URL the tool speaks through).
         /// </summary>
         GameObject StartTool()
         {
             RenderToolScene.Build(Servers());
             Assert.True(EngineHost.RunUntil(() => Find("UI/UIIntro/goViewerReady").activeSelf && !Find("UI/UINowLoading").activeSelf, 300));
-            Host.Run("pick UI/UIAssetMenu/dropdownJsonSource " + (int)JsonSource.Tordelio_Stagging);
-            EngineHost.RunFrames(20);
-            Host.Run("pick UI/UIAssetMenu/dropdownJsonSource " + (int)JsonSource.OpenSea);
             Host.Run("pick UI/UIAssetMenu/collectionList " + (int)NFTGroup.AZ);
+            Host.Run("pick UI/UIAssetMenu/dropdownJsonSource " + (int)JsonSource.Tordelio_Stagging);
             EngineHost.RunFrames(30);
             Host.Run("type UI/UIAssetMenu/inputNftId 0");
             Host.Run("click UI/UIAssetMenu/BtnApplyNft");
