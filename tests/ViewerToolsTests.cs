@@ -83,6 +83,7 @@ namespace Program.Tests
             Assert.Contains(requests, l => l.Contains("/AZ_SHEET/pub?gid=1"));
 
             var first = calendar.GetComponentsInChildren<UICalendarNftItem>()[0];
+            Assert.True(SceneKit.Children(first.transform).First(c => c.name == "goUpComing").gameObject.activeSelf);
             Host.Click(SceneKit.Children(first.transform).First(c => c.name == "btnNoteStudio").gameObject);
             Assert.Equal("Hairband clips the left ear", Text("UI/UIPrompt/txtMessage"));
 

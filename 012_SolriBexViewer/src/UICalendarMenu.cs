@@ -178,9 +178,7 @@ namespace SolriBex.Viewer
                     nftItem.OnNftIdPressed = OnLoadNft;
                     nftItem.OnPrompt = OnPrompt;
                     nftItem.Init(nft);
-                    // SetAsPast receives true for dates after now, i.e. the flag is set for future
-                    // releases as written.
-                    nftItem.SetAsPast(date > DateTime.Now);
+                    nftItem.SetAsPast(date < DateTime.Now);
                 }
             }
         }
