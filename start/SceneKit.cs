@@ -215,6 +215,14 @@ namespace Start
             { typeof(SolriBex.Viewer.UIEmotionSequencerMenu), c => Wire(c, "_templatePrefab", Prefab<SolriBex.Viewer.UIEmotionSequencerTemplate>("UIEmotionSequencerTemplate")) },
             { typeof(SolriBex.Viewer.UICalendarMenu), c => ScrollView(c) },
             { typeof(SolriBex.Viewer.UIColorPicker), c => Node<HSVPicker.ColorPicker>("ColorPicker", c.transform, true) },
+            {
+                typeof(SolriBex.Viewer.UIAdminMenu), c =>
+                {
+                    var status = (GameObject)Read(c, "_traitsUpdateStatus");
+                    status.AddComponent<Image>();
+                    Node<TextMeshProUGUI>("Text", status.transform, true);
+                }
+            },
         };
 
         /// <summary>A widget's prefab: an asset object out of the scene that carries the component, filled as a scene's are.</summary>

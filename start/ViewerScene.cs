@@ -36,6 +36,7 @@ namespace Start
         public static void Build(Settings settings)
         {
             Content.RegisterAll(settings);
+            ProjectAssets.Copy();
             var root = SceneKit.Node("Viewer");
             root.SetActive(false);
             var viewer = root.AddComponent<ViewerManager>();
@@ -81,6 +82,8 @@ namespace Start
             foreach (var section in System.Enum.GetNames(typeof(UISectionType))) SceneKit.Node<UIDebugTabItem>(section, tabs);
             var animation = SceneKit.Node<UIAnimationMenu>(nameof(UIAnimationMenu), ui.transform);
             foreach (var panel in animationPanels) SceneKit.Node(panel.Name, animation.transform).AddComponent(panel);
+            // The record studio's render gate preview is the UI's own preview panel.
+            SceneKit.Wire(ui.GetComponentInChildren<UIRecorderStudioMenu>(true), "uiRenderGatePreview", ui.GetComponentInChildren<UIRecorderStudioPreview>(true));
             SceneKit.Fill(ui);
             // What the scene sets in the inspector: the phonemes of the emotion menus, the lip-sync test clips.
             foreach (var menu in ui.GetComponentsInChildren<UIEmotionMenu>(true)) SceneKit.Wire(menu, "letters", new[] { "A", "I", "U", "E", "O", "N" });
