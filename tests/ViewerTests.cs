@@ -72,6 +72,17 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void LogIn_WithTheSheetHostDown_ShowsTheDownloadError()
+        {
+            StartViewer();
+            content.Stop();
+            LogIn("alice", "wonder");
+            Assert.True(EngineHost.RunUntil(() => Find("UI/UIUserLogin/goError").activeSelf, 300));
+            Assert.NotEqual("", Text("UI/UINowLoading/txtErrorLog"));
+            Assert.Equal("GUEST(Guest)", Text("UI/UIUserInfo/txtUserName"));
+        }
+
+        [Fact]
         public void ChooseCollection_ListsItsTraitsAndCalendar()
         {
             StartViewer();
