@@ -65,6 +65,11 @@ namespace Program.Tests
             LogIn("alice", "wonder");
             Assert.True(EngineHost.RunUntil(() => Text("UI/UIUserInfo/txtUserName") == "alice(Admin)", 200));
             Assert.Equal("==== alice ====", Text("UI/UIIntro/txtUserName"));
+            Assert.False(Find("UI/UIAdminMenu/sectionNewCollection/goNoAccess").activeSelf);
+            Host.Run("click UI/UIUserInfo/uiBtnLogin");
+            LogIn("bob", "builder");
+            Assert.True(EngineHost.RunUntil(() => Text("UI/UIUserInfo/txtUserName") == "bob(Artist_3D)", 200));
+            Assert.True(Find("UI/UIAdminMenu/sectionNewCollection/goNoAccess").activeSelf);
 
             Host.Run("click UI/UIUserInfo/uiBtnLogout");
             EngineHost.RunFrames(5);
