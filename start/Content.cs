@@ -154,6 +154,15 @@ namespace Start
             entity.characterBlendshape = blendshape;
         }
 
+        /// <summary>The character's showcase camera, as its prefab holds it: a targeted camera with its free-look rig and offset.</summary>
+        public static TargetedCamera ShowcaseCamera(Transform character)
+        {
+            var camera = SceneKit.Node<TargetedCamera>("Showcase Camera", character);
+            SceneKit.Wire(camera, "_freeLookCamera", camera.gameObject.AddComponent<Cinemachine.CinemachineFreeLook>());
+            SceneKit.Wire(camera, "_cameraOffset", camera.gameObject.AddComponent<Cinemachine.CinemachineCameraOffset>());
+            return camera;
+        }
+
         static NewMapGroup animationMap;
 
         /// <summary>

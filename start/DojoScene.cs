@@ -252,13 +252,9 @@ namespace Start
             var bodyData = typeof(MagicaDresser).GetNestedType("SkinnedMeshData", System.Reflection.BindingFlags.NonPublic);
             var bodyList = (System.Collections.IList)SceneKit.Read(prefab.GetComponent<MagicaDresser>(), "skinnedMeshDatas");
             bodyList.Add(Activator.CreateInstance(bodyData, ScriptableObject.CreateInstance<BodyPartType>(), body));
-            var showcase = SceneKit.Node("Showcase Camera", prefab.transform);
-            var camera = showcase.AddComponent<TargetedCamera>();
-            SceneKit.Wire(camera, "_freeLookCamera", showcase.AddComponent<CinemachineFreeLook>());
-            SceneKit.Wire(camera, "_cameraOffset", showcase.AddComponent<CinemachineCameraOffset>());
             var entity = prefab.GetComponent<CharacterEntity>();
             entity.GetSelf();
-            entity.targetedCamera = camera;
+            entity.targetedCamera = Content.ShowcaseCamera(prefab.transform);
             entity.BodyControl.animationMapper = Acts();
             entity.audioSource.outputAudioMixerGroup = new UnityEngine.Audio.AudioMixerGroup { audioMixer = new UnityEngine.Audio.AudioMixer() };
             SceneKit.Fill(prefab);

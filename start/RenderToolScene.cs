@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Cinemachine;
 using InternalTool;
 using Newtonsoft.Json.Linq;
 using SolriBex.Viewer;
@@ -96,9 +95,7 @@ namespace Start
                 if (!prefab.GetComponent(type)) prefab.AddComponent(type);
             var entity = prefab.GetComponent<CharacterEntity>();
             entity.GetSelf();
-            entity.targetedCamera = SceneKit.Node<TargetedCamera>("Showcase Camera", prefab.transform);
-            foreach (var (field, part) in new[] { ("_freeLookCamera", typeof(CinemachineFreeLook)), ("_cameraOffset", typeof(CinemachineCameraOffset)) })
-                SceneKit.Wire(entity.targetedCamera, field, entity.targetedCamera.gameObject.AddComponent(part));
+            entity.targetedCamera = Content.ShowcaseCamera(prefab.transform);
             SceneKit.Fill(prefab);
             return EngineHost.Prefab(prefab);
         }
