@@ -54,15 +54,6 @@ namespace Start
             }
         }
 
-        /// <summary>A blank prefab: an asset object out of the scene, with the given components.</summary>
-        public static GameObject Prefab(string name, params System.Type[] components)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            foreach (var type in components) go.AddComponent(type);
-            return EngineHost.Prefab(go);
-        }
-
         /// <summary>
         /// A trait's blank prefab, with what the loaders look up on it: its ComponentAsset (trait type, body or not), a
         /// skinned mesh with its material; a body also carries the dresser that equips the other parts, and the
