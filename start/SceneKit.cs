@@ -149,7 +149,7 @@ namespace Start
         {
             FillComponent(component, 5);
             JoinUi(component);
-            filled.Clear();
+            if (nesting == 0) filled.Clear();
         }
 
         /// <summary>What the engine's serializer gives a component's empty fields (lists, arrays, strings, plain objects), and no placeholders.</summary>
