@@ -113,10 +113,15 @@ namespace Start
         {
             var tmp = go.GetComponent<TMP_Dropdown>();
             if (tmp) { tmp.value = index; return; }
-            // The project's list dropdown is opened first; its rows are shown wherever its list is.
+            // The project's list dropdown is opened first, and a frame runs so that the rows it rebuilt replace the old ones
+            // (Destroy takes effect at the frame's end); its rows are shown wherever its list is.
             var list = go.GetComponent<VelreLin.Tool.UI.UISettingDropdown>() ?? go.GetComponentsInChildren<VelreLin.Tool.UI.UISettingDropdown>(true).FirstOrDefault();
             var open = list ? list.GetComponentsInChildren<Button>(true).FirstOrDefault(b => b.name == "BtnOpenDropdown") : null;
-            if (open) Click(open.gameObject);
+            if (open)
+            {
+                Click(open.gameObject);
+                EngineHost.Frame();
+            }
             var root = list ? (GameObject)SceneKit.Read(list, "goDropdownListRoot") : go;
             var rows = root.GetComponentsInChildren<Button>(true).Where(b => b.name == "BtnSelect" && b.transform.parent.gameObject.activeSelf).ToArray();
             if (index < 0 || index >= rows.Length) throw new LineException("no option " + index + " at " + SceneKit.PathOf(go.transform) + " (" + rows.Length + " shown)");
@@ -151,6 +156,11 @@ namespace Start
                 if (list) text.AppendLine(path + " [options] " + string.Join(", ", list.GetValues()));
                 var dropdown = t.GetComponent<TMP_Dropdown>();
                 if (dropdown) text.AppendLine(path + " [dropdown] " + dropdown.value + (dropdown.options.Count > dropdown.value && dropdown.value >= 0 ? " " + dropdown.options[dropdown.value].text : ""));
+                // What the screen would show of a camera: its field of view and background colour; of a free-look rig, its lens.
+                var camera = t.GetComponent<Camera>();
+                if (camera) text.AppendLine(path + " [camera] fov " + camera.fieldOfView.ToString(CultureInfo.InvariantCulture) + " background " + camera.backgroundColor);
+                var freeLook = t.GetComponent<Cinemachine.CinemachineFreeLook>();
+                if (freeLook) text.AppendLine(path + " [free look] fov " + freeLook.m_Lens.FieldOfView.ToString(CultureInfo.InvariantCulture) + " priority " + freeLook.Priority);
             }
             return text.ToString();
         }

@@ -33,7 +33,6 @@ namespace Start
             var builder = viewer.GetComponent<AssetBuilder>();
             var spawnPoint = (Transform)SceneKit.Read(viewer.GetComponent<ViewerManager>(), "spawnPoint");
 
-            SceneKit.Node<UnityEngine.EventSystems.EventSystem>("EventSystem");
             var root = SceneKit.Node("RenderTool", null, true);
             root.SetActive(false);
             root.AddComponent<Canvas>();
@@ -68,6 +67,9 @@ namespace Start
             SceneKit.Wire(avatars, "cameraUI", cameraSetup.gameObject);
             SceneKit.Wire(avatars, "facePrefabs", BodyRows().Select(r => Character(Content.AssetPrefab(r.Address, r.Trait, true))).ToList());
             SceneKit.Fill(root);
+            // The chat and delay toggles are one choice of the act's input: the scene holds them in one toggle group.
+            var inputTypes = root.AddComponent<ToggleGroup>();
+            foreach (var toggle in new[] { "_chatToggle", "_delayToggle" }) ((Toggle)SceneKit.Read(demo, toggle)).group = inputTypes;
 
             foreach (var path in (Environment.GetEnvironmentVariable(FileDialogVariable) ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
                 SFB.StandaloneFileBrowser.QueueSelection(path);

@@ -255,8 +255,9 @@ namespace Start
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(type);
             if (!typeof(UnityEngine.Object).IsAssignableFrom(type))
             {
-                if (type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute)) && type.GetConstructor(Type.EmptyTypes) != null && !typeof(Delegate).IsAssignableFrom(type))
-                    return FillPlain(Activator.CreateInstance(type), depth);
+                // As the engine's serializer does, a class with no parameterless constructor is created uninitialised.
+                if (type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute)) && !typeof(Delegate).IsAssignableFrom(type))
+                    return FillPlain(type.GetConstructor(Instance, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type), depth);
                 return null;
             }
             if (depth <= 0) return null;

@@ -61,10 +61,14 @@ namespace Start
             SceneKit.Wire(cameraManager, "trZoom", zoom);
             SceneKit.Wire(cameraManager, "cameraBackground", SceneKit.Node<Camera>("Background Camera", cameraManager.transform));
 
-            SceneKit.Node<CinemachineVirtualCamera>("Virtual Camera", cameraManager.transform);
-            var showcase = SceneKit.Node<CameraShowcaseManager>("CameraShowcase");
-            showcase.gameObject.SetActive(false);
-            SceneKit.Fill(showcase);
+            // The post-processing volume of the virtual camera, below the camera manager.
+            SceneKit.Node<CinemachineVirtualCamera>("Virtual Camera", cameraManager.transform).gameObject.AddComponent<Volume>();
+            // The showcase camera that the Dojo camera panel drives (the project's TargetedCamera and its free-look rig),
+            // and the event system whose pointer it asks about.
+            var showcase = SceneKit.Node("CameraShowcase");
+            showcase.SetActive(false);
+            SceneKit.Fill(Content.ShowcaseCamera(showcase.transform));
+            SceneKit.Node<UnityEngine.EventSystems.EventSystem>("EventSystem");
             SceneKit.Node<Light>("Directional Light", root.transform);
             // The project's graphics settings: the render pipeline asset.
             GraphicsSettings.defaultRenderPipeline = ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset>();
@@ -95,8 +99,9 @@ namespace Start
 
             Content.Environments(settings);
             ui.SetActive(true);
+            // Of the two virtual cameras of equal priority, the viewer's is enabled last, so it is live until the showcase is focused.
+            showcase.SetActive(true);
             root.SetActive(true);
-            showcase.gameObject.SetActive(true);
         }
     }
 }

@@ -155,6 +155,8 @@ namespace Program.Tests
             Host.Run("pick UI/UIAssetMenu/AssetList-gender 2");
             EngineHost.RunFrames(5);
             Assert.True(Rows("AssetList-hair") < before);
+            Host.Run("pick UI/UIAssetMenu/AssetList-hair 1");
+            Assert.True(EngineHost.RunUntil(() => Parts().Contains("az/hair/long_female"), 300));
         }
     
         void LoadToken(int id)
@@ -231,6 +233,7 @@ namespace Program.Tests
             Host.Run("slide UI/UICollectionMenu/uiCameraFOV/slider 20");
             Host.Run("click UI/UICollectionMenu/BtnSavePreset");
             Host.Run("slide UI/UIDojoCameraMenu/_fovInput/slider 50");
+            Assert.Equal(50f, Find("CameraShowcase/Showcase Camera").GetComponent<Cinemachine.CinemachineFreeLook>().m_Lens.FieldOfView);
             Host.Run("click UI/UIDojoCameraMenu/_saveButton");
             var file = System.IO.Path.Combine(Application.dataPath, "_SolriBex", "Resources", "data", "collection", "collection_data_AZ.json");
             var saved = Newtonsoft.Json.JsonConvert.DeserializeObject<SolriBex.DataManagement.Data.CollectionData>(System.IO.File.ReadAllText(file));
@@ -303,6 +306,10 @@ namespace Program.Tests
             Assert.False(((UnityEngine.Rendering.Universal.UniversalRenderPipelineAsset)UnityEngine.Rendering.GraphicsSettings.currentRenderPipeline).supportsHDR);
             Host.Run("slide UI/UIAmbienceMenu/uiLightIntensity/slider 0.5");
             Assert.Equal(0.5f, Find("Viewer/Directional Light").GetComponent<Light>().intensity, 3);
+            Host.Run("toggle UI/UISettingMenu/UISettingGraphicMenu/uiPostProcessing/toggle off");
+            Assert.False(Find("Viewer/CameraManager/Virtual Camera").GetComponent<UnityEngine.Rendering.Volume>().enabled);
+            Host.Run("click UI/UIAmbienceMenu/uiCameraBackgroundColor/UISettingColorItem-red");
+            Assert.Equal(Color.red, Find("Viewer/CameraManager/Background Camera").GetComponent<Camera>().backgroundColor);
         }
     
         [Fact]

@@ -223,16 +223,21 @@ namespace Program.Tests
         public void Play_CountsDown_SpeaksEachChatActOnTheCharacter_ThenTheEditingUiComesBack_AndSpaceStops()
         {
             var body = StartTool();
-            Host.Run("pick RenderTool/_voiceSettingDropdown 1");
+            // A chat act before a voice is picked (the voice then speaks it again), a delay, and a chat act again.
             Host.Run("type RenderTool/_chatInputField Hello there, welcome to the show");
             Host.Run("click RenderTool/_inputActButton");
+            Host.Run("pick RenderTool/_voiceSettingDropdown 1");
             Host.Run("toggle RenderTool/_delayToggle on");
             Host.Run("type RenderTool/_delayInputField 0.5");
+            Host.Run("click RenderTool/_inputActButton");
+            Host.Run("toggle RenderTool/_chatToggle on");
+            Host.Run("type RenderTool/_chatInputField Bye");
             Host.Run("click RenderTool/_inputActButton");
             Host.Run("toggle RenderTool/Acts/ActRow(Clone)/_animationToggle on");
             Host.Run("pick RenderTool/Acts/ActRow(Clone)/_animationDropdown 1");
             Assert.True(EngineHost.RunUntil(() => Find("RenderTool/_playButton").GetComponent<UnityEngine.UI.Button>().interactable, 300));
             Assert.Contains(spoken, l => l.Contains("\"Hello there, welcome to the show\" (voice nova)"));
+            Assert.Contains(spoken, l => l.Contains("\"Bye\" (voice nova)"));
 
             Host.Run("click RenderTool/_playButton");
             EngineHost.RunFrames(5);
