@@ -207,16 +207,18 @@ namespace Start
             transfer.SetTransferPos(false);
         }
 
-        /// <summary>The character's animation map: for each act, a neutral rule that plays a blank one-second clip named after it.</summary>
+        /// <summary>The character's animation map: for each act, a Neutral, a Joy and a Sadness rule that plays a blank one-second clip named after them ("Joy Talking").</summary>
         static NewMapGroup Acts()
         {
             var mapper = ScriptableObject.CreateInstance<NewMapGroup>();
             mapper.emotionActList = new List<NewEmotionRuleSO>();
+            foreach (var emotion in new[] { NewEmotion.Neutral, NewEmotion.Joy, NewEmotion.Sadness })
             foreach (NewAct act in Enum.GetValues(typeof(NewAct)))
             {
-                var clip = new AnimationClip { name = "Neutral " + act };
+                var clip = new AnimationClip { name = emotion + " " + act };
                 clip.SetCurve("", typeof(Transform), "localPosition.y", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 0)));
                 var rule = ScriptableObject.CreateInstance<NewEmotionRuleSO>();
+                rule.emotion = emotion;
                 rule.act = act;
                 rule.mixable = new List<WeightedClipTransition> { new WeightedClipTransition { clip = new ClipTransition { Clip = clip } } };
                 mapper.emotionActList.Add(rule);
@@ -244,6 +246,7 @@ namespace Start
             SceneKit.Node("HeadLevel", prefab.transform);
             var head = SceneKit.Node("Head", SceneKit.Node("Spine", SceneKit.Node("Hips", SceneKit.Node("Armature", prefab.transform).transform).transform).transform);
             head.AddComponent<MagicaCloth2.ColliderComponent>();
+            SceneKit.Wire(asset, "goPhysicRoot", SceneKit.Node<ComponentAssetPhysic>("Physic", prefab.transform).gameObject);
             var body = SceneKit.Node<SkinnedMeshRenderer>("body", prefab.transform);
             body.sharedMesh = new Mesh { name = "body" };
             body.sharedMaterial = new Material(Shader.Find("Standard")) { name = "body" };

@@ -28,6 +28,7 @@ namespace Start
             var settings = Settings.Load();
             EngineHost.Reset();
             settings.MapHosts();
+            AnswerFileDialogs();
             if (!SceneKit.Build(args[0], settings))
             {
                 Console.WriteLine("unknown scene " + args[0] + "; scenes: " + string.Join(", ", SceneKit.SceneNames));
@@ -63,6 +64,16 @@ namespace Start
                 if (due > TimeSpan.Zero) Thread.Sleep(due);
             }
             return 0;
+        }
+
+        /// <summary>Paths that the file dialogs of the scene answer with, one dialog each, separated by ';' (the host's file dialog).</summary>
+        public const string FileDialogVariable = "FILE_DIALOG_FILES";
+
+        /// <summary>Queues the paths of FileDialogVariable as the answers of the next file dialogs.</summary>
+        public static void AnswerFileDialogs()
+        {
+            foreach (var path in (Environment.GetEnvironmentVariable(FileDialogVariable) ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
+                SFB.StandaloneFileBrowser.QueueSelection(path);
         }
 
         /// <summary>Carries out one input line; gives the number of frames to wait before the next.</summary>

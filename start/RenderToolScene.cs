@@ -19,9 +19,6 @@ namespace Start
     /// </summary>
     public static class RenderToolScene
     {
-        /// <summary>Paths that the file dialogs answer with, one dialog each, separated by ';' (the host's file dialog).</summary>
-        public const string FileDialogVariable = "RENDER_TOOL_FILES";
-
         static readonly Color[] backgrounds = { Color.green, Color.blue, Color.white, Color.black };
 
         [Scene("render-tool")]
@@ -69,8 +66,6 @@ namespace Start
             SceneKit.Wire(avatars, "facePrefabs", BodyRows().Select(r => Character(Content.AssetPrefab(r.Address, r.Trait, true))).ToList());
             SceneKit.Fill(root);
 
-            foreach (var path in (Environment.GetEnvironmentVariable(FileDialogVariable) ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
-                SFB.StandaloneFileBrowser.QueueSelection(path);
             root.SetActive(true);
         }
 

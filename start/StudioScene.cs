@@ -50,6 +50,7 @@ namespace Start
                 SceneKit.Wire(studio, char.ToLowerInvariant(type.Name[0]) + type.Name.Substring(1), manager);
             }
             SceneKit.Wire(root.GetComponentInChildren<ReportManager>(true), "subject", "Bug report");
+            SceneKit.Wire(root.GetComponentInChildren<VirtualCameraManager>(true), "captureMacFeature", ScriptableObject.CreateInstance<UnityEngine.Rendering.Universal.ScriptableRendererFeature>());
             var avatar = SceneKit.Node("Avatar", root.transform);
             avatar.AddComponent<PosePuppet>();
             SceneKit.Wire(studio, "avatarRoot", avatar.transform);

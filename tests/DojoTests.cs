@@ -213,7 +213,7 @@ namespace Program.Tests
 
         static string Act(CharacterEntity character) => character.animancer.States.Current?.Clip?.name;
 
-        bool UntilAct(CharacterEntity character, string act) => EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return Act(character) == "Neutral " + act; }, 500);
+        bool UntilAct(CharacterEntity character, string act, string emotion = "Neutral") => EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return Act(character) == emotion + " " + act; }, 500);
 
         [Fact]
         public void TheCharacterReactsWhileIdle()
@@ -233,8 +233,8 @@ namespace Program.Tests
             }
             Send("app/recording-no-result");
             Assert.False(UntilAct(character, "NoResult"));
-            Send("app/start-preview-emotion", "Happy");
-            Assert.True(UntilAct(character, "Talking"));
+            Send("app/start-preview-emotion", "Joy");
+            Assert.True(UntilAct(character, "Talking", "Joy"));
             Send("app/stop-preview-emotion");
             Assert.True(UntilAct(character, "Idle"));
             Send("app/set-talking-speed", 1.25);
@@ -376,7 +376,12 @@ namespace Program.Tests
         [Fact]
         public void TheAssetComponentsRunOnTheBuiltCharacter()
         {
-            StartWithCharacter();
+            var logged = new ConcurrentQueue<string>();
+            Application.LogCallback log = (text, trace, type) => logged.Enqueue(text);
+            Application.logMessageReceived += log;
+            try { StartWithCharacter(); }
+            finally { Application.logMessageReceived -= log; }
+            Assert.DoesNotContain(logged, l => l.Contains("Physic no found"));
             var character = Character;
             var cloth = UnityEngine.Object.FindObjectOfType<MagicaCloth2.MagicaCloth>();
             var head = cloth.transform.parent;

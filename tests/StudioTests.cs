@@ -214,7 +214,9 @@ namespace Program.Tests
             Run("pick " + Ui + "UIAvatarMenu/avatarListParent 0");
             string file = Path.Combine(Root, "mine.png");
             File.WriteAllBytes(file, new Texture2D(8, 8).EncodeToPNG());
-            SFB.StandaloneFileBrowser.QueueSelection(file);
+            Environment.SetEnvironmentVariable(Host.FileDialogVariable, file);
+            try { Host.AnswerFileDialogs(); }
+            finally { Environment.SetEnvironmentVariable(Host.FileDialogVariable, null); }
             Run("click " + Ui + "UIBackgroundMenu/btnUploadTop");
             Assert.True(Until(() => SceneKit.Find(Ui + "UIBackgroundMenu/imageUploadedParent").transform.childCount == 1));
 
@@ -250,14 +252,15 @@ namespace Program.Tests
         {
             const string Menu = Ui + "UISettingsMenu/";
             Open();
-            Run("toggle " + Menu + "toggleHandTracking on", "click " + Menu + "btnPrev", "toggle " + Menu + "toggleSmoothness on");
+            Run("toggle " + Menu + "toggleHandTracking on", "click " + Menu + "btnPrev", "toggle " + Menu + "toggleSmoothness on", "toggle " + Menu + "toggleEyesLipsTracking on");
             var saved = Newtonsoft.Json.JsonConvert.DeserializeObject<SolriBex.Studio.Domain.UserSettings>(PlayerPrefs.GetString("UserSettings"));
-            Assert.True(saved.HandTrackingActive && saved.HighSmoothness);
+            Assert.True(saved.HandTrackingActive && saved.HighSmoothness && saved.EyesAndLipsTrackingActive && !saved.FaceTrackingActive);
             Assert.Equal(45, saved.TargetFPS);
 
             Restart(Ui + "UIBoardingMenu");
             Assert.True(SceneKit.Find(Menu + "toggleHandTracking").GetComponent<Toggle>().isOn);
             Assert.True(SceneKit.Find(Menu + "toggleSmoothness").GetComponent<Toggle>().isOn);
+            Assert.True(SceneKit.Find(Menu + "toggleEyesLipsTracking").GetComponent<Toggle>().isOn);
             Assert.Equal("45", Text(Menu + "textFPS"));
             Assert.Equal(45, Application.targetFrameRate);
         }
@@ -269,6 +272,8 @@ namespace Program.Tests
             Open();
             var dropdown = SceneKit.Find(Ui + "UIFaceTrackingMenu/dropdownCamera").GetComponent<TMP_Dropdown>();
             Assert.Equal(new[] { "Desk camera", "USB camera" }, dropdown.options.Select(o => o.text));
+            Run("pick " + Ui + "UIFaceTrackingMenu/dropdownCamera 1");
+            Assert.Equal(1, ((Mediapipe.Unity.WebCamSource)Mediapipe.Unity.Sample.ImageSourceProvider.ImageSource).sourceId);
             Run("toggle " + Ui + "UIFaceTrackingMenu/toggleShowPreview on");
             Assert.True(Shown(Ui + "UIFaceTrackingMenu/imagePreview"));
         }
@@ -283,6 +288,11 @@ namespace Program.Tests
             Run("click " + Ui + "UIVirtualCameraPopup/btnInstall");
             Assert.True(UniCamEx.UniCamExPlugin.IsVirtualCameraInstalled());
             Assert.True(SceneKit.Find(Ui + "UIVirtualCameraPopup/objRestart").activeSelf);
+            var feature = SceneKit.Read(SceneKit.Find("Studio/VirtualCameraManager").GetComponent<VirtualCameraManager>(), "captureMacFeature");
+            Run("click " + Ui + "UIFaceTrackingMenu/btnStartVirtualCamera");
+            Assert.True((bool)SceneKit.Read(feature, "m_Active"));
+            Run("click " + Ui + "UIFaceTrackingMenu/btnStopVirtualCamera");
+            Assert.False((bool)SceneKit.Read(feature, "m_Active"));
             UniCamEx.UniCamExPlugin.Uninstall();
 
             var sender = SceneKit.Find("Studio/SpoutManager/sender").GetComponent<Klak.Spout.SpoutSender>();

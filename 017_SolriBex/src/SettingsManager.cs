@@ -85,6 +85,7 @@ public class SettingsManager : MonoBehaviour
 
     public void ToggleEyesLipsTracking(CharacterEntity entity, bool val)
     {
+        ToggleFaceTracking(entity, !val);
     }
 
 

@@ -11,8 +11,8 @@ using UnityEngine.UI;
 namespace SolriBex.Studio
 {
     /// <summary>
-    /// Camera picker, preview toggle and virtual camera buttons; it only raises events and leaves
-    /// the camera work to listeners.
+    /// Camera picker, preview toggle and virtual camera buttons; the camera picked becomes the
+    /// tracking source, and the rest is left to listeners of its events.
     /// </summary>
     public class UIFaceTrackingMenu : MonoBehaviour
     {
@@ -52,6 +52,7 @@ namespace SolriBex.Studio
             // setup dropdown camera
             dropdownCamera.onValueChanged.AddListener(index =>
             {
+                SelectWebCamSource(index);
                 OnCameraChanged?.Invoke(index);
             });
 
