@@ -254,7 +254,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void Animations_PlayPauseAndStepThroughTheCharactersClips()
+        public void Animations_PlayPauseStepAndStopTheCharactersClips()
         {
             StartViewer();
             LoadToken(0);
@@ -267,6 +267,12 @@ namespace Program.Tests
             Host.Run("click UI/UIAnimationMenu/UIAnimationPlayerMenu/BtnNextClip");
             EngineHost.RunFrames(3);
             Assert.Equal("idle_breath", Find("UI/UIAnimationMenu/UIAnimationPlayerMenu/uiDropDownCharacterClips").GetComponent<VelreLin.Tool.UI.UISettingDropdown>().GetValue());
+
+            Host.Run("click UI/UIAnimationMenu/UIAnimationPlayerMenu/BtnPlayClip");
+            EngineHost.RunFrames(3);
+            Host.Run("click UI/UIAnimationMenu/UIAnimationPlayerMenu/BtnStopClip");
+            var state = animancer.States.Current;
+            Assert.Equal((false, 0f), (state.IsPlaying, state.Time));
         }
 
         [Fact]

@@ -92,6 +92,9 @@ namespace Program.Tests
             Assert.True(EngineHost.RunUntil(() => Find("Viewer/SpawnPoint/az/skin/blue") != null, 300));
         }
 
+        /// <summary>An image file's pixels (8-bit RGBA, top row first), decoded apart from the engine stand-in.</summary>
+        static byte[] Pixels(string file) => StbImageSharp.ImageResult.FromMemory(File.ReadAllBytes(file), StbImageSharp.ColorComponents.RedGreenBlueAlpha).Data;
+
         [Fact]
         public void Admin_DownloadsRebuildsExportsAndPushesTraits()
         {
@@ -99,6 +102,7 @@ namespace Program.Tests
             DownloadTokenJsons();
             Host.Run("click UI/UIAdminMenu/btnDownloadBlockchainPictureToLocal");
             Assert.True(EngineHost.RunUntil(() => File.Exists(Project("NFT/Picture/AZ /2.png")) && !Find("UI/UINowLoading").activeSelf, 3000));
+            Assert.Equal(Pixels(Path.Combine(StandInServer.DataFolder("content"), "ipfs/QmAzukiImages/0.png")), Pixels(Project("NFT/Picture/AZ /0.png")));
 
             Host.Run("click UI/UIAdminMenu/btnDownloadAssetsData");
             Host.Run("click UI/UIAdminMenu/btnDownloadPreOrderData");

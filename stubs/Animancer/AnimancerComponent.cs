@@ -47,14 +47,7 @@ namespace Animancer
         /// <summary>Stops every state and rewinds it to the start.</summary>
         public void Stop()
         {
-            foreach (var state in Playable.All)
-            {
-                state.IsPlaying = false;
-                state.Weight = 0f;
-                state.TargetWeight = 0f;
-                state.FadeSpeed = 0f;
-                state.Time = 0f;
-            }
+            Playable.Stop();
         }
 
         /// <summary>Whether the graph runs and some state is playing.</summary>

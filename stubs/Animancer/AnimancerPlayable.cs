@@ -19,7 +19,7 @@ namespace Animancer
             States = new AnimancerStateDictionary(this);
         }
 
-        /// <summary>False after Stop or DestroyGraph, until the next Play.</summary>
+        /// <summary>False after DestroyGraph, until the next Play.</summary>
         public bool IsGraphPlaying { get; internal set; } = true;
 
         internal AnimancerStateDictionary States { get; }
@@ -28,10 +28,17 @@ namespace Animancer
 
         internal IReadOnlyList<AnimancerState> All => states;
 
-        /// <summary>Halts the graph: no state advances until something is played again.</summary>
+        /// <summary>Stops every state and rewinds it to the start.</summary>
         public void Stop()
         {
-            IsGraphPlaying = false;
+            foreach (var state in states)
+            {
+                state.IsPlaying = false;
+                state.Weight = 0f;
+                state.TargetWeight = 0f;
+                state.FadeSpeed = 0f;
+                state.Time = 0f;
+            }
         }
 
         /// <summary>Destroys every state and halts the graph.</summary>

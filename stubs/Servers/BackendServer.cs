@@ -119,7 +119,9 @@ namespace Servers
                         return Json(new { status = "ok" });
                     case "GET /ms/chat-bot/v1/bytes": return Json(new { wallet = account.Wallet ?? "", total_byte = new { }, total_asset_ready = account.Bytes.Count, bytes = account.Bytes });
                     case "GET /ms/chat-bot/v1/bytes/trial": return Trial(account);
-                    case "GET /ms/chat-bot/v1/builds/default": return account.Bytes.Count == 0 ? Error(404, "no byte") : Json(new { build = account.Bytes[0], room_id = account.Id });
+                    case "GET /ms/chat-bot/v1/builds/default":
+                        if (account.Bytes.Count == 0) return Error(404, "no byte");
+                        return TrialEnded(account, account.Bytes[0]) ? Error(403, "the trial has ended") : Json(new { build = account.Bytes[0], room_id = account.Id });
                     case "GET build": return Byte(account, m) is JObject b ? Json(new { build = b, room_id = account.Id }) : Error(404, "no such byte");
                     case "PUT build": return UpdateBuild(account, m, Body(body));
                     case "GET /ms/media-upload/v1/bytes/backgrounds": return Presets(request.QueryString["byte_symbol"], request.QueryString["background_type"]);
@@ -249,6 +251,9 @@ namespace Servers
 
         int TrialLeft(Account account) => Math.Max(0, (int)Math.Ceiling((account.TrialStart.AddSeconds(TrialSeconds) - Clock()).TotalSeconds));
 
+        /// <summary>Whether the byte is the account's trial byte and its trial has ended: its build is then refused.</summary>
+        bool TrialEnded(Account account, JObject b) => (bool?)b["byte_data"]?["is_trial"] == true && TrialLeft(account) == 0;
+
         Response Trial(Account account)
         {
             var trial = account.Bytes.FirstOrDefault(b => (bool?)b["byte_data"]?["is_trial"] == true);
@@ -275,7 +280,7 @@ namespace Servers
         {
             var b = Byte(account, m);
             if (b == null) return Error(404, "no such byte");
-            if ((bool?)b["byte_data"]?["is_trial"] == true && TrialLeft(account) == 0) return Error(403, "the trial has ended");
+            if (TrialEnded(account, b)) return Error(403, "the trial has ended");
             string type = (string)body["background_type"];
             if (type != "image" && type != "color") return Error(400, "background_type must be image or color");
             b["background"] = (string)body["background"];

@@ -2,8 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
+using StbImageSharp;
+using StbImageWriteSharp;
 
 namespace UnityEngine
 {
@@ -111,100 +112,50 @@ namespace UnityEngine
 
         private static bool HasAlpha(TextureFormat f) => f != TextureFormat.RGB24 && f != TextureFormat.RGB565 && f != TextureFormat.DXT1 && f != TextureFormat.R8 && f != TextureFormat.R16 && f != TextureFormat.RFloat && f != TextureFormat.RHalf && f != TextureFormat.RG16 && f != TextureFormat.RGFloat && f != TextureFormat.RGHalf;
 
-        /// <summary>Encodes the pixels as a real PNG (8-bit RGBA, or RGB for formats without alpha).</summary>
+        /// <summary>Encodes the pixels as a PNG (8-bit RGBA, or RGB for formats without alpha).</summary>
         public byte[] EncodeToPNG()
         {
             bool alpha = HasAlpha(textureFormat);
-            var raw = new MemoryStream();
-            for (int y = texHeight - 1; y >= 0; y--)
-            {
-                raw.WriteByte(0);
-                for (int x = 0; x < texWidth; x++)
-                {
-                    Color32 c = pixels[y * texWidth + x];
-                    raw.WriteByte(c.r); raw.WriteByte(c.g); raw.WriteByte(c.b);
-                    if (alpha) raw.WriteByte(c.a);
-                }
-            }
-            var compressed = new MemoryStream();
-            using (var z = new ZLibStream(compressed, CompressionLevel.Fastest, true)) raw.WriteTo(z);
             var png = new MemoryStream();
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-            var ihdr = new byte[13];
-            WriteBE(ihdr, 0, texWidth); WriteBE(ihdr, 4, texHeight);
-            ihdr[8] = 8; ihdr[9] = (byte)(alpha ? 6 : 2);
-            WriteChunk(png, "IHDR", ihdr);
-            WriteChunk(png, "IDAT", compressed.ToArray());
-            WriteChunk(png, "IEND", Array.Empty<byte>());
+            new ImageWriter().WritePng(Rows(alpha), texWidth, texHeight, alpha ? StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha : StbImageWriteSharp.ColorComponents.RedGreenBlue, png);
             return png.ToArray();
         }
 
-        /// <summary>No JPEG encoder here: the image is handed back PNG-encoded (a decoder reads it by its own header).</summary>
-        public byte[] EncodeToJPG(int quality) => EncodeToPNG();
+        /// <summary>Encodes the pixels as a JPEG of that quality (alpha is dropped).</summary>
+        public byte[] EncodeToJPG(int quality)
+        {
+            var jpg = new MemoryStream();
+            new ImageWriter().WriteJpg(Rows(false), texWidth, texHeight, StbImageWriteSharp.ColorComponents.RedGreenBlue, jpg, quality);
+            return jpg.ToArray();
+        }
 
-        /// <summary>Reads the size from a PNG or JPEG header and resizes to it; the pixels stay blank (nothing is decoded).</summary>
+        /// <summary>The pixels as 8-bit RGB(A) bytes, top row first as image files hold them (row 0 of the pixels is the bottom).</summary>
+        private byte[] Rows(bool alpha)
+        {
+            int n = alpha ? 4 : 3;
+            var raw = new byte[texWidth * texHeight * n];
+            for (int i = 0; i < pixels.Length; i++)
+            {
+                Color32 c = pixels[(texHeight - 1 - i / texWidth) * texWidth + i % texWidth];
+                raw[i * n] = c.r; raw[i * n + 1] = c.g; raw[i * n + 2] = c.b;
+                if (alpha) raw[i * n + 3] = c.a;
+            }
+            return raw;
+        }
+
+        /// <summary>Decodes a PNG or JPEG into the pixels, resized to the image; false (the texture unchanged) if the bytes are no image.</summary>
         public bool LoadImage(byte[] data)
         {
-            if (!TryReadImageSize(data, out int w, out int h)) return false;
-            Init(w, h, textureFormat == TextureFormat.RGB24 ? TextureFormat.RGB24 : TextureFormat.RGBA32, mipChain);
+            ImageResult image;
+            try { image = ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
+            catch (Exception) { return false; }
+            Init(image.Width, image.Height, textureFormat == TextureFormat.RGB24 ? TextureFormat.RGB24 : TextureFormat.RGBA32, mipChain);
+            for (int i = 0; i < pixels.Length; i++)
+            {
+                int o = ((texHeight - 1 - i / texWidth) * texWidth + i % texWidth) * 4;
+                pixels[i] = new Color32(image.Data[o], image.Data[o + 1], image.Data[o + 2], image.Data[o + 3]);
+            }
             return true;
-        }
-
-        internal static bool TryReadImageSize(byte[] d, out int w, out int h)
-        {
-            w = h = 0;
-            if (d == null) return false;
-            if (d.Length >= 24 && d[0] == 137 && d[1] == 80 && d[2] == 78 && d[3] == 71 && d[12] == (byte)'I' && d[13] == (byte)'H' && d[14] == (byte)'D' && d[15] == (byte)'R')
-            {
-                w = ReadBE(d, 16); h = ReadBE(d, 20);
-                return w > 0 && h > 0;
-            }
-            if (d.Length >= 4 && d[0] == 0xFF && d[1] == 0xD8)
-            {
-                int i = 2;
-                while (i + 9 < d.Length)
-                {
-                    if (d[i] != 0xFF) { i++; continue; }
-                    byte m = d[i + 1];
-                    if (m >= 0xC0 && m <= 0xCF && m != 0xC4 && m != 0xC8 && m != 0xCC)
-                    {
-                        h = d[i + 5] << 8 | d[i + 6]; w = d[i + 7] << 8 | d[i + 8];
-                        return w > 0 && h > 0;
-                    }
-                    if (m == 0xD8 || m == 0x01 || m >= 0xD0 && m <= 0xD7) { i += 2; continue; }
-                    i += 2 + (d[i + 2] << 8 | d[i + 3]);
-                }
-            }
-            return false;
-        }
-
-        private static int ReadBE(byte[] d, int o) => d[o] << 24 | d[o + 1] << 16 | d[o + 2] << 8 | d[o + 3];
-
-        private static void WriteBE(byte[] d, int o, int v) { d[o] = (byte)(v >> 24); d[o + 1] = (byte)(v >> 16); d[o + 2] = (byte)(v >> 8); d[o + 3] = (byte)v; }
-
-        private static void WriteChunk(Stream s, string type, byte[] data)
-        {
-            var len = new byte[4]; WriteBE(len, 0, data.Length); s.Write(len);
-            var body = new byte[4 + data.Length];
-            for (int i = 0; i < 4; i++) body[i] = (byte)type[i];
-            Array.Copy(data, 0, body, 4, data.Length);
-            s.Write(body);
-            var crc = new byte[4]; WriteBE(crc, 0, (int)Crc32(body)); s.Write(crc);
-        }
-
-        private static uint[] crcTable;
-
-        private static uint Crc32(byte[] data)
-        {
-            if (crcTable == null)
-            {
-                var t = new uint[256];
-                for (uint n = 0; n < 256; n++) { uint c = n; for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1; t[n] = c; }
-                crcTable = t;
-            }
-            uint crc = 0xFFFFFFFFu;
-            foreach (var b in data) crc = crcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
-            return crc ^ 0xFFFFFFFFu;
         }
     }
 
