@@ -185,8 +185,8 @@ namespace Start
             return animationMap;
         }
 
-        /// <summary>Each address that an asset row names, and each collection's base models, as a blank prefab.</summary>
-        public static void RegisterAll(Settings settings)
+        /// <summary>Each address that an asset row names, and each collection's base models, as a blank prefab; builtIn: built into the scene's player.</summary>
+        public static void RegisterAll(Settings settings, bool builtIn = false)
         {
             foreach (var file in Directory.GetFiles(DataFolder, "asset_data_*.json"))
             {
@@ -194,7 +194,7 @@ namespace Start
                 foreach (var row in rows ?? new JArray())
                 {
                     string address = (string)row["addressable_grp"];
-                    if (!string.IsNullOrEmpty(address)) AddressableContent.Register(address, AssetPrefab(address, (string)row["trait_type"], (bool?)row["is_body"] == true));
+                    if (!string.IsNullOrEmpty(address)) AddressableContent.Register(address, AssetPrefab(address, (string)row["trait_type"], (bool?)row["is_body"] == true), builtIn: builtIn);
                 }
             }
         }

@@ -34,7 +34,7 @@ namespace Start
         {
             Content.RegisterAll(settings);
             RegisterCharacters();
-            var configs = RegisterConfigurations();
+            var configs = RegisterConfigurations(Content.Configurations().Concat(Content.Configurations(Path.Combine(Content.DataFolder, "dojo", "collection_configurations.json"))));
 
             var root = SceneKit.Node("Dojo");
             root.SetActive(false);
@@ -126,11 +126,11 @@ namespace Start
         static Dictionary<string, string> Copy() =>
             JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(Path.Combine(Content.DataFolder, "dojo", "copy.json")));
 
-        /// <summary>Each collection configuration (the dojo's own too: the default character's) as an addressable asset; the references that the dojo lists.</summary>
-        static List<AssetReference> RegisterConfigurations()
+        /// <summary>Each configuration as an addressable asset under a GUID of its slug (the catalogues list it); the references to them.</summary>
+        public static List<AssetReference> RegisterConfigurations(IEnumerable<CollectionConfiguration> configs)
         {
             var references = new List<AssetReference>();
-            foreach (var config in Content.Configurations().Concat(Content.Configurations(Path.Combine(Content.DataFolder, "dojo", "collection_configurations.json"))))
+            foreach (var config in configs)
             {
                 string guid = new Guid(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes("config/" + config.slug))).ToString("N");
                 AddressableContent.Register("config/" + config.slug, config, guid);

@@ -85,7 +85,7 @@ namespace Start
         static void Characters()
         {
             foreach (var (address, trait) in BodyRows())
-                AddressableContent.Register(address, Character(Content.AssetPrefab(address, trait, true)));
+                AddressableContent.Register(address, Character(Content.AssetPrefab(address, trait, true)), builtIn: true);
         }
 
         static GameObject Character(GameObject prefab)

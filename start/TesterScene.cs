@@ -25,13 +25,7 @@ namespace Start
         {
             Content.RegisterAll(settings);
             DojoScene.RegisterCharacters();
-            var configs = new List<AssetReference>();
-            foreach (var config in Content.Configurations())
-            {
-                string guid = System.Guid.NewGuid().ToString("N");
-                AddressableContent.Register("configs/" + config.name, config, guid);
-                configs.Add(new AssetReference(guid));
-            }
+            var configs = DojoScene.RegisterConfigurations(Content.Configurations());
             var environments = Content.Environments(settings);
 
             var camera = SceneKit.Node<Camera>("Main Camera");

@@ -35,7 +35,7 @@ namespace Start
         [Scene("viewer")]
         public static void Build(Settings settings)
         {
-            Content.RegisterAll(settings);
+            Content.RegisterAll(settings, true);
             ProjectAssets.Copy();
             var root = SceneKit.Node("Viewer");
             root.SetActive(false);

@@ -43,8 +43,9 @@ namespace Program.Tests
         {
             StartTester();
             var text = Check("_checkByTraitBtn", "ResultTraitsData");
-            Assert.Contains("az/clothing/kimono", text);
-            Assert.Matches("\"failedList\": \\[\\s*\"az/clothing/samurai_armor\"\\s*\\]", text);
+            // long_female has an asset row (its content is there) but the catalogue doesn't list it.
+            Assert.Contains("az/hair/short_male", text);
+            Assert.Matches("\"failedList\": \\[\\s*\"az/hair/long_female\"\\s*\\]", text);
             Host.Run("click UI/UnitTesterMainUI/TraitMenu/_copyPathTraitsToClipboardBtn");
             Assert.Equal(Path.Combine(Application.persistentDataPath, "ResultTraitsData", "AZ.txt"), GUIUtility.systemCopyBuffer);
         }

@@ -1,4 +1,4 @@
-// Stand-in for Unity Addressables: loads resolve against content the host registers by address; unknown keys fail; every operation completes on the player loop.
+// Stand-in for Unity Addressables: keys resolve only through the loaded catalogues (the player's own lists the content built into it), a URL location is fetched, the asset is the content the host registers by address; every operation completes on the player loop.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +15,8 @@ namespace UnityEngine.AddressableAssets
 {
     /// <summary>
     /// The content that the stand-in's catalogues serve (the assets are not here): the host or a test registers objects
-    /// and scenes by address, optionally with a GUID (what an AssetReference holds). Cleared by EngineHost.Reset.
+    /// and scenes by address, optionally with a GUID (what an AssetReference holds). Only what is built into the player
+    /// is listed by the player's own catalogue; the rest is reached through the catalogues that the code loads. Cleared by EngineHost.Reset.
     /// </summary>
     public static class AddressableContent
     {
@@ -26,17 +27,18 @@ namespace UnityEngine.AddressableAssets
             internal string InternalId;
             internal Object Asset;
             internal string SceneName;
+            internal bool BuiltIn;
         }
 
         private static readonly List<Entry> entries = new List<Entry>();
 
         internal static IReadOnlyList<Entry> Entries => entries;
 
-        /// <summary>Makes an asset loadable under the address (and the GUID, when given).</summary>
-        public static void Register(string address, Object asset, string guid = null, string internalId = null)
+        /// <summary>Makes an asset loadable under the address (and the GUID, when given), where a catalogue lists it; builtIn lists it in the player's own.</summary>
+        public static void Register(string address, Object asset, string guid = null, string internalId = null, bool builtIn = false)
         {
             Unregister(address);
-            entries.Add(new Entry { Address = address, Guid = guid, InternalId = internalId ?? address, Asset = asset });
+            entries.Add(new Entry { Address = address, Guid = guid, InternalId = internalId ?? address, Asset = asset, BuiltIn = builtIn });
         }
 
         /// <summary>Makes a scene loadable under the address; loading it loads the named scene (the address by default) through SceneManager.</summary>
@@ -108,7 +110,8 @@ namespace UnityEngine.AddressableAssets
         {
             if (initialized) return;
             initialized = true;
-            locators.Add(new ContentLocator("AddressablesMainContentCatalog"));
+            locators.Add(new ContentLocator("AddressablesMainContentCatalog", () => AddressableContent.Entries.Where(e => e.BuiltIn)
+                .SelectMany(e => new[] { e.Address, e.Guid }.Where(k => k != null).Select(k => new KeyValuePair<string, string>(k, e.InternalId)))));
         }
 
         /// <summary>Runs the work on the next frame of the player loop.</summary>
@@ -137,12 +140,44 @@ namespace UnityEngine.AddressableAssets
 
         private static object Evaluate(object key) => key is AssetReference reference ? reference.RuntimeKey : key;
 
-        /// <summary>The entries that the loaded catalogues resolve for the key.</summary>
-        private static List<AddressableContent.Entry> Resolve(object key, Type type)
+        /// <summary>The locations that the loaded catalogues list for the key.</summary>
+        private static List<ContentLocation> Resolve(object key, Type type)
         {
             EnsureInitialized();
-            if (locators.Count == 0) return new List<AddressableContent.Entry>();
-            return AddressableContent.Find(Evaluate(key), type).ToList();
+            return locators.SelectMany(l => l.Locate(Evaluate(key), type, out var found) ? found : new IResourceLocation[0]).Cast<ContentLocation>().ToList();
+        }
+
+        /// <summary>
+        /// Loads the key's content: its first location, whose bundle is fetched first when its internal id is a URL (through
+        /// WebRequestOverride); the content registered for it, or the failure of a missing bundle.
+        /// </summary>
+        private static void Load<T>(ResourceOperation<T> op, object key, Type type, Func<AddressableContent.Entry, bool> usable, Action<AddressableContent.Entry> loaded)
+        {
+            var location = Resolve(key, type).FirstOrDefault() ?? throw new InvalidKeyException(Evaluate(key), type);
+            void Open()
+            {
+                var entry = location.Entry(type);
+                if (entry == null || !usable(entry)) throw new Exception("Unable to load asset bundle from : " + location.InternalId);
+                loaded(entry);
+            }
+            if (!Uri.TryCreate(location.InternalId, UriKind.Absolute, out var uri) || (uri.Scheme != "http" && uri.Scheme != "https"))
+            {
+                Open();
+                return;
+            }
+            var request = UnityWebRequest.Get(location.InternalId);
+            WebRequestOverride?.Invoke(request);
+            request.SendWebRequest().completed += _ =>
+            {
+                try
+                {
+                    if (request.result != UnityWebRequest.Result.Success)
+                        throw new Exception("RemoteProviderException : Unable to load asset bundle from : " + location.InternalId + "\nUnityWebRequest result : " + request.result + " : " + request.error);
+                    Open();
+                }
+                catch (Exception e) { op.Fail(e); }
+                finally { request.Dispose(); }
+            };
         }
 
         public static AsyncOperationHandle<IResourceLocator> InitializeAsync()
@@ -151,7 +186,7 @@ namespace UnityEngine.AddressableAssets
             return Start<IResourceLocator>("InitializationOperation", op => op.Succeed(locators.FirstOrDefault()));
         }
 
-        /// <summary>Reads the catalogue file; when it is there and holds JSON, a locator over the registered content is added.</summary>
+        /// <summary>Reads the catalogue file and adds a locator over its keys (m_Keys), each at its m_InternalIds entry.</summary>
         public static AsyncOperationHandle<IResourceLocator> LoadContentCatalogAsync(string catalogPath, string providerSuffix = null)
         {
             EnsureInitialized();
@@ -159,9 +194,15 @@ namespace UnityEngine.AddressableAssets
             {
                 if (string.IsNullOrEmpty(catalogPath) || !File.Exists(catalogPath))
                     throw new Exception("Unable to load ContentCatalogData from location " + catalogPath);
-                try { JToken.Parse(File.ReadAllText(catalogPath)); }
+                KeyValuePair<string, string>[] keys;
+                try
+                {
+                    var catalog = JObject.Parse(File.ReadAllText(catalogPath));
+                    var ids = catalog["m_InternalIds"].Select(i => (string)i).ToArray();
+                    keys = catalog["m_Keys"].Select((k, i) => new KeyValuePair<string, string>((string)k, ids[i])).ToArray();
+                }
                 catch (Exception e) { throw new Exception("Unable to load ContentCatalogData from location " + catalogPath + ": " + e.Message); }
-                var locator = new ContentLocator(catalogPath + (providerSuffix ?? ""));
+                var locator = new ContentLocator(catalogPath + (providerSuffix ?? ""), () => keys);
                 locators.RemoveAll(l => l.LocatorId == locator.LocatorId);
                 locators.Add(locator);
                 op.Succeed(locator);
@@ -178,49 +219,35 @@ namespace UnityEngine.AddressableAssets
         public static AsyncOperationHandle<IList<IResourceLocation>> LoadResourceLocationsAsync(object key, Type type = null)
         {
             return Start<IList<IResourceLocation>>("LoadResourceLocationsAsync " + Evaluate(key), op =>
-                op.Succeed(Resolve(key, type).Select(e => (IResourceLocation)new ContentLocation(e)).ToList()));
+                op.Succeed(Resolve(key, type).Cast<IResourceLocation>().ToList()));
         }
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
             return Start<TObject>("LoadAssetAsync " + Evaluate(key), op =>
-            {
-                var entry = Resolve(key, typeof(TObject)).FirstOrDefault(e => e.Asset != null);
-                if (entry == null) throw new InvalidKeyException(Evaluate(key), typeof(TObject));
-                op.Succeed((TObject)(object)entry.Asset);
-            });
+                Load(op, key, typeof(TObject), e => e.Asset != null, e => op.Succeed((TObject)(object)e.Asset)));
         }
 
         public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Vector3 position, Quaternion rotation, Transform parent = null, bool trackHandle = true)
         {
             return Start<GameObject>("InstantiateAsync " + Evaluate(key), op =>
-            {
-                var entry = Resolve(key, typeof(GameObject)).FirstOrDefault(e => e.Asset != null);
-                if (entry == null) throw new InvalidKeyException(Evaluate(key), typeof(GameObject));
-                op.Succeed(Object.Instantiate((GameObject)entry.Asset, position, rotation, parent));
-            });
+                Load(op, key, typeof(GameObject), e => e.Asset != null, e => op.Succeed(Object.Instantiate((GameObject)e.Asset, position, rotation, parent))));
         }
 
         public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null, bool instantiateInWorldSpace = false, bool trackHandle = true)
         {
             return Start<GameObject>("InstantiateAsync " + Evaluate(key), op =>
-            {
-                var entry = Resolve(key, typeof(GameObject)).FirstOrDefault(e => e.Asset != null);
-                if (entry == null) throw new InvalidKeyException(Evaluate(key), typeof(GameObject));
-                op.Succeed(Object.Instantiate((GameObject)entry.Asset, parent, instantiateInWorldSpace));
-            });
+                Load(op, key, typeof(GameObject), e => e.Asset != null, e => op.Succeed(Object.Instantiate((GameObject)e.Asset, parent, instantiateInWorldSpace))));
         }
 
         /// <summary>Loads a registered scene through SceneManager; the handle completes once the scene has loaded.</summary>
         public static AsyncOperationHandle<SceneInstance> LoadSceneAsync(object key, LoadSceneMode loadMode = LoadSceneMode.Single, bool activateOnLoad = true, int priority = 100)
         {
-            return Start<SceneInstance>("LoadSceneAsync " + Evaluate(key), started =>
+            return Start<SceneInstance>("LoadSceneAsync " + Evaluate(key), started => Load(started, key, typeof(SceneInstance), e => e.SceneName != null, entry =>
             {
-                var entry = Resolve(key, typeof(SceneInstance)).FirstOrDefault(e => e.SceneName != null);
-                if (entry == null) throw new InvalidKeyException(Evaluate(key), typeof(SceneInstance));
                 var load = SceneManager.LoadSceneAsync(entry.SceneName, loadMode);
                 load.completed += _ => started.Succeed(new SceneInstance { Scene = SceneManager.GetSceneByName(entry.SceneName) });
-            });
+            }));
         }
 
         public static void Release<TObject>(AsyncOperationHandle<TObject> handle)

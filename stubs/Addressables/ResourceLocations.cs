@@ -34,18 +34,31 @@ namespace UnityEngine.AddressableAssets.ResourceLocators
         bool Locate(object key, Type type, out IList<IResourceLocation> locations);
     }
 
-    /// <summary>A catalogue over the content registered in AddressableContent.</summary>
+    /// <summary>
+    /// A loaded catalogue: its keys, each at the internal id of its location (the main catalogue's are the content that
+    /// the host built into the player). A location's asset is the content registered for its key.
+    /// </summary>
     internal sealed class ContentLocator : IResourceLocator
     {
+        private readonly Func<IEnumerable<KeyValuePair<string, string>>> keys;
+
         public string LocatorId { get; }
 
-        internal ContentLocator(string id) { LocatorId = id; }
+        internal ContentLocator(string id, Func<IEnumerable<KeyValuePair<string, string>>> keys)
+        {
+            LocatorId = id;
+            this.keys = keys;
+        }
 
-        public IEnumerable<object> Keys => AddressableContent.Entries.SelectMany(e => e.Guid == null ? new object[] { e.Address } : new object[] { e.Address, e.Guid }).ToArray();
+        public IEnumerable<object> Keys => keys().Select(k => (object)k.Key).Distinct().ToArray();
 
+        /// <summary>The key's locations whose registered content is of the type (a location with none registered may be of any).</summary>
         public bool Locate(object key, Type type, out IList<IResourceLocation> locations)
         {
-            var found = AddressableContent.Find(key, type).Select(e => (IResourceLocation)new ContentLocation(e)).ToList();
+            string k = key?.ToString();
+            var found = keys().Where(p => p.Key == k)
+                .Where(p => !AddressableContent.Find(k, null).Any() || AddressableContent.Find(k, type).Any())
+                .Select(p => (IResourceLocation)new ContentLocation(k, p.Value)).ToList();
             locations = found.Count > 0 ? found : null;
             return found.Count > 0;
         }
@@ -53,13 +66,20 @@ namespace UnityEngine.AddressableAssets.ResourceLocators
 
     internal sealed class ContentLocation : IResourceLocation
     {
-        private readonly AddressableContent.Entry entry;
+        private readonly string key;
 
-        internal ContentLocation(AddressableContent.Entry entry) { this.entry = entry; }
+        internal ContentLocation(string key, string internalId)
+        {
+            this.key = key;
+            InternalId = internalId;
+        }
 
-        public string PrimaryKey => entry.Address;
-        public string InternalId => entry.InternalId;
-        public Type ResourceType => entry.Asset != null ? entry.Asset.GetType() : typeof(SceneManagement.Scene);
+        /// <summary>The content registered for the location's key, if any.</summary>
+        internal AddressableContent.Entry Entry(Type type) => AddressableContent.Find(key, type).FirstOrDefault();
+
+        public string PrimaryKey => Entry(null)?.Address ?? key;
+        public string InternalId { get; }
+        public Type ResourceType => Entry(null) is AddressableContent.Entry e ? (e.Asset != null ? e.Asset.GetType() : typeof(SceneManagement.Scene)) : typeof(object);
         public override string ToString() => PrimaryKey;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the content hosts (published sheets, the content catalogue, metadata, images and other documents): serves its data folder.
+// Stand-in for the content hosts (published sheets, the content catalogue and its bundles, a storage bucket, metadata, images and other documents): serves its data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,9 +15,12 @@ namespace Servers
     /// Serves the files of its data folder by path, and two forms that the code reads:
     /// a published sheet (/spreadsheets/d/e/{id}/pub?gid=N...) as the CSV of sheets/{id}/{gid}.csv, and the content
     /// catalogue ({slug}/{version}/{platform}/catalog_remote.json under /catalog), made from the JSON of
-    /// catalog/{slug}/catalog.json and encrypted as AddressableConfigurator reads it. A storage bucket's object under a
-    /// V2 signed URL (/{bucket}/{path}?GoogleAccessId=&amp;Expires=&amp;Signature=) is served from gcs/{bucket}/{path} once the
-    /// signature checks out against the account's public key (gcs/keys/{account}.pem); a catalog.json there is encrypted too.
+    /// catalog/{slug}/catalog.json and encrypted as AddressableConfigurator reads it, and the bundles that it names as the code
+    /// rewrites them (/catalog/{slug}/{path}.bundle). A storage bucket's object under a V2 signed URL
+    /// (/{bucket}/{path}?GoogleAccessId=&amp;Expires=&amp;Signature=) is served from gcs/{bucket}/{path} once the signature checks
+    /// out against the account's public key (gcs/keys/{account}.pem); a catalog.json there is encrypted too, and a bundle
+    /// that a catalog.json of the bucket names is served; unsigned, the bucket's files are refused.
+    /// A bundle is a small placeholder body (the assets are not here).
     /// A page of a paged list (?pageToken=P) is the file {path}.P.json.
     /// </summary>
     public class ContentServer : HttpStandIn
@@ -27,6 +30,7 @@ namespace Servers
 
         static readonly Regex sheet = new Regex(@"^/spreadsheets/d/e/([^/]+)/pub$");
         static readonly Regex catalog = new Regex(@"^/catalog/([^/]+)/([^/]+)/([^/]+)/catalog_remote\.json$");
+        static readonly Regex bundle = new Regex(@"^/catalog/([^/]+)/.+\.bundle$");
 
         static readonly Dictionary<string, string> types = new Dictionary<string, string>
         {
@@ -49,6 +53,10 @@ namespace Servers
             if (m.Success) return File(Path.Combine("sheets", m.Groups[1].Value, (request.QueryString["gid"] ?? "0") + ".csv"));
             m = catalog.Match(path);
             if (m.Success) return Catalog(m.Groups[1].Value);
+            m = bundle.Match(path);
+            if (m.Success)
+                return Bundle(new[] { Path.Combine(Root, "catalog", m.Groups[1].Value, "catalog.json") }, id => id.Replace("env_slug", m.Groups[1].Value).Replace("https://storage.googleapis.com", "/catalog"), path);
+            if (path.StartsWith("/gcs/")) return Response.Text(403, "AccessDenied");
             if (request.QueryString["pageToken"] is string page) return File(path.TrimStart('/') + "." + page + ".json");
             return File(path.TrimStart('/')) ?? File(path.TrimStart('/') + ".json");
         }
@@ -74,8 +82,16 @@ namespace Servers
             if (!rsa.VerifyData(Encoding.UTF8.GetBytes("GET\n\n\n" + expires + "\n" + path), signed, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1))
                 return Response.Text(403, "SignatureDoesNotMatch");
             string relative = Path.Combine("gcs", path.TrimStart('/'));
+            string bucket = Path.Combine(Root, "gcs", path.TrimStart('/').Split('/')[0]);
+            if (path.EndsWith(".bundle") && Directory.Exists(bucket))
+                return Bundle(Directory.GetFiles(bucket, "catalog.json", SearchOption.AllDirectories), id => id.Replace("https://storage.googleapis.com", ""), path);
             return Path.GetFileName(path) == "catalog.json" ? Encrypted(Path.Combine(Root, relative)) : File(relative);
         }
+
+        /// <summary>A bundle's placeholder body, when one of the catalogues lists it: an internal id that, rewritten, is the path.</summary>
+        static Response Bundle(IEnumerable<string> catalogs, Func<string, string> rewrite, string path) =>
+            catalogs.Where(System.IO.File.Exists).Any(c => JObject.Parse(System.IO.File.ReadAllText(c))["m_InternalIds"].Any(id => rewrite((string)id) == path))
+                ? Response.Bytes(Encoding.UTF8.GetBytes("bundle " + path), "application/octet-stream") : null;
 
         /// <summary>
         /// The YouTube Data API's two reads, from youtube/videos/{id}.json (activeLiveChatId) and youtube/chats/{chatId}.json
