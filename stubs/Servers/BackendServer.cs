@@ -342,6 +342,7 @@ namespace Servers
             if (body == null || body["collection_name"] == null || body["token_id"] == null || !(body["attributes"] is JArray)) return Error(400, "collection_name, token_id and attributes are needed");
             Assets.RemoveAll(a => (string)a["collection_name"] == (string)body["collection_name"] && (int)a["token_id"] == (int)body["token_id"]);
             Assets.Add(body);
+            Log("backend: asset " + body.ToString(Formatting.None));
             return Json(new { collection_name = body["collection_name"], token_id = body["token_id"], attributes = body["attributes"] });
         }
 

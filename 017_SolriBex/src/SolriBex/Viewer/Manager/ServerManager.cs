@@ -47,10 +47,11 @@ namespace SolriBex.Viewer.Manager
         {
             return prefabSource;
         }
-         private TraitsData OpenSeaDataToTordelioData(OpenSeaData data)
+         private TraitsData OpenSeaDataToTordelioData(OpenSeaData data, int nftId)
         {
             TraitsData tordelioData = new TraitsData
             {
+                id = nftId,
                 attributes = new List<NFTAttribute>()
             };
 
@@ -85,7 +86,7 @@ namespace SolriBex.Viewer.Manager
                     OpenSeaData nftData = OpenSeaData.Deserialize(data.DataText);
                     if (nftJsonSource == JsonSource.OpenSea || nftJsonSource == JsonSource.BlockchainOnline || nftJsonSource == JsonSource.OceanOnline)
                     {
-                        OnNftDataReceived(nftCollection, OpenSeaDataToTordelioData(nftData));
+                        OnNftDataReceived(nftCollection, OpenSeaDataToTordelioData(nftData, nftId));
                     }
 
                     // Get NFT Picture
