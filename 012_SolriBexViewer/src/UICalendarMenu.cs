@@ -203,7 +203,6 @@ namespace SolriBex.Viewer
 
             calendarItems.Clear();
             calendarObjects.Clear();
-            txtTotalPreOrderInCollection.SetValue("x0");
         }
 
         private void DownloadLastCalendarData()
