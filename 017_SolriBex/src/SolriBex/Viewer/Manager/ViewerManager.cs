@@ -1284,6 +1284,7 @@ namespace SolriBex.Viewer.Manager
 
                 if (!clip)
                 {
+                    cameraManager.ViewerCameraState(true);
                     return;
                 }
 
@@ -1315,6 +1316,7 @@ namespace SolriBex.Viewer.Manager
                 
                 if (!data.Clip)
                 {
+                    cameraManager.ViewerCameraState(true);
                     return;
                 }
                 data.RenderPreset.Clip = data.Clip;
