@@ -135,6 +135,14 @@ namespace Program.Tests
             Host.Run("type UI/UIAssetMenu/inputNftId 7");
             Host.Run("click UI/UIAssetMenu/BtnApplyNft");
             Assert.True(EngineHost.RunUntil(() => Find("UI/UINowLoading/txtErrorLog").GetComponent<TMPro.TMP_Text>().text.Contains("404"), 300));
+
+            // A BD token from the backend's metadata.
+            Host.Run("pick UI/UIAssetMenu/collectionList " + (int)SolriBex.DataManagement.Enum.NFTGroup.BD);
+            Assert.True(EngineHost.RunUntil(() => Find("UI/UIAssetMenu/AssetList-eyes") != null, 200));
+            PickLabel("UI/UIAssetMenu/dropdownJsonSource", "Tordelio_Stagging");
+            Host.Run("type UI/UIAssetMenu/inputNftId 1");
+            Host.Run("click UI/UIAssetMenu/BtnApplyNft");
+            Assert.True(EngineHost.RunUntil(() => Parts().Where(p => p.StartsWith("bd/")).SequenceEqual(new[] { "bd/eyes/sleepy", "bd/hat/crown", "bd/skin/brown" }), 300));
         }
 
         [Fact]

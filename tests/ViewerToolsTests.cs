@@ -90,6 +90,13 @@ namespace Program.Tests
             var second = calendar.GetComponentsInChildren<UICalendarNftItem>()[1];
             Host.Click(SceneKit.Children(second.transform).First(c => c.name == "btnNftId").gameObject);
             Assert.True(EngineHost.RunUntil(() => Find("Viewer/SpawnPoint/az/skin/blue") != null, 300));
+
+            // The hair row's pre-order filter lists the tokens with that hair (black_spiky: 1 and 2); the total stays the collection's.
+            EngineHost.RunFrames(5);
+            Host.Run("click UI/UIAssetMenu/AssetList-hair/btnPreOrderFilter");
+            EngineHost.RunFrames(1);
+            Assert.Equal(new[] { "1", "2" }, calendar.GetComponentsInChildren<UICalendarNftItem>().Select(i => SceneKit.Children(i.transform).First(c => c.name == "btnNftId").GetComponentInChildren<TMPro.TMP_Text>().text));
+            Assert.Equal("x3", Find("UI/UICalendarMenu/txtTotalPreOrderInCollection/inputValue").GetComponent<TMPro.TMP_InputField>().text);
         }
 
         [Fact]
@@ -115,14 +122,14 @@ namespace Program.Tests
             Assert.True(EngineHost.RunUntil(() => backend.Assets.Count == 3, 200));
             Assert.StartsWith("Update Successfull!", Find("UI/UIAdminMenu/_traitsUpdateStatus").GetComponentInChildren<TMPro.TMP_Text>().text);
 
-            Host.Run("pick UI/UIAssetMenu/dropdownJsonSource " + (int)JsonSource.Tordelio_Stagging);
-            Host.Run("type UI/UIAssetMenu/inputNftId 2");
+            // Token 3 from the default JSON source (BlockchainOnline, the token's metadata on the ipfs host).
+            Host.Run("type UI/UIAssetMenu/inputNftId 3");
             Host.Run("click UI/UIAssetMenu/BtnApplyNft");
             EngineHost.RunFrames(50);
             backend.Assets.Clear();
             Host.Run("click UI/UIAdminMenu/_updateCurrentBtn");
             Assert.True(EngineHost.RunUntil(() => backend.Assets.Count == 1, 200));
-            Assert.Equal(2, (int)backend.Assets[0]["token_id"]);
+            Assert.Equal(3, (int)backend.Assets[0]["token_id"]);
         }
 
         [Fact]
@@ -169,6 +176,17 @@ namespace Program.Tests
             var frame = new Texture2D(2, 2);
             frame.LoadImage(File.ReadAllBytes(Path.Combine(folder, "idle_neutral-20.png")));
             Assert.Equal((Screen.width, Screen.height), (frame.width, frame.height));
+
+            // A preset whose clip the character lacks: the prompt says so and the viewer camera is back on.
+            var presets = Path.Combine(Application.dataPath, "_SolriBex/Art/AZ/setting/recordstudio_preset");
+            File.WriteAllText(Path.Combine(presets, "AZ_Missing.txt"), File.ReadAllText(Path.Combine(presets, "AZ_Idle.txt")).Replace("idle_neutral", "no_such_clip"));
+            Host.Run("click UI/UIAssetMenu/BtnApplyNft");
+            var list = Find("UI/UIRecorderStudioMenu/uiPresetFiles").GetComponent<VelreLin.Tool.UI.UISettingDropdown>();
+            Assert.True(EngineHost.RunUntil(() => list.GetValues().Contains("AZ_Missing"), 300));
+            Host.Run("pick UI/UIRecorderStudioMenu/uiPresetFiles " + Array.IndexOf(list.GetValues(), "AZ_Missing"));
+            Host.Run("click UI/UIRecorderStudioMenu/uiBtnRecordSequence");
+            Assert.Contains("'no_such_clip'", Text("UI/UIPrompt/txtMessage"));
+            Assert.True(Find("Viewer/CameraManager").GetComponent<SolriBex.Viewer.ViewerCameraController>().enabled);
         }
 
         [Fact]
