@@ -149,6 +149,8 @@ namespace Start
                 if (group) text.AppendLine(path + " [group] " + (group.alpha > 0f ? "shown" : "hidden"));
                 var list = t.GetComponent<VelreLin.Tool.UI.UISettingDropdown>();
                 if (list) text.AppendLine(path + " [options] " + string.Join(", ", list.GetValues()));
+                var face = t.GetComponent<SkinnedMeshRenderer>();
+                if (face && face.sharedMesh && face.sharedMesh.blendShapeCount > 0) text.AppendLine(path + " [blend shapes] " + string.Join(", ", Enumerable.Range(0, face.sharedMesh.blendShapeCount).Select(i => face.sharedMesh.GetBlendShapeName(i) + "=" + face.GetBlendShapeWeight(i).ToString(CultureInfo.InvariantCulture))));
                 var dropdown = t.GetComponent<TMP_Dropdown>();
                 if (dropdown) text.AppendLine(path + " [dropdown] " + dropdown.value + (dropdown.options.Count > dropdown.value && dropdown.value >= 0 ? " " + dropdown.options[dropdown.value].text : ""));
             }
