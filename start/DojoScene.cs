@@ -188,10 +188,13 @@ namespace Start
 
         /// <summary>
         /// The tracking rig on a character, as its setup leaves it: the tracker with its avatar and its data (the head's
-        /// path), the "Head IK" that follows the head's position and the head that takes the Head IK's rotation.
+        /// path), the "Head IK" that follows the head's position and the head that takes the Head IK's rotation, the
+        /// fingers' solver with its animator.
         /// </summary>
         static void Rig(GameObject character, Transform head)
         {
+            character.AddComponent<Animator>();
+            character.AddComponent<SolriBex.Studio.AvatarHandSolver>();
             var avatar = character.AddComponent<Tracking4All.Avatar>();
             character.AddComponent<Tracking4All.AvatarSkeleton>();
             var data = ScriptableObject.CreateInstance<CharacterTrackerData>();

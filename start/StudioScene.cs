@@ -11,9 +11,9 @@ using UnityEngine.UI;
 namespace Start
 {
     /// <summary>
-    /// The studio's scene: the StudioManager root with its managers and the avatar's place, the UI with
-    /// StudioManagerUI and its menus as children (their widgets blank), the version banner, the wallet service's
-    /// object and the EnvironmentManager.
+    /// The studio's scene: the dojo's (its renderer, which builds the chosen avatar, and the EnvironmentManager), the
+    /// StudioManager root with its managers and the avatar's place, the UI with StudioManagerUI and its menus as children
+    /// (their widgets blank), the version banner and the wallet service's object.
     /// </summary>
     public static class StudioScene
     {
@@ -36,7 +36,9 @@ namespace Start
         [Scene("studio")]
         public static void Build(Settings settings)
         {
-            var environments = Content.Environments(settings);
+            DojoScene.Build(settings);
+            var environments = Object.FindObjectOfType<SolriBex.EnvironmentManagement.EnvironmentManager>(true);
+            SceneKit.Node<SimpleSmooth>("SimpleSmooth", Object.FindObjectOfType<PoseSolution>(true).transform);
             SceneKit.Node<AppKit>("AppKit");
 
             var root = SceneKit.Node("Studio");
@@ -53,6 +55,7 @@ namespace Start
             var avatar = SceneKit.Node("Avatar", root.transform);
             avatar.AddComponent<PosePuppet>();
             SceneKit.Wire(studio, "avatarRoot", avatar.transform);
+            SceneKit.Wire(studio, "dojoManager", Object.FindObjectOfType<SolriBex.Dojo.DojoManager>(true));
 
             var ui = SceneKit.Node("UI", null, true);
             ui.SetActive(false);

@@ -87,14 +87,24 @@ namespace Program.Tests
             lock (requests) return requests.Any(r => r.Contains(line));
         }
 
-        void SignIn()
+        void SignIn(string email = Email)
         {
-            Run("click " + Ui + "UIBoardingMenu/btnConnectWallet", "type " + Login + "inputEmail " + Email, "click " + Login + "btnSendOtp");
-            Assert.True(Until(() => backend.CodeFor(Email) != null && Text(Login + "otpLabel").Contains("sent")));
-            string code = backend.CodeFor(Email);
+            Run("click " + Ui + "UIBoardingMenu/btnConnectWallet", "type " + Login + "inputEmail " + email, "click " + Login + "btnSendOtp");
+            Assert.True(Until(() => backend.CodeFor(email) != null && Text(Login + "otpLabel").Contains(email)));
+            string code = backend.CodeFor(email);
             for (int i = 0; i < 6; i++) Run("type " + Login + "otpInputGroup/Digit" + (i + 1) + " " + code[i]);
             Run("click " + Login + "btnLogin");
             Assert.True(Until(() => SceneKit.Find(Ui + "UIAvatarMenu/avatarListParent").transform.childCount > 0));
+        }
+
+        /// <summary>Picks an avatar: the loading panel shows until the dojo's renderer has built the character from the build's traits.</summary>
+        CharacterEntity PickCharacter(int index = 0)
+        {
+            var loading = SceneKit.Find(Ui + "panelLoadingAsset");
+            Run("pick " + Ui + "UIAvatarMenu/avatarListParent " + index);
+            Assert.True(loading.activeSelf);
+            Assert.True(Until(() => !loading.activeSelf));
+            return SceneKit.Find("Dojo/SpawnPoint").GetComponentInChildren<CharacterEntity>();
         }
 
         [Fact]
@@ -104,16 +114,24 @@ namespace Program.Tests
             SignIn();
             Assert.Equal("Trial Byte", Text(Ui + "UIAvatarMenu/avatarListParent/UIAvatarDetail(Clone)/textAvatarName"));
 
-            Run("pick " + Ui + "UIAvatarMenu/avatarListParent 0");
+            var character = PickCharacter();
+            Assert.Equal("az/default/human", character.name);
             Assert.True(Until(() => SceneKit.Find(Ui + "UIBackgroundMenu/imagePresetParent").transform.childCount == 3));
             Assert.Equal(101, PlayerPrefs.GetInt("RecentByteId"));
             Assert.True(Shown(Ui + "UIAvatarMenu/bannerFreeTrial"));
+            Run("slide " + Ui + "UISmoothingConfigMenu/_fingerSmoothingSlider 0.5", "toggle " + Ui + "UISettingsMenu/toggleHandTracking on");
+            Assert.Equal(25f, character.GetComponent<AvatarHandSolver>().SmoothingValue);
+            Assert.True(character.GetComponent<Tracking4All.Avatar>().Tracked.HasFlag(Tracking4All.Enum.TrackedParts.Hands));
 
+            var background = SceneKit.Find("RenderManager/BackgroundCanvas/ImageBackground").GetComponent<Image>();
             Run("pick " + Ui + "UIBackgroundMenu/imagePresetParent 1");
-            Assert.True(Until(() => Requested("PUT /ms/chat-bot/v1/builds/101/TRIAL -> 200")));
+            Assert.True(Until(() => Requested("PUT /ms/chat-bot/v1/builds/101/TRIAL -> 200") && background.sprite != null));
+            Run("pick " + Ui + "UIBackgroundMenu/colorPresetParent 1");
+            Assert.True(Until(() => background.sprite == null && background.color == new Color32(0x5C, 0x81, 0xE6, 0xFF)));
 
             Assert.True(Until(() => Shown(Ui + "UIAvatarMenu/widgetFreeTrial")));
             Assert.False(Shown(Ui + "UIAvatarMenu/bannerFreeTrial"));
+            Assert.True(Until(() => character == null));
             backend.Clock = () => DateTime.UtcNow.AddSeconds(9);
             Run("pick " + Ui + "UIBackgroundMenu/imagePresetParent 2");
             Assert.True(Until(() => Requested("PUT /ms/chat-bot/v1/builds/101/TRIAL -> 403")));
@@ -182,9 +200,17 @@ namespace Program.Tests
         {
             Open();
             SignIn();
+            PickCharacter();
+            backend.TrialSeconds = 600;
             Run("click " + Ui + "UIBoardingMenu/btnLogout");
             Assert.True(Until(() => Requested("POST /ms/auth/v1/logout -> 200") && Shown(Ui + "UIBoardingMenu")));
             Assert.False(PlayerPrefs.HasKey("AccessToken"));
+
+            // Another account's trial runs on: the first account's countdown (8 s) ends nothing.
+            SignIn("bea@example.com");
+            Assert.True(Until(() => requests.Count(r => r.Contains("GET /ms/chat-bot/v1/bytes/trial -> 200")) == 2));
+            EngineHost.RunFrames(500);
+            Assert.False(Shown(Ui + "UIAvatarMenu/widgetFreeTrial"));
         }
 
         [Fact]
@@ -330,7 +356,8 @@ namespace Program.Tests
         public void TheAvatarRotatesAndResets()
         {
             Open();
-            var avatar = SceneKit.Find("Studio/Avatar").transform;
+            SignIn();
+            var avatar = PickCharacter().transform;
             Run("slide " + Ui + "UIRotateMenu/sliderRotate 45");
             Assert.Equal(45f, avatar.localEulerAngles.y, 3);
             Run("click " + Ui + "UIRotateMenu/btnReset");
@@ -401,9 +428,9 @@ namespace Program.Tests
             backend.GiveByte(Email, 202);
             Restart(Ui + "UIAvatarMenu");
             Assert.True(Until(() => SceneKit.Find(Ui + "UIAvatarMenu/avatarListParent").transform.childCount == 2));
-            Run("pick " + Ui + "UIAvatarMenu/avatarListParent 0");
+            PickCharacter();
             Assert.True(Until(() => Requested("GET /ms/chat-bot/v1/bytes/trial") && SceneKit.Find(Ui + "UIBackgroundMenu/imagePresetParent").transform.childCount == 3));
-            Run("pick " + Ui + "UIAvatarMenu/avatarListParent 1");
+            Assert.Equal("bd/default/gold", PickCharacter(1).name);
             Assert.True(Until(() => Requested("byte_symbol=BD&background_type=image")));
             EngineHost.RunFrames(20);
             Assert.False(Shown(Ui + "UIAvatarMenu/bannerFreeTrial"));

@@ -33,6 +33,9 @@ namespace SolriBex.Studio
         public Action                    OnAvatarDeselected;
         public Action                    OnAvatarBackgroundUpdated;
         
+        /// <summary>The countdown of the selected trial avatar; a new pick, a new countdown or a logout ends it.</summary>
+        private CoroutineHandle trialCountdown;
+
         const string ImageDef = "image";
         const string ColorDef = "color";
 
@@ -95,6 +98,7 @@ namespace SolriBex.Studio
             
             // Store the selected avatar
             selectedAvatar  = currentBytesData.Bytes[index];
+            StopTrialCountdown();
             
             Debug.Log($"[AvatarSelectionManager] Selected avatar => {selectedAvatar}");
             
@@ -127,6 +131,7 @@ namespace SolriBex.Studio
         
         public async void StartTrialCountdown()
         {
+            var trial              = selectedAvatar;
             var bytesTrialResponse = await StudioAPI.GetBytesTrial();
             var countdown          = bytesTrialResponse.Item1;
             var ok                 = bytesTrialResponse.Item2;
@@ -138,15 +143,20 @@ namespace SolriBex.Studio
             }
             
             Debug.Log("Trial countdown >> " + countdown.TrialCountdown);
+            // Another avatar picked while the trial was asked for has no trial countdown.
+            if (trial != selectedAvatar) return;
             StartTrialCountdown(countdown.TrialCountdown);
         }
 
         public void StartTrialCountdown(int seconds)
         {
-            // RealtimeUpdate keeps counting while Time.timeScale is zero. Each call starts another
-            // independent coroutine, so repeated calls fire the event more than once.
-            Timing.RunCoroutine(TrialCountdown(seconds), Segment.RealtimeUpdate);
+            // RealtimeUpdate keeps counting while Time.timeScale is zero. A call ends the countdown
+            // that an earlier call started.
+            StopTrialCountdown();
+            trialCountdown = Timing.RunCoroutine(TrialCountdown(seconds), Segment.RealtimeUpdate);
         }
+
+        public void StopTrialCountdown() => Timing.KillCoroutines(trialCountdown);
 
         IEnumerator<float> TrialCountdown(int seconds)
         {

@@ -1,6 +1,10 @@
 using Cysharp.Threading.Tasks;
 using Loyalty;
+using Newtonsoft.Json;
+using SolriBex.Dojo;
+using SolriBex.Dojo.Domain;
 using SolriBex.EnvironmentManagement;
+using SolriBex.Manager;
 using SolriBex.Shared;
 using UnityEngine;
 
@@ -9,7 +13,8 @@ namespace SolriBex.Studio
     /// <summary>
     /// The studio scene's root. Sets the environment and the REST base from it, initialises the UI and the
     /// managers, joins each StudioManagerUI action to the manager call that it names, and each manager event
-    /// back to the StudioManagerUI method that shows it.
+    /// back to the StudioManagerUI method that shows it. The chosen avatar is built and shown by the dojo's
+    /// renderer, driven with the dojo's events.
     /// </summary>
     public class StudioManager : MonoBehaviour
     {
@@ -27,9 +32,12 @@ namespace SolriBex.Studio
         [SerializeField] private PermissionManager permissionManager;
         [SerializeField] private ReportManager reportManager;
         [SerializeField] private SpoutManager spoutManager;
+        [SerializeField] private DojoManager dojoManager;
 
-        /// <summary>Where the avatar stands: rotated and reset by the rotate menu.</summary>
+        /// <summary>Where the avatar stands: rotated and reset by the rotate menu; the character itself once it is built.</summary>
         [SerializeField] private Transform avatarRoot;
+
+        private CharacterEntity _character;
 
         private ChallengeResponse _challenge;
         private string _walletAddress;
@@ -57,6 +65,19 @@ namespace SolriBex.Studio
             JoinDevices();
 
             ui.RefreshSettings(settingsManager.UserSettings);
+            CharacterEntity.OnReadyChat += OnCharacterReady;
+            QueueDojoEvent("app/set-environment", environmentName);
+        }
+
+        private void OnDestroy()
+        {
+            CharacterEntity.OnReadyChat -= OnCharacterReady;
+        }
+
+        /// <summary>Hands one event to the dojo, as its websocket client would send it.</summary>
+        private void QueueDojoEvent<T>(string eventName, T data)
+        {
+            dojoManager.QueueEvent(JsonConvert.SerializeObject(new WebsocketEvent<T> { eventName = eventName, data = data }));
         }
 
         #region Start-up and sign-in
@@ -113,6 +134,7 @@ namespace SolriBex.Studio
             ui.OnDisconnect += Disconnect;
             boardingManager.OnLoggedOut += () =>
             {
+                avatarSelectionManager.StopTrialCountdown();
                 ui.HideApp();
                 ui.HideNoBytes();
                 ui.HideAvatarMenu();
@@ -192,13 +214,30 @@ namespace SolriBex.Studio
                 backgroundManager.FetchPresets(avatarSelectionManager.SelectedSymbol).Forget();
                 backgroundManager.FetchUploadedBackgrounds().Forget();
                 backgroundManager.FetchRecentColors().Forget();
+                ui.ShowLoadingAsset();
+                QueueDojoEvent("app/change-character-by-traits", JsonConvert.DeserializeObject<TraitsData>(build.ByteData.Traits));
             };
             avatarSelectionManager.OnAvatarDeselected += () =>
             {
+                Singleton<RenderManager>.Instance.Unload();
+                ui.ShowResetPositionButton(false);
                 ui.HideFreeTrialBanner();
                 ui.ShowFreeTrial();
                 ui.ShowAvatarMenu();
             };
+        }
+
+        /// <summary>The dojo's character is ready: it becomes what the rotate menu, recalibrate, smoothing and the settings act on.</summary>
+        private void OnCharacterReady()
+        {
+            _character = dojoManager.spawnPoint.GetComponentInChildren<CharacterEntity>();
+            avatarRoot = _character.transform;
+            ui.HideLoadingAsset();
+            ui.ShowResetPositionButton(true);
+            ui.SetTargetAvatar(_character);
+            ui.SetupSmoothingConfig(_character);
+            settingsManager.ToggleHeadTracking(_character);
+            settingsManager.ToggleHandTracking(_character);
         }
 
         #endregion
@@ -218,6 +257,8 @@ namespace SolriBex.Studio
             ui.OnRecentColorSelected += backgroundManager.SelectRecentColor;
             backgroundManager.OnBackgroundImageSelected += url => avatarSelectionManager.UpdateBackgroundImage(url).Forget();
             backgroundManager.OnBackgroundColorSelected += color => avatarSelectionManager.UpdateBackgroundColor(color).Forget();
+            backgroundManager.OnBackgroundImageSelected += url => QueueDojoEvent("app/change-background-image", new ChangeBackgroundImageRequest { imageUri = url });
+            backgroundManager.OnBackgroundColorSelected += color => QueueDojoEvent("app/change-background-color", new ChangeBackgroundColorRequest { hexColor = color });
 
             ui.OnUploadImage += () => FileBrowser.BrowseImage((texture, path) => backgroundManager.UploadBackgroundImage(texture, path).Forget());
 
@@ -229,6 +270,7 @@ namespace SolriBex.Studio
                 ui.AddRecentColor(color);
                 backgroundManager.AddLocalRecentColor(hex);
                 avatarSelectionManager.UpdateBackgroundColor(hex).Forget();
+                QueueDojoEvent("app/change-background-color", new ChangeBackgroundColorRequest { hexColor = hex });
             };
         }
 
@@ -238,10 +280,10 @@ namespace SolriBex.Studio
 
         private void JoinSettings()
         {
-            ui.OnFaceTrackingToggled += val => settingsManager.ToggleFaceTracking(null, val);
-            ui.OnEyesLipsTrackingToggled += val => settingsManager.ToggleEyesLipsTracking(null, val);
-            ui.OnHandTrackingToggled += val => settingsManager.ToggleHandTracking(null, val);
-            ui.OnIdleAnimationToggled += val => settingsManager.ToggleHandTracking(null, !val);
+            ui.OnFaceTrackingToggled += val => settingsManager.ToggleFaceTracking(_character, val);
+            ui.OnEyesLipsTrackingToggled += val => settingsManager.ToggleEyesLipsTracking(_character, val);
+            ui.OnHandTrackingToggled += val => settingsManager.ToggleHandTracking(_character, val);
+            ui.OnIdleAnimationToggled += val => settingsManager.ToggleHandTracking(_character, !val);
             ui.OnHighSmoothnessToggled += settingsManager.ToggleHighSmoothness;
             ui.OnTargetFPSChanged += settingsManager.ChangeTargetFPS;
             ui.OnVirtualCameraToggled += settingsManager.ToggleVirtualCamera;
