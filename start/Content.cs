@@ -185,7 +185,7 @@ namespace Start
             return animationMap;
         }
 
-        /// <summary>Each address that an asset row names, and each collection's base models, as a blank prefab; builtIn: built into the scene's player.</summary>
+        /// <summary>Each address that an asset row names (and the key it is loaded under), and each collection's base models, as a blank prefab; builtIn: built into the scene's player.</summary>
         public static void RegisterAll(Settings settings, bool builtIn = false)
         {
             foreach (var file in Directory.GetFiles(DataFolder, "asset_data_*.json"))
@@ -194,9 +194,15 @@ namespace Start
                 foreach (var row in rows ?? new JArray())
                 {
                     string address = (string)row["addressable_grp"];
-                    if (!string.IsNullOrEmpty(address)) AddressableContent.Register(address, AssetPrefab(address, (string)row["trait_type"], (bool?)row["is_body"] == true), builtIn: builtIn);
+                    if (string.IsNullOrEmpty(address)) continue;
+                    foreach (var key in new[] { address, LoadKey(file, address) }.Distinct())
+                        AddressableContent.Register(key, AssetPrefab(key, (string)row["trait_type"], (bool?)row["is_body"] == true), builtIn: builtIn);
                 }
             }
         }
+
+        /// <summary>The key that the renderers load a row under: a "trait/value" address (the gender rows') gets its file's collection first, "az/gender/male".</summary>
+        public static string LoadKey(string file, string address) =>
+            address.Split('/').Length == 2 ? Path.GetFileNameWithoutExtension(file).Substring("asset_data_".Length).ToLowerInvariant() + "/" + address : address;
     }
 }

@@ -141,7 +141,7 @@ namespace Start
 
         /// <summary>
         /// The characters' content: a base model under "group/default/value" for each body row of the asset data (the dojo's own too), and each
-        /// row's part under its address, as blank prefabs with the components that the render manager looks up.
+        /// row's part under its address (and the key it is loaded under), as blank prefabs with the components that the render manager looks up.
         /// </summary>
         public static void RegisterCharacters()
         {
@@ -152,7 +152,8 @@ namespace Start
                     string address = (string)row["addressable_grp"];
                     if (string.IsNullOrEmpty(address)) continue;
                     var traitType = Enum.TryParse((string)row["trait_type"], true, out TraitType t) ? t : TraitType._Undefined;
-                    AddressableContent.Register(address, Part(address, traitType));
+                    foreach (var key in new[] { address, Content.LoadKey(file, address) }.Distinct())
+                        AddressableContent.Register(key, Part(key, traitType));
                     if ((bool?)row["is_body"] == true)
                     {
                         var parts = address.Split('/');

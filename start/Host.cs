@@ -150,9 +150,11 @@ namespace Start
         public static string Show(GameObject go)
         {
             var text = new StringBuilder();
+            if (!go.activeInHierarchy) text.AppendLine(SceneKit.PathOf(go.transform) + " [inactive]");
             foreach (var t in go.GetComponentsInChildren<Transform>(false))
             {
                 var path = SceneKit.PathOf(t);
+                if (t.GetComponent<CharacterEntity>()) text.AppendLine(path + " [character]");
                 var input = t.GetComponent<TMP_InputField>();
                 if (input) text.AppendLine(path + " [input] " + input.text);
                 var tmp = t.GetComponent<TMP_Text>();
@@ -172,6 +174,8 @@ namespace Start
                 // What the screen would show of a camera: its field of view and background colour; of a free-look rig, its lens.
                 var camera = t.GetComponent<Camera>();
                 if (camera) text.AppendLine(path + " [camera] fov " + camera.fieldOfView.ToString(CultureInfo.InvariantCulture) + " background " + camera.backgroundColor);
+                var light = t.GetComponent<Light>();
+                if (light) text.AppendLine(path + " [light] " + light.color + " intensity " + light.intensity.ToString(CultureInfo.InvariantCulture));
                 var freeLook = t.GetComponent<Cinemachine.CinemachineFreeLook>();
                 if (freeLook) text.AppendLine(path + " [free look] fov " + freeLook.m_Lens.FieldOfView.ToString(CultureInfo.InvariantCulture) + " priority " + freeLook.Priority);
             }

@@ -140,6 +140,8 @@ namespace Start
             reportGroup.interactable = reportGroup.blocksRaycasts = false;
             var permissions = studioUI.GetComponentInChildren<UIPermissionMenu>(true);
             foreach (var check in new[] { "checkCamera", "checkAccess" }) ((GameObject)SceneKit.Read(permissions, check)).SetActive(false);
+            // The loading-asset panel shows from a pick until the character is ready.
+            ((GameObject)SceneKit.Read(studioUI, "panelLoadingAsset")).SetActive(false);
             ui.SetActive(true);
             root.SetActive(true);
         }

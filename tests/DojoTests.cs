@@ -285,26 +285,26 @@ namespace Program.Tests
             StartWithCharacter();
             var image = SceneKit.Find("RenderManager/BackgroundCanvas/ImageBackground").GetComponent<UnityEngine.UI.Image>();
             Send("app/change-background-color", new { hexColor = "#FF0000" });
-            Frames(20);
-            Assert.Equal(Color.red, image.color);
+            Assert.True(Soon(() => image.color == Color.red));
             Send("app/change-background-image", new { imageUri = "http://127.0.0.1:" + content.Port + "/images/az-sky.png" });
-            Frames(20);
-            Assert.Equal("az/background/sky", SceneKit.Find("BackgroundManager/Backgrounds").transform.GetChild(0).name);
+            var backgrounds = SceneKit.Find("BackgroundManager/Backgrounds").transform;
+            Assert.True(Soon(() => backgrounds.childCount > 0));
+            Assert.Equal("az/background/sky", backgrounds.GetChild(0).name);
             Send("app/change-background-image", new { imageUri = "http://127.0.0.1:" + content.Port + "/images/photo.png" });
-            Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return image.sprite != null; }, 500));
+            Assert.True(Soon(() => image.sprite != null));
             Assert.Equal(8, image.sprite.texture.width);
+            var floor = SceneKit.Find("Dojo/Floor");
+            var light = SceneKit.Find("Dojo/Floor/LightModeFloor");
             Send("app/setting-change-theme", 1);
             Send("app/change-product-type", 1);
-            Frames(20);
-            Assert.True(SceneKit.Find("Dojo/Floor/DarkModeFloor").activeSelf);
-            Assert.False(SceneKit.Find("Dojo/Floor/LightModeFloor").activeSelf);
-            Assert.False(SceneKit.Find("Dojo/Floor").activeSelf);
+            Assert.True(Soon(() => SceneKit.Find("Dojo/Floor/DarkModeFloor").activeSelf && !light.activeSelf && !floor.activeSelf));
             Send("app/setting-change-theme", 0);
             Send("app/change-product-type", 0);
-            Frames(20);
-            Assert.True(SceneKit.Find("Dojo/Floor/LightModeFloor").activeSelf);
-            Assert.True(SceneKit.Find("Dojo/Floor").activeSelf);
+            Assert.True(Soon(() => light.activeSelf && floor.activeSelf));
         }
+
+        /// <summary>Runs frames, a millisecond apart, until the condition holds (at most 500).</summary>
+        static bool Soon(System.Func<bool> condition) => EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return condition(); }, 500);
 
         [Fact]
         public void EachDebugButtonSendsTheEventItsNameSays()

@@ -111,6 +111,7 @@ namespace Program.Tests
         public void SignInByCodePicksTheTrialAvatarChangesTheBackgroundAndTheTrialEnds()
         {
             Open();
+            Assert.False(SceneKit.Find(Ui + "panelLoadingAsset").activeSelf);
             SignIn();
             Assert.Equal("Trial Byte", Text(Ui + "UIAvatarMenu/avatarListParent/UIAvatarDetail(Clone)/textAvatarName"));
 
@@ -135,6 +136,12 @@ namespace Program.Tests
             backend.Clock = () => DateTime.UtcNow.AddSeconds(9);
             Run("pick " + Ui + "UIBackgroundMenu/imagePresetParent 2");
             Assert.True(Until(() => Requested("PUT /ms/chat-bot/v1/builds/101/TRIAL -> 403")));
+
+            // The next start reselects the ended trial: the character whose build ends after the deselect is unloaded.
+            Restart(Ui + "UIAvatarMenu");
+            Assert.True(Until(() => !SceneKit.Find(Ui + "panelLoadingAsset").activeSelf));
+            Assert.True(Until(() => SceneKit.Find("Dojo/SpawnPoint").GetComponentInChildren<CharacterEntity>() == null));
+            Assert.True(Shown(Ui + "UIAvatarMenu/widgetFreeTrial"));
         }
     
         [Fact]
@@ -200,10 +207,10 @@ namespace Program.Tests
         {
             Open();
             SignIn();
-            PickCharacter();
+            var character = PickCharacter();
             backend.TrialSeconds = 600;
             Run("click " + Ui + "UIBoardingMenu/btnLogout");
-            Assert.True(Until(() => Requested("POST /ms/auth/v1/logout -> 200") && Shown(Ui + "UIBoardingMenu")));
+            Assert.True(Until(() => Requested("POST /ms/auth/v1/logout -> 200") && Shown(Ui + "UIBoardingMenu") && character == null));
             Assert.False(PlayerPrefs.HasKey("AccessToken"));
 
             // Another account's trial runs on: the first account's countdown (8 s) ends nothing.

@@ -324,6 +324,8 @@ namespace Program.Tests
             Assert.False(Find("Viewer/CameraManager/Virtual Camera").GetComponent<UnityEngine.Rendering.Volume>().enabled);
             Host.Run("click UI/UIAmbienceMenu/uiCameraBackgroundColor/UISettingColorItem-red");
             Assert.Equal(Color.red, Find("Viewer/CameraManager/Background Camera").GetComponent<Camera>().backgroundColor);
+            Host.Run("click UI/UIAmbienceMenu/uiLightColor/UISettingColorItem-blue");
+            Assert.Equal(Color.blue, Find("Viewer/Directional Light").GetComponent<Light>().color);
         }
     
         [Fact]

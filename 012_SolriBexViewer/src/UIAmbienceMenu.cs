@@ -70,6 +70,8 @@ namespace SolriBex.Viewer
             uiLightEulerAngleY.Enabled(true);
             uiLightIntensity.Init(0f, 0f, 1, OnSetLightIntensity);
             uiLightIntensity.Enabled(true);
+            uiLightColor.Init();
+            uiLightColor.OnEdit = OnSetLightColor;
             uiCameraVolumeState.Init(true, OnSetVolumeState);
             uiCameraBackgroundColor.Init();
             uiCameraBackgroundColor.OnEdit = OnSetCameraBgColor;

@@ -38,6 +38,8 @@ namespace SolriBex.Studio
         [SerializeField] private Transform avatarRoot;
 
         private CharacterEntity _character;
+        /// <summary>False once the avatar is deselected or the account logs out: a character whose build ends after that is unloaded.</summary>
+        private bool _avatarSelected;
 
         private ChallengeResponse _challenge;
         private string _walletAddress;
@@ -135,6 +137,8 @@ namespace SolriBex.Studio
             boardingManager.OnLoggedOut += () =>
             {
                 avatarSelectionManager.StopTrialCountdown();
+                _avatarSelected = false;
+                Singleton<RenderManager>.Instance.Unload();
                 ui.HideApp();
                 ui.HideNoBytes();
                 ui.HideAvatarMenu();
@@ -214,11 +218,13 @@ namespace SolriBex.Studio
                 backgroundManager.FetchPresets(avatarSelectionManager.SelectedSymbol).Forget();
                 backgroundManager.FetchUploadedBackgrounds().Forget();
                 backgroundManager.FetchRecentColors().Forget();
+                _avatarSelected = true;
                 ui.ShowLoadingAsset();
                 QueueDojoEvent("app/change-character-by-traits", JsonConvert.DeserializeObject<TraitsData>(build.ByteData.Traits));
             };
             avatarSelectionManager.OnAvatarDeselected += () =>
             {
+                _avatarSelected = false;
                 Singleton<RenderManager>.Instance.Unload();
                 ui.ShowResetPositionButton(false);
                 ui.HideFreeTrialBanner();
@@ -230,9 +236,15 @@ namespace SolriBex.Studio
         /// <summary>The dojo's character is ready: it becomes what the rotate menu, recalibrate, smoothing and the settings act on.</summary>
         private void OnCharacterReady()
         {
+            ui.HideLoadingAsset();
+            if (!_avatarSelected)
+            {
+                Singleton<RenderManager>.Instance.Unload();
+                return;
+            }
+
             _character = dojoManager.spawnPoint.GetComponentInChildren<CharacterEntity>();
             avatarRoot = _character.transform;
-            ui.HideLoadingAsset();
             ui.ShowResetPositionButton(true);
             ui.SetTargetAvatar(_character);
             ui.SetupSmoothingConfig(_character);
