@@ -233,7 +233,7 @@ namespace SolriBex.Studio
             };
         }
 
-        /// <summary>The dojo's character is ready: it becomes what the rotate menu, recalibrate, smoothing and the settings act on.</summary>
+        /// <summary>The dojo's character is ready: it becomes what the rotate menu, recalibrate, smoothing and the settings act on; one whose avatar was deselected meanwhile is unloaded.</summary>
         private void OnCharacterReady()
         {
             ui.HideLoadingAsset();
