@@ -69,10 +69,14 @@ namespace Program.Tests
 
         /// <summary>Runs frames, a millisecond apart for the sockets' threads, until the app has sent the event (the n-th time).</summary>
         protected bool Until(string name, int times = 1, int maxFrames = 3000) =>
-            EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return Count(name) >= times; }, maxFrames);
+            Soon(() => Count(name) >= times, maxFrames);
 
         /// <summary>Runs frames, a millisecond apart.</summary>
-        protected static void Frames(int count) => EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return false; }, count);
+        protected static void Frames(int count) => Soon(() => false, count);
+
+        /// <summary>Runs frames, a millisecond apart, until the condition holds (at most maxFrames).</summary>
+        protected static bool Soon(System.Func<bool> condition, int maxFrames = 500) =>
+            EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return condition(); }, maxFrames);
 
         protected void SetEnvironment(string name = "Staging")
         {
@@ -213,7 +217,7 @@ namespace Program.Tests
 
         static string Act(CharacterEntity character) => character.animancer.States.Current?.Clip?.name;
 
-        bool UntilAct(CharacterEntity character, string act, string emotion = "Neutral") => EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return Act(character) == emotion + " " + act; }, 500);
+        bool UntilAct(CharacterEntity character, string act, string emotion = "Neutral") => Soon(() => Act(character) == emotion + " " + act);
 
         [Fact]
         public void TheCharacterReactsWhileIdle()
@@ -303,9 +307,6 @@ namespace Program.Tests
             Assert.True(Soon(() => light.activeSelf && floor.activeSelf));
         }
 
-        /// <summary>Runs frames, a millisecond apart, until the condition holds (at most 500).</summary>
-        static bool Soon(System.Func<bool> condition) => EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return condition(); }, 500);
-
         [Fact]
         public void EachDebugButtonSendsTheEventItsNameSays()
         {
@@ -316,7 +317,7 @@ namespace Program.Tests
             {
                 StartWithCharacter();
                 Send("app/toggle-debug");
-                EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return SceneKit.Find("UI/DebugWindow").activeSelf; }, 500);
+                Soon(() => SceneKit.Find("UI/DebugWindow").activeSelf);
                 Host.Run("type UI/DebugWindow/EventQueuer/inputText Hello.");
                 foreach (var button in new[] { "btnStart", "btnRandom", "btnStop", "btnNoResult", "btnChangeMode", "btnChange" })
                     Host.Run("click UI/DebugWindow/EventQueuer/" + button);
@@ -340,10 +341,10 @@ namespace Program.Tests
                 Assert.True(Until("app/app-ready"));
                 Send("app/set-environment", "Production");
                 Send("app/get-asset-version", "2.0.9");
-                Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return logged.Contains("Sucess") && logged.Any(l => l.EndsWith("Asset Version: 2.0.9")); }, 500));
+                Assert.True(Soon(() => logged.Contains("Sucess") && logged.Any(l => l.EndsWith("Asset Version: 2.0.9"))));
                 Assert.Contains(logged, l => l.StartsWith("content: GET /catalog/production/"));
                 Send("app/load-scene", "dojo");
-                Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return SceneKit.Find("Dojo") != null; }, 500));
+                Assert.True(Soon(() => SceneKit.Find("Dojo") != null));
                 Frames(5);
                 Assert.Null(SceneKit.Find("SceneLoader"));
                 SetEnvironment();
@@ -363,7 +364,7 @@ namespace Program.Tests
                 StartDojo();
                 foreach (var chat in new[] { "YouTube", "Twitch", "Instagram", "TikTok" }) Host.Run("click UI/LiveChat/Start" + chat + "Chat");
                 var expected = new[] { "Aiko: Hello dojo!", "Ben: Can you wave?", "Chie: Nice moves", "Dara: hi from twitch", "Emi: hi from instagram", "Error connecting to TikTok live chat" };
-                Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(1); return expected.All(e => logged.Any(l => l.Contains(e))); }, 500));
+                Assert.True(Soon(() => expected.All(e => logged.Any(l => l.Contains(e)))));
                 Assert.Single(logged, l => l.Contains("Chie: Nice moves"));
             }
             finally
