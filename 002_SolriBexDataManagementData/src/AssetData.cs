@@ -108,6 +108,7 @@ namespace SolriBex.DataManagement.Data
             catch
             {
                 Debug.LogError("AssetType '" + traitType + "' doesn't exist.");
+                this.traitType = traitType;
             }
             TraitValue = traitValue;
             AddressableGrp = asset;
@@ -293,8 +294,8 @@ namespace SolriBex.DataManagement.Data
                 + "," + SuperOverride                     //super_override
                 + "," + PreOrder                          //pre_order
                 + ","                                     //empty
-                + "," + NFTUrl                            //nft_url
                 + ","                                     //empty
+                + "," + NFTUrl                            //nft_url
                 + "," + NotionUrl                         //Notion_url
                 + "," + HDrive                            //h_drive
                 + "," + SubAssetTattoo                    //sub_asset_tattoo
