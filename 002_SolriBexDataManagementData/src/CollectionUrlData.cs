@@ -164,7 +164,7 @@ namespace SolriBex.DataManagement.Data
 
         public string ImageURL()
         {
-            if (Image.Contains("ipfs"))
+            if (Image.Contains("ipfs") && !Image.StartsWith("http", StringComparison.OrdinalIgnoreCase))
             {
                 return "https://ipfs.io/" + Image.Replace("ipfs://", "ipfs/");
             }
