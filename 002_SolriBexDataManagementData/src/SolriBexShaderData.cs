@@ -641,7 +641,7 @@ namespace SolriBex.DataManagement.Data {
         private void SetMode(Material material, string shaderProperty, string mappingKey, string mode) {
             // An unknown mode name or mapping key leaves the property untouched and only logs a
             // warning.
-            if (modeMappings.TryGetValue(mappingKey, out var mapping) && mapping.TryGetValue(mode, out var value)) {
+            if (mode != null && modeMappings.TryGetValue(mappingKey, out var mapping) && mapping.TryGetValue(mode, out var value)) {
                 material.SetInt(shaderProperty, value);
                 return;
             }
