@@ -32,6 +32,7 @@ namespace VelreLin.Shader.SplineWaterEffect
         private bool initialized;
         private bool waitForDelay = true;
         private float offset;
+        private float lastSlideValue;
         
         private SkinnedMeshRenderer smr;
 
@@ -41,7 +42,8 @@ namespace VelreLin.Shader.SplineWaterEffect
             {
                 // While the delay runs, changes to the slide value are absorbed into offset so the
                 // bones stay put until the delay ends.
-                if(waitForDelay) offset += value - slideOffset;
+                if(waitForDelay) offset -= value - lastSlideValue;
+                lastSlideValue = value;
                 // Reverse mirrors the position, so rising input moves the bones backward.
                 slideOffset = reverseSlide ? OFFSET_MAX - (value + offset) : value + offset;
             }
@@ -96,6 +98,8 @@ namespace VelreLin.Shader.SplineWaterEffect
         public void Init(SplineContainer spline, int index = 0, float delay = -1, bool reverse = false, float sOffset = 0)
         {
             delayStart = delay;
+            // Only a real delay absorbs slide changes; a value pushed before Start is kept.
+            waitForDelay = delay >= 0;
             reverseSlide = reverse;
             splineContainer = spline;
             // Length is cached once; it is not refreshed if the spline is later deformed.
@@ -138,8 +142,8 @@ namespace VelreLin.Shader.SplineWaterEffect
 
         private void UpdateBones()
         {
-            // Wraps only values above 1000; negative values are handled by Abs below.
-            if (slideOffset > OFFSET_MAX) slideOffset = slideOffset - OFFSET_MAX;
+            // Wraps values into the 0 to 1000 range, including negative values.
+            slideOffset = Mathf.Repeat(slideOffset, OFFSET_MAX);
             bones[0].localScale = new Vector3(widthScale, heightScale, 1f);
             // Maps 0 to 1000 onto the spline, e.g. 250 on a length of 8 gives 2.
             float offset = (Mathf.Abs(slideOffset) / OFFSET_MAX) * splineLength;
