@@ -54,6 +54,7 @@ namespace VelreLin.Shader.SplineWaterEffect
                 if (splineSkinnedMeshDeformer != null)
                 {
                     splineSkinnedMeshDeformer.Length = length;
+                    splineSkinnedMeshDeformer.SlideOffset = slideOffset;
                 }
             }
             
