@@ -215,7 +215,8 @@ namespace SolriBex.Viewer
 
         private void InternalOnDownloadFail(string error)
         {
-            
+            DownloadState(false);
+            Debug.LogError(error);
         }
 
         /// <summary>
@@ -227,8 +228,7 @@ namespace SolriBex.Viewer
         }
 
         /// <summary>
-        /// The indicator turns off only through the success callback; the failure callback leaves
-        /// it showing.
+        /// The indicator turns off through either the success or the failure callback.
         /// </summary>
         private void InternalOnDownloadAssetData()
         {
