@@ -121,7 +121,7 @@ namespace SolriBex.Viewer
         {
             foreach(AnimationClip clip in clipsFromCharacter)
             {
-                if(clip.name == clipName)
+                if(clip && clip.name == clipName)
                 {
                     uiDropDownCharacterClips.SetValue(clip.name, false);
                     return;
@@ -147,7 +147,7 @@ namespace SolriBex.Viewer
             if (clips != null)
             {
                 // Logging is skipped for a null list. Count would throw on null.
-                Debug.Log("SetClips(x" + clips.Count + ")\n- " + string.Join("\n- ", clips.Select((x) => x.name)) );
+                Debug.Log("SetClips(x" + clips.Count + ")\n- " + string.Join("\n- ", clips.Select((x) => x ? x.name : "null")) );
             }
             uiDropDownCharacterClips.ClearOptions();
             // A null or empty list shows the error panel and leaves currentClip unchanged.
@@ -174,7 +174,7 @@ namespace SolriBex.Viewer
                 Debug.Log("currentClipName = " + currentClipName);
                 foreach (AnimationClip c in clips)
                 {
-                    if (c.name.ToLower().Contains(currentClipName))
+                    if (c && c.name.ToLower().Contains(currentClipName))
                     {
                         Debug.Log("found: " + c.name);
                         match = c;
