@@ -73,8 +73,8 @@ namespace SolriBex.Viewer
 
         public void SetClips(List<AnimationClip> clips)
         {
-            // clips.Count is read before the null check, so a null list throws here.
-            Debug.Log("SetClips(" + clips.Count + ")");
+            // A null list is logged with a count of 0.
+            Debug.Log("SetClips(" + (clips != null ? clips.Count : 0) + ")");
             this.clips = clips;
 
             // The toggle and panel are turned on only when at least one clip exists.
