@@ -173,9 +173,8 @@ namespace SolriBex.Viewer
             Dictionary<string, float> datas = new Dictionary<string, float>();
             foreach (UIAssetBlendShapeOverrideItem item in items)
             {
-                // A duplicate shape name makes Dictionary.Add throw. Adding the same shape twice
-                // therefore breaks saving.
-                datas.Add(item.GetName(), item.GetValue());
+                // For a duplicate shape name, the later row's value is kept.
+                datas[item.GetName()] = item.GetValue();
             }
 
             OnSave(datas);
