@@ -33,8 +33,8 @@ namespace SolriBex.Viewer
         /// </summary>
         public void Init(string title, string message, string btn1Label, Action onClosed)
         {
-            Init(title, message, btn1Label, null, null, null);
             this.onClosed += onClosed;
+            Init(title, message, btn1Label, onClosed, null, null);
         }
         
         public void Init(string title, string message, string btn1Label, Action onPressedBtn1=null, string btn2Label=null, Action onPressedBtn2=null)
