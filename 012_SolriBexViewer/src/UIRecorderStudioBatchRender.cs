@@ -27,6 +27,7 @@ namespace SolriBex.Viewer {
 		private float clipLength = 0;
 		private int fps = 0;
 		private int totalPreOrder = 0;
+		private int totalPreOrderAll = 0;
 		
 		/// <summary>
 		/// Starts in "render all" mode, so the range field is disabled and the process button stays
@@ -82,6 +83,7 @@ namespace SolriBex.Viewer {
 		}
 		
 		private void RefreshTotalPreOrderAll() {
+			totalPreOrder = totalPreOrderAll;
 			uiTotalPreOrder.SetValue("x" + totalPreOrder.ToString());
 			
 			// Skipped until a clip has been set, because clipLength stays 0 before that and the
@@ -91,7 +93,7 @@ namespace SolriBex.Viewer {
 		}
 		
 		public void SetTotalPreOrder(int total) {
-			totalPreOrder = total;
+			totalPreOrderAll = total;
 			RefreshTotalPreOrderAll();
 		}
 
