@@ -101,7 +101,7 @@ namespace SolriBex.Viewer {
 			uiRenderGateVisibility.Enabled(true);
 			uiRenderGateVisibility.SetValue(false);
 			uiRenderGateVisibility.OnEdit += (value) => {
-				ForceShowRenderGate();
+				if (value) ForceShowRenderGate();
 				uiRenderGatePreview.State(value);
 			};
 			
@@ -265,7 +265,10 @@ namespace SolriBex.Viewer {
 		/// check for null before using the result.
 		/// </summary>
 		private RecordStudioData GetPresetData() {
-			string presetName = uiPresetFiles.GetValue();
+			return GetPresetData(uiPresetFiles.GetValue());
+		}
+
+		private RecordStudioData GetPresetData(string presetName) {
 			if (String.IsNullOrEmpty(presetName)) {
 				string err = "Preset Name is Null. \n\nDouble check your preset name from the Record Studio Settings.";
 				OnPrompt("Error", err);
@@ -337,7 +340,7 @@ namespace SolriBex.Viewer {
 		
 		//=== BUTTONS ===
 		public void BtnSaveNewPreset() {
-			RecordStudioData data = GetPresetData();
+			RecordStudioData data = GetPresetData(uiSaveNewPreset.GetValue());
 			
 			if (data == null) return;
 			
