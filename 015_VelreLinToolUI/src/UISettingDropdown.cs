@@ -60,8 +60,8 @@ namespace VelreLin.Tool.UI
 
         public void SetDataList(UISettingDropdownItemDataType type, int[] data)
         {
-            // Init clears the options but not earlier listeners, so calling SetDataList twice
-            // fires every added listener per change.
+            // Init clears the options and earlier listeners, so calling SetDataList again
+            // replaces them.
             Init(type);
 
             for (int i = 0; i < data.Length; i++)
@@ -104,9 +104,9 @@ namespace VelreLin.Tool.UI
             Init(type);
             this.rangeInt = data;
 
-            // The loop runs max times starting at min, so options are min, min+1, ... min+max-1;
-            // min 5 with max 3 gives 5, 6, 7.
-            for (int i = 0; i < this.rangeInt.max; i++)
+            // The loop runs from min to max inclusive, so options are min, min+1, ... max;
+            // min 5 with max 7 gives 5, 6, 7.
+            for (int i = 0; i <= this.rangeInt.max - this.rangeInt.min; i++)
             {
                 this.dropdownComponent.options.Add(new TMP_Dropdown.OptionData((this.rangeInt.min + i).ToString()));
             }
@@ -139,9 +139,9 @@ namespace VelreLin.Tool.UI
             Init(type);
             this.rangeFloat = data;
 
-            // Floats step by 1.0 the same way; min 0.5 with max 3 gives 0.5, 1.5, 2.5, and a
-            // fractional max rounds the count up.
-            for (int i = 0; i < this.rangeFloat.max; i++)
+            // Floats step by 1.0 the same way; min 0.5 with max 3 gives 0.5, 1.5, 2.5, and the
+            // last option stays at or below max.
+            for (int i = 0; this.rangeFloat.min + i <= this.rangeFloat.max; i++)
             {
                 this.dropdownComponent.options.Add(new TMP_Dropdown.OptionData((this.rangeFloat.min + i).ToString()));
             }
@@ -175,8 +175,9 @@ namespace VelreLin.Tool.UI
             dropdownComponent = gameObject.GetComponentInChildren<TMP_Dropdown>();
             inputFieldComponent = gameObject.GetComponentInChildren<TMP_InputField>();
 
-            // Clearing options first keeps a repeat call from appending to the old list.
+            // Clearing options and listeners first keeps a repeat call from appending to the old ones.
             dropdownComponent.ClearOptions();
+            dropdownComponent.onValueChanged.RemoveAllListeners();
 
             this.type = type;
         }
