@@ -72,7 +72,9 @@ namespace VelreLin.Tool.UI
 		
 		public void OnInputValueChanged(string value)
 		{
-			OnEdit?.Invoke(GetValue());
+			if (!float.TryParse(inputValueX.text, out float x) || !float.TryParse(inputValueY.text, out float y))
+				return;
+			OnEdit?.Invoke(new Vector2(x, y));
 		}
 
 		private void OnInputFieldSelected(string value) {
