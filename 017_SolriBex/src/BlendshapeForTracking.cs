@@ -159,8 +159,8 @@ public class BlendshapeForFaceTracking : MonoBehaviour
         for (int i = 0; i < blendshapeForTracking.Length; i++)
         {
             // Categories are read by position i, so array order must follow the landmarker's
-            // category order. Entries with blendshapeIndex 0 are never updated.
-            if (blendshapeForTracking[i].blendshapeIndex != 0 && blendshapeForTracking[i].WeightMultiplier != -1)
+            // category order. Entries with a WeightMultiplier of -1 are never updated.
+            if (blendshapeForTracking[i].WeightMultiplier != -1)
             {
                 // Only the first detected face is used.
                 float result_value = result.faceBlendshapes[0].categories[i].score * blendshapeForTracking[i].WeightMultiplier;
