@@ -120,7 +120,7 @@ public class CharacterBlendshape : MonoBehaviour, IMigrateable, IcharacterContro
         if (overrideLipsync == null) return;
         if (overrideLipsync.Count == 0) return;
         // setting disablers
-        foreach (var item in blendshapePair){
+        foreach (var item in blendshapePair ?? new Dictionary<SkinnedMeshRenderer, uLipSyncBlendShape>()){
             // Disables the old components before the dictionary is replaced, since they are then
             // destroyed together with their children and must stop writing weights first.
             item.Value.enabled = false;
@@ -132,6 +132,11 @@ public class CharacterBlendshape : MonoBehaviour, IMigrateable, IcharacterContro
         
         // Removes every listener on the analyser event, including any added outside this class.
         uli.onLipSyncUpdate.RemoveAllListeners();
+        if (!targetBlendshapeRuntime)
+        {
+            targetBlendshapeRuntime = new GameObject("RuntimeBlendshape");
+            targetBlendshapeRuntime.transform.SetParent(transform);
+        }
         ZalroVia.Utilities.DestroyAllChild(targetBlendshapeRuntime.transform);
         lipsyncData = new List<LipsyncEmoji>();
         foreach (var item in overrideLipsync)
@@ -660,15 +665,18 @@ public class CharacterBlendshape : MonoBehaviour, IMigrateable, IcharacterContro
     #region RandomBlendshapeFunctions
     
     /// <summary>
-    /// Snapshots the current weights of every random key first, because twitches return to those
+    /// Snapshots the current weights of every random key unless a loop is already running, because twitches return to those
     /// values and a reset restores them.
     /// </summary>
     public void SetRandomBlendshape(bool enable)
     {
         if (enable)
         {
+            // Restarting while a loop is already running first rolls back to the kept snapshot.
+            bool wasRunning = Timing.KillCoroutines(randomCoroutine) > 0;
+            if (wasRunning) ResetToNormal();
             resetted = false;
-            initialBlendshapeValues.Clear();
+            if (!wasRunning) initialBlendshapeValues.Clear();
             foreach (var bodyBlendshapeData in randomBlendshapes)
             {
                 foreach (var bodyBlendshapePair in bodyBlendshapeData.blendshapesData)
@@ -676,7 +684,7 @@ public class CharacterBlendshape : MonoBehaviour, IMigrateable, IcharacterContro
                     foreach (var blendshape in bodyBlendshapePair.BlendshapeKeys)
                     {
                         int blendShapeIndex = bodyBlendshapePair.Renderer.sharedMesh.GetBlendShapeIndex(blendshape.key);
-                        if (blendShapeIndex != -1)
+                        if (blendShapeIndex != -1 && (!wasRunning || !initialBlendshapeValues.ContainsKey(blendshape)))
                         {
                             initialBlendshapeValues[blendshape] = bodyBlendshapePair.Renderer.GetBlendShapeWeight(blendShapeIndex);
                         }
@@ -684,16 +692,14 @@ public class CharacterBlendshape : MonoBehaviour, IMigrateable, IcharacterContro
                 }
             }
 
-            // Restarting while a loop is already running first rolls back to the snapshot.
-            if (Timing.KillCoroutines(randomCoroutine) > 0) ResetToNormal();
             randomCoroutine = Timing.RunCoroutine(RandomizeBlendshapes().CancelWith(gameObject));
         }
         else ResetToNormal();
     }
 
     /// <summary>
-    /// Restores the snapshot only through the kill callback of a tween that is still playing; if no
-    /// tween is active, the weights stay where they are.
+    /// Restores the snapshot through the kill callback of a tween that is still playing, or directly
+    /// when no tween is active.
     /// </summary>
     private void ResetToNormal()
     {
@@ -706,6 +712,7 @@ public class CharacterBlendshape : MonoBehaviour, IMigrateable, IcharacterContro
             });
             tweener.Kill();
         }
+        else ResetToInitialBlendshapeValues();
     }
     
     private void ResetToInitialBlendshapeValues(bool toZero = false)
