@@ -99,7 +99,10 @@ public class CharacterEntity : MonoBehaviour
             return;
         }
         inited = true;
-        availableCams = new List<GameObject>();
+        availableCams = GetComponentsInChildren<CinemachineVirtualCamera>(true)
+            .Where(c => c.ParentCamera == null)
+            .Select(c => c.gameObject)
+            .ToList();
         foreach (GameObject i in availableCams)
         {
             i.SetActive(false);

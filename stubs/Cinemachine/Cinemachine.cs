@@ -63,6 +63,9 @@ namespace Cinemachine
 
         public bool IsValid => this != null;
 
+        /// <summary>The virtual camera that manages this one (the object's parent's), or null.</summary>
+        public ICinemachineCamera ParentCamera => transform.parent == null ? null : transform.parent.GetComponent<CinemachineVirtualCameraBase>();
+
         internal abstract LensSettings Lens { get; }
 
         protected virtual void OnEnable() => CinemachineCore.Add(this);
