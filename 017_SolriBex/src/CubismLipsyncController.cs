@@ -72,8 +72,8 @@ public class CubismLipsyncController : MonoBehaviour
     private bool wasInit;
 
     /// <summary>
-    /// Subscribes in Awake but unsubscribes in OnDisable, so re-enabling the component does not
-    /// subscribe again.
+    /// Subscribes in Awake and again in OnEnable, and unsubscribes in OnDisable, so re-enabling the
+    /// component subscribes again.
     /// </summary>
     private void Awake()
     {
@@ -87,9 +87,18 @@ public class CubismLipsyncController : MonoBehaviour
             _uLipSync.onLipSyncUpdate.AddListener(HandleLipsyncUpdated);
         }
 
-        // Not awaited: it waits until a motion-sync asset is set, and until then queued results
-        // are kept but not applied.
+        // Not awaited: it waits until a motion-sync asset is set, and until then results are not
+        // queued.
         InitiatePhonemMappings();
+    }
+
+    private void OnEnable()
+    {
+        if (_uLipSync != null)
+        {
+            _uLipSync.onLipSyncUpdate.RemoveListener(HandleLipsyncUpdated);
+            _uLipSync.onLipSyncUpdate.AddListener(HandleLipsyncUpdated);
+        }
     }
 
     private void OnDisable()
@@ -149,6 +158,9 @@ public class CubismLipsyncController : MonoBehaviour
     /// </summary>
     public void HandleLipsyncUpdated(LipSyncInfo lipSyncInfo)
     {
+        if (!_isLipsyncOn || !wasInit)
+            return;
+
         if(_useTimeUpdate == true)
         {
             _timer += Time.deltaTime;
