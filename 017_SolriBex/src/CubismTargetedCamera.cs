@@ -732,9 +732,10 @@ public class CubismTargetedCamera : CameraShowcaseManager
         {
             // Zoom amount 0 maps to the max ortho size (widest view) and 1 maps to the min size.
             // Mathf.Lerp clamps the amount to 0..1.
+            _zoomLevel = Mathf.Clamp01(zoomAmount);
             float ortho = Mathf.Lerp(_maxOrthoZoomSize, _minOrthoZoomSize, 1- zoomAmount);
 
-            _vcam.m_Lens.OrthographicSize = Mathf.Clamp(ortho, _maxOrthoZoomSize, _minOrthoZoomSize);
+            _vcam.m_Lens.OrthographicSize = Mathf.Clamp(ortho, _minOrthoZoomSize, _maxOrthoZoomSize);
         }
     }
 
@@ -742,7 +743,7 @@ public class CubismTargetedCamera : CameraShowcaseManager
     {
         float ortho = Mathf.Lerp(_maxOrthoZoomSize, _minOrthoZoomSize, 1 - _zoomLevel);
 
-        _vcam.m_Lens.OrthographicSize = Mathf.Clamp(ortho, _maxOrthoZoomSize, _minOrthoZoomSize);
+        _vcam.m_Lens.OrthographicSize = Mathf.Clamp(ortho, _minOrthoZoomSize, _maxOrthoZoomSize);
     }
 
     private void OnDestroy()
