@@ -16,6 +16,9 @@ public class CustomLogger : MonoBehaviour
     /// </summary>
     private static string logFilePath;
 
+    // Set while a write failure is being reported, so the report does not report itself again.
+    private static bool reportingFailure;
+
     private void Awake()
     {
         // Determine the path to save log.txt in the StreamingAssets folder
@@ -63,7 +66,18 @@ public class CustomLogger : MonoBehaviour
         {
             // This LogError is itself delivered to HandleLog while subscribed, so it also tries to
             // reach the file.
-            Debug.LogError($"Failed to write log: {e.Message}");
+            if (!reportingFailure)
+            {
+                reportingFailure = true;
+                try
+                {
+                    Debug.LogError($"Failed to write log: {e.Message}");
+                }
+                finally
+                {
+                    reportingFailure = false;
+                }
+            }
         }
     }
 }
