@@ -187,6 +187,7 @@ namespace InternalTool
                 _animationDropdown.options.Add(new TMP_Dropdown.OptionData(animClip.name));
             }
             _animationDropdown.value = 0;
+            if (_animationDropdown.options.Count > 0) { HandleOnAnimationDropdownChanged(0); }
         }
     
         // Button Event
