@@ -196,7 +196,7 @@ namespace InternalTool
                             }
                             _isDelayEnding = true;
 
-                            StartCoroutine(DelayEnding());
+                            StartCoroutine("DelayEnding");
                             return;
                         }
 
@@ -232,6 +232,7 @@ namespace InternalTool
         {
             StopCoroutine("DelayEnding");
             StopCoroutine("StartActRunDelay");
+            _isDelayEnding = false;
 
             // Resetting the timer here means a stop during the countdown leaves the full duration
             // ready for the next run.
@@ -313,7 +314,10 @@ namespace InternalTool
                 _characterEntity.BodyControl.PlayAnimation(inputAnimation, () =>
                 {
                     _characterEntity.BodyControl.HandleEmotion(_currentCharacterEmotion, characterAct, false, true);
-                    _characterEntity.characterBlendshape.SetBlendshape(_currentCharacterEmotion);
+                    if (_characterEntity.characterBlendshape != null)
+                    {
+                        _characterEntity.characterBlendshape.SetBlendshape(_currentCharacterEmotion);
+                    }
                 });
             }
 
@@ -428,6 +432,7 @@ namespace InternalTool
 
             foreach (List<string> subList in listOfStringData)
             {
+                if (subList.Count < 2) continue;
                 _voiceDatas.Add(new VoiceData(subList[1], subList[0]));
             }
         }
@@ -690,7 +695,7 @@ namespace InternalTool
         {
             if (_isActListRunning || !IsExecuting) return;
 
-            StartCoroutine(StartActRunDelay());
+            StartCoroutine("StartActRunDelay");
         }
 
         /// <summary>
