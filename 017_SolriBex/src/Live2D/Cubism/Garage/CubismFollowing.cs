@@ -46,6 +46,7 @@ namespace Live2D.Cubism.Garage
 
             // Needs at least one vertex, because a zero count would make the average NaN.
             averagePosition /= _vertices.Length;
+            averagePosition = transform.TransformPoint(averagePosition);
 
             _target.position = averagePosition + _offset;
 
