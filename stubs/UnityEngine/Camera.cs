@@ -46,5 +46,15 @@ namespace UnityEngine
             var local = new Vector3((vx - 0.5f) * 2f * halfH * aspect, (vy - 0.5f) * 2f * halfH, position.z);
             return transform.position + transform.rotation * local;
         }
+
+        /// <summary>A world point to screen pixels, z the distance in front of the camera: the inverse of ScreenToWorldPoint.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float halfH = orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * local.z;
+            float vx = halfH != 0 ? local.x / (2f * halfH * aspect) + 0.5f : 0.5f;
+            float vy = halfH != 0 ? local.y / (2f * halfH) + 0.5f : 0.5f;
+            return new Vector3(viewport.x * TargetWidth + vx * PixelWidth, viewport.y * TargetHeight + vy * PixelHeight, local.z);
+        }
     }
 }

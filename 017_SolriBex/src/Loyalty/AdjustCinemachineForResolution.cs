@@ -40,7 +40,7 @@ namespace Loyalty
             if (transposer != null && target != null)
             {
                 // Calculate the screen position for the object
-                Vector3 screenPosition = new Vector3(Screen.width * screenOffset.x, Screen.height * screenOffset.y, target.position.z);
+                Vector3 screenPosition = new Vector3(Screen.width * screenOffset.x, Screen.height * screenOffset.y, UnityEngine.Camera.main.WorldToScreenPoint(target.position).z);
 
                 // Convert the screen position to a world position
                 Vector3 worldPosition = UnityEngine.Camera.main.ScreenToWorldPoint(screenPosition);
