@@ -174,6 +174,8 @@ public class MagicaDresser : MonoBehaviour
                 }
             }
         }
+
+        StartCoroutine(DelayedStickerEquip());
     }
 
     IEnumerator DelayedStickerEquip()
@@ -290,6 +292,10 @@ public class MagicaDresser : MonoBehaviour
             Transform t = bonesToDelete[boneIndex];
             if (t)
             {
+                foreach (var key in targetAvatarBoneMap.Where(pair => pair.Value && pair.Value.IsChildOf(t)).Select(pair => pair.Key).ToList())
+                {
+                    targetAvatarBoneMap.Remove(key);
+                }
                 Destroy(t.gameObject);
             }
         }
@@ -385,8 +391,7 @@ public class MagicaDresser : MonoBehaviour
         List<Renderer> renderers = added.GetComponentsInChildren<Renderer>().ToList();
         SetupMaterial(renderers);
 
-        // Added before the anchor check, so an anchor failure leaves a destroyed entry in the
-        // list.
+        // Added before the anchor check; an anchor failure removes the entry again.
         equipped.Add(added);
 
         ComponentAsset attachable = added.GetComponent<ComponentAsset>();
@@ -411,6 +416,7 @@ public class MagicaDresser : MonoBehaviour
                 {
                     Debug.LogWarning(added.name + "no found in the Character hierarchy.. Destroying the object");
                     Reporter.AddNFTFailed(added.name + " => no found in the Character hierarchy");
+                    equipped.Remove(added);
                     Destroy(added);
                     return null;
                 }
@@ -680,8 +686,15 @@ public class MagicaDresser : MonoBehaviour
     /// </summary>
     public void AdjustTraitBlendShape()
     {
-        // Rereads the shared mesh and saves the current weights as the new initial values.
-        InitSkinnedMesh();
+        // Rereads the shared mesh; the initial weights are saved only when none exist yet.
+        if (blendShapeSkinnedMeshRenderer != null)
+        {
+            skinnedMesh = blendShapeSkinnedMeshRenderer.sharedMesh;
+        }
+        if (initialBlendShapeValues.Count == 0)
+        {
+            SaveInitialBlendShapeValues();
+        }
 
         if (blendShapeSkinnedMeshRenderer == null || skinnedMesh == null)
         {
@@ -791,8 +804,7 @@ public class MagicaDresser : MonoBehaviour
     }
 
    /// <summary>
-   /// This only ever raises a weight, never lowers it. A saved value below the current weight
-   /// therefore leaves the current weight as it is.
+   /// Sets the weight whenever it differs from the current weight, raising or lowering it.
    /// </summary>
    void SetBlendShapeWeight(string blendShapeName, float weight)
     {
@@ -804,7 +816,7 @@ public class MagicaDresser : MonoBehaviour
         int blendShapeIndex = skinnedMesh.GetBlendShapeIndex(blendShapeName);
         if (blendShapeIndex >= 0)
         {
-            if (blendShapeSkinnedMeshRenderer.GetBlendShapeWeight(blendShapeIndex) < weight)
+            if (blendShapeSkinnedMeshRenderer.GetBlendShapeWeight(blendShapeIndex) != weight)
             {
                 blendShapeSkinnedMeshRenderer.SetBlendShapeWeight(blendShapeIndex, weight);
             }
