@@ -108,9 +108,8 @@ public class NewBodyController : MonoBehaviour , ICharacterInternalTool
 
         if (useSpecialEntrance)
         {
-            // This branch never invokes OnDone, so callers waiting on it get no signal when the
-            // special entrance is used.
-            sequencedEntrance?.Play(() => { HandleEmotion(NewEmotion.Neutral, NewAct.Idle,false,true); });
+            // OnDone fires once the special entrance sequence finishes, after Idle is started.
+            sequencedEntrance?.Play(() => { HandleEmotion(NewEmotion.Neutral, NewAct.Idle,false,true); OnDone?.Invoke(); });
             cameraPlay?.Play(null);
             return;
         }
