@@ -40,12 +40,12 @@ namespace SolriBex
             AuthTokenInject();
 
             // Locate DesktopAppUIManager if not assigned
-            if (uiManager is null)
+            if (uiManager == null)
             {
                 uiManager = FindObjectOfType<DesktopAppUIManager>();
             }
 
-            if (demoWebsocketManager is null)
+            if (demoWebsocketManager == null)
             {
                 demoWebsocketManager = FindObjectOfType<DojoManager>();
             }
