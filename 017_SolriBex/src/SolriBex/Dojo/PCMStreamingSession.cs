@@ -78,6 +78,7 @@ namespace SolriBex.Dojo
             }
 
             bool gotSamples = false;
+            lock (sampleQueue)
             for (int i = 0; i < data.Length; i++)
             {
                 if (sampleQueue.Count > 0)
@@ -125,6 +126,7 @@ namespace SolriBex.Dojo
             if (mode == Mode.Streaming)
             {
                 // Convert to float samples and enqueue
+                lock (sampleQueue)
                 for (int i = 0; i < rawBytes.Length; i += 2)
                 {
                     // An odd trailing byte cannot form a 16-bit sample and is dropped.
@@ -228,11 +230,12 @@ namespace SolriBex.Dojo
         /// </summary>
         public void EndStream()
         {
-            // Turning looping off stops a Streaming-mode clip from repeating once the end is
-            // reached.
+            // A Streaming-mode clip keeps looping so queued samples are still read; OnAudioRead
+            // stops the session once they run out.
             isEndOfStream = true;
             // In playback mode, we usually do not want single-chunk looping
-            source.loop = false;
+            if (mode == Mode.Playback)
+                source.loop = false;
         }
     }
 }
