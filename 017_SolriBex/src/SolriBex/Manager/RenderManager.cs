@@ -133,6 +133,7 @@ namespace SolriBex.Manager
             }
 
             _loadCancellation = new CancellationTokenSource();
+            CancellationToken loadToken = _loadCancellation.Token;
 
             // These fixes edit the request's attribute list in place and must run before Check,
             // because Check builds addressable keys from the fixed trait names and values.
@@ -141,10 +142,13 @@ namespace SolriBex.Manager
             _assetManager.GenderCheckAndFix(_config.group, _data.attributes);
 
 
-            // Check can return null when an item throws, for instance on cancellation; the loop
-            // below then fails on newData.attributes, so callers should treat a cancelled load as
-            // ending in an exception.
+            // Check can return null when an item throws, for instance on cancellation; the load
+            // then stops here without building anything.
             TraitsData newData = await Check(req.onError);
+            if (newData == null)
+            {
+                return;
+            }
 
             req.onCheck?.Invoke(newData);
             _assetManager?.ClearAssets();
@@ -160,6 +164,10 @@ namespace SolriBex.Manager
             _assetManager?.SetAssetsToLoad(traitTypes.ToArray());
 
             await GenerateBaseModel(newData, req.onError, req.spawnPoint);
+            if (_currentCharacter == null)
+            {
+                return;
+            }
 
             // ProcessCharacter has to follow GenerateBaseModel, since it positions
             // _currentCharacter and sets its camera data, both of which exist only once the base
@@ -169,9 +177,18 @@ namespace SolriBex.Manager
             // The equipped list is cleared after the base model is built and before additional
             // traits are loaded, so SetVolume only sees parts of the current character.
             _equippedDataList.Clear();
+            BackgroundData = null;
             await GetTargetCamera();
+            if (loadToken.IsCancellationRequested)
+            {
+                return;
+            }
 
             await LoadAdditionalTraits(newData, req.onAllAdditionalAssetLoaded, req.onError);
+            if (loadToken.IsCancellationRequested)
+            {
+                return;
+            }
 
             // SetVolume reads GetEquippedDataList, so it must run after LoadAdditionalTraits has
             // filled it, or part-specific volume overrides would be missed.
@@ -440,6 +457,7 @@ namespace SolriBex.Manager
                 {
                     string msg = "Loading was canceled on LoadAdditionalTraits";
                     onError?.Invoke(msg);
+                    return;
                 }
                 catch (Exception e)
                 {
@@ -766,6 +784,10 @@ namespace SolriBex.Manager
                 catch (OperationCanceledException)
                 {
                     Logger.Log("Image download canceled.");
+                }
+                catch (Exception e)
+                {
+                    Logger.LogError("Failed to download image: " + e.Message, false);
                 }
             }
         }
