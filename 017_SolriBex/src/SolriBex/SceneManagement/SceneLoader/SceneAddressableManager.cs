@@ -39,6 +39,8 @@ namespace SolriBex.SceneManagement.SceneLoader
 
         bool environmentSet;
 
+        private CoroutineHandle keepConnectionHandle;
+
         /// <summary>
         /// The socket is set up before the event handlers are registered. When no
         /// DojoEventProcessor is in the scene, no handlers are registered.
@@ -104,7 +106,7 @@ namespace SolriBex.SceneManagement.SceneLoader
         public void ConstantCheckWS()
         {
             if (!useWebsocket) return;
-            Timing.RunCoroutine(KeepConnection());
+            keepConnectionHandle = Timing.RunCoroutine(KeepConnection());
         }
 
         /// <summary>
@@ -133,6 +135,7 @@ namespace SolriBex.SceneManagement.SceneLoader
         /// </summary>
         void OnDestroy()
         {
+            Timing.KillCoroutines(keepConnectionHandle);
             ws.OnConnected -= OnConnected;
             ws.OnError -= Ws_OnError;
             ws.OnDisconnected -= Ws_OnClose;
