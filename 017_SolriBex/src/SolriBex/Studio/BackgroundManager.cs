@@ -384,9 +384,9 @@ namespace SolriBex.Studio
                 else
                 {
                     texture = await DownloadTextureAsync(url);
-                    // A null download makes ResizeTexture read texture.format on null and throw,
-                    // ending the whole load loop.
-                    texture = ResizeTexture(texture);
+                    // A null download skips the resize and is left out of the cache.
+                    if (texture != null)
+                        texture = ResizeTexture(texture);
                     
                     if (texture != null)
                     {
