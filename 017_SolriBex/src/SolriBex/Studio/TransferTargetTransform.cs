@@ -108,8 +108,8 @@ namespace SolriBex.Studio
             
             if (_useRotationOverdrive)
             {
-                rotationResult = new Vector3(rotationOverdrive.x * _target.rotation.x,
-                    rotationOverdrive.y * _target.rotation.y, rotationOverdrive.z * _target.rotation.z);
+                rotationResult = new Vector3(rotationOverdrive.x * _target.eulerAngles.x,
+                    rotationOverdrive.y * _target.eulerAngles.y, rotationOverdrive.z * _target.eulerAngles.z);
 
                 if (_transferRot)
                 {
