@@ -66,7 +66,7 @@ namespace SolriBex.Studio
 
             panelTweenProcess = panel.DOAnchorPosX(0, duration).SetEase(Ease.OutBack);
             OnOpen?.Invoke();
-            _isHide = true;
+            _isHide = false;
         }
 
         public void HideAvatarMenu()
@@ -110,6 +110,8 @@ namespace SolriBex.Studio
                 // OnAvatarSelected.
                 if (response.Bytes[i].ByteData.ByteId == defaultByteId)
                     avatarDetail.SelectWithNotify(false);
+                else
+                    avatarDetail.Deselect();
 
                 // Per-iteration copy so each callback reports its own position rather than the
                 // final loop value.
