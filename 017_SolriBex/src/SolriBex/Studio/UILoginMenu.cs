@@ -206,6 +206,7 @@ namespace SolriBex.Studio
         {
             otpInputGroup.SetBorderError(true);
             otpInputGroup.SetInteractable(true);
+            btnResendOtp.interactable = !_onTimer;
             
             // The error code "500" means a mismatched code; any other code is shown as expired.
             otpLabel.SetText(errorCode == "500" 
