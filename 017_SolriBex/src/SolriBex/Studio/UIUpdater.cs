@@ -33,7 +33,7 @@ namespace SolriBex.Studio
         private string patcherFile;
         private string gameDirectory;
         private string updateDirectory;
-        readonly string tmpPatcherDir = "/tmp/tordelio";
+        readonly string tmpPatcherDir = Path.Combine(Path.GetTempPath(), "tordelio");
 
         [Header("Patcher Settings")]
         public string gameExecutable = "game.exe";
@@ -111,9 +111,9 @@ namespace SolriBex.Studio
 
                 if (request.result == UnityWebRequest.Result.Success)
                 {
-                    string latestVersion = request.downloadHandler.text;
+                    string latestVersion = request.downloadHandler.text.Trim();
                     Debug.LogError(latestVersion);
-                    return (latestVersion, request.downloadHandler.text != "2.0.9.8.Livestream");
+                    return (latestVersion, latestVersion != "2.0.9.8.Livestream");
                 }
                 else
                 {
@@ -276,8 +276,8 @@ fi
 UPDATE_ZIP=""$1""
 APP_DIR=""$2""
 
-# Path to unzip into
-TMP_DIR=""/tmp/tordelio_update""
+# Path to unzip into: a new private folder, so nothing planted beforehand is moved into the app
+TMP_DIR=""$(mktemp -d)""
 
 # Create a temporary directory to unzip the contents
 mkdir -p ""$TMP_DIR""
