@@ -246,6 +246,7 @@ namespace SolriBex.Tester
                                 .Update);
 
                         RenderManager.Instance.AddConfig(config);
+                        _configs.Add(config);
                     }
                     catch
                     {
@@ -265,6 +266,7 @@ namespace SolriBex.Tester
             {
                 // Cancels and disposes any previous run so its pending load cannot advance the
                 // shared indexes.
+                Timing.KillCoroutines(_loadTraitsJSONHandle);
                 _loadCancellation?.Cancel();
                 _loadCancellation?.Dispose();
             }
@@ -368,6 +370,7 @@ namespace SolriBex.Tester
 
             Logger.Log("==> finalName: " + finalName);
             _uiController.View.SetTraitText("Checking " + finalName + " => ...");
+            var loadCancellation = _loadCancellation;
             try
             {
                 var result = await Addressables.LoadAssetAsync<UnityEngine.Object>(finalName).ToUniTask(
@@ -404,6 +407,10 @@ namespace SolriBex.Tester
 
             // A short pause between loads keeps the on-screen status readable.
             await UniTask.WaitForSeconds(0.25f);
+            if (_loadCancellation != null && _loadCancellation != loadCancellation)
+            {
+                return;
+            }
             _indexTraitValue++;
             CheckTraitCount();
         }
@@ -582,9 +589,10 @@ namespace SolriBex.Tester
                     Logger.Log("Failed to load");
                 }
             }
-            catch
+            catch (Exception e)
             {
-                Debug.LogWarning("outta");
+                Logger.LogError(e.Message);
+                finishCheckNFT();
             }
 
           
