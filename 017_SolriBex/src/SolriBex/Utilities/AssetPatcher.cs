@@ -73,7 +73,7 @@ namespace SolriBex.Utilities
                         // The match is a substring test, but only underscore-separated parts equal
                         // to the key are removed. For example, key "gold" turns "gold_ring" into
                         // "ring".
-                        if (item.value.Contains(shared.Key, System.StringComparison.OrdinalIgnoreCase))
+                        if (item.value != null && item.value.Contains(shared.Key, System.StringComparison.OrdinalIgnoreCase))
                         {
                             item.value = string.Join("_", item.value.Split("_")
                                 .Where(part => !part.Equals(shared.Key, System.StringComparison.OrdinalIgnoreCase)));
