@@ -92,6 +92,7 @@ namespace SolriBex.Utilities
                     break;
                 case ExifOrientation.BottomRight:
                     texture = RotateTexture(texture, false);
+                    texture = RotateTexture(texture, false);
                     break;
                 case ExifOrientation.BottomLeft:
                     texture = FlipTextureVertically(texture);
