@@ -29,7 +29,7 @@ namespace SolriBex.Viewer.Manager
 
         /// <summary>
         /// When no light is passed, the first Light under this object is used, inactive ones
-        /// included. The offset is added to the Y angle in SetLightData only.
+        /// included. The offset is added to the Y angle whenever angles are applied to the light.
         /// </summary>
         public void Init(Light light = null, float offset = 0)
         {
@@ -39,10 +39,13 @@ namespace SolriBex.Viewer.Manager
 
             // The callbacks are copied as they are now, so handlers added to these actions after
             // Init never reach DetectLightEdit.
-            var detectLightEdit = mainLight.AddComponent<DetectLightEdit>();
-            detectLightEdit.OnColorChanged = OnLightColorChanged;
-            detectLightEdit.OnEulerAnglesChanged = OnLightEulerAnglesChanged; ;
-            detectLightEdit.OnIntensityChanged = OnLightIntensityChanged;
+            if (mainLight)
+            {
+                var detectLightEdit = mainLight.AddComponent<DetectLightEdit>();
+                detectLightEdit.OnColorChanged = OnLightColorChanged;
+                detectLightEdit.OnEulerAnglesChanged = OnLightEulerAnglesChanged; ;
+                detectLightEdit.OnIntensityChanged = OnLightIntensityChanged;
+            }
 
             // The initial state is captured after the watcher is added; ResetLightToInitial
             // restores these values.
@@ -65,11 +68,12 @@ namespace SolriBex.Viewer.Manager
         }
 
         /// <summary>
-        /// Applies the light values only; ambienceData is not replaced, so later single-value
-        /// setters still edit the old working data.
+        /// Replaces the working data and applies its light values, so later single-value
+        /// setters edit the loaded data.
         /// </summary>
         public void SetData(AmbienceData data)
         {
+            ambienceData = data;
             SetLightData(data.MainLight);
         }
 
@@ -128,11 +132,11 @@ namespace SolriBex.Viewer.Manager
         }
 
         /// <summary>
-        /// This sets world angles, not local ones, and adds no offset, unlike SetLightData.
+        /// This sets local angles and adds the offset to Y, like SetLightData.
         /// </summary>
         private void RefreshLightEulerAngles()
         {
-            mainLight.transform.eulerAngles = new Vector3(ambienceData.MainLight.EulerAngleX, ambienceData.MainLight.EulerAngleY, 0);
+            mainLight.transform.localEulerAngles = new Vector3(ambienceData.MainLight.EulerAngleX, ambienceData.MainLight.EulerAngleY + offSet, 0);
         }
     }
 }
