@@ -289,12 +289,17 @@ namespace SolriBex.Viewer.Manager
         }
 
         /// <summary>
-        /// Returns the first clip with a matching name. Throws when the rule list is missing,
-        /// because a null list is iterated.
+        /// Returns the first clip with a matching name. Returns null when the rule list is missing.
         /// </summary>
         public AnimationClip GetClip(string clipName)
         {
-            foreach (AnimationClip clip in GetClipsListFromCharacter())
+            List<AnimationClip> characterClips = GetClipsListFromCharacter();
+            if (characterClips == null)
+            {
+                return null;
+            }
+
+            foreach (AnimationClip clip in characterClips)
             {
                 if (clip.name == clipName)
                 {
@@ -446,9 +451,8 @@ namespace SolriBex.Viewer.Manager
 
         #region Private Functions
         /// <summary>
-        /// The preview check tests animationMapper, but the list returned in preview is
-        /// temporaryEmotionActList, and the reverse holds when not previewing. Needs goCharacter
-        /// set, or it throws.
+        /// In preview, temporaryEmotionActList is checked and returned; otherwise the list of
+        /// animationMapper is checked and returned. Needs goCharacter set, or it throws.
         /// </summary>
         private List<NewEmotionRuleSO> GetEmotionActList()
         {
@@ -459,7 +463,7 @@ namespace SolriBex.Viewer.Manager
                 return null;
             }
 
-            if (isPreview)
+            if (!isPreview)
             {
                 if (!controller.animationMapper)
                 {
