@@ -713,6 +713,7 @@ namespace SolriBex.Viewer.Manager
             Debug.Log("Rebuild(). Check log below from whole traits:\n- " + string.Join("\n- ",
                 assets.Select(a => {return a.Key+" : "+a.Value;})));
             
+            Dictionary<string, string> previousAssets = new Dictionary<string, string>(lastAssets);
             ClearAllAssets();
 
             NFTGroup nftGroup = selectedNFTGroup;
@@ -725,15 +726,15 @@ namespace SolriBex.Viewer.Manager
                 {
                     if (key == "Default")
                     {
-                        if (lastAssets != null && lastAssets.ContainsKey(key))
+                        if (previousAssets != null && previousAssets.ContainsKey(key))
                         {
                             Debug.Log("<color=red> Detected wrong body (default) asset: Will assign previous one");
-                            assets[key] = lastAssets[key];
+                            assets[key] = previousAssets[key];
                         }
                         else // AUSNAHM: When new model is loaded with previous default BODY !! Error
                         {
                             Debug.LogError("Critical issue: not available body found: Character can't be created");
-                            Debug.Log($"Available Asset:" + string.Join("\n", lastAssets.Select(a =>
+                            Debug.Log($"Available Asset:" + string.Join("\n", previousAssets.Select(a =>
                             {
                                 return a.Key + " : " + a.Value;
                             })));
@@ -786,7 +787,7 @@ namespace SolriBex.Viewer.Manager
             nftGroup, spawnPoint, () => { }, Debug.LogError);
             
             // Saved after the build so the next rebuild can fall back on these entries.
-            lastAssets = assets;
+            lastAssets = new Dictionary<string, string>(assets);
         }
 
         [Header("===== RUNTIME DEBUG ONLY =====")]
