@@ -85,12 +85,12 @@ namespace SolriBex.Viewer.Manager
                         break;
                     }
 
-                    // Values are parsed with the current culture, so "0.5" fails to parse where
-                    // the decimal separator is a comma.
+                    // Float values are parsed with the invariant culture, so "0.5" reads the same
+                    // whatever the machine's decimal separator.
                     switch (item.SettingType)
                     {
                         case "float":
-                            shaderData.SetProperty(mat, item.SettingName, float.Parse(item.Value));
+                            shaderData.SetProperty(mat, item.SettingName, float.Parse(item.Value, System.Globalization.CultureInfo.InvariantCulture));
                             break;
 
                         case "int":
