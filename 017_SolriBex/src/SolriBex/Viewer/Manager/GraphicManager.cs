@@ -127,7 +127,7 @@ namespace SolriBex.Viewer.Manager
                     continue;
                 }
 
-                Material[] sharedMaterials = new Material[mesh.materials.Length];
+                Material[] sharedMaterials = new Material[mesh.sharedMaterials.Length];
                 foreach (Material sharedMaterial in mesh.sharedMaterials)
                 {
                     if (!sharedMaterial)
