@@ -236,7 +236,7 @@ namespace SolriBex.Viewer.Manager
 
 		/// <summary>
 		/// Rewrites the Tordelio jsons from pre-orders first, then returns the distinct catalogue
-		/// assets used by the json files in the blockchain folder. Every file in that folder is
+		/// assets used by the json files in the Tordelio folder. Every file in that folder is
 		/// read, not only the given nftIDs.
 		/// </summary>
 		private AssetData[] BuildAndFixLocalJson(NFTGroup collection, int[] nftIDs)
@@ -248,7 +248,7 @@ namespace SolriBex.Viewer.Manager
 			FixNFTDataWithPreOrderAndAssetData(collection, nftIDs);
 
 			var debugg             = $"GatherAssetsFromLocal({collection}): ";
-			var localNFTFolder     = LocalJsonBlockchainDirectory(collection);
+			var localNFTFolder     = LocalJsonTordelioDirectory(collection);
 			var addressableValueDico = new Dictionary<string, AssetData>();
 
 			var filePaths = Directory.GetFiles(localNFTFolder, "*.json");
