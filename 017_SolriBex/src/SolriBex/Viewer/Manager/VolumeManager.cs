@@ -57,7 +57,7 @@ namespace SolriBex.Viewer.Manager
         {
             // Makes sure a second slot exists so the override never replaces the base at index 0.
             // Its priority is the current count, so with one base volume it gets priority 1.
-            if (volumes.Count < 2)
+            while (volumes.Count < 2)
             {
                 volumes.Add(AddVolume(volumes.Count));
             }
