@@ -55,8 +55,9 @@ namespace SolriBex.Websocket.Core
             
             Logger.Log("Connecting to WebSocket at " + _url);
             
-            // Completes only once ReadyState reaches Open, checked each frame.
-            await UniTask.WaitUntil(() => _webSocket.ReadyState == WebSocketState.Open);
+            // Completes once ReadyState reaches Open or Closed, checked each frame.
+            var socket = _webSocket;
+            await UniTask.WaitUntil(() => socket.ReadyState == WebSocketState.Open || socket.ReadyState == WebSocketState.Closed);
         }
         
         public void Send(string data)
