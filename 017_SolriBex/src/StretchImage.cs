@@ -28,10 +28,10 @@ public class StretchImage : MonoBehaviour
         RectTransform imageRectTransform = image.rectTransform;
 
 
-        // With anchors stretched to the parent, the sizeDelta set below is added to the parent's
-        // size, not used as an absolute size.
-        imageRectTransform.anchorMin = Vector2.zero;
-        imageRectTransform.anchorMax = Vector2.one;
+        // With both anchors at the parent's centre, the sizeDelta set below is used as an
+        // absolute size.
+        imageRectTransform.anchorMin = new Vector2(0.5f, 0.5f);
+        imageRectTransform.anchorMax = new Vector2(0.5f, 0.5f);
         imageRectTransform.pivot = new Vector2(0.5f, 0.5f);
 
         // Calculate the aspect ratio and scale factor
