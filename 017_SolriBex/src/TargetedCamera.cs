@@ -122,11 +122,11 @@ public class TargetedCamera : CameraShowcaseManager
 
     private void Update()
     {
-        // Mouse and touch are handled here when the pointer is off UI and again below, so input
-        // can be processed twice in one frame.
+        // Handled once a frame. HandleMouseInput ignores presses and scrolls over UI itself but
+        // still sees a release there, so a drag ends; touch is handled only off UI.
+        HandleMouseInput();
         if(!IsPointerOverUI())
         {
-            HandleMouseInput();
             HandleTouchInput();
         }
 
@@ -135,8 +135,6 @@ public class TargetedCamera : CameraShowcaseManager
             return;
         }
 
-        HandleMouseInput();
-        HandleTouchInput();
 
 
         // Recomputes the aspect ratio and focus offset when the window or screen orientation
@@ -167,7 +165,9 @@ public class TargetedCamera : CameraShowcaseManager
         }
         else
         {
+            var landscapeData = _initialCameraData;
             AssignTargetedCameraData(_initialPotraitCameraData);
+            _initialCameraData = landscapeData;
 
         }
 
@@ -193,7 +193,7 @@ public class TargetedCamera : CameraShowcaseManager
         _targetTransform.transform.localPosition = new Vector3(0, cameraData.YHeadOffset, 0);
 
         // The applied preset becomes the initial data, so a later landscape switch reuses the most
-        // recently applied preset.
+        // recently applied non-portrait preset.
         _initialCameraData = cameraData;
         _cameraOffset.m_Offset = new Vector3(0, 0, cameraData.ZCamOffset);
         _freeLookCamera.m_Lens.FieldOfView = cameraData.LensFieldOfView;
@@ -694,13 +694,13 @@ public class TargetedCamera : CameraShowcaseManager
         {
             if (_freeLookCamera.m_Lens.Orthographic)
             {
-                // With zoomAmount 0 the size is min; Clamp(size, max, min) assumes max is less
-                // than or equal to min, otherwise the result is always max.
+                // With zoomAmount 0 the size is min.
+                _zoomLevel = Mathf.Clamp(zoomAmount, 0, 1);
                 float size = Mathf.Lerp(_maxOrthoZoomSize, _minOrthoZoomSize,
-                    1f - zoomAmount);
-                // The orthographic branch never stores _zoomLevel, so later zoom steps start from
-                // the old level.
-                _freeLookCamera.m_Lens.OrthographicSize = Mathf.Clamp(size, _maxOrthoZoomSize, _minOrthoZoomSize);
+                    1f - _zoomLevel);
+                // The orthographic branch stores _zoomLevel too, so later zoom steps start from
+                // the new level.
+                _freeLookCamera.m_Lens.OrthographicSize = Mathf.Clamp(size, _minOrthoZoomSize, _maxOrthoZoomSize);
             }
             else
             {
@@ -716,8 +716,8 @@ public class TargetedCamera : CameraShowcaseManager
         {
             float size = Mathf.Lerp(_maxOrthoZoomSize, _minOrthoZoomSize,
                 1f - _zoomLevel);
-            _freeLookCamera.m_Lens.OrthographicSize = Mathf.Clamp(size, _maxOrthoZoomSize,
-                _minOrthoZoomSize);
+            _freeLookCamera.m_Lens.OrthographicSize = Mathf.Clamp(size, _minOrthoZoomSize,
+                _maxOrthoZoomSize);
         }
         else
         {

@@ -20,8 +20,7 @@ public class TargetedCameraData : ScriptableObject
     [SerializeField] private float _yHeadOffset;
     [SerializeField] private float _zCamOffset;
     /// <summary>
-    /// MinZoomOrtho is applied at zoom 0; min must be larger than max for the Clamp in the zoom
-    /// code to work.
+    /// MinZoomOrtho is applied at zoom 0.
     /// </summary>
     [SerializeField] private float _minOrthoZoomSize = 5;
     [SerializeField] private float _maxOrthoZoomSize = 20;
