@@ -4,7 +4,7 @@ using UnityEngine.Rendering.Universal;
 using System.Reflection;
 
 /// <summary>
-/// Copies shadow settings and the renderer list from characterPipelineAsset into the active URP
+/// Copies shadow settings and the renderer list from the given character pipeline asset into the active URP
 /// asset at runtime. The changes are written to that asset object itself.
 /// </summary>
 public class TestingChangeRenderer : MonoBehaviour
@@ -19,13 +19,13 @@ public class TestingChangeRenderer : MonoBehaviour
 
         // The as-cast yields null when the active pipeline is not URP, so nothing is copied in
         // that case.
-        if (current != null && characterPipelineAsset != null)
+        if (current != null && character != null)
         {
             // Copy shadow and other key settings
-            CopyShadowSettings(current, characterPipelineAsset);
+            CopyShadowSettings(current, character);
 
             // Copy renderer data list (often used for shadows and SSAO)
-            CopyRendererList(current, characterPipelineAsset);
+            CopyRendererList(current, character);
         }
         else
         {
