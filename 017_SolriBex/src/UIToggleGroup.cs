@@ -33,7 +33,7 @@ public class UIToggleGroup : MonoBehaviour
     {
         if (group == null) group = GetComponent<ToggleGroup>();
         // Starts with an empty list, so Toggles is not null before SetToggles runs.
-        Toggles = new List<Toggle>();
+        if (Toggles == null) Toggles = new List<Toggle>();
     }
 
     /// <summary>
@@ -58,8 +58,9 @@ public class UIToggleGroup : MonoBehaviour
 
         if (Toggles.Count > 0)
         {
-            // Turning on the first toggle fires its listener, which tints it as selected.
+            // Turn on the first toggle and tint it as selected, even if it was already on.
             Toggles[0].isOn = true;
+            OnRadioButtonChanged(Toggles[0]);
         }
     }
 
