@@ -357,7 +357,9 @@ public class CubismTargetedCamera : CameraShowcaseManager
         }
         else
         {
+            var landscapeData = _initialCameraData;
             AssignTargetedCameraData(_initialPotraitCameraData);
+            _initialCameraData = landscapeData;
         }
 
         this.yRotOffset = yRotOffset;
@@ -373,8 +375,8 @@ public class CubismTargetedCamera : CameraShowcaseManager
         // Requires _targetTransform to be assigned. Only the head height is set here; the offset,
         // lens and limits follow.
         _targetTransform.transform.localPosition = new Vector3(0,cameraData.YHeadOffset, 0);
-        // Whichever preset is applied becomes _initialCameraData, so UseInitialTargetedCamData
-        // reapplies the last applied preset.
+        // The applied preset becomes _initialCameraData, so UseInitialTargetedCamData reapplies the
+        // last applied non-portrait preset.
         _initialCameraData = cameraData;
 
         _cameraOffset.m_Offset = new Vector3(0, 0, cameraData.ZCamOffset);
