@@ -208,9 +208,9 @@ namespace SolriBex.Viewer
         private void DownloadLastCalendarData()
         {
             DownloadState(true);
-            // No completion or error callbacks are passed, so the download view is only closed
-            // when SetPreOrderData is called.
-            OnDownloadPreOrderDataToLocal(currentCollection, null, null);
+            // No completion callback is passed: success closes the download view through
+            // SetPreOrderData, and a failure closes it here.
+            OnDownloadPreOrderDataToLocal(currentCollection, null, (error) => { DownloadState(false); Debug.LogError(error); });
         }
 
         private void DownloadState(bool state)
