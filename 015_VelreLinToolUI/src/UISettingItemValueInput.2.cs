@@ -85,12 +85,18 @@ namespace VelreLin.Tool.UI
 		}
 
 		/// <summary>
-		/// Rounded, then clamped, for example 150 in a 0–100 range becomes 100. Non-numeric text
-		/// throws. This reports through `OnEdit`, then `OnEditEnd`.
+		/// Rounded, then clamped, for example 150 in a 0–100 range becomes 100. Non-numeric text,
+		/// such as an empty field, puts the slider's value back and reports nothing. This reports
+		/// through `OnEdit`, then `OnEditEnd`.
 		/// </summary>
 		public void OnInputOnEditEnd(string value)
 		{
-			float val = RoundValue(float.Parse(value));
+			if (!float.TryParse(value, out float parsed))
+			{
+				SetInputFieldValue(slider.value);
+				return;
+			}
+			float val = RoundValue(parsed);
 			val = Mathf.Clamp(val, slider.minValue, slider.maxValue);
 			inputValue.Set(val.ToString());
 			slider.Set(val);
