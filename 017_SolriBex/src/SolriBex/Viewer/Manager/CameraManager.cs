@@ -144,9 +144,8 @@ namespace SolriBex.Viewer.Manager
         }
         public void SetVolumeProfileOverride(VolumeProfile volumeProfile)
         {
-            // Keeps at most two volumes: the override goes into the last slot, which is slot 0
-            // when the list is empty.
-            if (volumes.Count < 2)
+            // Keeps two volumes: the override goes into the last slot, never into the base slot 0.
+            while (volumes.Count < 2)
             {
                 volumes.Add(AddVolume(volumes.Count));
             }
