@@ -776,7 +776,7 @@ namespace SolriBex.Manager
 
                     Texture2D backgroundTexture = DownloadHandlerTexture.GetContent(www);
 
-                    ImageProcessor.AdjustTextureForExifOrientation(backgroundTexture, orientation);
+                    backgroundTexture = ImageProcessor.AdjustTextureForExifOrientation(backgroundTexture, orientation);
 
                     SetBackgroundImage(backgroundTexture);
                     _memoryCache[imageUrl] = backgroundTexture;
