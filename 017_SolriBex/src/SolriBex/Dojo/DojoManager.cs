@@ -139,6 +139,7 @@ namespace SolriBex.Dojo
         private bool isTalking;
         private CoroutineHandle waitTalking;
         private CoroutineHandle waitRespond;
+        private CoroutineHandle keepConnectionHandle;
 
         #endregion
 
@@ -227,6 +228,7 @@ namespace SolriBex.Dojo
             Singleton<RenderManager>.Instance.StopLoad();
             CharacterEntity.OnReadyChat -= OnSignalReadyChat;
             voiceCreator.OnTaskPlayed -= StartTalking;
+            Timing.KillCoroutines(keepConnectionHandle);
             DestroyWebSocket();
         }
 
@@ -298,7 +300,7 @@ namespace SolriBex.Dojo
                 return;
             }
 
-            Timing.RunCoroutine(KeepConnection());
+            keepConnectionHandle = Timing.RunCoroutine(KeepConnection());
         }
 
         /// <summary>
