@@ -215,6 +215,32 @@ namespace Program.Tests
             Assert.False(Character.audioSource.isPlaying);
         }
 
+        [Fact]
+        public void StreamedSpeechPlaysPastTheClipLengthAfterTheStreamEnds()
+        {
+            StartWithCharacter();
+            Send("app/start-audio-stream", new { mode = "stream", sampleRate = 24000, channels = 1, bufferLength = 4800 });
+            Send("app/feed-audio-stream", new { voice = Pcm(1.0) });
+            Assert.True(Until("app/start-talking"));
+            Send("app/stop-audio-stream");
+            Frames(25); // 0.5 s: past the 0.2 s clip, before the 1 s of samples runs out
+            Assert.True(Character.audioSource.isPlaying);
+        }
+
+        [Fact]
+        public void AChangeThatArrivesWhileTheLastOneLoadsReplacesIt()
+        {
+            StartWithCharacter();
+            Send("app/change-character-by-traits", JObject.Parse("{\"collectionID\":\"az\",\"attributes\":[{\"trait_type\":\"skin\",\"value\":\"Human\"},{\"trait_type\":\"hair\",\"value\":\"Black Spiky\"}]}"));
+            Assert.True(Soon(() => Character == null, 3000));
+            Frames(10); // the second load is equipping its hair
+            Send("app/change-character-by-traits");
+            Assert.True(Until("app/hide-loading-screen", 2));
+            Frames(300);
+            Assert.Equal(2, Count("app/hide-loading-screen")); // the replaced load signals nothing
+            Assert.Equal("byte/default/byte_default", Character.name);
+        }
+
         static string Act(CharacterEntity character) => character.animancer.States.Current?.Clip?.name;
 
         bool UntilAct(CharacterEntity character, string act, string emotion = "Neutral") => Soon(() => Act(character) == emotion + " " + act);

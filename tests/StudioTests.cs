@@ -203,6 +203,21 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AWrongCodeAfterTheResendCountdownLeavesResendOpen()
+        {
+            Open();
+            Run("type " + Login + "inputEmail " + Email, "click " + Login + "btnSendOtp");
+            Assert.True(Until(() => Text(Login + "otpLabel").Contains("sent")));
+            EngineHost.RunFrames(1600);
+            string wrong = backend.CodeFor(Email) == "000000" ? "111111" : "000000";
+            for (int i = 0; i < 6; i++) Run("type " + Login + "otpInputGroup/Digit" + (i + 1) + " " + wrong[i]);
+            Run("click " + Login + "btnLogin");
+            Assert.True(Until(() => Text(Login + "otpLabel").Contains("doesn't match")));
+            Run("click " + Login + "btnResendOtp");
+            Assert.True(Until(() => Text(Login + "otpLabel").Contains("resent")));
+        }
+
+        [Fact]
         public void LogOutEndsTheSessionAndShowsTheSignIn()
         {
             Open();

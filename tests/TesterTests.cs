@@ -51,6 +51,17 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void CheckByTrait_StartedAgainMidRun_ReportsEachTraitOnce()
+        {
+            StartTester();
+            Host.Run("click UI/UnitTesterMainUI/MainMenu/_checkByTraitBtn");
+            Assert.True(EngineHost.RunUntil(() => SceneKit.Find("UI/UnitTesterMainUI/TraitMenu/_traitInfoT").GetComponent<TMPro.TMP_Text>().text.StartsWith("Checking az/"), 3000));
+            Host.Run("click UI/UnitTesterMainUI/TraitMenu/_backCheckTraitBtn");
+            var text = Check("_checkByTraitBtn", "ResultTraitsData");
+            Assert.Equal(8, System.Text.RegularExpressions.Regex.Matches(text, "\"az/").Count);
+        }
+
+        [Fact]
         public void CheckByNft_BuildsEachTokenFromItsMetadata()
         {
             StartTester();

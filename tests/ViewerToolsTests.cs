@@ -242,6 +242,26 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void Space_DuringTheCountdown_StopsIt_AndTheNextPlayCountsDownAgain()
+        {
+            var body = StartTool();
+            Host.Run("type RenderTool/_chatInputField Hi");
+            Host.Run("click RenderTool/_inputActButton");
+            Assert.True(EngineHost.RunUntil(() => Find("RenderTool/_playButton").GetComponent<UnityEngine.UI.Button>().interactable, 300));
+            Host.Run("click RenderTool/_playButton");
+            EngineHost.RunFrames(5);
+            Assert.True(Find("RenderTool/_recordingPanel").activeSelf);
+            Host.Run("key Space");
+            EngineHost.RunFrames(400);
+            Assert.True(Find("RenderTool/_mainPanel").activeSelf);
+
+            Host.Run("click RenderTool/_playButton");
+            EngineHost.RunFrames(5);
+            Assert.True(Find("RenderTool/_recordingPanel").activeSelf);
+            Assert.False(body.GetComponent<AudioSource>().isPlaying);
+        }
+
+        [Fact]
         public void Play_CountsDown_SpeaksEachChatActOnTheCharacter_ThenTheEditingUiComesBack_AndSpaceStops()
         {
             var body = StartTool();
