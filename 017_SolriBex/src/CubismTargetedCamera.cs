@@ -357,7 +357,9 @@ public class CubismTargetedCamera : CameraShowcaseManager
         }
         else
         {
+            var landscapeData = _initialCameraData;
             AssignTargetedCameraData(_initialPotraitCameraData);
+            _initialCameraData = landscapeData;
         }
 
         this.yRotOffset = yRotOffset;
@@ -373,8 +375,8 @@ public class CubismTargetedCamera : CameraShowcaseManager
         // Requires _targetTransform to be assigned. Only the head height is set here; the offset,
         // lens and limits follow.
         _targetTransform.transform.localPosition = new Vector3(0,cameraData.YHeadOffset, 0);
-        // Whichever preset is applied becomes _initialCameraData, so UseInitialTargetedCamData
-        // reapplies the last applied preset.
+        // The applied preset becomes _initialCameraData, so UseInitialTargetedCamData reapplies the
+        // last applied non-portrait preset.
         _initialCameraData = cameraData;
 
         _cameraOffset.m_Offset = new Vector3(0, 0, cameraData.ZCamOffset);
@@ -732,9 +734,10 @@ public class CubismTargetedCamera : CameraShowcaseManager
         {
             // Zoom amount 0 maps to the max ortho size (widest view) and 1 maps to the min size.
             // Mathf.Lerp clamps the amount to 0..1.
+            _zoomLevel = Mathf.Clamp01(zoomAmount);
             float ortho = Mathf.Lerp(_maxOrthoZoomSize, _minOrthoZoomSize, 1- zoomAmount);
 
-            _vcam.m_Lens.OrthographicSize = Mathf.Clamp(ortho, _maxOrthoZoomSize, _minOrthoZoomSize);
+            _vcam.m_Lens.OrthographicSize = Mathf.Clamp(ortho, _minOrthoZoomSize, _maxOrthoZoomSize);
         }
     }
 
@@ -742,7 +745,7 @@ public class CubismTargetedCamera : CameraShowcaseManager
     {
         float ortho = Mathf.Lerp(_maxOrthoZoomSize, _minOrthoZoomSize, 1 - _zoomLevel);
 
-        _vcam.m_Lens.OrthographicSize = Mathf.Clamp(ortho, _maxOrthoZoomSize, _minOrthoZoomSize);
+        _vcam.m_Lens.OrthographicSize = Mathf.Clamp(ortho, _minOrthoZoomSize, _maxOrthoZoomSize);
     }
 
     private void OnDestroy()
