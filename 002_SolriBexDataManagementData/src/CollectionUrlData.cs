@@ -644,13 +644,13 @@ $@"OpenSeaData.Deserialize(): cannot Deserialize Object. See Json below:
         /// Built only on deserialization, so a row created in code has a null dictionary and
         /// IsAssetMatches would throw.
         /// </summary>
-        Dictionary<TraitType, string> traitsDico;
+        Dictionary<TraitType, string> traitsByType;
 
         [System.Runtime.Serialization.OnDeserialized]
         void OnDeserializedMethod(System.Runtime.Serialization.StreamingContext context)
         {
             DataCheckAndFix();
-            traitsDico = DataToDico();
+            traitsByType = DataToDictionary();
         }
         [System.Runtime.Serialization.OnSerializing]
         void OnSerializingMethod(System.Runtime.Serialization.StreamingContext context)
@@ -664,77 +664,77 @@ $@"OpenSeaData.Deserialize(): cannot Deserialize Object. See Json below:
         /// <summary>
         /// Empty traits are skipped, so a missing key means the row has no value for that trait.
         /// </summary>
-        Dictionary<TraitType, string> DataToDico()
+        Dictionary<TraitType, string> DataToDictionary()
         {
-            Dictionary<TraitType, string> dico = new Dictionary<TraitType, string>();
+            Dictionary<TraitType, string> traits = new Dictionary<TraitType, string>();
 
             if(!string.IsNullOrEmpty(accessory))
-                dico.Add(TraitType.Accessory, accessory);
+                traits.Add(TraitType.Accessory, accessory);
 
             if(!string.IsNullOrEmpty(background))
-                dico.Add(TraitType.Background, background);
+                traits.Add(TraitType.Background, background);
 
             if(!string.IsNullOrEmpty(gender))
-                dico.Add(TraitType.Gender, gender);
+                traits.Add(TraitType.Gender, gender);
             
             if(!string.IsNullOrEmpty(body))
-                dico.Add(TraitType.Body, body);
+                traits.Add(TraitType.Body, body);
 
             if(!string.IsNullOrEmpty(clothes))
-                dico.Add(TraitType.Clothes, clothes);
+                traits.Add(TraitType.Clothes, clothes);
 
             if(!string.IsNullOrEmpty(clothing))
-                dico.Add(TraitType.Clothing, clothing);
+                traits.Add(TraitType.Clothing, clothing);
             
             if(!string.IsNullOrEmpty(eyes))
-                dico.Add(TraitType.Eyes, eyes);
+                traits.Add(TraitType.Eyes, eyes);
 
             if(!string.IsNullOrEmpty(face))
-                dico.Add(TraitType.Face, face);
+                traits.Add(TraitType.Face, face);
 
             if(!string.IsNullOrEmpty(faceAccessories))
-                dico.Add(TraitType.FaceAccessories, faceAccessories);
+                traits.Add(TraitType.FaceAccessories, faceAccessories);
 
             if(!string.IsNullOrEmpty(faceExpression))
-                dico.Add(TraitType.Face_Expression, faceExpression);
+                traits.Add(TraitType.Face_Expression, faceExpression);
             
             if(!string.IsNullOrEmpty(hair))
-                dico.Add(TraitType.Hair, hair);
+                traits.Add(TraitType.Hair, hair);
 
             if(!string.IsNullOrEmpty(head))
-                dico.Add(TraitType.Head, head);
+                traits.Add(TraitType.Head, head);
 
             if(!string.IsNullOrEmpty(headgear))
-                dico.Add(TraitType.Headgear, headgear);
+                traits.Add(TraitType.Headgear, headgear);
             
             if(!string.IsNullOrEmpty(legendary))
-                dico.Add(TraitType.Legendary, legendary);
+                traits.Add(TraitType.Legendary, legendary);
 
             if(!string.IsNullOrEmpty(mouth))
-                dico.Add(TraitType.Mouth, mouth);
+                traits.Add(TraitType.Mouth, mouth);
 
             if(!string.IsNullOrEmpty(nose))
-                dico.Add(TraitType.Nose, nose);
+                traits.Add(TraitType.Nose, nose);
 
             if(!string.IsNullOrEmpty(outfit))
-                dico.Add(TraitType.Outfit, outfit);
+                traits.Add(TraitType.Outfit, outfit);
 
             if(!string.IsNullOrEmpty(pants))
-                dico.Add(TraitType.Pants, pants);
+                traits.Add(TraitType.Pants, pants);
 
             if(!string.IsNullOrEmpty(shoes))
-                dico.Add(TraitType.Shoes, shoes);
+                traits.Add(TraitType.Shoes, shoes);
 
             if(!string.IsNullOrEmpty(skin))
-                dico.Add(TraitType.Skin, skin);
+                traits.Add(TraitType.Skin, skin);
 
             if(!string.IsNullOrEmpty(special))
-                dico.Add(TraitType.Special, special);
+                traits.Add(TraitType.Special, special);
 
             if(!string.IsNullOrEmpty(type))
-                dico.Add(TraitType.Type, type);
+                traits.Add(TraitType.Type, type);
 
-            return dico;
+            return traits;
         }
 
         /// <summary>
@@ -742,7 +742,7 @@ $@"OpenSeaData.Deserialize(): cannot Deserialize Object. See Json below:
         /// </summary>
         public bool IsAssetMatches(AssetData asset)
         {
-            return traitsDico.ContainsKey(asset.TraitType) && traitsDico[asset.TraitType] == asset.OriginalName;
+            return traitsByType.ContainsKey(asset.TraitType) && traitsByType[asset.TraitType] == asset.OriginalName;
         }
 
         /// <summary>
