@@ -378,7 +378,7 @@ namespace SolriBex.DataManagement.Data {
             }
 
             // Material settings overrides the collection preset
-            _isMaterialInitFormPreset = false;
+            _isMaterialInitFromPreset = false;
             
             // Read all properties from the material and apply them to the local shader data
             DebugMode = GetMode(material, PROP_DEBUG, KEYWORD_DEBUG_MODE);
@@ -492,7 +492,7 @@ namespace SolriBex.DataManagement.Data {
             }
 
             // Collection preset SHOULD NOT override material settings
-            _isMaterialInitFormPreset = setFromCollectionPreset;
+            _isMaterialInitFromPreset = setFromCollectionPreset;
             
             // Properties and mode
             SetProperty(material, PROP_RENDER_QUEUE, RenderQueue);
@@ -671,17 +671,17 @@ namespace SolriBex.DataManagement.Data {
         // Just in case we need to update the target material with more property value
         // that is not defined in the preset, in this case would be updated.
         private bool ShouldUpdateProperty(Material material, string shaderProperty) {
-            // Only a preset pass can be blocked: when _isMaterialInitFormPreset is false every
+            // Only a preset pass can be blocked: when _isMaterialInitFromPreset is false every
             // property is written, and when true a property is skipped only if the material marks
             // it with a "_Override" value of exactly 1.
-            return !_isMaterialInitFormPreset || !HasOverrideForShaderProperty(material, shaderProperty);
+            return !_isMaterialInitFromPreset || !HasOverrideForShaderProperty(material, shaderProperty);
         }
         
         private bool HasOverrideForShaderProperty(Material material, string shaderProperty) {
             return material.HasProperty(shaderProperty + "_Override") && material.GetInt(shaderProperty + "_Override") == 1;
         }
 
-        private bool _isMaterialInitFormPreset;
+        private bool _isMaterialInitFromPreset;
 
         public static void SetStickerTexture() {
         }
