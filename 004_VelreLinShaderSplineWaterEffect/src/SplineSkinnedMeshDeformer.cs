@@ -95,7 +95,7 @@ namespace VelreLin.Shader.SplineWaterEffect
             StartCoroutine(InitWithDelay(delayStart));
         }
         
-        public void Init(SplineContainer spline, int index = 0, float delay = -1, bool reverse = false, float sOffset = 0)
+        public void Init(SplineContainer spline, int index = 0, float delay = -1, bool reverse = false, float startOffset = 0)
         {
             delayStart = delay;
             // Only a real delay absorbs slide changes; a value pushed before Start is kept.
@@ -104,7 +104,7 @@ namespace VelreLin.Shader.SplineWaterEffect
             splineContainer = spline;
             // Length is cached once; it is not refreshed if the spline is later deformed.
             splineLength = splineContainer.Spline.GetLength();
-            offset = sOffset;
+            offset = startOffset;
             
             bones.Clear();
 
