@@ -148,7 +148,7 @@ namespace VelreLin.Shader.SplineWaterEffect
                 {
                     // Eases a fraction of the remaining gap each step, e.g. 0.02 s step at speed 1
                     // closes 2% per step.
-                    targetPosition = math.lerp(knotWorldPos, (float3)originalPositions[i], Time.fixedDeltaTime * restorationSpeed);
+                    targetPosition = math.lerp(knotWorldPos, originalPositions[i], Time.fixedDeltaTime * restorationSpeed);
                 }
 
                 knot.Position = targetPosition;

@@ -87,7 +87,7 @@ namespace VelreLin.Shader.SplineWaterEffect
                 // Positions are spread randomly within the stretch, not evenly.
                 float t = Mathf.Lerp(start, end, Random.value);
                 // EvaluatePosition on the container returns world space.
-                Vector3 positionOnSpline = (Vector3)splineContainer.EvaluatePosition(t);
+                Vector3 positionOnSpline = splineContainer.EvaluatePosition(t);
 
                 Vector3 randomOffset = GenerateRandomOffset(randomnessX, randomnessY, randomnessZ);
 
