@@ -36,8 +36,7 @@ namespace SolriBex.DataManagement.Data
         /// </summary>
         public CharacterPresetData Copy()
         {
-            var copy = new CharacterPresetData() { Name = Name, Collection = Collection, CharacterIdx = CharacterIdx, Overrides = Overrides.ConvertAll(o => o.Copy()) };
-            return copy;
+            return new CharacterPresetData() { Name = Name, Collection = Collection, CharacterIdx = CharacterIdx, Overrides = Overrides.ConvertAll(o => o.Copy()) };
         }
 
 

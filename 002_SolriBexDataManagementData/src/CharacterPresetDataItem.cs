@@ -59,8 +59,7 @@ namespace SolriBex.DataManagement.Data
 
         public CharacterPresetDataItem Copy()
         {
-            var copy = new CharacterPresetDataItem() { dataType = dataType, AssetName = AssetName, SettingName = SettingName, SettingType = SettingType, Value = Value };
-            return copy;
+            return new CharacterPresetDataItem() { dataType = dataType, AssetName = AssetName, SettingName = SettingName, SettingType = SettingType, Value = Value };
         }
 
 
