@@ -164,12 +164,12 @@ namespace Viewer.Utility.Runtime
             // totalFrameRendered only advances when the capture callback runs, while frameElapsed
             // advances right away. If the capture finishes on a later frame, the clip keeps moving
             // and the file name uses the counter value at the time of the callback.
-            renderRectToTexture.CaptureAsync(rectRenderGate, (texture2D) =>
+            renderRectToTexture.CaptureAsync(rectRenderGate, (capturedTexture) =>
             {
-                texture2D.name =  OutputFileName(outputFileName, totalFrameRendered);
-                SaveRenderToLocal(texture2D, outputFolder, texture2D.name, outputFileFormat);
+                capturedTexture.name =  OutputFileName(outputFileName, totalFrameRendered);
+                SaveRenderToLocal(capturedTexture, outputFolder, capturedTexture.name, outputFileFormat);
                 totalFrameRendered++;
-                onProgress?.Invoke(totalFrameRendered, texture2D);
+                onProgress?.Invoke(totalFrameRendered, capturedTexture);
             });
             
             frameElapsed++;
