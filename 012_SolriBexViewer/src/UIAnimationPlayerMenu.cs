@@ -329,10 +329,10 @@ namespace SolriBex.Viewer
             }
         }
 
-        private void SetHierarchyList(Dictionary<string, List<AnimationClip>> dico)
+        private void SetHierarchyList(Dictionary<string, List<AnimationClip>> clipsByState)
         {
             uiDropDownCharacterClips.ClearOptions();
-            foreach (string state in dico.Keys)
+            foreach (string state in clipsByState.Keys)
             {
                 // The state name is a disabled gray row acting as a group header. Clips below it
                 // are indented by their display text, but their key stays the raw clip name.
@@ -343,13 +343,13 @@ namespace SolriBex.Viewer
                     Text      = state,
                     TextColor = Color.gray
                 });                
-                foreach(var clip in dico[state])
+                foreach(var clip in clipsByState[state])
                 {
                     // Null clips are skipped so that one missing reference does not abort the
                     // whole list.
                     if (!clip)
                     {
-                        Debug.LogError("SetHierarchyList(x" + dico.Count + "): Empty clip detected in " + state + ");");
+                        Debug.LogError("SetHierarchyList(x" + clipsByState.Count + "): Empty clip detected in " + state + ");");
                         continue;
                     }
                     uiDropDownCharacterClips.AddNewItem(new UISettingDropdown.UISettingDropdownItemData()
