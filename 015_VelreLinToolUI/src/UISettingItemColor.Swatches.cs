@@ -17,14 +17,14 @@ namespace VelreLin.Tool.UI
 		[SerializeField]
 		private Image imgColorPreview;
 
-		private Dictionary<string, UISettingItemColorItem> itemsDico;
+		private Dictionary<string, UISettingItemColorItem> itemsByKey;
 		private List<UISettingItemColorItem> items;
 
 		private UISettingItemColorItem selectedItem;
 
 		private void Start()
 		{
-			if(itemsDico == null)
+			if(itemsByKey == null)
 			{
 				Init();
 			}
@@ -35,12 +35,12 @@ namespace VelreLin.Tool.UI
 			// Includes inactive children. The dictionary add throws if two swatches share a key.
 			UISettingItemColorItem[] colorItems = this.gameObject.GetComponentsInChildren<UISettingItemColorItem>(true);
 			items = new List<UISettingItemColorItem>();
-			itemsDico = new Dictionary<string, UISettingItemColorItem>();
+			itemsByKey = new Dictionary<string, UISettingItemColorItem>();
 
 			foreach (UISettingItemColorItem colorItem in colorItems)
 			{
 				items.Add(colorItem);
-				itemsDico.Add(colorItem.GetKey(), colorItem);
+				itemsByKey.Add(colorItem.GetKey(), colorItem);
 				colorItem.OnPressed = InternalOnItemSelected;
 			}
 		}
@@ -72,18 +72,18 @@ namespace VelreLin.Tool.UI
 
 		public void SetValue(string key)
 		{
-			if (itemsDico == null)
+			if (itemsByKey == null)
 			{
 				Init();
 			}
 
-			if (!itemsDico.ContainsKey(key))
+			if (!itemsByKey.ContainsKey(key))
 			{
 				Debug.Log("<color=red>" + this.gameObject.name + ".</color>SetValue(" + key + ") : Item no found.");
 				return;
 			}
 
-			SetSelectedItem(itemsDico[key]);
+			SetSelectedItem(itemsByKey[key]);
 		}
 
 		private void InternalOnItemSelected(UISettingItemColorItem item)
@@ -95,7 +95,7 @@ namespace VelreLin.Tool.UI
 		{
 			this.selectedItem = selectedItem;
 
-			foreach (UISettingItemColorItem item in itemsDico.Values)
+			foreach (UISettingItemColorItem item in itemsByKey.Values)
 			{
 				item.SelectedState(selectedItem == item);
 			}
