@@ -181,10 +181,10 @@ namespace SolriBex.Viewer
                 return;
             uiBlendShapeOverride.CheckSettingFileExists();
 
-            string splitName = OnGetAssetVersioning(data.TraitType);
+            string versioning = OnGetAssetVersioning(data.TraitType);
 
             // The host returns null or empty when no versioning is known for the trait type.
-            txtVersioning.SetValue(string.IsNullOrEmpty(splitName) ? "Unavailable" : splitName);
+            txtVersioning.SetValue(string.IsNullOrEmpty(versioning) ? "Unavailable" : versioning);
             txtCollectionName.SetValue(data.NftCollection.ToString());
 
             txtOriginalName.SetValue(data.OriginalName);
