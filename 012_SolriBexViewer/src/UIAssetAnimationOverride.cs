@@ -91,11 +91,11 @@ namespace SolriBex.Viewer
 
             uiClipCount.SetValue(clips.Count.ToString());
 
-            string[] blendShapes = clips.Select(x => x.name).ToArray();
+            string[] clipNames = clips.Select(x => x.name).ToArray();
             // Names are sorted before they fill the dropdown, so the dropdown is in alphabetical
             // order.
-            blendShapes.Sort();
-            uiClipList.SetValues(blendShapes);
+            clipNames.Sort();
+            uiClipList.SetValues(clipNames);
             uiClipList.Enabled(true);
         }
         #endregion
