@@ -129,7 +129,7 @@ namespace SolriBex.Viewer
         /// Clones the inactive template found in Init under the same parent. Init must run first,
         /// or itemTemplate is null.
         /// </summary>
-        public void AddItem(string Animation, float  value)
+        public void AddItem(string clipName, float  value)
         {
             UIAssetAnimationOverrideItem item =
                 Instantiate(itemTemplate)
@@ -144,7 +144,7 @@ namespace SolriBex.Viewer
 
             // Reset
             item.Init();
-            item.SetData(Animation, value);
+            item.SetData(clipName, value);
 
             item.OnRemove = InternalOnRemoveItem;
 

@@ -37,12 +37,12 @@ namespace SolriBex.Viewer
             OnRemove(this);
         }
 
-        public void SetData(string Animation, float value)
+        public void SetData(string clipName, float value)
         {
             // value is not stored. The row keeps only the clip name.
-            clip = Animation;
-            txtAnimationName.text = Animation;
-            gameObject.name = Animation;
+            clip = clipName;
+            txtAnimationName.text = clipName;
+            gameObject.name = clipName;
         }
         #endregion
         public string GetName()
