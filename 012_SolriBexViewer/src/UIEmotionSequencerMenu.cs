@@ -26,7 +26,7 @@ namespace SolriBex.Viewer
         [SerializeField] private TMP_Text _timelineText;
 
         private List<UIEmotionSequencerTemplate> _listOfTemplate = new List<UIEmotionSequencerTemplate>();
-        private string[] _enumsRes;
+        private string[] _emotionNames;
 
         private int _internalCounter;
 
@@ -64,7 +64,7 @@ namespace SolriBex.Viewer
 
         public void SetEnumsValue(string[] values)
         {
-            _enumsRes = values;
+            _emotionNames = values;
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace SolriBex.Viewer
             var template = Instantiate(_templatePrefab, _templateParent);
             var templateComponent = template.GetComponent<UIEmotionSequencerTemplate>();
             // populate the values
-            templateComponent.PopulateEmotionList(_enumsRes);
+            templateComponent.PopulateEmotionList(_emotionNames);
             // Names are 1-based from the current count; after removing and re-adding, numbering
             // continues from the list size, e.g. a third item is "3".
             templateComponent.SetNameIndex((_listOfTemplate.Count + 1).ToString());
