@@ -74,9 +74,9 @@ namespace SolriBex.Viewer
 
             // Every UISettingItem under this editor, including the template, is re-enabled each
             // time an item is created.
-            foreach (var outfitItem in gameObject.GetComponentsInChildren<UISettingItem>(true))
+            foreach (var childItem in gameObject.GetComponentsInChildren<UISettingItem>(true))
             {
-                outfitItem.EnableWithOverride(true);
+                childItem.EnableWithOverride(true);
             }
 
             settingItem.OnColorPicker = OnColorPicker;
