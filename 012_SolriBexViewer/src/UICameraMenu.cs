@@ -86,17 +86,17 @@ namespace SolriBex.Viewer
             uiBtnHead.Enabled(view != CameraViewType.Head);
             uiBtnRecordingStudio.Enabled(view != CameraViewType.RecordingStudio);
 
-            CollectionCameraData d = null;
+            CollectionCameraData cameraData = null;
             switch (currentView)
             {
-                case CameraViewType.FullBody:   d = dataBody; break;
-                case CameraViewType.Head:   d = dataHead; break;
-                case CameraViewType.RecordingStudio:   d = dataRecordingStudio; break;
+                case CameraViewType.FullBody:   cameraData = dataBody; break;
+                case CameraViewType.Head:   cameraData = dataHead; break;
+                case CameraViewType.RecordingStudio:   cameraData = dataRecordingStudio; break;
             }
             
-            uiTransformUpDown.Init(d.PosYDefault, d.PosYRange.x, d.PosYRange.y, InternalOnMoveY);
-            uiTransformRotationY.Init(d.RotationY, d.RotationYRange.x, d.RotationYRange.y, InternalOnRotateY);
-            uiTransformZoom.Init(d.ZoomDefault, d.ZoomRange.x, d.ZoomRange.y, InternalOnZoom);
+            uiTransformUpDown.Init(cameraData.PosYDefault, cameraData.PosYRange.x, cameraData.PosYRange.y, InternalOnMoveY);
+            uiTransformRotationY.Init(cameraData.RotationY, cameraData.RotationYRange.x, cameraData.RotationYRange.y, InternalOnRotateY);
+            uiTransformZoom.Init(cameraData.ZoomDefault, cameraData.ZoomRange.x, cameraData.ZoomRange.y, InternalOnZoom);
         }
 
         /// <summary>
