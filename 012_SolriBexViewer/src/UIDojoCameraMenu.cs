@@ -301,42 +301,42 @@ public class UIDojoCameraMenu : MonoBehaviour
             return;
         }
 
-        DojoCameraData _cameraData;
+        DojoCameraData cameraData;
 
         if (_camOrientationDropdown.GetValue() == "Landscape")
         {
-            _cameraData = _data.DojoCameraData.LandscapeData;
+            cameraData = _data.DojoCameraData.LandscapeData;
         }
         else
         {
-            _cameraData = _data.DojoCameraData.PotraitData;
+            cameraData = _data.DojoCameraData.PotraitData;
         }
 
         // Toggles are not restored from stored data; only the numeric inputs are.
-        _fovInput.SetValue(_cameraData.Fov);
-        _nearClipInput.SetValue(_cameraData.NearClip);
-        _farClipInput.SetValue(_cameraData.FarClip);
-        _camZOffset.SetValue(_cameraData.CamZOffset);
-        _zoomLevel.SetValue(_cameraData.ZoomAmount);
-        _headYOffset.SetValue(_cameraData.HeadYOffset);
-        _maxZoomOffset.SetValue(_cameraData.MaxZoomOffset);
-        _minZoomOffset.SetValue(_cameraData.MinZoomOffset);
-        _maxZoomTargetOffset.SetValue(_cameraData.MaxZoomTargetOffset);
-        _minZoomTargetOffset.SetValue(_cameraData.MinZoomTargetOffset);
-        _centerFocusX.SetValue(_cameraData.CenterFocusX);
-        _centerFocusY.SetValue(_cameraData.CenterFocusY);
-        _leftFocusX.SetValue(_cameraData.LeftFocusX);
-        _leftFocusY.SetValue(_cameraData.LeftFocusY);
-        _rightFocusX.SetValue(_cameraData.RightFocusX);
-        _rightFocusY.SetValue(_cameraData.RightFocusY);
-        _topRigHeight.SetValue(_cameraData.TopRigHeight);
-        _topRigRadius.SetValue(_cameraData.TopRigRadius);
-        _midRigHeight.SetValue(_cameraData.MiddleRigHeight);
-        _midRigRadius.SetValue(_cameraData.MiddleRigRadius);
-        _botRigHeight.SetValue(_cameraData.BottomRigHeight);
-        _botRigRadius.SetValue(_cameraData.BottomRigRadius);
-        _panXLimit.SetValue(_cameraData.PanXLimit);
-        _panYLimit.SetValue(_cameraData.PanYLimit);
+        _fovInput.SetValue(cameraData.Fov);
+        _nearClipInput.SetValue(cameraData.NearClip);
+        _farClipInput.SetValue(cameraData.FarClip);
+        _camZOffset.SetValue(cameraData.CamZOffset);
+        _zoomLevel.SetValue(cameraData.ZoomAmount);
+        _headYOffset.SetValue(cameraData.HeadYOffset);
+        _maxZoomOffset.SetValue(cameraData.MaxZoomOffset);
+        _minZoomOffset.SetValue(cameraData.MinZoomOffset);
+        _maxZoomTargetOffset.SetValue(cameraData.MaxZoomTargetOffset);
+        _minZoomTargetOffset.SetValue(cameraData.MinZoomTargetOffset);
+        _centerFocusX.SetValue(cameraData.CenterFocusX);
+        _centerFocusY.SetValue(cameraData.CenterFocusY);
+        _leftFocusX.SetValue(cameraData.LeftFocusX);
+        _leftFocusY.SetValue(cameraData.LeftFocusY);
+        _rightFocusX.SetValue(cameraData.RightFocusX);
+        _rightFocusY.SetValue(cameraData.RightFocusY);
+        _topRigHeight.SetValue(cameraData.TopRigHeight);
+        _topRigRadius.SetValue(cameraData.TopRigRadius);
+        _midRigHeight.SetValue(cameraData.MiddleRigHeight);
+        _midRigRadius.SetValue(cameraData.MiddleRigRadius);
+        _botRigHeight.SetValue(cameraData.BottomRigHeight);
+        _botRigRadius.SetValue(cameraData.BottomRigRadius);
+        _panXLimit.SetValue(cameraData.PanXLimit);
+        _panYLimit.SetValue(cameraData.PanYLimit);
 
         // Loading values through SetValue does not raise OnEdit, so one combined edit is sent
         // after all the inputs are filled.
