@@ -414,7 +414,7 @@ public class UIDojoCameraMenu : MonoBehaviour
     /// </summary>
     private DojoCameraData GetData()
     {
-        DojoCameraData _model = new DojoCameraData
+        return new DojoCameraData
         {
             CanZoomToggled = _canZoomToggle.GetValue(),
             CanPanToggled = _canPanToggle.GetValue(),
@@ -445,8 +445,6 @@ public class UIDojoCameraMenu : MonoBehaviour
             PanXLimit = _panXLimit.GetValue(),
             PanYLimit = _panYLimit.GetValue()
         };
-
-        return _model;
     }
 
     void InternalOnSettingEdit()
