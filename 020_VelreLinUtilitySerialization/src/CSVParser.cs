@@ -30,10 +30,10 @@ namespace VelreLin.Utility.Serialization
                     columns = SplitLine(line);
                     continue;
                 }
-                var dic = ParseLine(columns, line);
+                var row = ParseLine(columns, line);
 
-                if(dic != null)
-                    parsedCsv.Add(dic);
+                if(row != null)
+                    parsedCsv.Add(row);
             }
             return parsedCsv;
         }
