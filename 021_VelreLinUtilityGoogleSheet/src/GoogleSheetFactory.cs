@@ -182,8 +182,7 @@ namespace VelreLin.Utility.GoogleSheet {
             JArray jArray = csvParser.ParseCSV (csvLines);
             var json = new JObject ();
             json.Add ("data", jArray);
-            string jsonText = Newtonsoft.Json.JsonConvert.SerializeObject (json, Newtonsoft.Json.Formatting.Indented);
-            return jsonText;
+            return Newtonsoft.Json.JsonConvert.SerializeObject (json, Newtonsoft.Json.Formatting.Indented);
         }
 
         Vector2 V2 (string[] line, int row, int column) {
