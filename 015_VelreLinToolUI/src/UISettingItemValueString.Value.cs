@@ -75,7 +75,7 @@ namespace VelreLin.Tool.UI
 		private void SetInputFieldValue(string value)
 		{
 			// Null becomes an empty string.
-			inputValue.Set(value != null ? value.ToString() : "");
+			inputValue.Set(value != null ? value : "");
 		}
 		
 		public void OnInputValueChanged(string value)
