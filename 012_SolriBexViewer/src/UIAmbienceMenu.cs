@@ -87,13 +87,13 @@ namespace SolriBex.Viewer
         /// Shows "none" as the volume name when there is no override profile. Passing false to
         /// SetValue presumably keeps the dropdown from raising its change event.
         /// </summary>
-        public void SetData(string bgName, AmbienceData data, VolumeProfile volumneProfileOverride)
+        public void SetData(string bgName, AmbienceData data, VolumeProfile volumeProfileOverride)
         {
             BackgroundAvailable(true);
             uiBackgroundName.text = "'" + bgName + "'";
             SetLightData(data.MainLight);
             // A Unity object test, so a destroyed profile also counts as missing.
-            uiCameraVolumeName.SetValue(volumneProfileOverride ? volumneProfileOverride.name : "none", false);
+            uiCameraVolumeName.SetValue(volumeProfileOverride ? volumeProfileOverride.name : "none", false);
         }
 
         public void SetLightData(AmbienceLightData data)
