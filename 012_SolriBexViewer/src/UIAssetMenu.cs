@@ -238,9 +238,9 @@ namespace SolriBex.Viewer
                 {
                     // Hidden assets have no sheet row. They get a placeholder entry whose
                     // addressable group is "trait/asset", for example "hat/red".
-                    AssetData ad = new AssetData("UNKNOW", trait, asset, null, null, asset);
-                    ad.AddressableGrp = trait + "/" + asset;
-                    uiAssets[trait].AddItem(ad);
+                    AssetData hiddenAsset = new AssetData("UNKNOW", trait, asset, null, null, asset);
+                    hiddenAsset.AddressableGrp = trait + "/" + asset;
+                    uiAssets[trait].AddItem(hiddenAsset);
                 }
             }
         }
