@@ -545,8 +545,8 @@ public class TargetedCamera : CameraShowcaseManager
     {
         // If no focus point exists for the current type, nothing happens and the previous base
         // position stays.
-        var datas = _camFocusDatas.Find(data => data.Type == _camFocusType);
-        if (datas == null)
+        var focusData = _camFocusDatas.Find(data => data.Type == _camFocusType);
+        if (focusData == null)
         {
             return;
         }
@@ -554,7 +554,7 @@ public class TargetedCamera : CameraShowcaseManager
         // Tweens the base focus over 0.5 s and updates the offset every step; overlapping calls
         // start tweens that compete.
         DOTween.To(() => _basePanPosition, x => _basePanPosition = x,
-            datas.FocusPoint, 0.5f).OnUpdate(UpdateFocusPosition);
+            focusData.FocusPoint, 0.5f).OnUpdate(UpdateFocusPosition);
     }
 
     private void UpdateFocusPosition()
