@@ -83,20 +83,20 @@ public class EventQueuer : MonoBehaviour
                 return;
             }
 
-            var _avatarId = avatarID.text;
+            var avatarId = avatarID.text;
             // The request path is url/avatarId/slug, with the avatar ID taken from the input field
             // as typed.
-            Response result = await Rest.GetAsync(url + "/" + _avatarId + "/" + slug);
+            Response result = await Rest.GetAsync(url + "/" + avatarId + "/" + slug);
 
             Rest.Validate(result);
 
             if (result.Successful)
             {
                 var resString = result.Body;
-                var desRes = JsonConvert.DeserializeObject<ServerResponse>(resString);
+                var serverResponse = JsonConvert.DeserializeObject<ServerResponse>(resString);
                 // The response's traits field is itself a JSON string, so it is deserialized a
                 // second time into TraitsData.
-                var traitsData = JsonConvert.DeserializeObject<TraitsData>(desRes.traits);
+                var traitsData = JsonConvert.DeserializeObject<TraitsData>(serverResponse.traits);
 
                 websocketManager.QueueEvent(JsonConvert.SerializeObject(new WebsocketEvent<TraitsData>
                 {
