@@ -163,10 +163,10 @@ public class BlendshapeForFaceTracking : MonoBehaviour
             if (blendshapeForTracking[i].WeightMultiplier != -1)
             {
                 // Only the first detected face is used.
-                float result_value = result.faceBlendshapes[0].categories[i].score * blendshapeForTracking[i].WeightMultiplier;
+                float weightedScore = result.faceBlendshapes[0].categories[i].score * blendshapeForTracking[i].WeightMultiplier;
                 if (blendshapeForTracking[i].WeightMultiplier > 0)
                 {
-                    blendshapeForTracking[i].currentWeight = result_value;
+                    blendshapeForTracking[i].currentWeight = weightedScore;
                 }
                 else
                 {
