@@ -27,8 +27,8 @@ public class BlendshapeModelTracking
             return;
         }
         
-        Mesh _mesh = skinnedMeshRenderer.sharedMesh;
-        if (_mesh == null)
+        Mesh mesh = skinnedMeshRenderer.sharedMesh;
+        if (mesh == null)
         {
             Debug.LogError("Mesh is missing on the SkinnedMeshRenderer!");
             return;
@@ -44,7 +44,7 @@ public class BlendshapeModelTracking
                 maxWeight = 100,
                 weightMultiplier = -1
             };
-            bsData.PopulateBlendShapeNames(_mesh);
+            bsData.PopulateBlendShapeNames(mesh);
             blendshapeForTrackingDatas.Add(bsData);
         }
         Debug.Log("Blendshape has been initialized.");
