@@ -35,15 +35,15 @@ public class StretchImage : MonoBehaviour
         imageRectTransform.pivot = new Vector2(0.5f, 0.5f);
 
         // Calculate the aspect ratio and scale factor
-        float imageAspecWdith = image.sprite.rect.width / image.sprite.rect.height;
+        float imageAspect = image.sprite.rect.width / image.sprite.rect.height;
         float screenWidth = Screen.width;
         float screenHeight = Screen.height;
-        float imageSpecSizeWidth = image.sprite.rect.width;
-        float imageSpecSizeHeight = image.sprite.rect.height;
+        float spriteWidth = image.sprite.rect.width;
+        float spriteHeight = image.sprite.rect.height;
 
         // Calculate the scaled width and height
         float scaledWidth = screenWidth;
-        float scaledHeight = screenWidth / imageAspecWdith;
+        float scaledHeight = screenWidth / imageAspect;
 
         // If the height exceeds the screen height, adjust the width instead
         if (scaledHeight > screenHeight)
@@ -51,12 +51,12 @@ public class StretchImage : MonoBehaviour
             // The screen is too short for a full-width fit, so height becomes the limit and width
             // follows the aspect.
             scaledHeight = screenHeight;
-            scaledWidth = screenHeight * imageAspecWdith;
+            scaledWidth = screenHeight * imageAspect;
         }
 
         // Apply the calculated size
-        imageRectTransform.sizeDelta = new Vector2(imageSpecSizeWidth * (scaledWidth / screenWidth),
-            imageSpecSizeHeight * (scaledHeight / screenHeight)
+        imageRectTransform.sizeDelta = new Vector2(spriteWidth * (scaledWidth / screenWidth),
+            spriteHeight * (scaledHeight / screenHeight)
         );
     }
 }
