@@ -181,11 +181,11 @@ public class MagicaDresser : MonoBehaviour
     IEnumerator DelayedStickerEquip()
     {
         yield return new WaitForSeconds(.1f);
-        foreach (var stk in stickerUsedAtStart)
+        foreach (var sticker in stickerUsedAtStart)
         {
-            if (stk)
+            if (sticker)
             {
-                AddSticker(stk);
+                AddSticker(sticker);
             }
         }
     }
@@ -406,12 +406,12 @@ public class MagicaDresser : MonoBehaviour
             // the named avatar child with a reset local transform.
             if (attachable.AnchorType != AnchorType.None)
             {
-                string sName = attachable.GetAnchorName();
+                string anchorName = attachable.GetAnchorName();
                 // Removes the suffix Unity appends to instantiated names, so the anchor matches
                 // the avatar's own child name.
-                sName = sName.Replace("(Clone)", "");
+                anchorName = anchorName.Replace("(Clone)", "");
 
-                Transform parentBone = CheckForAssetRoot(targetAvatar.transform, sName);
+                Transform parentBone = CheckForAssetRoot(targetAvatar.transform, anchorName);
                 if (!parentBone)
                 {
                     Debug.LogWarning(added.name + "no found in the Character hierarchy.. Destroying the object");
@@ -557,9 +557,9 @@ public class MagicaDresser : MonoBehaviour
         return added;
     }
 
-    private Transform CheckForAssetRoot(Transform trRoot, string baseName)
+    private Transform CheckForAssetRoot(Transform root, string baseName)
     {
-        return CheckForChildName(trRoot, baseName);
+        return CheckForChildName(root, baseName);
     }
 
     /// <summary>
@@ -604,9 +604,9 @@ public class MagicaDresser : MonoBehaviour
             return;
         }
         
-        foreach (var _stickerMap in stickerData.StickerParameters)
+        foreach (var stickerParameter in stickerData.StickerParameters)
         {
-            foreach (var stickerMeshIndex in _stickerMap.StickerMeshIndices)
+            foreach (var stickerMeshIndex in stickerParameter.StickerMeshIndices)
             {
                 // Part types are matched by name. Only the first renderer of that part receives
                 // the sticker.
@@ -628,19 +628,19 @@ public class MagicaDresser : MonoBehaviour
                     continue;
                 }
 
-                switch (_stickerMap.StickerType)
+                switch (stickerParameter.StickerType)
                 {
                     case StickerType.Texture:
                     {
                         SolriBexShaderData.SetStickerTexture(smr.materials, stickerMeshIndex.MaterialIndex, 
-                            _stickerMap.StickerTexture, foundData.TextureStickerCount);
+                            stickerParameter.StickerTexture, foundData.TextureStickerCount);
                         break;
                     }
                     case StickerType.Material:
                         // The materials property returns a copy of the array, so the array must be
                         // reassigned for the change to apply.
                         var sharedMat = smr.materials;
-                        sharedMat[stickerMeshIndex.MaterialIndex] = _stickerMap.StickerMaterial;
+                        sharedMat[stickerMeshIndex.MaterialIndex] = stickerParameter.StickerMaterial;
                         smr.materials = sharedMat;
                         break;
                     default:
@@ -717,10 +717,10 @@ public class MagicaDresser : MonoBehaviour
             // Throws if an equipped entry was destroyed, because TryGetComponent is called on it.
             foreach (var eq in equipped)
             {
-                if (eq.TryGetComponent<TraitBlendShape>(out TraitBlendShape _traitBShape))
+                if (eq.TryGetComponent<TraitBlendShape>(out TraitBlendShape traitBShape))
                 {
-                    customActs.AddRange(_traitBShape.CustomActs);
-                    skippedAnimations.AddRange(_traitBShape.SkippedAnimations);
+                    customActs.AddRange(traitBShape.CustomActs);
+                    skippedAnimations.AddRange(traitBShape.SkippedAnimations);
                 }
             }
             entity.BodyControl.UpdateTemporaryActs(customActs);
