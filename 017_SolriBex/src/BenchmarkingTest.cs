@@ -146,9 +146,9 @@ public class BenchmarkingTest : MonoBehaviour
 
     public void ApplySetting()
     {
-        FPS.slider.value = (int)settings.FPS;
+        FPS.slider.value = settings.FPS;
         Render.slider.value = settings.Render;
-        Quality.slider.value = (int)settings.Quality;
+        Quality.slider.value = settings.Quality;
 
         SetDebugMode();
     }
