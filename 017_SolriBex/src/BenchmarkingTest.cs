@@ -170,8 +170,8 @@ public class BenchmarkingTest : MonoBehaviour
         }
         else
         {
-            var readjson = System.IO.File.ReadAllText(SettingsFilePath);
-            settings = JsonConvert.DeserializeObject<BenchmarkSettings>(readjson);
+            var jsonText = System.IO.File.ReadAllText(SettingsFilePath);
+            settings = JsonConvert.DeserializeObject<BenchmarkSettings>(jsonText);
         }
 
         ApplySetting();
