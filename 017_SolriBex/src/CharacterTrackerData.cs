@@ -63,11 +63,11 @@ public class CharacterTrackerData : ScriptableObject
     /// Returns the first entry matching either name, in list order. Unlike the single-name
     /// overload, a miss is not logged.
     /// </summary>
-    private string GetPathByName(string boneStr, string boneStr2)
+    private string GetPathByName(string boneName, string alternateBoneName)
     {
         foreach (BoneData boneData in boneDatas)
         {
-            if (boneData.boneName == boneStr || boneData.boneName == boneStr2)
+            if (boneData.boneName == boneName || boneData.boneName == alternateBoneName)
             {
                 return boneData.bonePath;
             }
@@ -78,16 +78,16 @@ public class CharacterTrackerData : ScriptableObject
     /// <summary>
     /// Logs a miss, so a rig without this bone is reported each time its path property is read.
     /// </summary>
-    private string GetPathByName(string boneStr)
+    private string GetPathByName(string boneName)
     {
         foreach (BoneData boneData in boneDatas)
         {
-            if (boneData.boneName == boneStr)
+            if (boneData.boneName == boneName)
             {
                 return boneData.bonePath;
             }
         }
-        SolriBex.Utilities.Logging.Logger.LogError("Bone not found: " + boneStr, false);
+        SolriBex.Utilities.Logging.Logger.LogError("Bone not found: " + boneName, false);
         return null; // or you could return an empty string ""
     }
 
