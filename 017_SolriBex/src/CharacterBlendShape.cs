@@ -62,7 +62,7 @@ public class CharacterBlendshape : MonoBehaviour, IMigrateable, IcharacterContro
     private bool BlockInjected;
     private Coroutine forceZero;
     private CoroutineHandle randomCoroutine;
-    private bool resetted;
+    private bool wasReset;
     
     private void Start()
     {
@@ -675,7 +675,7 @@ public class CharacterBlendshape : MonoBehaviour, IMigrateable, IcharacterContro
             // Restarting while a loop is already running first rolls back to the kept snapshot.
             bool wasRunning = Timing.KillCoroutines(randomCoroutine) > 0;
             if (wasRunning) ResetToNormal();
-            resetted = false;
+            wasReset = false;
             if (!wasRunning) initialBlendshapeValues.Clear();
             foreach (var bodyBlendshapeData in randomBlendshapes)
             {
@@ -718,8 +718,8 @@ public class CharacterBlendshape : MonoBehaviour, IMigrateable, IcharacterContro
     private void ResetToInitialBlendshapeValues(bool toZero = false)
     {
         // Guard so the restore runs once per enable; SetRandomBlendshape clears it.
-        if(resetted) return;
-        resetted = true;
+        if(wasReset) return;
+        wasReset = true;
         foreach (var bodyBlendshapeData in randomBlendshapes)
         {
             foreach (var bodyBlendshapePair in bodyBlendshapeData.blendshapesData)
