@@ -22,10 +22,10 @@ public class InternalRenderToolManager : MonoBehaviour
     /// True once the collection event is hooked. Update and OnDisable use it so the hook is added
     /// and removed exactly once.
     /// </summary>
-    bool isSub;
+    bool isSubscribed;
     void Awake()
     {
-        isSub = false;
+        isSubscribed = false;
     }
 
     void OnEnable()
@@ -52,11 +52,11 @@ public class InternalRenderToolManager : MonoBehaviour
 
         // Only unhooks if Update subscribed. It resets the flag so the next Update resubscribes
         // after re-enable.
-        if (isSub)
+        if (isSubscribed)
         {
             if (_uiAssetMenu != null)
             {
-                isSub = false;
+                isSubscribed = false;
                 _uiAssetMenu.OnSetCollection -= HandleCollectionChanged;
             }
         }
@@ -67,8 +67,8 @@ public class InternalRenderToolManager : MonoBehaviour
     {
         // Repeats the Awake reset. The first Update then pushes the current collection and
         // subscribes.
-        isSub = false;
-        DisableUnuseUI();
+        isSubscribed = false;
+        DisableUnusedUI();
         _renderModeUiPanel.SetActive(true);
         _viewerModeUiPanel.SetActive(false);
     }
@@ -79,11 +79,11 @@ public class InternalRenderToolManager : MonoBehaviour
     /// </summary>
     void Update()
     {
-        if (isSub == false)
+        if (isSubscribed == false)
         {
             _internalDemoManager.ChangeExternalCharacter(_assetBuilder.SelectedNFTGroup.ToString());
             _uiAssetMenu.OnSetCollection += HandleCollectionChanged;
-            isSub = true;
+            isSubscribed = true;
         }
     }
 
@@ -150,7 +150,7 @@ public class InternalRenderToolManager : MonoBehaviour
         _viewerModeUiPanel.SetActive(!(_viewerModeUiPanel.activeSelf));
     }
 
-    void DisableUnuseUI()
+    void DisableUnusedUI()
     {
         var ambience = FindObjectOfType<UIAmbienceMenu>();
         var animationPlayer = FindObjectOfType<UIAnimationPlayerMenu>();
