@@ -122,9 +122,8 @@ public class AddressableAutomator : MonoBehaviour
                         string builtPattern = BuildPattern(traitSplitArray);
                         
                         Debug.Log("Finding : " + trait + "with pattern : " + builtPattern);
-                        string pattern = @"" + builtPattern;
                         // Check if the prefab file name matches the regex pattern for this trait
-                        if (Regex.IsMatch(prefabFileName, pattern, RegexOptions.IgnoreCase))
+                        if (Regex.IsMatch(prefabFileName, builtPattern, RegexOptions.IgnoreCase))
                         {
                             Debug.Log($"Found '{trait}' for type '{keyName}' in prefab '{prefabPath}'");
                             // Pass the matching prefab and its metadata to a method that adds it to the Addressables system
