@@ -107,8 +107,7 @@ public class CubismModelSyncer : MonoBehaviour
         // by id; a model with fewer than five parameters throws here.
         for (int i = 0; i < 5; i++)
         {
-            int id = i;
-            CubismParameter mainModelParameter = _mainModel.Parameters[id];
+            CubismParameter mainModelParameter = _mainModel.Parameters[i];
             foreach (var traitController in _traitModels)
             {
                 CubismParameter traitCubismParameter = traitController.Parameters.FindById(mainModelParameter.Id);
