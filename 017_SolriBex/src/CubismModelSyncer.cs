@@ -108,9 +108,9 @@ public class CubismModelSyncer : MonoBehaviour
         for (int i = 0; i < 5; i++)
         {
             CubismParameter mainModelParameter = _mainModel.Parameters[i];
-            foreach (var traitController in _traitModels)
+            foreach (var traitModel in _traitModels)
             {
-                CubismParameter traitCubismParameter = traitController.Parameters.FindById(mainModelParameter.Id);
+                CubismParameter traitCubismParameter = traitModel.Parameters.FindById(mainModelParameter.Id);
                 if (traitCubismParameter != null)
                 {
                     traitCubismParameter.Value = mainModelParameter.Value;
