@@ -93,20 +93,20 @@ public class CharacterBlink : MonoBehaviour, IMigrateable
         {
             return;
         }
-        foreach (BodyBlendshapeKeyValuePair i in blendshapeCollections.blendshapesData)
+        foreach (BodyBlendshapeKeyValuePair collection in blendshapeCollections.blendshapesData)
         {
-            foreach (BlendshapeKeys j in i.BlendshapeKeys)
+            foreach (BlendshapeKeys key in collection.BlendshapeKeys)
             {
                 // Throws if a renderer or its mesh is unassigned; a name not found keeps its
                 // earlier index and only logs.
-                int blendshapeIndex = i.Renderer.sharedMesh.GetBlendShapeIndex(j.key);
+                int blendshapeIndex = collection.Renderer.sharedMesh.GetBlendShapeIndex(key.key);
                 if (blendshapeIndex != -1)
                 {
-                    j.blendshapeIndex = blendshapeIndex;
+                    key.blendshapeIndex = blendshapeIndex;
                 }
                 else
                 {
-                    Debug.LogWarning($"Blendshape '{j.key}' not found in the mesh '{i.Renderer.name}'.");
+                    Debug.LogWarning($"Blendshape '{key.key}' not found in the mesh '{collection.Renderer.name}'.");
                 }
             }
         }
