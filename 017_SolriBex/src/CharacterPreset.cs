@@ -23,18 +23,18 @@ public class CharacterPreset : MonoBehaviour
                 continue;
             }
 
-            var tryParsePreset = CharacterPresetData.Deserialize(preset.text);
-            if (tryParsePreset == null)
+            var parsedPreset = CharacterPresetData.Deserialize(preset.text);
+            if (parsedPreset == null)
             {
                 Debug.Log($"GetPreset({characterIdx}): cannot parse data  ({preset.name}) :  \n" + preset.text);
                 continue;
             }
-            if (tryParsePreset.CharacterIdx == characterIdx)
+            if (parsedPreset.CharacterIdx == characterIdx)
             {
                 // The returned preset takes the asset's file name, overriding any name from the
                 // parsed data.
-                tryParsePreset.Name = preset.name;
-                return tryParsePreset;
+                parsedPreset.Name = preset.name;
+                return parsedPreset;
             }
         }
 
