@@ -721,8 +721,8 @@ public class CubismTargetedCamera : CameraShowcaseManager
             Touch touchZero = Input.GetTouch(0);
             Touch touchOne = Input.GetTouch(1);
 
-            float lastTouchDist = Vector2.Distance(touchZero.position, touchOne.position);
-            float distanceDelta = Vector2.Distance(touchZero.position - touchZero.deltaPosition, touchOne.position - touchOne.deltaPosition) - lastTouchDist;
+            float currentTouchDist = Vector2.Distance(touchZero.position, touchOne.position);
+            float distanceDelta = Vector2.Distance(touchZero.position - touchZero.deltaPosition, touchOne.position - touchOne.deltaPosition) - currentTouchDist;
 
             ZoomCamera(_zoomLevel + (-1) * (distanceDelta * _zoomSpeed * 0.01f));
         }
