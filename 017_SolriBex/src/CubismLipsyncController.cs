@@ -124,9 +124,8 @@ public class CubismLipsyncController : MonoBehaviour
         _predefinedPhonemeKeys = new List<string>(phonemeKeys.Count);
         foreach (var key in phonemeKeys)
         {
-            var lowerKey = key;
-            _cachedKeys[key] = lowerKey;
-            _predefinedPhonemeKeys.Add(lowerKey);
+            _cachedKeys[key] = key;
+            _predefinedPhonemeKeys.Add(key);
         }
     }
 
