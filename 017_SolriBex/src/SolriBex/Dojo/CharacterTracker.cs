@@ -118,10 +118,10 @@ namespace SolriBex.Dojo
             _headIK.SetTransferRot(false);
             _headIK.SetTransferPos(true);
 
-            var transerIK = head.AddComponent<TransferTargetTransform>();
-            transerIK.SetTarget(_headIK.transform);
-            transerIK.SetTransferRot(true);
-            transerIK.SetTransferPos(false);
+            var headTransfer = head.AddComponent<TransferTargetTransform>();
+            headTransfer.SetTarget(_headIK.transform);
+            headTransfer.SetTransferRot(true);
+            headTransfer.SetTransferPos(false);
 
 
 
