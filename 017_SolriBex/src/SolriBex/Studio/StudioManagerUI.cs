@@ -117,7 +117,7 @@ namespace SolriBex.Studio
         UISpoutMenu uiSpoutMenu;
         UIReCallibrateMenu uiRecallibrateMenu;
         UIRotateMenu uiRotateMenu;
-        UISmoothingConfigMenu uISmoothingConfigMenu;
+        UISmoothingConfigMenu uiSmoothingConfigMenu;
         UIReportMenu uiReportMenu;
 		#endregion
 
@@ -150,7 +150,7 @@ namespace SolriBex.Studio
             uiSpoutMenu = GetComponentInChildren<UISpoutMenu>(true);
             uiRecallibrateMenu = GetComponentInChildren<UIReCallibrateMenu>(true);
             uiRotateMenu = GetComponentInChildren<UIRotateMenu>(true);
-            uISmoothingConfigMenu = GetComponentInChildren<UISmoothingConfigMenu>(true);
+            uiSmoothingConfigMenu = GetComponentInChildren<UISmoothingConfigMenu>(true);
             uiReportMenu = GetComponentInChildren<UIReportMenu>(true);
 
             // The debug install and uninstall buttons are always hidden at start-up; nothing here
@@ -248,7 +248,7 @@ namespace SolriBex.Studio
             // The smoothing config menu is updated before listeners hear the toggle, so they see
             // the menu already matching the new value.
             uiSettingsMenu.OnHighSmoothingToggled += (val) => { 
-                uISmoothingConfigMenu.SetSmoothingValue(val);
+                uiSmoothingConfigMenu.SetSmoothingValue(val);
                 OnHighSmoothnessToggled?.Invoke(val); 
             };
             uiFaceTrackingMenu.OnCameraChanged += (val) => { OnCameraChanged?.Invoke(val); };
@@ -300,7 +300,7 @@ namespace SolriBex.Studio
             uiManualUpdate?.Initialize();
             uiSpoutMenu?.Initialize();
             uiRecallibrateMenu?.Initialize();
-            uISmoothingConfigMenu?.Initialize();
+            uiSmoothingConfigMenu?.Initialize();
             // The settings menu is initialised a second time here.
             uiSettingsMenu?.Initialize();
             uiLoadingScreen?.Initialize();
@@ -623,7 +623,7 @@ namespace SolriBex.Studio
 
         internal void SetupSmoothingConfig(CharacterEntity currentEntity)
         {
-            uISmoothingConfigMenu.Setup(currentEntity);
+            uiSmoothingConfigMenu.Setup(currentEntity);
         }
 
 	}
