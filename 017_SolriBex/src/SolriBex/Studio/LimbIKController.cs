@@ -26,11 +26,11 @@ namespace SolriBex.Studio
             if (_limbIK == null) return;
 
             _magnitude = _limbIK.solver.target.localPosition.magnitude;
-            var dst = _magnitude < _limit ? 0 : 1;
+            var targetWeight = _magnitude < _limit ? 0 : 1;
             // The fade out runs at 35% of the fade in speed, so the IK lets go more slowly than it
             // takes hold.
-            var speed = dst == 1 ? _speedSmooth : _speedSmooth * 0.35f;
-            _limbIK.solver.IKPositionWeight = Mathf.Lerp(_limbIK.solver.IKPositionWeight, dst, Time.deltaTime * speed);
+            var speed = targetWeight == 1 ? _speedSmooth : _speedSmooth * 0.35f;
+            _limbIK.solver.IKPositionWeight = Mathf.Lerp(_limbIK.solver.IKPositionWeight, targetWeight, Time.deltaTime * speed);
         }
     }
 }
