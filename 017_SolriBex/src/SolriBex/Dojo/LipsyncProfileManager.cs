@@ -19,9 +19,9 @@ namespace SolriBex.Dojo
         /// An index outside the list gives null from ElementAtOrDefault, so the default profile is
         /// used instead of throwing.
         /// </summary>
-        public void AssignLipsyncProfile(uLipSync.uLipSync uLipSyncControl, int profileInd)
+        public void AssignLipsyncProfile(uLipSync.uLipSync uLipSyncControl, int profileIndex)
         {
-            Profile curProfile = _lipsyncProfiles.ElementAtOrDefault(profileInd);
+            Profile curProfile = _lipsyncProfiles.ElementAtOrDefault(profileIndex);
             uLipSyncControl.profile = curProfile ?? _defaultLipsyncProfile;
         }
     }
