@@ -45,10 +45,10 @@ namespace SolriBex.Studio
 
             AppKit.AccountConnected += (sender, args) =>
             {
-                var get = args.GetAccount();
+                var accountTask = args.GetAccount();
                 // .Result blocks until the account lookup finishes, and walletAddress is what
                 // SignMessage and FetchBalance later check.
-                walletAddress = get.Result.Address;
+                walletAddress = accountTask.Result.Address;
                 Debug.Log($"[Web3Manager] Wallet connected: {walletAddress}");
                 
                 OnAccountConnected?.Invoke(args); 
