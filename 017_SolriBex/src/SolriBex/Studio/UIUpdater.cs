@@ -125,7 +125,7 @@ namespace SolriBex.Studio
             finally
             {
 
-                (request as IDisposable)?.Dispose();
+                request?.Dispose();
             }
         }
 
