@@ -262,9 +262,9 @@ namespace SolriBex.Manager
             Logger.Log("Check: " + _data.attributes);
             foreach (var item in _data.attributes)
             {
-                string trnm = AssetManager.OriginalNameToAddressable(item.trait_type);
-                string trvl = AssetManager.OriginalNameToAddressable(item.value);
-                string finalName = _config.group.ToString().ToLower() + "/" + trnm + "/" + trvl;
+                string cleanTraitType = AssetManager.OriginalNameToAddressable(item.trait_type);
+                string cleanTraitValue = AssetManager.OriginalNameToAddressable(item.value);
+                string finalName = _config.group.ToString().ToLower() + "/" + cleanTraitType + "/" + cleanTraitValue;
 
                 Logger.Log("=> " + finalName);
                 try
@@ -381,10 +381,10 @@ namespace SolriBex.Manager
 
                 EquippedData equippedData = new EquippedData();
 
-                string tvr = AssetManager.OriginalNameToAddressable(nftAttribute.trait_type);
-                string trvl = AssetManager.OriginalNameToAddressable(nftAttribute.value);
-                string finalName = _config.group.ToString().ToLower() + "/" + tvr + "/" + trvl;
-                equippedData.traitvalue = trvl;
+                string cleanTraitType = AssetManager.OriginalNameToAddressable(nftAttribute.trait_type);
+                string cleanTraitValue = AssetManager.OriginalNameToAddressable(nftAttribute.value);
+                string finalName = _config.group.ToString().ToLower() + "/" + cleanTraitType + "/" + cleanTraitValue;
+                equippedData.traitvalue = cleanTraitValue;
                 equippedData.traitName = finalName;
 
                 Logger.Log("==> finalName: " + finalName);
@@ -412,7 +412,7 @@ namespace SolriBex.Manager
                                     _background?.Visibility(false);
                                 }
                                 equippedData.traitName = finalName;
-                                equippedData.traitvalue = trvl;
+                                equippedData.traitvalue = cleanTraitValue;
                                 equippedData.obj = asset;
                                 BackgroundData = equippedData;
                             }
