@@ -278,9 +278,9 @@ namespace SolriBex.Viewer.Manager
 
             // Gender tags are removed by enum name, so the match is case-sensitive and only hits
             // where the name casing survives the lower-casing above.
-            foreach (string pdk in Enum.GetNames(typeof(AssetGender)))
+            foreach (string genderName in Enum.GetNames(typeof(AssetGender)))
             {
-                traitValue = traitValue.Replace("_" + pdk, "");
+                traitValue = traitValue.Replace("_" + genderName, "");
             }
 
             return traitValue;

@@ -107,14 +107,14 @@ namespace SolriBex.Viewer.Manager
             Debug.Log("LoadTordelioData(" + nftGrp.ToString() + ", " + nftId.ToString() + ")" + " >> START");
 
             // CONSTRUCT URL
-            string burl = EnvironmentManager.GetEnvironmentValue("NFT_METADATA_URL",
+            string baseUrl = EnvironmentManager.GetEnvironmentValue("NFT_METADATA_URL",
                 error =>
                 {
                     OnErrorPromptUser("LoadTordelioData", error);
 
                 });
 
-            if (string.IsNullOrEmpty(burl))
+            if (string.IsNullOrEmpty(baseUrl))
             {
                 string error = "Server Manager: \n>>>> Backend URL is empty";
                 OnDownloadError(error);
@@ -141,7 +141,7 @@ namespace SolriBex.Viewer.Manager
 
             int blockchain_id = nftId;
 
-            string nftURL = string.Format("{0}/{1}/{2}", burl, blockchain_id.ToString(), slug);
+            string nftURL = string.Format("{0}/{1}/{2}", baseUrl, blockchain_id.ToString(), slug);
 
             OnSetNftJsonUrl(nftURL);
 
