@@ -247,7 +247,7 @@ namespace SolriBex.Viewer.Manager
 			// BuildJsonsFromPreOrder.
 			FixNFTDataWithPreOrderAndAssetData(collection, nftIDs);
 
-			var debugg             = $"GatherAssetsFromLocal({collection}): ";
+			var logPrefix          = $"GatherAssetsFromLocal({collection}): ";
 			var localNFTFolder     = LocalJsonTordelioDirectory(collection);
 			var addressableValueDico = new Dictionary<string, AssetData>();
 
@@ -256,7 +256,7 @@ namespace SolriBex.Viewer.Manager
 			{
 				var path       = filePath.Replace(localNFTFolder, "").Replace(".json", "");
 				var nftId      = path;
-				var debugg0    = debugg + "[" + nftId + "]: ";
+				var nftLogPrefix = logPrefix + "[" + nftId + "]: ";
 				var open = OpenSeaData.Deserialize(File.ReadAllText(filePath));
 				var heightKind = open.GetTraitValue(TraitType.HeightKind.ToString());
 				var skinKind   = open.GetTraitValue(TraitType.SkinKind.ToString());
@@ -275,7 +275,7 @@ namespace SolriBex.Viewer.Manager
 						}
 						catch
 						{
-							Debug.LogError($"{debugg0}Can't cast TraitType from: {attr.TraitType}");
+							Debug.LogError($"{nftLogPrefix}Can't cast TraitType from: {attr.TraitType}");
 							continue;
 						}
 
@@ -319,14 +319,14 @@ namespace SolriBex.Viewer.Manager
 						// up here.
 						if (string.IsNullOrEmpty(addressable))
 						{
-							Debug.LogWarning($"{debugg0} Addressable no found for {traitType.ToString()};");
+							Debug.LogWarning($"{nftLogPrefix} Addressable no found for {traitType.ToString()};");
 							continue;
 						}
 
 						var assets = assetDatas.Where(a => a.AddressableGrp == addressable).ToArray();
 						if (assets.Length == 0)
 						{
-							Debug.LogError($"{debugg0}No AssetData found for: {addressable}");
+							Debug.LogError($"{nftLogPrefix}No AssetData found for: {addressable}");
 							continue;
 						}
 
@@ -334,7 +334,7 @@ namespace SolriBex.Viewer.Manager
 						// contributes nothing, rather than taking the first match.
 						if (assets.Length > 1)
 						{
-							Debug.LogError($"{debugg0}{assets.Length} AssetData found for: {addressable}");
+							Debug.LogError($"{nftLogPrefix}{assets.Length} AssetData found for: {addressable}");
 							continue;
 						}
 						
@@ -359,7 +359,7 @@ namespace SolriBex.Viewer.Manager
 		{
 			Debug.Log($"InternalExportNftJsonData({collection}x{nftIDs.Length})\n{string.Join("\n", nftIDs)}");
 			
-			var debugg = $"InternalExportNftJsonData({collection}): ";
+			var logPrefix = $"InternalExportNftJsonData({collection}): ";
 
 			var addressableDico = new Dictionary<string, AssetData>();
 			foreach (var assetData in assetDatas)
@@ -368,7 +368,7 @@ namespace SolriBex.Viewer.Manager
 				// later ones are only logged.
 				if (addressableDico.ContainsKey($"{assetData.AddressableGrp}"))
 				{
-					Debug.Log($"{debugg}<color=red>Already contains: {assetData.Id}</color>");
+					Debug.Log($"{logPrefix}<color=red>Already contains: {assetData.Id}</color>");
 					continue;
 				}
 				addressableDico.Add(assetData.AddressableGrp, assetData);
@@ -390,12 +390,12 @@ namespace SolriBex.Viewer.Manager
 					// runs edit the Tordelio file in place, so earlier fixes accumulate.
 					if (!File.Exists(pathFile))
 					{
-						Debug.LogWarning($"{debugg}{preOrder.NftID}: Local Tordelio File no found: {pathFile}");
+						Debug.LogWarning($"{logPrefix}{preOrder.NftID}: Local Tordelio File no found: {pathFile}");
 
 						var originalFile = LocalJsonBlockchainDirectory(collection) + LocalJsonFile(preOrder.NftID);
 						if (!File.Exists(originalFile))
 						{
-							Debug.LogError($"{debugg}{preOrder.NftID}: Local Blockchain file no found: {originalFile}");
+							Debug.LogError($"{logPrefix}{preOrder.NftID}: Local Blockchain file no found: {originalFile}");
 							continue;
 						}
 						else
