@@ -115,7 +115,7 @@ namespace SolriBex.Viewer.Manager
         {
             UnityEngine.Debug.Log("GetShaderDataFromObject(" + collection.ToString() + ", " + goRoot.gameObject.name + ").");
 
-            Dictionary<Material, SolriBexShaderData> dicoShaderDatas = new Dictionary<Material, SolriBexShaderData>();
+            Dictionary<Material, SolriBexShaderData> shaderDataByMaterial = new Dictionary<Material, SolriBexShaderData>();
 
             string shaderName = SolriBexShaderData.ShaderName(collection);
 
@@ -143,18 +143,18 @@ namespace SolriBex.Viewer.Manager
 
                     // A material shared by several renderers is read once; later hits only log a
                     // warning.
-                    if (dicoShaderDatas.ContainsKey(sharedMaterial))
+                    if (shaderDataByMaterial.ContainsKey(sharedMaterial))
                     {
                         UnityEngine.Debug.LogWarning(sharedMaterial.name + " already in dico.");
                         continue;
                     }
 
                     UnityEngine.Debug.Log(sharedMaterial.name);
-                    dicoShaderDatas.Add(sharedMaterial, GetShaderData(collection, sharedMaterial));
+                    shaderDataByMaterial.Add(sharedMaterial, GetShaderData(collection, sharedMaterial));
                 }
             }
 
-            return dicoShaderDatas;
+            return shaderDataByMaterial;
         }
 
         public SolriBexShaderData GetShaderData(NFTGroup collection, Material mat)
@@ -186,8 +186,8 @@ namespace SolriBex.Viewer.Manager
             bool useCastedShadow = data.UseCastedShadow;
             ShadowManager.EnableCastedShadow = useCastedShadow;
 
-            Vector3 fakeLigt = data.FakeLightDirection;
-            ShadowManager.SetLightDirection = fakeLigt;
+            Vector3 fakeLightDirection = data.FakeLightDirection;
+            ShadowManager.SetLightDirection = fakeLightDirection;
 
 
             Color shadowColor = data.CastedShadowColor;
