@@ -353,11 +353,11 @@ namespace SolriBex.Viewer.Manager
         /// Publishes the traits as indented JSON before the build, so listeners see the data as
         /// received, before the fix-ups in GeneratePreview.
         /// </summary>
-        public void NftDataReceived(NFTGroup nftCollectiom, TraitsData traitsData, Action onComplete, Action<string> onError)
+        public void NftDataReceived(NFTGroup nftCollection, TraitsData traitsData, Action onComplete, Action<string> onError)
         {
             string jsonDataString = JsonConvert.SerializeObject(traitsData, Formatting.Indented);
             OnServerJsonDownloaded.Invoke(jsonDataString);
-            GeneratePreview(traitsData, nftCollectiom, spawnPoint, onComplete, onError);
+            GeneratePreview(traitsData, nftCollection, spawnPoint, onComplete, onError);
         }
 
         // >>> NEW PREVIEW GENERATION

@@ -502,7 +502,7 @@ namespace SolriBex.Viewer.Manager
             }
         }
 
-        public void SelectPrefabInProject(NFTGroup nftCollecton, string traitType, string traitValue)
+        public void SelectPrefabInProject(NFTGroup nftCollection, string traitType, string traitValue)
         {
         }
 
