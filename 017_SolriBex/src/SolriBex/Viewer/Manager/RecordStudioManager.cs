@@ -262,11 +262,11 @@ namespace SolriBex.Viewer.Manager
 
         public string PresetName(NFTGroup collection, string baseName)
         {
-            var tName = collection.ToString();
-            var txt = tName + "_";
-            if (!baseName.Contains(txt))
+            var collectionName = collection.ToString();
+            var collectionPrefix = collectionName + "_";
+            if (!baseName.Contains(collectionPrefix))
             {
-                baseName = txt + baseName;
+                baseName = collectionPrefix + baseName;
             }
             return baseName;
         }
