@@ -58,12 +58,12 @@ namespace SolriBex
             var clothArray = gameObject.GetComponentsInChildren<MagicaCloth>(true);
             foreach (var cloth in clothArray)
             {
-                var ass = cloth.GetComponent<ComponentAssetMagicaCloth>();
-                if (!ass)
-                    ass = cloth.gameObject.AddComponent<ComponentAssetMagicaCloth>();
+                var clothComponent = cloth.GetComponent<ComponentAssetMagicaCloth>();
+                if (!clothComponent)
+                    clothComponent = cloth.gameObject.AddComponent<ComponentAssetMagicaCloth>();
 
-                ass.Init();
-                clothes.Add(ass);
+                clothComponent.Init();
+                clothes.Add(clothComponent);
             }
         }
 
