@@ -771,7 +771,7 @@ namespace SolriBex.Viewer.Manager
 
 		public OpenSeaData LocalDataBlockchain(NFTGroup collection, int nftId)
 		{
-			var json = GetLocaLJsonBlockchain(collection, nftId);
+			var json = GetLocalJsonBlockchain(collection, nftId);
 			if (string.IsNullOrEmpty(json)) return null;
 			return OpenSeaData.Deserialize(json);
 		}
@@ -781,15 +781,15 @@ namespace SolriBex.Viewer.Manager
 			string json = null;
 			switch (source)
 			{
-				case JsonSource.Local_Json_Blockchain: json = GetLocaLJsonBlockchain(collection, nftId); break;
-				case JsonSource.Local_Json_Tordelio:     json = GetLocaLJsonTordelio(collection, nftId);     break;
+				case JsonSource.Local_Json_Blockchain: json = GetLocalJsonBlockchain(collection, nftId); break;
+				case JsonSource.Local_Json_Tordelio:     json = GetLocalJsonTordelio(collection, nftId);     break;
 			}
 
 			if (string.IsNullOrEmpty(json)) return null;
 			return OpenSeaData.Deserialize(json);
 		}
 
-		public string GetLocaLJsonBlockchain(NFTGroup collection, int nftId)
+		public string GetLocalJsonBlockchain(NFTGroup collection, int nftId)
 		{
 			var mayExistLocally = LocalJsonBlockchainDirectory(collection) + LocalJsonFile(nftId);
 			if (!File.Exists(mayExistLocally))
@@ -804,7 +804,7 @@ namespace SolriBex.Viewer.Manager
 		public OpenSeaData LocalDataTordelio(NFTGroup collection, int nftId)
 		{
 			 Debug.Log($"LocalDataTordelio({collection}, {nftId})");
-			var json= GetLocaLJsonTordelio(collection, nftId);
+			var json= GetLocalJsonTordelio(collection, nftId);
 			if (string.IsNullOrEmpty(json))
 			{
 				return null;
@@ -812,7 +812,7 @@ namespace SolriBex.Viewer.Manager
 			return OpenSeaData.Deserialize(json);
 		}
 
-		public string GetLocaLJsonTordelio(NFTGroup collection, int nftId)
+		public string GetLocalJsonTordelio(NFTGroup collection, int nftId)
 		{
 			var mayExistLocally = LocalJsonTordelioDirectory(collection) + LocalJsonFile(nftId);
 			if (!File.Exists(mayExistLocally))

@@ -1355,7 +1355,7 @@ namespace SolriBex.Viewer.Manager
             server.OnSetNftJsonUrl = ui.ServerSetUrl;
             server.OnNftPictureDownloaded = ui.OpenSeaPictureDownloaded;
             server.OnNftDataReceived = InternalOnServerUpdate;
-            server.OnTryGetLocal = nftManager.GetLocaLJsonBlockchain;
+            server.OnTryGetLocal = nftManager.GetLocalJsonBlockchain;
             server.OnErrorPromptUser = ui.Prompt;
             jsonToServer.OnTraitsUpdateDone = ui.SetJsonUploadStatus;
 
