@@ -130,8 +130,7 @@ namespace SolriBex.Viewer.Manager
             }
             
             var activeVirtualCamera = brain.ActiveVirtualCamera;
-            var result = activeVirtualCamera.VirtualCameraGameObject.GetComponentsInChildren<Volume>(true);
-            return result;
+            return activeVirtualCamera.VirtualCameraGameObject.GetComponentsInChildren<Volume>(true);
         }
 
         /// <summary>
