@@ -167,9 +167,9 @@ namespace SolriBex.Viewer.Manager
         
         private IEnumerator UpdateDataToStagging(NftData data)
         {
-            var djson = Newtonsoft.Json.JsonConvert.SerializeObject(data);
+            var json = Newtonsoft.Json.JsonConvert.SerializeObject(data);
 
-            using (var request = UnityWebRequest.Put(URI, djson))
+            using (var request = UnityWebRequest.Put(URI, json))
             {
                 request.SetRequestHeader(AUTH_HEADER, TOKEN_ID);
 
