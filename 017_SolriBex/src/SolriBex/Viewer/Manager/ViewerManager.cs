@@ -618,10 +618,10 @@ namespace SolriBex.Viewer.Manager
             graphic.AssignShaderData(collection, spawnPoint.gameObject, data, true);
         }
 
-        void InternalOnServerUpdate(NFTGroup gr, TraitsData dt)
+        void InternalOnServerUpdate(NFTGroup collection, TraitsData traitsData)
         {
-            assetBuilder.NftDataReceived(gr, dt, () => { }, e => Debug.LogError(e));
-            jsonToServer.SetCurrentTraitsData(dt);
+            assetBuilder.NftDataReceived(collection, traitsData, () => { }, e => Debug.LogError(e));
+            jsonToServer.SetCurrentTraitsData(traitsData);
         }
 
         void InternalOnSetAddressable(Dictionary<string, string> addressables)
