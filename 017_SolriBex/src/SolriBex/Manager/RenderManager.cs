@@ -435,10 +435,10 @@ namespace SolriBex.Manager
 
                                 _assetManager.AddAsset(componentAsset.TraitType, componentAsset);
                                 // Physics on a newly equipped part starts disabled.
-                                ComponentAssetPhysic ph = componentAsset.GetComponentInChildren<ComponentAssetPhysic>();
-                                if (ph)
+                                ComponentAssetPhysic assetPhysic = componentAsset.GetComponentInChildren<ComponentAssetPhysic>();
+                                if (assetPhysic)
                                 {
-                                    ph.SetEnablePhysicAssets(componentAsset.gameObject, false);
+                                    assetPhysic.SetEnablePhysicAssets(componentAsset.gameObject, false);
                                 }
                                 _equippedDataList.Add(equippedData);
                             }
