@@ -24,9 +24,9 @@ namespace SolriBex.Utilities
         private CharacterEntity _currentCharacter;
         private CancellationTokenSource _loadCancellation;
         private CollectionConfiguration _config;
-        private List<EquippedData> _equippedDatatList = new List<EquippedData>();
+        private List<EquippedData> _equippedDataList = new List<EquippedData>();
 
-        public List<EquippedData> GetEquippedDataList => _equippedDatatList;
+        public List<EquippedData> GetEquippedDataList => _equippedDataList;
 
         public EquippedData BackgroundData { get; private set; }
 
@@ -53,7 +53,7 @@ namespace SolriBex.Utilities
 
             // State from any previous character is reset first, so the equipped list and
             // background describe only this run.
-            _equippedDatatList.Clear();
+            _equippedDataList.Clear();
             BackgroundData = null;
             _currentCharacter = null;
 
@@ -127,7 +127,7 @@ namespace SolriBex.Utilities
                                 continue;
                             }
 
-                            _equippedDatatList.Add(equippedData);
+                            _equippedDataList.Add(equippedData);
                         }
                     }
                     else
