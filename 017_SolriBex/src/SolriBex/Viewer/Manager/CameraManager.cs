@@ -33,7 +33,7 @@ namespace SolriBex.Viewer.Manager
 
         CameraViewType currentView;
 
-        Material renderCharacterOutlineMateial;
+        Material renderCharacterOutlineMaterial;
 
         ViewerCameraController viewerCameraController;
 
@@ -41,12 +41,12 @@ namespace SolriBex.Viewer.Manager
         public void Init()
         {            
             // Viewer camera contoller service
-            ViewerCamaraInit();
+            ViewerCameraInit();
         }
 
         //..................................................
         #region VIEWER CAMERA
-        private void ViewerCamaraInit()
+        private void ViewerCameraInit()
         {
             // The controller's height and turn input is routed into this manager, which applies it
             // to the current view.
@@ -279,7 +279,7 @@ namespace SolriBex.Viewer.Manager
         //..................................................
         public void SetRenderCharacterOutlineWidth(float value)
         {            
-            renderCharacterOutlineMateial.SetFloat("",value);
+            renderCharacterOutlineMaterial.SetFloat("",value);
         }
 
         //--------------------------------------------------
