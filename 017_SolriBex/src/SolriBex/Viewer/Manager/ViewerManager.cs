@@ -1380,7 +1380,7 @@ namespace SolriBex.Viewer.Manager
             ui.SetEmotionValues(Enum.GetNames(typeof(NewEmotion)));
             cameraManager.OnRefreshCameraUI = ui.RefreshViewerCameraSetting;            
             ui.SetJsonSourceItems(GetJsonSourceValues(), userPref.JsonSource.ToString());
-            ui.SetAssetSourceItems(GetAssetSourceVales(), userPref.PrefabSource.ToString());
+            ui.SetAssetSourceItems(GetAssetSourceValues(), userPref.PrefabSource.ToString());
             ui.SetUserCredential(userPref.UserName, userPref.Password);
             onComplete();
         }
@@ -1393,7 +1393,7 @@ namespace SolriBex.Viewer.Manager
             return stringValues.ToArray();
         }
 
-        string[] GetAssetSourceVales()
+        string[] GetAssetSourceValues()
         {
             List<string> stringValues = new List<string>(Enum.GetNames(typeof(PrefabSource)));
             stringValues.Remove(PrefabSource.Local.ToString());
