@@ -72,7 +72,7 @@ namespace SolriBex.Viewer.Manager
             // The index must lie within the freshly read file list or the lookup throws before any
             // request starts.
             var nftStruct = GetTraitsFromJson(_currentNftIndex);
-            StartCoroutine(UpdateDataToStagging(nftStruct));
+            StartCoroutine(UpdateDataToStaging(nftStruct));
         }
 
         public void UpdateCurrentNftTraits(NFTGroup group)
@@ -81,7 +81,7 @@ namespace SolriBex.Viewer.Manager
             // Reads from the last value given to SetCurrentTraitsData; its attributes must be set
             // before this call.
             var nftStruct = GetTraitsFromServer(_currentTraitsData);
-            StartCoroutine(UpdateDataToStagging(nftStruct));
+            StartCoroutine(UpdateDataToStaging(nftStruct));
         }
 
         private bool GetJsonPaths()
@@ -119,7 +119,7 @@ namespace SolriBex.Viewer.Manager
                 _internalCounter = idx + 1;
                 var nftStruct = GetTraitsFromJson(idx);
                 _isFinished = false;
-                StartCoroutine(UpdateDataToStagging(nftStruct));
+                StartCoroutine(UpdateDataToStaging(nftStruct));
                 yield return new WaitUntil(() => _isFinished);
             }
         }
@@ -165,7 +165,7 @@ namespace SolriBex.Viewer.Manager
             return nftStruct;
         }
         
-        private IEnumerator UpdateDataToStagging(NftData data)
+        private IEnumerator UpdateDataToStaging(NftData data)
         {
             var json = Newtonsoft.Json.JsonConvert.SerializeObject(data);
 
