@@ -552,7 +552,7 @@ namespace SolriBex.Viewer.Manager
             }
 
             BlendShapeOverrideInit();
-            ForceSuperOverides();
+            ForceSuperOverrides();
             InitPhysic();
             InitVfx();
             VolumeOverrideInit();
@@ -627,7 +627,7 @@ namespace SolriBex.Viewer.Manager
             return bodyAsset.gameObject;
         }
 
-        void ForceSuperOverides()
+        void ForceSuperOverrides()
         {
             foreach (var asset in assets.Values)
             {
