@@ -15,8 +15,8 @@ namespace SolriBex.Viewer.Manager
     /// </summary>
     public class BlockchainManager : MonoBehaviour
     {
-        private const string DOWNLOAD_PROGRESSS_LABEL_JSON    = "Donwloading JSON to Local - ";
-        private const string DOWNLOAD_PROGRESSS_LABEL_PICTURE = "Donwloading PICTURE to Local - ";
+        private const string DOWNLOAD_PROGRESS_LABEL_JSON     = "Donwloading JSON to Local - ";
+        private const string DOWNLOAD_PROGRESS_LABEL_PICTURE  = "Donwloading PICTURE to Local - ";
 
         public System.Action<string, float> OnDownloadProgress = null; 
         public System.Action<string>        OnDownloadComplete = null;
@@ -85,7 +85,7 @@ namespace SolriBex.Viewer.Manager
             string directory   = NftManager.LocalJsonBlockchainDirectory(collection);
             // One count per request still out and one for the loop: whichever ends last completes the range.
             int pending = 1;
-            Action done = () => { if (--pending == 0) { OnDownloadComplete(DOWNLOAD_PROGRESSS_LABEL_JSON + "done"); onComplete(); } };
+            Action done = () => { if (--pending == 0) { OnDownloadComplete(DOWNLOAD_PROGRESS_LABEL_JSON + "done"); onComplete(); } };
 
             // Files already on disk are skipped, so a rerun only fetches the gaps; requests are
             // started together and complete in any order.
@@ -107,7 +107,7 @@ namespace SolriBex.Viewer.Manager
             // with indexFrom 0 and total 100, id 50 reports 0.5 whatever order files arrive in.
             int    id       = int.Parse(Path.GetFileNameWithoutExtension(file));
             string progress = id.ToString() + " / " + totalNftToDownload.ToString()+ " (downloaded)";
-            OnDownloadProgress(DOWNLOAD_PROGRESSS_LABEL_JSON + progress, (float)id / totalNftToDownload);
+            OnDownloadProgress(DOWNLOAD_PROGRESS_LABEL_JSON + progress, (float)id / totalNftToDownload);
         }
 
         private void InternalDownloadAllJsonsToLocal(NFTGroup collection, Action onComplete, Action<string> onError)
@@ -198,7 +198,7 @@ namespace SolriBex.Viewer.Manager
             totalNftToDownload = indexTo - indexFrom;
             string directory = LocalPictureDirectory(collection);
             int pending = 1;
-            Action done = () => { if (--pending == 0) { OnDownloadComplete(DOWNLOAD_PROGRESSS_LABEL_PICTURE + "done"); onComplete(); } };
+            Action done = () => { if (--pending == 0) { OnDownloadComplete(DOWNLOAD_PROGRESS_LABEL_PICTURE + "done"); onComplete(); } };
 
             for (int i = indexFrom; i < indexTo + 1; i++)
             {
@@ -216,7 +216,7 @@ namespace SolriBex.Viewer.Manager
         {
             int    id       = int.Parse(Path.GetFileNameWithoutExtension(file));
             string progress = id.ToString() + " / " + totalNftToDownload.ToString() + " (downloaded)";
-            OnDownloadProgress(DOWNLOAD_PROGRESSS_LABEL_PICTURE + progress, (float)id / totalNftToDownload);
+            OnDownloadProgress(DOWNLOAD_PROGRESS_LABEL_PICTURE + progress, (float)id / totalNftToDownload);
         }
 
         //--------------------------------------------------------------------------------
