@@ -69,7 +69,7 @@ namespace SolriBex.Viewer.Manager
 				? new string[] { "female", "male" }
 				: new string[] { "none" };
 
-			var unsuportedTraitType = new List<string>();
+			var unsupportedTraitTypes = new List<string>();
 			foreach (var jsonData in jsonDatas)
 			{
 				foreach (var attr in jsonData.attributes)
@@ -85,7 +85,7 @@ namespace SolriBex.Viewer.Manager
 					}
 					catch
 					{
-						if (!unsuportedTraitType.Contains(traitType)) unsuportedTraitType.Add(traitType);
+						if (!unsupportedTraitTypes.Contains(traitType)) unsupportedTraitTypes.Add(traitType);
 						Debug.LogError($"AssetType '{traitType}' doesn't exist.");
 					}
 
@@ -118,7 +118,7 @@ namespace SolriBex.Viewer.Manager
 			File.WriteAllText(pathFile, string.Join("\n", csvLines));
 			Debug.Log($"File saved: {pathFile}");
 
-			Debug.Log($"Unsuported TraitType ======== \n- {string.Join("\n- ", unsuportedTraitType)}");
+			Debug.Log($"Unsuported TraitType ======== \n- {string.Join("\n- ", unsupportedTraitTypes)}");
 		}
 
 		public void ExportNftJsonToPreOrderCSV(NFTGroup collection)
@@ -588,11 +588,11 @@ namespace SolriBex.Viewer.Manager
 
 		private void AssignSelfOverrideValue(OpenSeaData openSea, Dictionary<string, AssetData> addressableDico)
 		{
-			foreach (var attri in openSea.Attributes)
+			foreach (var attribute in openSea.Attributes)
 			{
 				// The trait type goes through AssetManager's conversion while the value uses
 				// AssetData's. A key miss is logged and that attribute is left unchanged.
-				var addressableName = $"{collection}/{AssetManager.OriginalNameToAddressable(attri.TraitType)}/{AssetData.OriginalNameToAddressable(attri.Value)}".ToLower();
+				var addressableName = $"{collection}/{AssetManager.OriginalNameToAddressable(attribute.TraitType)}/{AssetData.OriginalNameToAddressable(attribute.Value)}".ToLower();
 				if (!addressableDico.ContainsKey(addressableName))
 				{
 					Debug.LogError($"{addressableName} no found in the {nameof(addressableDico)}");
@@ -601,7 +601,7 @@ namespace SolriBex.Viewer.Manager
 				var assetData = addressableDico[addressableName];
 				if (!string.IsNullOrEmpty(assetData.SelfValueOverride))
 				{
-					attri.Value = assetData.SelfValueOverride;
+					attribute.Value = assetData.SelfValueOverride;
 				}
 			}
 		}
