@@ -475,9 +475,9 @@ namespace SolriBex.Viewer.Manager
             uiAmbience.SetLightIntensity(value);
         }
 
-        public void SetData(string bgName, AmbienceData data, VolumeProfile volumneProfileOverride)
+        public void SetData(string bgName, AmbienceData data, VolumeProfile volumeProfileOverride)
         {
-            uiAmbience.SetData(bgName, data, volumneProfileOverride);
+            uiAmbience.SetData(bgName, data, volumeProfileOverride);
         }
 
         public AmbienceData GetAmbienceData()
