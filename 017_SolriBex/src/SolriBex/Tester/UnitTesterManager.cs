@@ -334,7 +334,7 @@ namespace SolriBex.Tester
             {
                 Logger.Log("Finish and Save data");
                 SaveTraitsData();
-                _uiController.View.SetActiveCopyResultTraistBtn(true);
+                _uiController.View.SetActiveCopyResultTraitsBtn(true);
                 _uiController.View.SetActiveTraitSaveBtn(false);
             }
         }

@@ -68,7 +68,7 @@ namespace SolriBex.UnitTest.UI
             _stopCheckTraitBtn.onClick.AddListener(() =>
             {
                 SetActiveTraitSaveBtn(false);
-                SetActiveCopyResultTraistBtn(true);
+                SetActiveCopyResultTraitsBtn(true);
             });
         }
         
@@ -82,7 +82,7 @@ namespace SolriBex.UnitTest.UI
             _backCheckTraitBtn.onClick.AddListener(() =>
             {
                 SetActiveTraitSaveBtn(true);
-                SetActiveCopyResultTraistBtn(false);
+                SetActiveCopyResultTraitsBtn(false);
             });
         }
 
@@ -116,7 +116,7 @@ namespace SolriBex.UnitTest.UI
             _backCheckTraitBtn.gameObject.SetActive(!v);
         }
 
-        internal void SetActiveCopyResultTraistBtn(bool v)
+        internal void SetActiveCopyResultTraitsBtn(bool v)
         {
             _copyPathTraitsToClipboardBtn.gameObject.SetActive(v);
         }
