@@ -703,7 +703,7 @@ namespace SolriBex.Viewer.Manager
         /// </summary>
         public void ViewerCameraState(bool state)
         {
-            ((UIDialog)uiCamera).State(state);
+            uiCamera.State(state);
         }
         #endregion
 
@@ -932,7 +932,7 @@ namespace SolriBex.Viewer.Manager
             uiAsset.State(!state);
             uiRightMenu.State(!state);
             uiRecordingStudioPreview.RenderState(state);
-            ((UIDialog)uiCamera).State(!state);
+            uiCamera.State(!state);
         }
         #endregion
 
