@@ -39,11 +39,11 @@ namespace SolriBex.Utilities
             {
                 // Unlike the generator, this key is neither lower-cased nor patched for trait_type
                 // and value.
-                var traitvalue = _config.group.ToString().ToLower() + "/" + item.trait_type + "/" + item.value;
-                Logger.Log("=> " + traitvalue);
+                var addressableKey = _config.group.ToString().ToLower() + "/" + item.trait_type + "/" + item.value;
+                Logger.Log("=> " + addressableKey);
                 try
                 {
-                    var operationHandle = await Addressables.LoadResourceLocationsAsync(traitvalue)
+                    var operationHandle = await Addressables.LoadResourceLocationsAsync(addressableKey)
                         .ToUniTask(cancellationToken: loadCancellation.Token);
                     if (operationHandle?.Count > 0) newData.attributes.Add(item);
 
@@ -80,16 +80,16 @@ namespace SolriBex.Utilities
             string newValue = AssetPatcher.PatchTraitName(defaultItem.value);
             // Unless disableDefaultNaming is set, the folder is always "default", whatever the
             // trait is called.
-            string traitvalue = config.group.ToString().ToLower() + "/" + (!config.disableDefaultNaming ? "default" : config.baseModelTrait) + "/" + newValue;
+            string addressableKey = config.group.ToString().ToLower() + "/" + (!config.disableDefaultNaming ? "default" : config.baseModelTrait) + "/" + newValue;
             
             try
             {
-                var asset = await Addressables.LoadAssetAsync<GameObject>(traitvalue)
+                var asset = await Addressables.LoadAssetAsync<GameObject>(addressableKey)
                      .ToUniTask(cancellationToken: loadCancellation.Token);
 
                 if (asset)
                 {
-                    Reporter.AddSuccess($"=> {traitvalue} => SUCCESS");
+                    Reporter.AddSuccess($"=> {addressableKey} => SUCCESS");
                     // The loaded prefab is passed on as the handle that AssetGenerator.Generate
                     // instantiates.
                     OnSuccessLoad?.Invoke(config, data, asset, loadCancellation, spawnPoint);
@@ -106,7 +106,7 @@ namespace SolriBex.Utilities
             catch (Exception ex)
             {
                 Logger.LogError("Error loading addressable: " + ex.Message);
-                Reporter.AddSuccess($"=> {traitvalue} => FAILED");
+                Reporter.AddSuccess($"=> {addressableKey} => FAILED");
             }
 
 

@@ -33,7 +33,7 @@ namespace SolriBex.Utilities
                 // Apostrophes are removed here, whereas PatchTraitName turns them into
                 // underscores, so the two can produce different keys for the same value.
                 var val = item.value.ToLower();
-                var traitvalue = "";
+                var addressableKey = "";
                 if (_config.unusedTraits.Contains(item.trait_type.ToLower()))
                 {
                     // Skipped traits still count toward the total, so a list that ends on an
@@ -49,11 +49,11 @@ namespace SolriBex.Utilities
                     item.trait_type = "default";
                 }
 
-                traitvalue = _config.group.ToString().ToLower() + "/" + item.trait_type + "/" + val;
+                addressableKey = _config.group.ToString().ToLower() + "/" + item.trait_type + "/" + val;
 
                 try
                 {
-                    var operationHandle = await Addressables.LoadResourceLocationsAsync(traitvalue);
+                    var operationHandle = await Addressables.LoadResourceLocationsAsync(addressableKey);
                     if (operationHandle?.Count > 0) newData.attributes.Add(item);
 
                     // A lookup that throws is never counted, so the method then falls through to
