@@ -161,7 +161,7 @@ namespace SolriBex.Viewer.Manager
         UIEmotionMenu[] uiEmotionMenus;
         UIEmotionSequencerMenu uiEmotionSequencerMenu;
         UIIntro uiIntro;
-        UILipsyncPreviewMenu uiILipsyncPreview;
+        UILipsyncPreviewMenu uiLipsyncPreview;
         UIRecorderStudioMenu uiRecordingStudio;
         UIRecorderStudioPreview uiRecordingStudioPreview;
         UISandboxMenu uiSandbox;
@@ -324,12 +324,12 @@ namespace SolriBex.Viewer.Manager
             // The sequencer and lip-sync panels get callbacks but are never sent Init from here.
             uiEmotionSequencerMenu.OnPlaySequencer = OnPlayEmotionSequencer;
 
-            uiILipsyncPreview = uiAnimMenu.GetComponentInChildren<UILipsyncPreviewMenu>(true);
-            uiILipsyncPreview.OnPlayClip = OnPlayAudioClip;
-            uiILipsyncPreview.OnPause = OnPauseAudioClip;
-            uiILipsyncPreview.OnStop = OnStopAudioClip;
-            uiILipsyncPreview.OnPitchChanged = OnPitchAudioChanged;
-            uiILipsyncPreview.OnVolumeChanged = OnVolumeAudioChanged;
+            uiLipsyncPreview = uiAnimMenu.GetComponentInChildren<UILipsyncPreviewMenu>(true);
+            uiLipsyncPreview.OnPlayClip = OnPlayAudioClip;
+            uiLipsyncPreview.OnPause = OnPauseAudioClip;
+            uiLipsyncPreview.OnStop = OnStopAudioClip;
+            uiLipsyncPreview.OnPitchChanged = OnPitchAudioChanged;
+            uiLipsyncPreview.OnVolumeChanged = OnVolumeAudioChanged;
 
             uiIntro = gameObject.GetComponentInChildren<UIIntro>(true);
 
