@@ -145,7 +145,7 @@ namespace SolriBex
             };
         }
 
-        public Transform GeAnchorTransform(string anchorName)
+        public Transform GetAnchorTransform(string anchorName)
         {
             return transform.FindTransformExactName(anchorName);
         }

@@ -598,7 +598,7 @@ namespace SolriBex.Viewer.Manager
             if (type == VelreLinUtilityRuntimeBaseControl.InsertType.None)
                 return null;
 
-            return bodyAsset.GeAnchorTransform(type.ToString());
+            return bodyAsset.GetAnchorTransform(type.ToString());
         }
 
         private void VolumeOverrideInit()
