@@ -424,8 +424,7 @@ namespace InternalTool
             foreach (string line in Lines)
             {
                 string[] values = line.Split(',');
-                List<string> subListOfStringIReadAndize = new List<string>(values);
-                listOfStringData.Add(subListOfStringIReadAndize);
+                listOfStringData.Add(new List<string>(values));
             }
 
             listOfStringData.RemoveAt(0);
