@@ -367,11 +367,11 @@ namespace InternalTool
                 // The loop variable is copied so each button's closure keeps its own index.
                 // Without the copy, every lambda would share the one for-loop variable, which ends
                 // at Length.
-                var temp = i;
+                var presetIndex = i;
                 // Button i relies on _bgColorPresets having at least as many entries as
                 // _colorPresetBtns.
-                _colorPresetBtns[temp].onClick.AddListener(() => { ApplyPresetBackground(temp); OnBgColorChanged?.Invoke(_bgColorPresets[temp]); });
-                _colorPresetBtns[temp].image.color = _bgColorPresets[temp];
+                _colorPresetBtns[presetIndex].onClick.AddListener(() => { ApplyPresetBackground(presetIndex); OnBgColorChanged?.Invoke(_bgColorPresets[presetIndex]); });
+                _colorPresetBtns[presetIndex].image.color = _bgColorPresets[presetIndex];
             }
 
             //INPUT
@@ -644,11 +644,11 @@ namespace InternalTool
         public void ChangeExternalCharacter(string characterName)
         {
             Debug.Log("ChangeExternalCharacter: " + characterName);
-            var _animData = _characterAnimDatas.Find(data => data.CharacterName == characterName);
-            if (_animData != null)
+            var animData = _characterAnimDatas.Find(data => data.CharacterName == characterName);
+            if (animData != null)
             {
                 Debug.Log("ChangeExternalCharacter FIND " + characterName);
-                _currentCharacterAnimationData = _animData;
+                _currentCharacterAnimationData = animData;
                 foreach (var act in _actDatas)
                 {
                     act.UpdateCharaAnimData(_currentCharacterAnimationData);
