@@ -19,12 +19,12 @@ namespace VelreLin.Runtime.Utility
         /// </summary>
         public void AssignParentAsConnectedBody()
         {
-            if (!transform.parent.TryGetComponent(out Rigidbody rigidbody1))
+            if (!transform.parent.TryGetComponent(out Rigidbody parentRigidbody))
             {
-                rigidbody1 = transform.parent.gameObject.AddComponent<Rigidbody>();
-                rigidbody1.isKinematic = true;
+                parentRigidbody = transform.parent.gameObject.AddComponent<Rigidbody>();
+                parentRigidbody.isKinematic = true;
             }
-            Joint.connectedBody = rigidbody1;
+            Joint.connectedBody = parentRigidbody;
         }
     }
 }
