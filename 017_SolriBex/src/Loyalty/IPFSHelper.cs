@@ -47,13 +47,13 @@ namespace Loyalty
         /// Finds by the id field, not by list position. Only logs the matching entry; when no id
         /// matches, nothing is logged.
         /// </summary>
-        public void TryLoadByID(int index)
+        public void TryLoadByID(int targetId)
         {
             // Check if configData is null or empty
             if (configData == null || configData.Count == 0) return;
 
             // Find the first data based on ID
-            TraitsData data = configData.Find(x => x.id == index);
+            TraitsData data = configData.Find(x => x.id == targetId);
 
             if (data != null)
             {
