@@ -84,7 +84,10 @@ namespace Program.Tests
             Assert.True(Until("app/process-info"));
         }
 
-        protected void BuildCharacter(string traits = "{\"collectionID\":\"az\",\"attributes\":[{\"trait_type\":\"skin\",\"value\":\"Human\"},{\"trait_type\":\"hair\",\"value\":\"Black Spiky\"}]}")
+        /// <summary>A human skin with black spiky hair: the character that the tests build first.</summary>
+        protected const string HumanTraits = "{\"collectionID\":\"az\",\"attributes\":[{\"trait_type\":\"skin\",\"value\":\"Human\"},{\"trait_type\":\"hair\",\"value\":\"Black Spiky\"}]}";
+
+        protected void BuildCharacter(string traits = HumanTraits)
         {
             Send("app/change-character-by-traits", JObject.Parse(traits));
             Assert.True(Until("app/hide-loading-screen"));
@@ -231,7 +234,7 @@ namespace Program.Tests
         public void AChangeThatArrivesWhileTheLastOneLoadsReplacesIt()
         {
             StartWithCharacter();
-            Send("app/change-character-by-traits", JObject.Parse("{\"collectionID\":\"az\",\"attributes\":[{\"trait_type\":\"skin\",\"value\":\"Human\"},{\"trait_type\":\"hair\",\"value\":\"Black Spiky\"}]}"));
+            Send("app/change-character-by-traits", JObject.Parse(HumanTraits));
             Assert.True(Soon(() => Character == null, 3000));
             Frames(10); // the second load is equipping its hair
             Send("app/change-character-by-traits");

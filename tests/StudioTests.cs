@@ -92,9 +92,22 @@ namespace Program.Tests
             Run("click " + Ui + "UIBoardingMenu/btnConnectWallet", "type " + Login + "inputEmail " + email, "click " + Login + "btnSendOtp");
             Assert.True(Until(() => backend.CodeFor(email) != null && Text(Login + "otpLabel").Contains(email)));
             string code = backend.CodeFor(email);
-            for (int i = 0; i < 6; i++) Run("type " + Login + "otpInputGroup/Digit" + (i + 1) + " " + code[i]);
+            TypeCode(code);
             Run("click " + Login + "btnLogin");
             Assert.True(Until(() => SceneKit.Find(Ui + "UIAvatarMenu/avatarListParent").transform.childCount > 0));
+        }
+
+        void TypeCode(string code)
+        {
+            for (int i = 0; i < 6; i++) Run("type " + Login + "otpInputGroup/Digit" + (i + 1) + " " + code[i]);
+        }
+
+        /// <summary>Logs in with a code other than the one the backend sent; the menu says it doesn't match.</summary>
+        void LogInWithAWrongCode()
+        {
+            TypeCode(backend.CodeFor(Email) == "000000" ? "111111" : "000000");
+            Run("click " + Login + "btnLogin");
+            Assert.True(Until(() => Text(Login + "otpLabel").Contains("doesn't match")));
         }
 
         /// <summary>Picks an avatar: the loading panel shows until the dojo's renderer has built the character from the build's traits.</summary>
@@ -191,10 +204,7 @@ namespace Program.Tests
             Run("type " + Login + "inputEmail " + Email, "click " + Login + "btnSendOtp");
             Assert.True(Until(() => Text(Login + "otpLabel").Contains("sent")));
             Assert.False(SceneKit.Find(Login + "btnLogin").GetComponent<Button>().interactable);
-            string wrong = backend.CodeFor(Email) == "000000" ? "111111" : "000000";
-            for (int i = 0; i < 6; i++) Run("type " + Login + "otpInputGroup/Digit" + (i + 1) + " " + wrong[i]);
-            Run("click " + Login + "btnLogin");
-            Assert.True(Until(() => Text(Login + "otpLabel").Contains("doesn't match")));
+            LogInWithAWrongCode();
             Assert.False(PlayerPrefs.HasKey("AccessToken"));
 
             EngineHost.RunFrames(1600);
@@ -209,10 +219,7 @@ namespace Program.Tests
             Run("type " + Login + "inputEmail " + Email, "click " + Login + "btnSendOtp");
             Assert.True(Until(() => Text(Login + "otpLabel").Contains("sent")));
             EngineHost.RunFrames(1600);
-            string wrong = backend.CodeFor(Email) == "000000" ? "111111" : "000000";
-            for (int i = 0; i < 6; i++) Run("type " + Login + "otpInputGroup/Digit" + (i + 1) + " " + wrong[i]);
-            Run("click " + Login + "btnLogin");
-            Assert.True(Until(() => Text(Login + "otpLabel").Contains("doesn't match")));
+            LogInWithAWrongCode();
             Run("click " + Login + "btnResendOtp");
             Assert.True(Until(() => Text(Login + "otpLabel").Contains("resent")));
         }
