@@ -317,15 +317,11 @@ namespace SolriBex.DataManagement.Data
 
 
 
-        /// <summary>
-        /// The header and the row are joined without a separator, so each gives a single field. For
-        /// example, "a" plus "b" gives "ab".
-        /// </summary>
-        public static string PreOrderDataCSVHeader() => "addressable_grpnotion_url";
+        public static string PreOrderDataCSVHeader() => "addressable_grp,notion_url";
         public string PreOrderDataCSV()
         {
             return "" + AddressableGrp
-                + NotionUrl
+                + "," + NotionUrl
                 ;
         }
 
