@@ -15,9 +15,9 @@ namespace SolriBex.Viewer.DataManagement.Data
         public string UserName = "GUEST";
 
         /// <summary>
-        /// The password serializes as plain text with the other fields.
+        /// The password stays in memory only; it is not written with the other fields.
         /// </summary>
-        [JsonProperty("password")]
+        [JsonIgnore]
         public string Password;
 
         [JsonProperty("nft_id")]
