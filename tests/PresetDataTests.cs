@@ -70,6 +70,15 @@ namespace Program.Tests
             }
         }
 
+        /// <summary>A collection file's head camera settings load into the head camera, and the body's into the body camera.</summary>
+        [Fact]
+        public void CollectionData_LoadsHeadAndBodyCameraUnderTheirOwnKeys()
+        {
+            var data = JsonConvert.DeserializeObject<CollectionData>("{\"camera_head\":{\"zoom_default\":2},\"camera_body\":{\"zoom_default\":20}}");
+            Assert.Equal(2, data.CameraHead.ZoomDefault);
+            Assert.Equal(20, data.CameraBody.ZoomDefault);
+        }
+
         private static string Write(Type type, object data)
         {
             var own = type.GetMethod("Serialize", new[] { typeof(Formatting) });

@@ -26,7 +26,7 @@ namespace SolriBex.DataManagement.Data
         /// The field initializers supply these defaults. Newtonsoft.Json populates the existing
         /// object when the key is present, so any range not in JSON keeps the value set here.
         /// </summary>
-        [JsonProperty("camera_body")]
+        [JsonProperty("camera_head")]
         public CollectionCameraData CameraHead = new CollectionCameraData(){
             PosYDefault = 0,
             PosYRange = new Vector2(0, 3),
@@ -36,7 +36,7 @@ namespace SolriBex.DataManagement.Data
             ZoomRange = new Vector2(1, 30f),
         };
 
-        [JsonProperty("camera_head")]
+        [JsonProperty("camera_body")]
         public CollectionCameraData CameraBody = new CollectionCameraData(){
             PosYDefault = 0,
             PosYRange = new Vector2(-3, 3),
