@@ -225,6 +225,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void APastedCodeLogsInOnceAndTheLoginButtonWaitsForTheAnswer()
+        {
+            Open();
+            Run("click " + Ui + "UIBoardingMenu/btnConnectWallet", "type " + Login + "inputEmail " + Email, "click " + Login + "btnSendOtp");
+            Assert.True(Until(() => backend.CodeFor(Email) != null && Text(Login + "otpLabel").Contains("sent")));
+            GUIUtility.systemCopyBuffer = backend.CodeFor(Email);
+            Host.Run("type " + Login + "otpInputGroup/Digit1 " + GUIUtility.systemCopyBuffer);
+            Host.Run("click " + Login + "btnLogin");
+            Assert.True(Until(() => SceneKit.Find(Ui + "UIAvatarMenu/avatarListParent").transform.childCount > 0));
+            lock (requests) Assert.Single(requests, r => r.Contains("email/verify"));
+        }
+
+        [Fact]
         public void LogOutEndsTheSessionAndShowsTheSignIn()
         {
             Open();

@@ -33,14 +33,15 @@ namespace SolriBex.Studio
             {
                 input.InputField.onValueChanged.AddListener(_ =>
                 {
-                    MoveToNextField(input.InputField);
+                    // Valid only when no box is blank; whitespace counts as blank. Added before the
+                    // move, so a paste's auto-submit comes after this and is not undone by it.
+                    bool anyEmpty = inputOtps.Any(x => string.IsNullOrWhiteSpace(x.ToString()));
+                    OnInputValid?.Invoke(!anyEmpty);
                 });
                 
                 input.InputField.onValueChanged.AddListener(_ =>
                 {
-                    // Valid only when no box is blank; whitespace counts as blank.
-                    bool anyEmpty = inputOtps.Any(x => string.IsNullOrWhiteSpace(x.ToString()));
-                    OnInputValid?.Invoke(!anyEmpty);
+                    MoveToNextField(input.InputField);
                 });
             }
         }
@@ -105,9 +106,10 @@ namespace SolriBex.Studio
                 // sync
                 inputOtps[^1].InputField.Select();
                 
-                // Listeners may submit right away, so the boxes are filled before this fires.
-                OnPasted?.Invoke(pastedValue);
+                // Listeners may submit right away, so the boxes are filled and marked valid
+                // before this fires.
                 OnInputValid?.Invoke(true);
+                OnPasted?.Invoke(pastedValue);
             }
         }
 
