@@ -275,6 +275,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ConnectingAWalletForwardsThatTheServiceIsInitialized()
+        {
+            Open();
+            bool initialized = false;
+            SceneKit.Find("Studio/Web3Manager").GetComponent<Web3Manager>().OnInitialized += _ => initialized = true;
+            Run("click " + Login + "btnConnectWallet");
+            Assert.True(Until(() => initialized));
+        }
+
+        [Fact]
         public void AnUploadedBackgroundIsReusedAndDeleted()
         {
             Open();

@@ -104,14 +104,16 @@ namespace SolriBex.Studio
                 return;
             }
 
+            // Handlers attach first, so the Initialized and restored-session events raised during
+            // initialization are forwarded.
+            Initialize();
+
             // The project id and metadata come from serialized fields and are passed straight into
             // the config.
             await AppKit.InitializeAsync(new AppKitConfig(
                 projectId: projectID,
                 metadata: new Metadata(projectName, projectDescription, projectURL, projectIconURL)
             ));
-
-            Initialize();
 
             Debug.Log("[Web3Manager] AppKit initialized.");
         }
