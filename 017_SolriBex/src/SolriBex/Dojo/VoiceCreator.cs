@@ -323,6 +323,7 @@ namespace SolriBex.Dojo
             // dropped.
             this.voiceChat = new Queue<VoiceCreationRequest>();
             this.voiceQueue = new Queue<VoiceCreationResult>();
+            this.clipFromPCMQueue = new Queue<PCMCreationRequest>();
             this.isCreating = false;
             StopPCMStreaming();
         }
