@@ -94,6 +94,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void DownloadsStartedTogether_EachReachItsOwnOnSuccess()
+        {
+            string first = null, second = null;
+            GoogleSheetFactory.New("Sheets");
+            GoogleSheetFactory.StaticDownloadAndWriteToJSON(baseUrl + "sheet.csv", Path.Combine(Root, "A"), "one.json", (path, json) => first = path);
+            GoogleSheetFactory.StaticDownloadAndWriteToJSON(baseUrl + "sheet.csv", Path.Combine(Root, "B"), "two.json", (path, json) => second = path);
+
+            Assert.True(EngineHost.RunUntil(() => first != null && second != null));
+            Assert.EndsWith("one.json", first);
+            Assert.EndsWith("two.json", second);
+        }
+
+        [Fact]
         public void LoadDataOnline_HandsTheJsonToItsCallback()
         {
             string received = null;

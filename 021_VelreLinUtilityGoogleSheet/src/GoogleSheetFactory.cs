@@ -248,14 +248,13 @@ namespace VelreLin.Utility.GoogleSheet {
 
         public void DownloadAndWriteToJSON (string url, string directory, string path, Action<string, string> onSuccess = null, Action<string> onError = null, int readFromLine = 0) {
             Debug.Log ("<color=orange>GoogleAssetFactory.DownloadAndWriteToJSON(" + url + ");</color>");
-            // Callbacks are kept in fields, so a second call before the first download ends
-            // replaces the first call's callbacks.
+            // The fields keep the last call's callbacks; each download is handed its own.
             this.onSuccess = onSuccess;
             this.onError = onError;
 
             // Coroutines need play mode; in the editor outside play mode nothing is downloaded.
             if (Application.isPlaying)
-                StartCoroutine (LoadDataOnlineAsync (url, directory, path, WriteDatas, readFromLine));
+                StartCoroutine (LoadDataOnlineAsync (url, directory, path, WriteDatas, readFromLine, onSuccess, onError));
         }
 
         void WriteDatas (string data, string directory, string path) {
@@ -266,7 +265,7 @@ namespace VelreLin.Utility.GoogleSheet {
             StartCoroutine (LoadDataOnlineAsync (StrCleanup (url), directory, path, onReceived, readFromLine));
         }
 
-        IEnumerator LoadDataOnlineAsync (string url, string directory, string path, System.Action<string, string, string> onReceived, int readFromLine = 0) {
+        IEnumerator LoadDataOnlineAsync (string url, string directory, string path, System.Action<string, string, string> onReceived, int readFromLine = 0, Action<string, string> onSuccess = null, Action<string> onError = null) {
             Debug.Log ("<color=orange>GoogleAssetFactory.LoadDataOnlineAsync(" + url + ", readFromLine=" + readFromLine + ");</color>");
             UnityWebRequest www = UnityWebRequest.Get (url);
 
