@@ -220,6 +220,38 @@ namespace Program.Tests
             Assert.Equal("Hair", Find("UI/UIAssetSettingMenu/txtTraitType/inputValue").GetComponent<TMPro.TMP_InputField>().text);
         }
 
+        /// <summary>Serves a copy of the content whose AZ asset sheet has the rows added, starts the viewer and, as the
+        /// admin, downloads that sheet as the AZ asset data and lists AZ from it.</summary>
+        void StartViewerWithAzAssetRows(params string[] rows)
+        {
+            string root = System.IO.Path.Combine(Root, "content");
+            foreach (var file in System.IO.Directory.GetFiles(content.Root, "*", System.IO.SearchOption.AllDirectories))
+            {
+                string target = System.IO.Path.Combine(root, System.IO.Path.GetRelativePath(content.Root, file));
+                System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
+                System.IO.File.Copy(file, target);
+            }
+            System.IO.File.AppendAllLines(System.IO.Path.Combine(root, "sheets", "AZ_SHEET", "0.csv"), rows);
+            content.Root = root;
+            StartViewer();
+            LogIn("alice", "wonder");
+            Assert.True(EngineHost.RunUntil(() => Text("UI/UIUserInfo/txtUserName") == "alice(Admin)", 200));
+            ChooseAz();
+            Host.Run("click UI/UIAdminMenu/btnDownloadAssetsData");
+            var data = System.IO.Path.Combine(Application.dataPath, "_SolriBex/Resources/data/asset_data_AZ.json");
+            Assert.True(EngineHost.RunUntil(() => System.IO.File.Exists(data), 200));
+            ChooseAz();
+        }
+
+        [Fact]
+        public void AssetRecord_WithCapitalsInItsName_IsShownWhenPicked()
+        {
+            StartViewerWithAzAssetRows("TRUE,11,Hair,Braid,female,az/hair/Braid,az_hair_braid,Braid,FALSE,done,done,https://notion.example/az/braid,https://opensea.example/az/braid");
+            Host.Run("pick UI/UIAssetMenu/AssetList-hair 5");
+            Host.Run("click UI/UIAssetMenu/AssetList-hair/btnNotion");
+            Assert.Equal("https://notion.example/az/braid", Application.OpenedUrls.LastOrDefault());
+        }
+
         [Fact]
         public void ShaderSettingsOfAMaterial_ChangeTheCharactersMaterial()
         {

@@ -184,11 +184,10 @@ namespace SolriBex.Viewer
                 return;
             }
 
-            // Keys are lowercased before lookup, so only lowercase aliases in assetDatas are found
-            // here.
-            string key = AssetShortName(name).ToLower();
-            // This branch is entered only for the literal "None" with no matching option. The
-            // lowercased key can never equal "None", so the later key check always passes.
+            // Keys are looked up as given, in the case that the aliases in assetDatas keep.
+            string key = AssetShortName(name);
+            // This branch is entered only for the literal "None" with no matching option. A
+            // matching "None" skips the assetDatas lookup below.
             if (name == "None" && !dropdown.Contains(key))
             {
                 goValidationDataRoot.SetActive(false);
