@@ -253,6 +253,15 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AssetRecord_SharingAnotherOnesName_IsTheOnePicked()
+        {
+            StartViewerWithAzAssetRows("TRUE,11,Hair,Pink Band,female,az/band/pink_hairband,az_band_pink_hairband,Pink Band,FALSE,done,done,https://notion.example/az/pink_band,https://opensea.example/az/pink_band");
+            Host.Run("pick UI/UIAssetMenu/AssetList-hair 5");
+            Host.Run("click UI/UIAssetMenu/AssetList-hair/btnNotion");
+            Assert.Equal("https://notion.example/az/pink_band", Application.OpenedUrls.LastOrDefault());
+        }
+
+        [Fact]
         public void ShaderSettingsOfAMaterial_ChangeTheCharactersMaterial()
         {
             StartViewer();

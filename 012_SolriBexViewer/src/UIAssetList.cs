@@ -120,14 +120,14 @@ namespace SolriBex.Viewer
             data.AddressableExists = OnAddressableExists(data.AddressableGrp);
 
 
-            // The dropdown key is always the last path segment, even when the dictionary alias
-            // fell back to OriginalName or Id. Those entries can then fail lookups by dropdown
-            // key.
+            // The dropdown key is the dictionary alias, so lookups by dropdown key find this
+            // record even when the alias fell back to OriginalName or Id. The text stays the last
+            // path segment.
             string[] chunks = data.AddressableGrp.Split('/');
             string name = chunks[chunks.Length - 1];
             dropdown.AddNewItem(new UISettingDropdown.UISettingDropdownItemData
             {
-                Key       = name,
+                Key       = assetName,
                 Text      = name,
                 TextColor = data.AddressableExists ? Color.white : Color.red
             });
