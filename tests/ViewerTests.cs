@@ -146,6 +146,19 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void NextToken_FromTheOneBeforeTheLast_IsTheLastToken()
+        {
+            // The collection's total is its last token id: a full download fetches 0 to it.
+            int last = SolriBex.Viewer.Manager.BlockchainManager.TotalNft(SolriBex.DataManagement.Enum.NFTGroup.AZ);
+            StartViewer();
+            ChooseAz();
+            Host.Run("type UI/UIAssetMenu/inputNftId " + (last - 1));
+            Host.Run("click UI/UIAssetMenu/BtnApplyNft");
+            Host.Run("click UI/UIAssetMenu/BtnNextNft");
+            Assert.Equal(last.ToString(), Find("UI/UIAssetMenu/inputNftId").GetComponent<TMPro.TMP_InputField>().text);
+        }
+
+        [Fact]
         public void ComposeByTraits_RebuildsTheCharacter_AndGenderFiltersTheOtherLists()
         {
             StartViewer();

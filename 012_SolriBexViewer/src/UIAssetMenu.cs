@@ -284,9 +284,9 @@ namespace SolriBex.Viewer
         }
 
         /// <summary>
-        /// Wraps around in both directions. With maxNftIdx 10, stepping back from 0 gives 10, and
-        /// reaching 10 going forward wraps to 0. So going backwards lands on maxNftIdx itself,
-        /// while going forwards never reaches it.
+        /// Wraps around in both directions. maxNftIdx is the last token id (the collection's
+        /// total, which counts from 0 to it inclusive): with maxNftIdx 10, stepping back from 0
+        /// gives 10, and stepping forward from 10 gives 0.
         /// </summary>
         void IncrementNftIndex(int value)
         {
@@ -295,7 +295,7 @@ namespace SolriBex.Viewer
             {
                 currentNftIdx = maxNftIdx;
             }
-            else if (currentNftIdx >= maxNftIdx)
+            else if (currentNftIdx > maxNftIdx)
             {
                 currentNftIdx = 0;
             }
