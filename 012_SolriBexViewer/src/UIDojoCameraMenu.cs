@@ -267,6 +267,9 @@ public class UIDojoCameraMenu : MonoBehaviour
 
     public CollectionData GetCollectionData()
     {
+        // With no stored camera data, the settings start from a collection's defaults.
+        _data.DojoCameraData ??= new CollectionData().DojoCameraData;
+
         // Any dropdown value other than exactly "Landscape" is treated as portrait.
         if (_camOrientationDropdown.GetValue() == "Landscape")
         {
@@ -345,6 +348,9 @@ public class UIDojoCameraMenu : MonoBehaviour
 
     public void PressSaveButton()
     {
+        // With no stored camera data, the settings start from a collection's defaults.
+        _data.DojoCameraData ??= new CollectionData().DojoCameraData;
+
         // Only the orientation currently selected is overwritten; the other orientation's stored
         // settings stay as they were.
         if (_camOrientationDropdown.GetValue() == "Landscape")
