@@ -89,5 +89,35 @@ namespace Program.Tests
             Click(panel.btnReset);
             Assert.Equal(60, Application.targetFrameRate);
         }
+
+        [Fact]
+        public void BenchmarkPanel_LoadsTheSavedRenderScaleIntoTheSavedQualityLevelsPipeline()
+        {
+            var low = ScriptableObject.CreateInstance<UniversalRenderPipelineAsset>();
+            var level = QualitySettings.GetQualityLevel();
+            QualitySettings.SetQualityLevel(1);
+            QualitySettings.renderPipeline = low;
+            QualitySettings.SetQualityLevel(level);
+            try
+            {
+                GraphicsSettings.defaultRenderPipeline = ScriptableObject.CreateInstance<UniversalRenderPipelineAsset>();
+                File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "settings.json"), "{\"Render\":0.5,\"Quality\":1}");
+                var panel = Node<BenchmarkingTest>("Benchmark");
+                panel.FPS = Slider("FPS", panel.transform, 15, 120);
+                panel.Render = Slider("Render", panel.transform, 0.1f, 2);
+                panel.Quality = Slider("Quality", panel.transform, 0, 5);
+                panel.btnSave = Node<Button>("Save", panel.transform);
+                panel.btnReset = Node<Button>("Reset", panel.transform);
+                panel.btnLoad = Node<Button>("Load", panel.transform);
+                EngineHost.RunFrames(40);
+                Assert.Equal(0.5f, low.renderScale);
+            }
+            finally
+            {
+                QualitySettings.SetQualityLevel(1);
+                QualitySettings.renderPipeline = null;
+                QualitySettings.SetQualityLevel(level);
+            }
+        }
     }
 }

@@ -147,8 +147,10 @@ public class BenchmarkingTest : MonoBehaviour
     public void ApplySetting()
     {
         FPS.slider.value = settings.FPS;
-        Render.slider.value = settings.Render;
+        // The quality level's handler shows its pipeline's scale in the Render slider, so the saved scale is set after it.
+        float render = settings.Render;
         Quality.slider.value = settings.Quality;
+        Render.slider.value = render;
 
         SetDebugMode();
     }
