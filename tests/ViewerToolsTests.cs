@@ -262,6 +262,20 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AnActAddedWithAnEmotionShowsItOnTheCharacterWhenPlayed()
+        {
+            var body = StartTool();
+            Host.Run("type RenderTool/_chatInputField Hi");
+            Host.Run("toggle RenderTool/_emotionToggle on");
+            Host.Run("pick RenderTool/_emotionDropdown " + (int)NewEmotion.Sadness);
+            Host.Run("click RenderTool/_inputActButton");
+            Assert.True(EngineHost.RunUntil(() => Find("RenderTool/_playButton").GetComponent<UnityEngine.UI.Button>().interactable, 300));
+            Host.Run("click RenderTool/_playButton");
+            Assert.True(EngineHost.RunUntil(() => body.GetComponent<AudioSource>().isPlaying, 400));
+            Assert.Equal(NewEmotion.Sadness, body.GetComponent<CharacterBlendshape>().CurrentEmotion);
+        }
+
+        [Fact]
         public void Play_CountsDown_SpeaksEachChatActOnTheCharacter_ThenTheEditingUiComesBack_AndSpaceStops()
         {
             var body = StartTool();

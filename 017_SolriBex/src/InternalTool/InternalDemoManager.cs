@@ -759,6 +759,7 @@ namespace InternalTool
         {
             string chatString = null;
             float delayTime = -1;
+            NewEmotion emotion = NewEmotion.Neutral;
 
             switch (_inputType)
             {
@@ -791,7 +792,7 @@ namespace InternalTool
 
             if (_isInputEmotion)
             {
-                Enum.TryParse(_emotionDropdown.options[_emotionDropdown.value].text, out NewEmotion result);
+                Enum.TryParse(_emotionDropdown.options[_emotionDropdown.value].text, out emotion);
             }
 
             if (_isInputAnimation)
@@ -803,6 +804,8 @@ namespace InternalTool
             }
 
             ActData generatedActData = new ActData(_inputType, chatString, delayTime, _currentCharacterAnimationData);
+            generatedActData.IsInputEmotion = _isInputEmotion;
+            generatedActData.SetCurrentEmotion(Array.IndexOf(generatedActData.EmotionList, emotion));
             // Subscribing before audio generation starts lets the play button refresh once this
             // act's clip arrives.
             generatedActData.ChatAudioUpdated += HandleActListUpdated;
