@@ -276,6 +276,21 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AnActAddedWithAnAnimationPlaysItOnTheCharacter()
+        {
+            var body = StartTool();
+            Host.Run("type RenderTool/_chatInputField Hi");
+            Host.Run("toggle RenderTool/_animationToggle on");
+            var animations = (CharacterAnimationData)SceneKit.Read(Find("RenderTool").GetComponent<InternalTool.InternalDemoManager>(), "_currentCharacterAnimationData");
+            var clip = animations.CharacterAnimations[0].name;
+            Host.Run("click RenderTool/_inputActButton");
+            Assert.True(EngineHost.RunUntil(() => Find("RenderTool/_playButton").GetComponent<UnityEngine.UI.Button>().interactable, 300));
+            Host.Run("click RenderTool/_playButton");
+            Assert.True(EngineHost.RunUntil(() => body.GetComponent<AudioSource>().isPlaying, 400));
+            Assert.Equal(clip, body.GetComponent<Animancer.AnimancerComponent>().States.Current.Clip.name);
+        }
+
+        [Fact]
         public void Play_CountsDown_SpeaksEachChatActOnTheCharacter_ThenTheEditingUiComesBack_AndSpaceStops()
         {
             var body = StartTool();

@@ -760,6 +760,7 @@ namespace InternalTool
             string chatString = null;
             float delayTime = -1;
             NewEmotion emotion = NewEmotion.Neutral;
+            int animationIndex = -1;
 
             switch (_inputType)
             {
@@ -799,7 +800,7 @@ namespace InternalTool
             {
                 if (_currentCharacterAnimationData != null && _animationDropdown.value >= 0 && _animationDropdown.value < _currentCharacterAnimationData.CharacterAnimations.Count)
                 {
-                    var selectedAnimation = _currentCharacterAnimationData.CharacterAnimations[_animationDropdown.value];
+                    animationIndex = _animationDropdown.value;
                 }
             }
 
@@ -816,6 +817,12 @@ namespace InternalTool
             GenerateChatAudioClip(generatedActData);
             ActDataUiController generatedDataUiController = GenerateActUi(generatedActData);
             _actDataUiControllers.Add(generatedDataUiController);
+            // Set after the row is made, since the row starts its act on the first animation.
+            if (animationIndex >= 0)
+            {
+                generatedActData.IsInputAnimation = true;
+                generatedActData.SetCurrentAnimation(animationIndex);
+            }
 
             HandleActListUpdated();
         }
