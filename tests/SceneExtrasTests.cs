@@ -80,6 +80,16 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void PreserveAspectImage_FitsAFourByThreeImageInsideAWideScreen()
+        {
+            var image = new GameObject("Background").AddComponent<UnityEngine.UI.Image>();
+            image.sprite = Sprite.Create(new Texture2D(400, 300), new Rect(0, 0, 400, 300), Vector2.one / 2);
+            image.gameObject.AddComponent<PreserveAspectImage>();
+            EngineHost.RunFrames(1);
+            Assert.Equal(new Vector2(1440, 1080), image.rectTransform.sizeDelta);
+        }
+
+        [Fact]
         public void PcmAudio_LipSyncState_AndRendererCopy()
         {
             var pcm = Convert.ToBase64String(new short[] { 0, 16384, -32768, 8192 }.SelectMany(BitConverter.GetBytes).ToArray());

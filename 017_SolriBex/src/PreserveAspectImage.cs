@@ -36,20 +36,20 @@ public class PreserveAspectImage : MonoBehaviour
 
         // Calculate screen aspect ratio
         float screenAspect = (float)Screen.width / (float)Screen.height;
-        // Example: a 1920x1080 screen (1.78) and a 4:3 image (1.33) give 1920x1440, which
-        // overflows the screen height by 360 pixels.
+        // Example: a 1920x1080 screen (1.78) and a 4:3 image (1.33) give 1440x1080, the full
+        // screen height.
         float imageAspect = image.sprite.bounds.size.x / image.sprite.bounds.size.y;
 
         // Fit the image proportionally based on width or height, depending on screen aspect
         if (screenAspect > imageAspect)
         {
             // Fit to height
-            rectTransform.sizeDelta = new Vector2(Screen.width, Screen.width / imageAspect);
+            rectTransform.sizeDelta = new Vector2(Screen.height * imageAspect, Screen.height);
         }
         else
         {
             // Fit to width
-            rectTransform.sizeDelta = new Vector2(Screen.height * imageAspect, Screen.height);
+            rectTransform.sizeDelta = new Vector2(Screen.width, Screen.width / imageAspect);
         }
     }
 }
