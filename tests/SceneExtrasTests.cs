@@ -90,6 +90,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AttachToBlendshapedVertex_PutsTheTargetOnTheVertexWithItsBlendShapeOnce()
+        {
+            var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up } };
+            mesh.AddBlendShapeFrame("smile", 100, new[] { Vector3.zero, Vector3.zero, Vector3.forward }, null, null);
+            var face = new GameObject("Face").AddComponent<SkinnedMeshRenderer>();
+            face.sharedMesh = mesh;
+            face.SetBlendShapeWeight(0, 50);
+            var attach = face.gameObject.AddComponent<AttachToBlendshapedVertex>();
+            attach.skinnedMeshRenderer = face;
+            attach.vertexIndex = 2;
+            attach.targetObject = new GameObject("Earring").transform;
+            EngineHost.RunFrames(1);
+            Assert.Equal(new Vector3(0, 1, 0.5f), attach.targetObject.position);
+        }
+
+        [Fact]
         public void PcmAudio_LipSyncState_AndRendererCopy()
         {
             var pcm = Convert.ToBase64String(new short[] { 0, 16384, -32768, 8192 }.SelectMany(BitConverter.GetBytes).ToArray());

@@ -50,9 +50,6 @@ namespace Loyalty
             // Step 2: Retrieve the baked vertex position
             Vector3 bakedVertex = bakedMesh.vertices[vertexIndex];
 
-            // Step 3: Adjust for blendshapes using dynamic calculation
-            bakedVertex += CalculateBlendshapeDelta();
-
             // Step 4: Transform to world space and update target position
             Vector3 worldVertex = skinnedMeshRenderer.transform.TransformPoint(bakedVertex);
             targetObject.position = worldVertex;
@@ -81,8 +78,7 @@ namespace Loyalty
         }
 
         /// <summary>
-        /// Allocates three full vertex arrays for each active shape on every frame, and reads frame
-        /// 0 only.
+        /// Allocates three full vertex arrays on each call, and reads frame 0 only.
         /// </summary>
         Vector3 GetBlendshapeVertexDelta(int blendshapeIndex, int vertexIndex)
         {
