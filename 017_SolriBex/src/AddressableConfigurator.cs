@@ -76,7 +76,8 @@ public class AddressableConfigurator
             return;
         }
         isProcessing = true;
-        onError += error => isProcessing = false;
+        // Cleared before the report, as on success, so a report that throws still leaves it clear.
+        onError = new Action<string>(error => isProcessing = false) + onError;
 
         string slug = EnvironmentManager.GetEnvironmentValue("CATALOG_SLUG", config, onError);
         Debug.Log("slug: " + slug + " config: " + config);
