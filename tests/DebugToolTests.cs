@@ -60,12 +60,9 @@ namespace Program.Tests
             return row;
         }
 
-        [Fact]
-        public void BenchmarkPanel_LoadsAppliesSavesAndTogglesDebugMode()
+        /// <summary>The benchmark panel with its sliders, buttons and settings root, as its scene holds it.</summary>
+        static BenchmarkingTest BenchmarkPanel()
         {
-            var urp = ScriptableObject.CreateInstance<UniversalRenderPipelineAsset>();
-            GraphicsSettings.defaultRenderPipeline = urp;
-            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "settings.json"), "{\"FPS\":45,\"Render\":0.5,\"Quality\":1}");
             var panel = Node<BenchmarkingTest>("Benchmark");
             panel.FPS = Slider("FPS", panel.transform, 15, 120);
             panel.Render = Slider("Render", panel.transform, 0.1f, 2);
@@ -74,6 +71,16 @@ namespace Program.Tests
             panel.btnReset = Node<Button>("Reset", panel.transform);
             panel.btnLoad = Node<Button>("Load", panel.transform);
             panel.settingParent = Node("Settings", panel.transform);
+            return panel;
+        }
+
+        [Fact]
+        public void BenchmarkPanel_LoadsAppliesSavesAndTogglesDebugMode()
+        {
+            var urp = ScriptableObject.CreateInstance<UniversalRenderPipelineAsset>();
+            GraphicsSettings.defaultRenderPipeline = urp;
+            File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "settings.json"), "{\"FPS\":45,\"Render\":0.5,\"Quality\":1}");
+            var panel = BenchmarkPanel();
             EngineHost.RunFrames(40);
 
             Assert.Equal(45, Application.targetFrameRate);
@@ -102,13 +109,7 @@ namespace Program.Tests
             {
                 GraphicsSettings.defaultRenderPipeline = ScriptableObject.CreateInstance<UniversalRenderPipelineAsset>();
                 File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "settings.json"), "{\"Render\":0.5,\"Quality\":1}");
-                var panel = Node<BenchmarkingTest>("Benchmark");
-                panel.FPS = Slider("FPS", panel.transform, 15, 120);
-                panel.Render = Slider("Render", panel.transform, 0.1f, 2);
-                panel.Quality = Slider("Quality", panel.transform, 0, 5);
-                panel.btnSave = Node<Button>("Save", panel.transform);
-                panel.btnReset = Node<Button>("Reset", panel.transform);
-                panel.btnLoad = Node<Button>("Load", panel.transform);
+                var panel = BenchmarkPanel();
                 EngineHost.RunFrames(40);
                 Assert.Equal(0.5f, low.renderScale);
             }
