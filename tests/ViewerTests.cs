@@ -233,9 +233,8 @@ namespace Program.Tests
             Assert.Equal("Hair", Find("UI/UIAssetSettingMenu/txtTraitType/inputValue").GetComponent<TMPro.TMP_InputField>().text);
         }
 
-        /// <summary>Serves a copy of the content whose AZ asset sheet has the rows added, starts the viewer and, as the
-        /// admin, downloads that sheet as the AZ asset data and lists AZ from it.</summary>
-        void StartViewerWithAzAssetRows(params string[] rows)
+        /// <summary>Has the content server serve a copy of its files, which the test may change, and returns its folder.</summary>
+        string CopyContent()
         {
             string root = System.IO.Path.Combine(Root, "content");
             foreach (var file in System.IO.Directory.GetFiles(content.Root, "*", System.IO.SearchOption.AllDirectories))
@@ -244,8 +243,29 @@ namespace Program.Tests
                 System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
                 System.IO.File.Copy(file, target);
             }
-            System.IO.File.AppendAllLines(System.IO.Path.Combine(root, "sheets", "AZ_SHEET", "0.csv"), rows);
             content.Root = root;
+            return root;
+        }
+
+        [Fact]
+        public void RefreshCalendar_WithNoPreOrderInTheSheet_ShowsTheEmptyCalendar()
+        {
+            string sheet = System.IO.Path.Combine(CopyContent(), "sheets", "AZ_SHEET", "1.csv");
+            System.IO.File.WriteAllLines(sheet, System.IO.File.ReadLines(sheet).Take(2).ToArray());
+            StartViewer();
+            ChooseAz();
+            Assert.True(EngineHost.RunUntil(() => Find("UI/UICalendarMenu").GetComponentsInChildren<SolriBex.Viewer.UICalendarNftItem>().Length == 0, 200));
+            Host.Run("click UI/UICalendarMenu/btnRefreshData");
+            Assert.False(Find("UI/UICalendarMenu/goCalendar").activeSelf);
+            Assert.True(EngineHost.RunUntil(() => Find("UI/UICalendarMenu/goCalendar").activeSelf, 200));
+            Assert.False(Find("UI/UICalendarMenu/goDownload").activeSelf);
+        }
+
+        /// <summary>Serves a copy of the content whose AZ asset sheet has the rows added, starts the viewer and, as the
+        /// admin, downloads that sheet as the AZ asset data and lists AZ from it.</summary>
+        void StartViewerWithAzAssetRows(params string[] rows)
+        {
+            System.IO.File.AppendAllLines(System.IO.Path.Combine(CopyContent(), "sheets", "AZ_SHEET", "0.csv"), rows);
             StartViewer();
             LogIn("alice", "wonder");
             Assert.True(EngineHost.RunUntil(() => Text("UI/UIUserInfo/txtUserName") == "alice(Admin)", 200));

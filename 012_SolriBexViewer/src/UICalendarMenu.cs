@@ -107,14 +107,15 @@ namespace SolriBex.Viewer
 
 
         /// <summary>
-        /// Null or empty input clears the list but leaves the download indicator as it is and does
-        /// not update the last-update text.
+        /// Null or empty input clears the list and closes the download view, but does not update
+        /// the last-update text.
         /// </summary>
         public void SetPreOrderData(PreOrderData[] datas, DateTime lastUpdate)
         {
             if (datas == null || datas.Length == 0)
             {
                 BuildCalendar(null);
+                DownloadState(false);
                 return;
             }
 
