@@ -222,6 +222,17 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void SwitchPrefabSource_WithTheContentServerDown_ShowsTheErrorOnTheLoadingPanel()
+        {
+            StartViewer();
+            LoadToken(0);
+            content.Stop();
+            Host.Run("pick UI/UIAssetMenu/dropdownPrefabSource 1");
+            Assert.True(EngineHost.RunUntil(() => Find("UI/UINowLoading/goErrorRoot").activeSelf, 300));
+            Assert.Contains("Cannot connect", Text("UI/UINowLoading/txtErrorLog"));
+        }
+
+        [Fact]
         public void AssetRecords_OpenTheirUrls_AndTheSettingsPanelShowsTheAsset()
         {
             StartViewer();

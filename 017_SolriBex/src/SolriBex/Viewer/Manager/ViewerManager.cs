@@ -451,6 +451,7 @@ namespace SolriBex.Viewer.Manager
             }, error =>
             {
                 Debug.Log(error);
+                ui.NowLoadingError(error);
             });
         }
 
