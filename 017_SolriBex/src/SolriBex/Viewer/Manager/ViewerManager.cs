@@ -1076,6 +1076,7 @@ namespace SolriBex.Viewer.Manager
                 wwwLoader.Request(dataManager.GameData.GetPreOrderDataURL(collection), WWWLoaderFactory.DataType.Text, null, null, (data) => {
                     dataManager.GameData.UpdatePreOrderData(collection, GameDataModel.PreOrderCsvToJson(data.DataText));
                     ui.SetCalendar(dataManager.GameData.GetPreOrderDatas(collection), dataManager.GameData.GetPreOrderLastUpdate(collection));
+                    onComplete?.Invoke();
                 }, onError);
             };
             ui.OnSetHDRState = graphic.SetHDRState;
