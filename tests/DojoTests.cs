@@ -310,6 +310,10 @@ namespace Program.Tests
             Assert.True(Until("app/studio-send-position"));
             var position = JObject.Parse((string)JObject.Parse(received.Last(m => m.Contains("studio-send-position")))["data"]);
             Assert.Equal(0.25f, (float)position["zoom"], 3);
+
+            // Texts with nothing to voice are ready at once.
+            Send("app/studio-request-audio", new { voiceID = "alloy", voicePitch = 0, voiceTexts = new[] { "... !!!" } });
+            Assert.True(Until("app/studio-audio-ready", 2));
         }
 
         [Fact]

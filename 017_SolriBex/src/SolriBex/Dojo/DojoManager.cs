@@ -558,6 +558,12 @@ namespace SolriBex.Dojo
                     var splitVoice = SplitTextSmart(text);
                     voices.AddRange(splitVoice);
                 }
+                // Texts with nothing to voice, such as a lone "..." or an emoji, leave no chunk to
+                // carry the completion callback, so the request is reported ready here.
+                if (voices.Count == 0)
+                {
+                    OnStudioAudioReady();
+                }
                 // Only the first chunk carries the new task ID, and only the last chunk carries
                 // the completion callback, so "studio audio ready" is reported once, after the
                 // final chunk of the whole request is done.
