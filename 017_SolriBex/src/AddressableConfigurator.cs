@@ -39,19 +39,21 @@ public class AddressableConfigurator
         }
 
         cancellationTokenSource?.Cancel();
-        cancellationTokenSource = new CancellationTokenSource();
+        // Each call's callbacks dispose its own source, and clear the field only while it still
+        // holds that source, so a call that ends after a newer one began leaves the newer one's.
+        var tokenSource = cancellationTokenSource = new CancellationTokenSource();
 
         RemoveRemoteCatalog();
-        TryLoadRemote(cancellationTokenSource.Token, 
+        TryLoadRemote(tokenSource.Token, 
         config, () => 
         {
-            cancellationTokenSource.Dispose();
-            cancellationTokenSource = null;
+            tokenSource.Dispose();
+            if (cancellationTokenSource == tokenSource) cancellationTokenSource = null;
             onComplete.Invoke();
         },(error)=>
         {
-            cancellationTokenSource.Dispose();
-            cancellationTokenSource = null;
+            tokenSource.Dispose();
+            if (cancellationTokenSource == tokenSource) cancellationTokenSource = null;
             onError.Invoke(error);
         }
         );
