@@ -910,7 +910,7 @@ namespace SolriBex.Viewer.Manager
         public static AssetData[] GetAssetDataFromFBXName(string baseName) {
             // Strips the export tags so only the shared base name is left for the substring match
             // below.
-            baseName = baseName.ToLower().Replace("mdl_fin","").Replace("_rig_fin","");
+            baseName = baseName.ToLower().Replace("_mdl_fin","").Replace("_rig_fin","");
 
             var collection = GetCollectionAssetsDataFromBaseName(baseName);
             if (collection == null)
