@@ -90,6 +90,22 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void AdjustPosition_WithAPerspectiveCamera_MovesTheObjectByAShareOfTheViewWidthAtItsDepth()
+        {
+            var camera = new GameObject("Main Camera").AddComponent<Camera>();
+            camera.tag = "MainCamera";
+            camera.fieldOfView = 60;
+            camera.transform.position = new Vector3(0, 0, -10);
+            var target = new GameObject("Target").transform;
+            target.position = new Vector3(3, 1, 0);
+            var adjust = new GameObject("Adjust").AddComponent<Loyalty.AdjustPosition>();
+            adjust.objectToMove = target;
+            EngineHost.RunFrames(1);
+            Assert.Equal(10 * Mathf.Tan(30 * Mathf.Deg2Rad) * camera.aspect * 0.05f, target.position.x, 4);
+            Assert.Equal(new Vector2(1, 0), new Vector2(target.position.y, target.position.z));
+        }
+
+        [Fact]
         public void AttachToBlendshapedVertex_PutsTheTargetOnTheVertexWithItsBlendShapeOnce()
         {
             var mesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.right, Vector3.up } };

@@ -45,9 +45,11 @@ namespace Loyalty
             }
             else
             {
-                // Measured at the near clip plane, so the result is tiny; for example near 0.3,
-                // fov 60, aspect 16/9 and 0.05 give about 0.015.
-                screenWidthInWorld = 2f * UnityEngine.Camera.main.nearClipPlane * Mathf.Tan(UnityEngine.Camera.main.fieldOfView * 0.5f * Mathf.Deg2Rad) * UnityEngine.Camera.main.aspect * percentage / 2f;
+                // Measured at the object's depth in front of the camera, as the orthographic view
+                // is; for example depth 10, fov 60, aspect 16/9 and 0.05 give about 0.51. Without
+                // an object, the near clip plane stands in for its depth.
+                float depth = objectToMove != null ? Vector3.Dot(objectToMove.position - UnityEngine.Camera.main.transform.position, UnityEngine.Camera.main.transform.forward) : UnityEngine.Camera.main.nearClipPlane;
+                screenWidthInWorld = 2f * depth * Mathf.Tan(UnityEngine.Camera.main.fieldOfView * 0.5f * Mathf.Deg2Rad) * UnityEngine.Camera.main.aspect * percentage / 2f;
             }
 
             return screenWidthInWorld;
