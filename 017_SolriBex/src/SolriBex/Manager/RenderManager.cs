@@ -98,7 +98,8 @@ namespace SolriBex.Manager
             }
             Logger.Log("_stopLoad: " + _stopLoad);
             // A StopLoad call made while no load was running is consumed here: the flag is reset
-            // and this request is dropped without building anything.
+            // and this request is dropped without building anything. One made while a load runs
+            // is consumed by that load when it ends, since its token is cancelled.
             if (_stopLoad)
             {
                 _stopLoad = false;
@@ -147,6 +148,7 @@ namespace SolriBex.Manager
             TraitsData newData = await Check(req.onError);
             if (newData == null)
             {
+                _stopLoad = false;
                 return;
             }
 
@@ -166,6 +168,7 @@ namespace SolriBex.Manager
             await GenerateBaseModel(newData, req.onError, req.spawnPoint);
             if (_currentCharacter == null)
             {
+                _stopLoad = false;
                 return;
             }
 
@@ -181,12 +184,14 @@ namespace SolriBex.Manager
             await GetTargetCamera();
             if (loadToken.IsCancellationRequested)
             {
+                _stopLoad = false;
                 return;
             }
 
             await LoadAdditionalTraits(newData, req.onAllAdditionalAssetLoaded, req.onError);
             if (loadToken.IsCancellationRequested)
             {
+                _stopLoad = false;
                 return;
             }
 
@@ -211,6 +216,7 @@ namespace SolriBex.Manager
             // collectionData having been loaded for this group.
             _graphic.ConvertCharacterToNewShaderPipeline(_config.group, _currentCharacter.gameObject);
             SetCollectionShaderData(_config.group, _collectionManager.Data.ShaderSetting);
+            _stopLoad = false;
         }
         /// <summary>
         /// async void: callers cannot await the camera teardown, so a Load started right after
@@ -233,8 +239,8 @@ namespace SolriBex.Manager
         }
 
         /// <summary>
-        /// Sets _stopLoad so the next Load returns early, and cancels the current token so running
-        /// Addressables awaits stop.
+        /// Sets _stopLoad so the next Load returns early, unless a load is running, and cancels the
+        /// current token so running Addressables awaits stop.
         /// </summary>
         internal void StopLoad()
         {
