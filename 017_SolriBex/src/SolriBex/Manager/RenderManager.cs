@@ -99,7 +99,7 @@ namespace SolriBex.Manager
             Logger.Log("_stopLoad: " + _stopLoad);
             // A StopLoad call made while no load was running is consumed here: the flag is reset
             // and this request is dropped without building anything. One made while a load runs
-            // is consumed by that load when it ends, since its token is cancelled.
+            // is meant for that load, which consumes it when it ends.
             if (_stopLoad)
             {
                 _stopLoad = false;
